@@ -1,0 +1,10 @@
+namespace IXRITRA.Funktionen.Verschlüsselung
+{
+    /// <summary>
+    /// Generates a password of the requested length.
+    /// </summary>
+    public interface IPasswort
+    {
+        string getPasswort(int Länge);
+    }
+}

@@ -1,0 +1,13 @@
+using System.Text.Json.Serialization;
+
+namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
+{
+    /// <summary>
+    /// Property names are the JSON keys; update_rate accepts fractional values.
+    /// </summary>
+    public class Vtg
+    {
+        public bool enabled { get; set; }
+        public double update_rate { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace NorbeTia.Treiber.GNSS
+{
+    public enum eSkyplotModus
+    {
+        Skyplot,
+        RSSI,
+        /// <summary>
+        /// Explicit value 99, placed apart from the display modes.
+        /// </summary>
+        none = 99
+    }
+}

@@ -1,0 +1,23 @@
+using Microsoft.VisualStudio.Threading;
+using Serilog;
+
+namespace NorbeTia.Treiber
+{
+    /// <summary>
+    /// Statische Variablen für generelle Funktionen
+    /// </summary>
+    class Helfer
+    {
+     
+        /// <summary>
+        /// One factory with its own context, shared by every user of this class.
+        /// </summary>
+        public static JoinableTaskFactory JoinableTaskFactory = new JoinableTaskFactory(new JoinableTaskContext());
+
+        /// <summary>
+        /// The logger reference is copied once at type initialization, so a later reassignment of
+        /// the source is not seen here.
+        /// </summary>
+        public static ILogger Logger = IXRITRA.Logging.SerilogExtension.Logger;
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using NorbeTia.Ixritra.Funktionen;
+
+using System.IO;
+
+using System.Threading.Tasks;
+
+using Serilog;
+using NorbeTia.Treiber.RTK;
+using NorbeTia.Treiber.TCPIP;
+using NorbeTia.Treiber.GNSS.JAVAD;
+using NorbeTia.Treiber.GNSS.UBlox;
+using UBloxDaemon.UBLOX;
+using NorbeTia.Treiber.GNSS.NMEA;
+using NorbeTia.Treiber.GNSS.NMEA.Concret;
+using NorbeTia.Treiber.MISC;
+using NorbeTia.Treiber.GNSS;
+
+namespace NorbeTia.Treiber.Socket
+{
+    /// <summary>
+    /// Textbasierte Datenverbindung zu einem Empfänger
+    /// </summary>
+    public interface iGsTextStreamSocket
+    {
+        string Name { get; }
+        string Alias { get; }
+        event EventHandler<TextEmpfangenEventHandler> TextEmpfangen;
+        /// <summary>
+        /// The returned bool reports whether the connection opened.
+        /// </summary>
+        Task<bool> OpenAsync();
+        Task CloseAsync();
+        Stream InputStream { get; }
+        Stream OutputStream { get; }
+        /// <summary>
+        /// WriteLineAsync and the Write overloads share the same output; the Write overloads take
+        /// text or raw bytes.
+        /// </summary>
+        Task WriteLineAsync(string Line);
+        Task Write(string Line);
+        Task Write(byte[] Data);
+        /// <summary>
+        /// Name of the file where received sentences are logged.
+        /// </summary>
+        string NMEALogFile { get; }
+    }
+
+    #region Serial
+
+
+
+    #endregion
+}

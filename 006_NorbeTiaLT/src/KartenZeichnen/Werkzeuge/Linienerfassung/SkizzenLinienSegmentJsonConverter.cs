@@ -1,0 +1,62 @@
+using System;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung
+{
+    /// <summary>
+    /// Serialises a segment only as its two point IDs, {"P1ID":1,"P2ID":2}; reading yields
+    /// placeholder points holding just the ID.
+    /// </summary>
+    class SkizzenLinienSegmentJsonConverter : JsonConverter<SkizzenLinienSegment>
+    {
+        public override SkizzenLinienSegment Read(ref Utf8JsonReader reader, System.Type typeToConvert, JsonSerializerOptions options)
+        {
+            SkizzenLinienSegment erg = new SkizzenLinienSegment();
+
+            // Reads until the reader's data is exhausted rather than stopping at this object's
+            // EndObject, so it relies on each segment being read from its own buffer; inside a
+            // larger document it would consume following tokens.
+            while (reader.Read())
+            {
+                switch (reader.TokenType)
+                {
+
+                    case JsonTokenType.PropertyName:
+                        {
+                            if (reader.GetString() == "P1ID")
+                            {
+                                // Advances to the value; GetInt32 throws if the value is not an
+                                // integer number.
+                                reader.Read();
+                                erg.P1 = new NorbeTia.Datenbank.Projekt.Punkt();
+                                erg.P1.ID = reader.GetInt32();
+                            }
+                            else if (reader.GetString() == "P2ID")
+                            {
+                                reader.Read();
+                                erg.P2 = new NorbeTia.Datenbank.Projekt.Punkt();
+                                erg.P2.ID = reader.GetInt32();
+                            }
+                        }
+                        break;
+                }
+            }
+            return erg;
+        }
+
+        public override void Write(Utf8JsonWriter writer, SkizzenLinienSegment value, JsonSerializerOptions options)
+        {
+            // A segment missing either point writes nothing at all, so an incomplete segment drops
+            // out of the output.
+            if (value.P1 != null && value.P2 != null)
+            {
+                writer.WriteStartObject();
+                writer.WriteNumber("P1ID", value.P1.ID);
+                writer.WriteNumber("P2ID", value.P2.ID);
+
+                writer.WriteEndObject();
+            }
+        }
+    }
+}

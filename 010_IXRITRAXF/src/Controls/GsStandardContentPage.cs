@@ -1,0 +1,166 @@
+using Ixritra.Funktionen;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using static Ixritra.Funktionen.Utility;
+
+namespace IXRITRA.XF.Controls
+{
+    /// <summary>
+    /// Page that can be opened as an awaited dialog through shell navigation and reports a bool
+    /// result.
+    /// </summary>
+    public class GsStandardContentPage : ContentPage
+    {
+        TaskCompletionSource<bool> _DialogResultTaskCompletionSource;
+
+        bool? _DialogResult;
+
+        public Color StartColor { get; set; } = Color.Transparent;
+        public Color EndColor { get; set; } = Color.Transparent;
+        internal Uri EigeneRoute { get; private set; } = null;
+
+        internal bool PopOnresult { get; set; } = true;
+
+        private bool IsDialogOpen { get; set; } = false;
+
+
+        public GsStandardContentPage()
+        {
+            Visual = VisualMarker.Material;
+        }
+        public async Task DisplayAlert(string title, string message, string cancel)
+        {
+            await MainThread.InvokeOnMainThreadAsync(() => base.DisplayAlert(title, message, cancel));
+        }
+        public async Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
+        {
+            return await MainThread.InvokeOnMainThreadAsync<bool>(() => base.DisplayAlert(title, message, accept, cancel));
+        }
+        public async Task<string> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel", string placeholder = null, int maxLength = -1, Keyboard keyboard = null, string initialValue = "")
+        {
+            return await MainThread.InvokeOnMainThreadAsync<string>(() => base.DisplayPromptAsync(title, message, accept, cancel, placeholder, maxLength, keyboard, initialValue));
+        }
+
+        /// <summary>
+        /// Setting a value completes the pending dialog; setting null throws because value.Value is
+        /// read.
+        /// </summary>
+        public bool? DialogResult
+        {
+            get { return _DialogResult; }
+            set
+            {
+                _DialogResult = value;
+                if (_DialogResultTaskCompletionSource != null)
+                {
+                    _DialogResultTaskCompletionSource.TrySetResult(value.Value);
+                    // PopOnresult is false when the shell is already popping the page, so it is
+                    // not removed twice.
+                    if (PopOnresult && IsDialogOpen)
+                    {
+                        if (EigeneRoute != null)
+                        {
+                            ((GsStandardShell)Shell.Current).DialogCollection.Remove(this);
+                        }
+                        Shell.Current.Navigation.RemovePage(this);
+                        IsDialogOpen = false;
+                    }
+                }
+            }
+        }
+
+        public async Task<bool> ShowDialogAsync()
+        {
+            try
+            {
+                // Without a current shell nothing is shown and the result is false.
+                if (Shell.Current != null)
+                {
+                    if (_DialogResultTaskCompletionSource == null)
+                        _DialogResultTaskCompletionSource = new TaskCompletionSource<bool>();
+                    if (EigeneRoute == null)
+                    {
+                        var loc = Shell.Current.CurrentState.Location;
+                        Page vor = Shell.Current.Navigation.NavigationStack.Last();
+                        // The registered route name carries a Guid suffix, but EigeneRoute ends in
+                        // plain "vor", so the two names differ.
+                        Routing.RegisterRoute("vor" + Guid.NewGuid(), vor.GetType());
+                        // The route is built once and reused on later calls for this page.
+                        EigeneRoute = new Uri(loc.OriginalString + "/" + "vor");
+                    }
+                    ((GsStandardShell)Shell.Current).DialogCollection.Add(this);
+                    await Shell.Current.GoToAsync(EigeneRoute.OriginalString);
+                    // Set only after navigation finished, so a DialogResult set earlier does not
+                    // remove the page.
+                    IsDialogOpen = true;
+                    // Added on every call, so reopening the same page adds the handler again.
+                    Disappearing += Seite_Disappearing;
+                    return await _DialogResultTaskCompletionSource.Task;
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionAnzeigen(ex);
+            }
+            return false;
+        }
+        public void Close()
+        {
+            if (Shell.Current != null)
+            {
+                if (_DialogResultTaskCompletionSource != null)
+                {
+                    // A page closed without a result reports false and removes itself from the
+                    // stack.
+                    if (!DialogResult.HasValue)
+                    {
+                        PopOnresult = true;
+                        DialogResult = false;
+                    }
+                    else
+                    {
+                        if (IsDialogOpen)
+                        {
+                            if (EigeneRoute != null)
+                            {
+                                ((GsStandardShell)Shell.Current).DialogCollection.Remove(this);
+                            }
+                            Shell.Current.Navigation.RemovePage(this);
+                            IsDialogOpen = false;
+                        }
+                    }
+                }
+                else
+                {
+                    Shell.Current.Navigation.RemovePage(this);
+                }
+            }
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            // Only a back press while this dialog's route is current yields a false result; the
+            // shell pops the page itself.
+            if (EigeneRoute != null && Shell.Current.CurrentState.Location == EigeneRoute)
+            {
+                if (!DialogResult.HasValue)
+                {
+                    PopOnresult = false;
+                    DialogResult = false;
+                }
+            }
+            return base.OnBackButtonPressed();
+        }
+
+        private void Seite_Disappearing(object sender, EventArgs e)
+        {
+            // Leaving the page any other way still completes the awaited task with false.
+            if (!DialogResult.HasValue) DialogResult = false;
+        }
+    }
+}
