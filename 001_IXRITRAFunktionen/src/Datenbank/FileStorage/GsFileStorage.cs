@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using LiteDB;
 
 namespace IXRITRA.Funktionen.Datenbank.FileStorage;

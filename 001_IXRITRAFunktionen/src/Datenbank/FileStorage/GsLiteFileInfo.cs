@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using LiteDB;
 
 namespace IXRITRA.Funktionen.Datenbank.FileStorage;
