@@ -71,7 +71,7 @@ namespace NorbeTia.Formeln
 
             X = s * Math.Cos(Polar.Richtung);
 
-            Z = Polar.Deltah;
+            Z = Polar.Zenit == 0 ? 0 : Polar.Deltah;
         }
         #endregion
 

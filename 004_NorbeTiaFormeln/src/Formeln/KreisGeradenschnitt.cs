@@ -10,8 +10,7 @@ namespace NorbeTia.Formeln.Formeln
     public sealed class KreisGeradenschnitt
     {
         /// <summary>
-        /// Stored as a byte, so every value is non-negative and a check of Status &gt;= OK is
-        /// always true.
+        /// RadiusKleinerNull and AnfEndpktGleich stop the calculation before anything is computed.
         /// </summary>
         public enum StatusCodes : byte
         {
@@ -58,7 +57,6 @@ namespace NorbeTia.Formeln.Formeln
 
             // Übernahme der Werte in die Hilfsvariablen
             double r = Radius;
-            // Immediately overwritten by the field a1 below, so Par has no effect on the result.
             double a1 = Par;
             PS1 = new Ortho();
             PS2 = new Ortho();
@@ -76,9 +74,8 @@ namespace NorbeTia.Formeln.Formeln
             // PktAbstecken.
             bool PPVorgegeben = PP != null;
 
-            a1 = this.a1;
-
             // *** Einige Plausibilitäten überprüfen ***
+            Status = StatusCodes.OK;
             if (r <= 0)
             {
                 Status = StatusCodes.RadiusKleinerNull;
@@ -89,7 +86,7 @@ namespace NorbeTia.Formeln.Formeln
                 Status = StatusCodes.AnfEndpktGleich;
             }
             // Alles prima, keine Fehler --> dann kann es losgehen
-            if (Status >= StatusCodes.OK)
+            if (Status == StatusCodes.OK)
             {
                 // *** Die Steigungen einiger Geraden berechnen ***
 

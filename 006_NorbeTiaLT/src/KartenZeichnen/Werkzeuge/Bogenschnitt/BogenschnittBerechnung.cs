@@ -1,4 +1,5 @@
 using NorbeTia.Formeln;
+using Formeln = NorbeTia.Formeln.Formeln;
 using NorbeTia.Treiber.Messverfahren;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.LeicaDisto;
