@@ -2,8 +2,6 @@ using System;
 using System.Threading;
 using Xamarin.Forms;
 
-using IXRITRA.Funktionen.Datum;
-using IXRITRA.XF.Funktionen.PopUp;
 using IXRITRA.XF.Forms.Progress;
 
 namespace IXRITRA.XF.Controls

@@ -1,3 +1,4 @@
+using System;
 using Xamarin.Forms;
 
 using IXRITRA.XF.Funktionen;
@@ -105,7 +106,7 @@ namespace IXRITRA.XF.Controls
 	/// <summary>
 	/// Button using the library font, with Grid attached properties exposed as plain properties.
 	/// </summary>
-	public class GsButton : Button, IGsControlExtensionGrid
+	public class GsButton : Button, IGsControlExtensionGrid, IButtonController
 	{
 		public int ColumnSpan
 		{
@@ -155,6 +156,35 @@ namespace IXRITRA.XF.Controls
 		}
 
 		public Command LongPressCommand { get; set; }
+
+		// A press held this long runs LongPressCommand instead of Clicked when the finger is lifted.
+		static readonly TimeSpan LongPressDauer = TimeSpan.FromMilliseconds(500);
+		DateTime _gedrücktSeit = DateTime.MaxValue;
+		bool _langGedrückt;
+
+		void IButtonController.SendPressed()
+		{
+			_gedrücktSeit = DateTime.Now;
+			SendPressed();
+		}
+
+		void IButtonController.SendReleased()
+		{
+			_langGedrückt = DateTime.Now - _gedrücktSeit >= LongPressDauer;
+			_gedrücktSeit = DateTime.MaxValue;
+			SendReleased();
+		}
+
+		void IButtonController.SendClicked()
+		{
+			if (_langGedrückt && LongPressCommand != null)
+			{
+				_langGedrückt = false;
+				if (LongPressCommand.CanExecute(null)) LongPressCommand.Execute(null);
+			}
+			else
+				SendClicked();
+		}
 
 		public GsButton() : this(eFont.Standard, NamedSize.Subtitle) { }
 

@@ -67,6 +67,10 @@ namespace IXRITRA.XF.Controls
                     case eFont.StandardMedium: Ausgabe = StandardSchriftMedium; break;
                     case eFont.StandardMonoSpace: Ausgabe = StandardMonoSpace; break;
 
+                    // The app's names: bold ones take the medium font, tabular data the mono font.
+                    case eFont.B: case eFont.Bold: case eFont.Fett: case eFont.TextBold: case eFont.SmallBold: case eFont.GoogleSansMedium: Ausgabe = StandardSchriftMedium; break;
+                    case eFont.Daten: case eFont.CourierBold24: Ausgabe = StandardMonoSpace; break;
+
 
                     // Any value not listed falls back to the standard font.
                     default: Ausgabe = StandardSchrift; break;

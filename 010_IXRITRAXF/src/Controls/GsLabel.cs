@@ -54,7 +54,7 @@ namespace IXRITRA.XF.Controls
 			this.FontSize = GsControls.GetNamedSize(FontSize, typeof(Label));
 		}
 
-		public void SetFont(eFont Font, NamedSize FontSize)
+		public void SetFont(eFont Font, NamedSize FontSize = NamedSize.Subtitle)
 		{
 			this.FontFamily = GsControls.GetFontFamily(Font);
 			this.FontSize = GsControls.GetNamedSize(FontSize, typeof(Label));

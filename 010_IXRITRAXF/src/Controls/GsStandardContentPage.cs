@@ -86,15 +86,14 @@ namespace IXRITRA.XF.Controls
                     if (EigeneRoute == null)
                     {
                         var loc = Shell.Current.CurrentState.Location;
-                        Page vor = Shell.Current.Navigation.NavigationStack.Last();
-                        // The registered route name carries a Guid suffix, but EigeneRoute ends in
-                        // plain "vor", so the two names differ.
-                        Routing.RegisterRoute("vor" + Guid.NewGuid(), vor.GetType());
+                        // The route's own name, giving this very page (not a new instance).
+                        string route = "vor" + Guid.NewGuid();
+                        Routing.RegisterRoute(route, new EigeneSeite(this));
                         // The route is built once and reused on later calls for this page.
-                        EigeneRoute = new Uri(loc.OriginalString + "/" + "vor");
+                        EigeneRoute = new Uri(loc.OriginalString + "/" + route, UriKind.Relative);
                     }
                     ((GsStandardShell)Shell.Current).DialogCollection.Add(this);
-                    await Shell.Current.GoToAsync(EigeneRoute.OriginalString);
+                    await Shell.Current.GoToAsync(EigeneRoute.OriginalString.Substring(EigeneRoute.OriginalString.LastIndexOf('/') + 1));
                     // Set only after navigation finished, so a DialogResult set earlier does not
                     // remove the page.
                     IsDialogOpen = true;
@@ -109,6 +108,13 @@ namespace IXRITRA.XF.Controls
             }
             return false;
         }
+        class EigeneSeite : RouteFactory
+        {
+            readonly Element _seite;
+            public EigeneSeite(Element seite) { _seite = seite; }
+            public override Element GetOrCreate() => _seite;
+        }
+
         public void Close()
         {
             if (Shell.Current != null)
