@@ -200,7 +200,7 @@ namespace NorbeTia.Treiber.GNSS
         /// SkyplotModus gibt zurück, welcher Modus momentan von der Antenne ausgewählt wurde.
         /// </summary>
 
-        public virtual eSkyplotModus SkyplotModus => eSkyplotModus.Skyplot;
+        public virtual eSkyplotModus SkyplotModus => eSkyplotModus.Einfach;
 
 
         /// <summary>
@@ -425,9 +425,9 @@ namespace NorbeTia.Treiber.GNSS
             {
                 if (ImuVerwenden)
                     lstLines.Add(Line);
-                // If no GGA has arrived yet, lastGGA is still null, and null is added to the
-                // batch.
-                lstLines.Add(lastGGA);
+                // Before the first GGA (connecting mid-epoch) there is no GGA to add.
+                if (lastGGA != null)
+                    lstLines.Add(lastGGA);
                 foreach (var l in lstLines)
                 {
                     GPSHandler.AddNmeaDirekt(l);

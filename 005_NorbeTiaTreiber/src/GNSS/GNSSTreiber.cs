@@ -75,5 +75,20 @@ namespace NorbeTia.Treiber.GNSS
         GLRM,
 
         #endregion
+
+        #region Werte der App ohne Treiber in diesem Stand
+
+        // Named by the app's profile and settings pages; no driver class exists for them here.
+        Manuell,
+        Arduino_UART,
+        EMLIDRTKProTSTCP,
+        EMLIDRTKProPlusTSTCP,
+        EMLIDRTKProPlusSSTCP,
+        GEONAV_INO_RTK,
+        IXRITRA_NMEASTREAM,
+        RS3WifiRTK,
+        allRTKSTCPWlan,
+
+        #endregion
     }
 }

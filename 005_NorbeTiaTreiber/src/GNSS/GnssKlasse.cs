@@ -6,10 +6,6 @@ using System.Text.Json;
 using Serilog;
 using NorbeTia.Treiber.Socket;
 using NorbeTia.Treiber.TCPIP;
-using NorbeTia.Treiber.GNSS.OBVANEX;
-using NorbeTia.Treiber.GNSS.JAVAD;
-using NorbeTia.Treiber.GNSS.GeneralLaser.PCorr;
-using NorbeTia.Ixritra.Funktionen;
 using NorbeTia.Treiber.GNSS.GeneralLaser.GRLM.Data;
 
 

@@ -38,7 +38,7 @@ namespace NorbeTia.Treiber.GNSS
             }
         }
 
-        public override NorbeTia.Treiber.eVerbindungsart Verbindungsart => eVerbindungsart.GeräteGPS;
+        public override NorbeTia.Treiber.GNSS.eVerbindungsart Verbindungsart => eVerbindungsart.GeräteGPS;
 
         public override eModemArt ArtDesModems => eModemArt.keinInternesModem;
 

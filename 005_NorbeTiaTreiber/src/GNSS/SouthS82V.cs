@@ -1,8 +1,6 @@
 using NorbeTia.Treiber.NTRIP;
 using NorbeTia.Treiber.Socket;
-using NorbeTia.Treiber.UI;
 using NorbeTia.Treiber.Zugangsprofile;
-using Plugin.BLE.Abstractions.EventArgs;
 using PropertyChanged;
 using System;
 using System.ComponentModel;

@@ -2,7 +2,7 @@ namespace NorbeTia.Treiber.GNSS
 {
     public enum eSkyplotModus
     {
-        Skyplot,
+        Einfach,
         RSSI,
         /// <summary>
         /// Explicit value 99, placed apart from the display modes.

@@ -2,7 +2,7 @@ using System;
 
 namespace NorbeTia.Treiber.NMEA
 {
-    public class Funktionen
+    internal class Funktionen
     {
 
 

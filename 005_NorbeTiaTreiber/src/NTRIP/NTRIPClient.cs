@@ -1,4 +1,3 @@
-using Ixritra.Funktionen;
 using NorbeTia.Treiber.GNSS;
 using NorbeTia.Treiber.NMEA;
 using IXRITRA.Logging;
@@ -13,6 +12,8 @@ using System.Threading.Tasks;
 
 namespace NorbeTia.Treiber.NTRIP
 {
+    using Socket = System.Net.Sockets.Socket;
+
     public class NTRIPClient : IDisposable
     {
         private Socket _socket;
@@ -426,7 +427,8 @@ namespace NorbeTia.Treiber.NTRIP
 
                     if ((rtcmSocket != null) && rtcmSocket.Connected)
                     {
-                        if (rtcmSocket.EndReceive(ar) > 0)
+                        int anzahl = rtcmSocket.EndReceive(ar);
+                        if (anzahl > 0)
                         {
                             try
                             {
@@ -459,10 +461,8 @@ namespace NorbeTia.Treiber.NTRIP
                                             log.Error(ex, "");
                                         }
 
-                                        // The whole 128-byte buffer is passed on, not just the
-                                        // count returned by EndReceive, so bytes left over from an
-                                        // earlier receive can go with it.
-                                        await _gnss.SendRTCMDataAsync(_rtcmDataBuffer);
+                                        // Only the bytes of this receive are passed on.
+                                        await _gnss.SendRTCMDataAsync(_rtcmDataBuffer.AsSpan(0, anzahl).ToArray());
                                     }
                                     else
                                     {

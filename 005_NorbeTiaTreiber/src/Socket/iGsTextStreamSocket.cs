@@ -1,19 +1,11 @@
 using System;
-using NorbeTia.Ixritra.Funktionen;
 
 using System.IO;
 
 using System.Threading.Tasks;
 
 using Serilog;
-using NorbeTia.Treiber.RTK;
 using NorbeTia.Treiber.TCPIP;
-using NorbeTia.Treiber.GNSS.JAVAD;
-using NorbeTia.Treiber.GNSS.UBlox;
-using UBloxDaemon.UBLOX;
-using NorbeTia.Treiber.GNSS.NMEA;
-using NorbeTia.Treiber.GNSS.NMEA.Concret;
-using NorbeTia.Treiber.MISC;
 using NorbeTia.Treiber.GNSS;
 
 namespace NorbeTia.Treiber.Socket

@@ -116,11 +116,9 @@ namespace NorbeTia.Treiber.Zugangsprofile
             // Only the assembly that defines BasisGNSS is scanned.
             Assembly assembly = Assembly.GetAssembly(typeof(BasisGNSS));
 
-            // EMLID_RS3_BT is left out here, so GetTreiber and GetGNSSTreiberValue never find it.
             foreach (var Typ in assembly.GetTypes().Where(myType => myType.IsClass
                     && !myType.IsAbstract
-                    && myType.IsSubclassOf(typeof(BasisGNSS))
-                    && myType != typeof(NorbeTia.Treiber.GNSS.EMLID.EMLID_RS3_BT)))
+                    && myType.IsSubclassOf(typeof(BasisGNSS))))
             {
                 // Each driver class needs a public parameterless constructor, or this throws.
                 // Every call creates new instances.

@@ -1,7 +1,6 @@
 using NorbeTia.Treiber;
 using NorbeTia.Treiber.NTRIP;
 using NorbeTia.Treiber.Socket;
-using NorbeTia.Treiber.Socket.Bluetooth;
 using NorbeTia.Treiber.Zugangsprofile;
 
 using IXRITRA.Logging;
@@ -109,7 +108,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID
 
                         lstData += Line + "\n"; ;
 
-                        _ = SetNMEAEmpfangen( Line);
+                        SetNMEAEmpfangen( Line);
 
                         lstData = "";
 
@@ -123,7 +122,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID
                 else
                 {
                     lstData += Line + "\n";
-                    _ = SetNMEAEmpfangen(Line);
+                    SetNMEAEmpfangen(Line);
                 }
             }
             catch (Exception ex)

@@ -1,6 +1,5 @@
 using NorbeTia.Treiber.NTRIP;
 using NorbeTia.Treiber.Socket;
-using NorbeTia.Treiber.UI;
 using NorbeTia.Treiber.Zugangsprofile;
 using IXRITRA.Logging;
 using PropertyChanged;

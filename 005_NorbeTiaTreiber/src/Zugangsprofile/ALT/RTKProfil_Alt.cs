@@ -1,7 +1,7 @@
 using IXRITRA.Funktionen.MVVM;
 using System;
 using System.Collections.Generic;
-using static NorbeTia.Treiber.RTKProfil;
+using static NorbeTia.Treiber.Zugangsprofile.RTKProfil;
 
 namespace NorbeTia.Treiber.Zugangsprofile.ALT
 {
@@ -101,7 +101,7 @@ namespace NorbeTia.Treiber.Zugangsprofile.ALT
         /// </summary>
         public RTKProfil AlsNeuProfil()
         {
-            return new NorbeTia.Treiber.RTKProfil
+            return new NorbeTia.Treiber.Zugangsprofile.RTKProfil
             {
                 IPAdresse = IPAdresse.Trim(),
                 Benutzername = Benutzername,

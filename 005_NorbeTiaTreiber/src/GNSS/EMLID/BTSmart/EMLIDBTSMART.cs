@@ -1,14 +1,8 @@
-using NorbeTia.Treiber.GNSS.OBVANEX.GPSCHlib;
 using Serilog;
-using NorbeTia.Treiber.GNSS.OBVANEX.BTSmart;
-using NorbeTia.Ixritra.OSInterface;
-using static NorbeTia.Treiber.GNSS.OBVANEX.ParaPCorr;
-using NorbeTia.Ixritra.Funktionen;
 using Microsoft.VisualStudio.Threading;
 using System.Security.Cryptography;
 using NorbeTia.Treiber.TCPIP;
 using System.Text.Json.Serialization;
-using NorbeTia.Treiber.GNSS.GeneralLaser.PCorr;
 using NorbeTia.Treiber.Socket;
 
 namespace NorbeTia.Treiber.GNSS.EMLID.BTSmart

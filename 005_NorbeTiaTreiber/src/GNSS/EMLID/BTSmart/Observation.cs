@@ -1,5 +1,5 @@
 using NorbeTia.Treiber.NMEA;
-using NorbeTia.Treiber.NMEA.GSV.Satellite;
+using static NorbeTia.Treiber.NMEA.GSV.Satellite;
 using IXRITRA.Funktionen.MVVM;
 using System;
 using System.Collections.Generic;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
 {
+#if RS3_WIFI_ZWEITE_KOPIE // stands twice; Configuration.cs, PositionOutput.cs (output1 is an object there) and PositioningSettings.cs are built
     /// <summary>
     /// Mirrors the JSON of the receiver's "configuration" request; property names must match the
     /// JSON keys because no naming policy is set. Keys without a matching property are ignored.
@@ -16,6 +17,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public PositionPreprocessor position_preprocessor { get; set; }
         public PositioningSettings positioning_settings { get; set; }
     }
+#endif
 
     public class BaseMode
     {
@@ -72,6 +74,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public string username { get; set; }
     }
 
+#if RS3_WIFI_ZWEITE_KOPIE // stands twice; Configuration.cs, PositionOutput.cs (output1 is an object there) and PositioningSettings.cs are built
     public class PositionOutput
     {
         public Bluetooth bluetooth { get; set; }
@@ -87,6 +90,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public Output2 output2 { get; set; }
         public string output_datum_mode { get; set; }
     }
+#endif
 
     public class Bluetooth
     {
@@ -132,6 +136,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public bool marker_ready_topic_published { get; set; }
     }
 
+#if RS3_WIFI_ZWEITE_KOPIE // stands twice; Configuration.cs, PositionOutput.cs (output1 is an object there) and PositioningSettings.cs are built
     public class PositioningSettings
     {
         public int ntrip_rtcul { get; set; }
@@ -143,6 +148,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public object raw_data_save_to_file { get; set; }
         public TiltCompensation tilt_compensation { get; set; }
     }
+#endif
     public class Base
     {
         public bool enabled { get; set; }
@@ -239,13 +245,12 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
 
 
     /// <summary>
-    /// Integers: non-integer JSON numbers here make deserialization of the whole configuration
-    /// fail.
+    /// Degrees and metres with decimals, as the receiver writes them.
     /// </summary>
     public class Coordinates
     {
-        public int height { get; set; }
-        public int latitude { get; set; }
-        public int longitude { get; set; }
+        public double height { get; set; }
+        public double latitude { get; set; }
+        public double longitude { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
 {
+#if RS3_WIFI_ZWEITE_KOPIE // stands twice; Output2.cs and Tcpsvr.cs (fuller) are built
     /// <summary>
     /// Only output 2 is checked and used by the RS3 driver; io_type "tcpsvr" is what it requires.
     /// </summary>
@@ -9,7 +10,9 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public NmeaSettings nmea_settings { get; set; }
         public string io_type { get; set; }
     }
+#endif
 
+#if RS3_WIFI_ZWEITE_KOPIE // stands twice; Output2.cs and Tcpsvr.cs (fuller) are built
     public class Tcpsvr
     {
         public Ebp ebp { get; set; }
@@ -29,6 +32,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public int port { get; set; }
         public string format { get; set; }
     }
+#endif
 
 
 

@@ -2,11 +2,13 @@ using System.Collections.Generic;
 
 namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
 {
+#if RS3_WIFI_ZWEITE_KOPIE // stands twice; Pairing.cs and TiltCompensation.cs are built
     public class Pairing
     {
         public int timestamp { get; set; }
         public List<Timestamp> timestamps { get; set; }
     }
+#endif
 
     public class Timestamp
     {
@@ -14,6 +16,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public object pair_date { get; set; }
     }
 
+#if RS3_WIFI_ZWEITE_KOPIE // stands twice; Pairing.cs and TiltCompensation.cs are built
     public class TiltCompensation
     {
         public bool enabled { get; set; }
@@ -23,6 +26,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         /// </summary>
         public object pole_height { get; set; }
     }
+#endif
 
     public class Imu
     {

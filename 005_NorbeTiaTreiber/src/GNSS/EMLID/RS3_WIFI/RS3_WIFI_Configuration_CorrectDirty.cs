@@ -17,6 +17,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public _1124 _1124 { get; set; }
     }
 
+#if RS3_WIFI_ZWEITE_KOPIE // stands twice; Output.cs, PositioningSystems.cs, Rtcm3Messages.cs (numeric JSON keys) and Settings.cs are built
     public class Output
     {
         public _1004 _1004 { get; set; }
@@ -33,7 +34,9 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public string type { get; set; }
         public int rtcm_gps_version { get; set; }
     }
+#endif
 
+#if RS3_WIFI_ZWEITE_KOPIE // stands twice; Output.cs, PositioningSystems.cs, Rtcm3Messages.cs (numeric JSON keys) and Settings.cs are built
     public class PositioningSystems
     {
         public Gps gps { get; set; }
@@ -41,7 +44,9 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public string ntrip_rtcm_version { get; set; }
         public string rtcm_version { get; set; }
     }
+#endif
 
+#if RS3_WIFI_ZWEITE_KOPIE // stands twice; Output.cs, PositioningSystems.cs, Rtcm3Messages.cs (numeric JSON keys) and Settings.cs are built
     public class Rtcm3Messages
     {
         /// <summary>
@@ -57,7 +62,9 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public int rtcm_gps_version { get; set; }
         public int rtcm_version { get; set; }
     }
+#endif
 
+#if RS3_WIFI_ZWEITE_KOPIE // stands twice; Output.cs, PositioningSystems.cs, Rtcm3Messages.cs (numeric JSON keys) and Settings.cs are built
     public class Settings
     {
         public Ble ble { get; set; }
@@ -69,5 +76,6 @@ namespace NorbeTia.Treiber.GNSS.EMLID.RS3_WIFI
         public int port_num { get; set; }
         public Tcpsvr tcpsvr { get; set; }
     }
+#endif
 
 }
