@@ -14,5 +14,4 @@ namespace NorbeTiaLT.KartenZeichnen
         Exited,
         Cancelled
     }
-    public delegate void TouchActionEventHandler(object sender, TouchActionEventArgs args);
 }

@@ -1,8 +1,4 @@
-using NorbeTiaLT.KartenZeichnen.Werkzeuge;
-using SkiaSharp;
-using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
-using static Xamarin.Essentials.Permissions;
 
 namespace NorbeTiaLT.KartenZeichnen
 {
