@@ -21,13 +21,12 @@ using NorbeTia.Treiber.NMEA.GPSHandler;
 using NorbeTiaLT.Einstellungen;
 using NorbeTiaLT.Formular;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using NorbeTiaLT.LeicaDisto;
 using NorbeTiaLT.Spracheingabe;
 using JallaTia.Data.Datenhaltung.GTG_Auftrag;
 using JallaTia.Data.Fremdprogramm;
 using IXRITRA.Funktionen;
-using IXRITRA.Funktionen.Log;
 using IXRITRA.Funktionen.WebApi;
 using IXRITRA.Funktionen.WebApi.Lizenz;
 using IXRITRA.Logging;
@@ -141,15 +140,15 @@ namespace NorbeTiaLT
         /// </summary>
         private void RestoreDurchführen()
         {
-            string Path = Dateisystem.GetAppdataPath();
+            string Path = IXRITRA.XF.Funktionen.Dateisystem.GetAppdataPath();
             string zielFile = System.IO.Path.Combine(Path, "Diagnosedaten.zip");
             if (File.Exists(zielFile))
             {
                 Log.Information("DEBUG Restore");
-                foreach (string Verzeichnis in Directory.GetDirectories(Dateisystem.GetAppdataPath()))
+                foreach (string Verzeichnis in Directory.GetDirectories(IXRITRA.XF.Funktionen.Dateisystem.GetAppdataPath()))
                     Directory.Delete(Verzeichnis, true);
 
-                foreach (string Datei in Directory.GetFiles(Dateisystem.GetAppdataPath()))
+                foreach (string Datei in Directory.GetFiles(IXRITRA.XF.Funktionen.Dateisystem.GetAppdataPath()))
                     if (System.IO.Path.GetFileName(Datei) != "Diagnosedaten.zip")
                         File.Delete(Datei);
 

@@ -130,7 +130,7 @@ namespace NorbeTiaLT
                     {
                         Command = new Command(() =>
                        {
-                           _ = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+                           _ = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
                              {
                                  log.Information("Zeige Fenster 'Export nach PRIRILOR'");
                                  await DateiTypAuswahl.ShowDialogAsync();
@@ -144,7 +144,7 @@ namespace NorbeTiaLT
                 {
                     Command = new Command(() =>
                    {
-                       _ = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+                       _ = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
                        {
                            log.Information("Export PC-Programm");
                            await DateiTypAuswahl.ShowDialogAsync();
@@ -157,7 +157,7 @@ namespace NorbeTiaLT
                 {
                     Command = new Command(() =>
                    {
-                       _ = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+                       _ = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
                          {
                              log.Information("Export Datei-Freigabe");
                              await DateiTypAuswahl.ShowDialogAsync();
@@ -177,7 +177,7 @@ namespace NorbeTiaLT
                 
                 if (Netzwerk.getNetzwerkStatus() != Netzwerk.eNetzwerkStatus.WIFI_CONNECT)
                 {
-                    await App.Instance.MainPage.DisplayAlert(Konstanten.Texte.AlertTitle_Achtung, Konstanten.Texte.AlertWlanIstAus, Konstanten.Texte.AllgemeinOK);
+                    await App.Instance.MainPage.DisplayAlert(Klassen.Konstanten.Texte.AlertTitle_Achtung, Klassen.Konstanten.Texte.AlertWlanIstAus, Klassen.Konstanten.Texte.AllgemeinOK);
                 }
                 log.Verbose("ExportArtAuswahl.ShowDialogAsync()");
                 if (await ExportArtAuswahl.ShowDialogAsync())
@@ -186,7 +186,7 @@ namespace NorbeTiaLT
                     {
                         using (frmProgress frmp = new frmProgress())
                         {
-                            frmp.Titel = Konstanten.Texte.AllgemeinExportWirdVorbereitet;
+                            frmp.Titel = Klassen.Konstanten.Texte.AllgemeinExportWirdVorbereitet;
                             string file = Path.Combine(FileSystem.CacheDirectory, "GMLT " + Projekt.Bezeichnung + Exporter.FileExtension.ToLower());
                             await Exporter.ExportAsync(file, Projektmanager.Instanz.Einstellung.LokaleEinstellungen.Standard_LST);
 
@@ -243,11 +243,11 @@ namespace NorbeTiaLT
                 using (frmProgress frmp = new frmProgress())
                 {
                     Projekt.Log.Information("Exportdatei wird übertragen");
-                    frmp.Titel = Konstanten.Texte.AllgemeinBitteWartenDatenWerdenÜbertragen;
+                    frmp.Titel = Klassen.Konstanten.Texte.AllgemeinBitteWartenDatenWerdenÜbertragen;
 
                     using (QrCodeAustausch<byte[]> Uploader = new QrCodeAustausch<byte[]>("GMLTP", QrText))
                     {
-                        frmp.SetBlobStorage(Konstanten.Texte.AllgemeinBitteWartenDatenWerdenÜbertragen);
+                        frmp.SetBlobStorage(Klassen.Konstanten.Texte.AllgemeinBitteWartenDatenWerdenÜbertragen);
                         await Uploader.UploadAsync(File.ReadAllBytes(file));
                     }
                     AudioManager.Beep();
@@ -268,7 +268,7 @@ namespace NorbeTiaLT
             Log.TraceStart();
 
             Log.Information("Starte Qr Scanner");
-            Result scanner = await QrCodeScanner.Scan(Konstanten.Texte.Geo8QrCodeScannen);
+            Result scanner = await QrCodeScanner.Scan(Klassen.Konstanten.Texte.Geo8QrCodeScannen);
 
             if (scanner != null && !string.IsNullOrWhiteSpace(scanner.Text))
             {
@@ -277,7 +277,7 @@ namespace NorbeTiaLT
                 using (frmProgress frmp = new frmProgress())
                 {
                     // vorbereitungen für die RPC Verbindung
-                    frmp.Titel = Konstanten.Texte.AllgemeinBitteWartenDatenWerdenÜbertragen;
+                    frmp.Titel = Klassen.Konstanten.Texte.AllgemeinBitteWartenDatenWerdenÜbertragen;
                     bool RpcErfolgreich = false;
                     string[] spl = scanner.Text.Split(";");
 
@@ -336,7 +336,7 @@ namespace NorbeTiaLT
                     {
                         using (QrCodeAustausch<byte[]> Uploader = new QrCodeAustausch<byte[]>("GMLTP", scanner.Text))
                         {
-                            frmp.SetBlobStorage(Konstanten.Texte.AllgemeinBitteWartenDatenWerdenÜbertragen + " (WEB)");
+                            frmp.SetBlobStorage(Klassen.Konstanten.Texte.AllgemeinBitteWartenDatenWerdenÜbertragen + " (WEB)");
                             await Uploader.UploadAsync(File.ReadAllBytes(ExportDatei));
                         }
                     }
@@ -407,23 +407,23 @@ namespace NorbeTiaLT
 
         private static async Task ExportDatenaustauschPcProgramm(string ExportDatei)
         {
-            Result scanner = await QrCodeScanner.Scan(Konstanten.Texte.QrCodeScannen);
+            Result scanner = await QrCodeScanner.Scan(Klassen.Konstanten.Texte.QrCodeScannen);
 
             if (scanner != null && !string.IsNullOrWhiteSpace(scanner.Text))
             {
                 using (frmProgress frmp = new frmProgress())
                 {
-                    frmp.Titel = Konstanten.Texte.AllgemeinBitteWartenDatenWerdenÜbertragen;
+                    frmp.Titel = Klassen.Konstanten.Texte.AllgemeinBitteWartenDatenWerdenÜbertragen;
                     using (QrCodeAustausch<Tuple<string, byte[]>> Uploader = new QrCodeAustausch<Tuple<string, byte[]>>("GMLTDA", scanner.Text))
                     {
                         if (await Uploader.ExistsAsync())
-                            await UserDialogs.Instance.AlertAsync(Konstanten.Texte.EsLiegtNochEineDateiAufDemServer, null);
+                            await UserDialogs.Instance.AlertAsync(Klassen.Konstanten.Texte.EsLiegtNochEineDateiAufDemServer, null);
                         else
                         {
                             eSaveUploadResult er = await Uploader.SaveUploadAsync(new Tuple<string, byte[]>(Path.GetFileName(ExportDatei), File.ReadAllBytes(ExportDatei)));
 
                             if (er == eSaveUploadResult.AccessCodeInvalid)
-                                await UserDialogs.Instance.AlertAsync(Konstanten.Texte.FalscherQrCode, string.Empty, Konstanten.Texte.AllgemeinOK);
+                                await UserDialogs.Instance.AlertAsync(Klassen.Konstanten.Texte.FalscherQrCode, string.Empty, Klassen.Konstanten.Texte.AllgemeinOK);
                         }
                     }
                     AudioManager.Beep();

@@ -45,7 +45,7 @@ namespace NorbeTiaLT
             TapGestureRecognizer t = new TapGestureRecognizer();
             t.Tapped += T_Tapped;
 
-            FlyoutBackdrop = Konstanten.Farben.Verläufe.GetHellDunkelVerlauf(Konstanten.Farben.Rot);
+            FlyoutBackdrop = Klassen.Konstanten.Farben.Verläufe.GetHellDunkelVerlauf(Klassen.Konstanten.Farben.Rot);
             FlyoutHeaderTemplate = new DataTemplate(() =>
             {
                 Grid grid = new Grid
@@ -92,11 +92,11 @@ namespace NorbeTiaLT
                     Padding = new Thickness(0, 0, 0, bottomPadding),
                     Orientation = StackOrientation.Vertical,
                 };
-                GsMobileButton b = new GsMobileButton(Konstanten.Farben.ControlHintergrundfarbe2, NamedSize.Medium)
+                GsMobileButton b = new GsMobileButton(Klassen.Konstanten.Farben.ControlHintergrundfarbe2, NamedSize.Medium)
                 {
                     Text =  "abmelden",
-                    HeightRequest = Konstanten.Größen.GroßerButton,
-                    Margin = Konstanten.Größen.MarginLinksRechtsUnten,
+                    HeightRequest = Klassen.Konstanten.Größen.GroßerButton,
+                    Margin = Klassen.Konstanten.Größen.MarginLinksRechtsUnten,
                 };
                 b.Clicked += async (object e, System.EventArgs evt) =>
                 {
@@ -112,7 +112,7 @@ namespace NorbeTiaLT
                         else
                         {
                             frmp.Close();
-                            await DisplayAlert("", "Ihre Lizenz konnte nicht freigegeben werden", Konstanten.OK);
+                            await DisplayAlert("", "Ihre Lizenz konnte nicht freigegeben werden", Einstellungen.Konstanten.OK);
                         }
                     }
                 };
@@ -140,7 +140,7 @@ namespace NorbeTiaLT
 
             Instanz = this;
 
-            SetBackgroundColor(Konstanten.Farben.Rot);
+            SetBackgroundColor(Klassen.Konstanten.Farben.Rot);
 
             Routing.RegisterRoute("karte", typeof(FormularKarte));
 
@@ -158,7 +158,7 @@ namespace NorbeTiaLT
             switch (e.PropertyName)
             {
                 case nameof(BackgroundColor):
-                    FlyoutBackdrop = Konstanten.Farben.Verläufe.GetHellDunkelVerlauf((Color)GetValue(BackgroundColorProperty));
+                    FlyoutBackdrop = Klassen.Konstanten.Farben.Verläufe.GetHellDunkelVerlauf((Color)GetValue(BackgroundColorProperty));
                     break;
             }
         }

@@ -1,6 +1,6 @@
 using NorbeTiaLT.Controls;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.XF.Controls;
 using Microsoft.VisualStudio.Threading;
 using System;

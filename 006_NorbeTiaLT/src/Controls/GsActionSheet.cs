@@ -1,5 +1,5 @@
 using DevExpress.XamarinForms.Popup;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.Logging;
 using Serilog;
 using System;

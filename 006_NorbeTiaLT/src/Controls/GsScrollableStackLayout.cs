@@ -1,4 +1,4 @@
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -1,6 +1,6 @@
 using DevExpress.XamarinForms.Editors;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTiaLT.Resx;
 using IXRITRA.XF.Controls;

@@ -14,7 +14,7 @@ using IXRITRA.Logging;
 using IXRITRA.XF.Controls;
 using NorbeTiaLT;
 using Point = IXRITRA.Funktionen.Positionierung.Point;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using Parameter;
 using NorbeTia.Treiber.NMEA;
 using NorbeTia.Einstellungen;

@@ -123,7 +123,7 @@ public class Programmeinstellungen
                     // The archive is read fully into memory and deleted before unpacking, so a
                     // failed unpack is not retried from the same file on the next start.
                     File.Delete(NorbeTiaLITE_ParameterZIP);
-                    await Funktionen.ZIPDateiEntpackenAsync(data, Pfad);
+                    await Klassen.Funktionen.ZIPDateiEntpackenAsync(data, Pfad);
                     // Runs after unpacking so the defaults are reset against the freshly unpacked
                     // parameter files.
                     await CheckDbDefaultsKlasse.StandardKonfigResetAsync();
@@ -278,7 +278,7 @@ public class Programmeinstellungen
             CnKonfig.FileStorage.Delete(file.FullName);
         }
 
-        Konstanten.SymbolcodeGrafiken.Clear();
+        Klassen.Konstanten.SymbolcodeGrafiken.Clear();
     }
 
     /// <summary>
@@ -324,7 +324,7 @@ public class Programmeinstellungen
 
             // A fresh dictionary replaces the old one, so codes removed from storage also
             // disappear from the table.
-            Konstanten.SymbolcodeGrafiken = new Dictionary<string, GrafikSymbol>();
+            Klassen.Konstanten.SymbolcodeGrafiken = new Dictionary<string, GrafikSymbol>();
 
             foreach (GsSQLiteFileInfo file in CnKonfig.FileStorage.GetFiles("/Symbole/"))
             {
@@ -340,7 +340,7 @@ public class Programmeinstellungen
                             // Add throws on a duplicate code. The catch logs it and keeps the
                             // first graphic, and one faulty symbol does not stop the rest from
                             // loading.
-                            Konstanten.SymbolcodeGrafiken.Add(Code, await GrafikSymbol.StartLoadAsync(file));
+                            Klassen.Konstanten.SymbolcodeGrafiken.Add(Code, await GrafikSymbol.StartLoadAsync(file));
                         }
                         catch (Exception ex)
                         {
@@ -568,13 +568,13 @@ public class Programmeinstellungen
                 if (BenutzerFragen)
                 {
                     log.Information("Benutzer Frage; ob SY Codes importiert werden sollen");
-                    erg = await UserDialogs.Instance.ConfirmAsync(Konstanten.Texte.EinstellungenSYImportieren, "", Konstanten.Texte.AllgemeinJa, Konstanten.Texte.AllgemeinAbbruch);
+                    erg = await UserDialogs.Instance.ConfirmAsync(Klassen.Konstanten.Texte.EinstellungenSYImportieren, "", Klassen.Konstanten.Texte.AllgemeinJa, Klassen.Konstanten.Texte.AllgemeinAbbruch);
                 }
                 if (erg)
                 {
                     using (frmProgress pgr = new frmProgress())
                     {
-                        pgr.Show(Konstanten.Texte.ProjektauswahlImportWirdGelesen);
+                        pgr.Show(Klassen.Konstanten.Texte.ProjektauswahlImportWirdGelesen);
                         #region ABM Eingabehilfe
                         if (DateiABMXML != null)
                         {
@@ -812,7 +812,7 @@ public class Programmeinstellungen
                         await LadeSymboleAsync(true);
 
                     }
-                    if (BenutzerFragen) await UserDialogs.Instance.AlertAsync(Konstanten.Texte.EinstellungenImportAbgeschlossen, string.Empty, Konstanten.Texte.AllgemeinOK);
+                    if (BenutzerFragen) await UserDialogs.Instance.AlertAsync(Klassen.Konstanten.Texte.EinstellungenImportAbgeschlossen, string.Empty, Klassen.Konstanten.Texte.AllgemeinOK);
                 }
             }
         }
@@ -841,7 +841,7 @@ public class Programmeinstellungen
                 if (!Directory.Exists(tmpPfad)) Directory.CreateDirectory(tmpPfad);
 
 
-                await Funktionen.ZIPDateiEntpackenAsync(b, tmpPfad);
+                await Klassen.Funktionen.ZIPDateiEntpackenAsync(b, tmpPfad);
 
 
                 log.Information("LadenAsync " + tmpPfad);

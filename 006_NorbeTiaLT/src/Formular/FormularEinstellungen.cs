@@ -134,7 +134,7 @@ namespace NorbeTiaLT.Formular
             sec.Last().Tapped += FrmEinstellungen_Tapped;
             sec.Add(new TextCell() { Height = Größen.StandardButton, TextColor = Color.White, Text = Texte.EinstellungenGeräteId, DetailColor = Color.White });
 
-            ((TextCell)sec.Last()).Detail = Konstanten.Lizenzprüfung.GeräteID.ToUpper();
+            ((TextCell)sec.Last()).Detail = Klassen.Konstanten.Lizenzprüfung.GeräteID.ToUpper();
 
             sec.Add(cellLizenzKunde = new TextCell() { Height = Größen.StandardButton, TextColor = Color.White, Text = Texte.EinstellungenKunde, DetailColor = Color.White });
             sec.Add(cellLizenzStatus = new TextCell() { Height = Größen.StandardButton, TextColor = Color.White, Text = Texte.EinstellungenKundeStatus, DetailColor = Color.White });
@@ -359,7 +359,7 @@ namespace NorbeTiaLT.Formular
 
         private void BtnEinstellungenWiederherstellen_Clicked(object sender, EventArgs e)
         {
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 var ret = await FilePicker.PickAsync(new PickOptions
                 {
@@ -408,7 +408,7 @@ namespace NorbeTiaLT.Formular
         private void BtnEinstellungenSichern_Clicked(object sender, EventArgs e)
         {
             Log.TraceStart();
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 using (frmProgress frm = new frmProgress())
                 {
@@ -426,7 +426,7 @@ namespace NorbeTiaLT.Formular
 
         private void BtnAktualisieren_Clicked(object sender, EventArgs e)
         {
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 await Funktionen.CheckForUpdateAsync(this, true);
             });
@@ -477,7 +477,7 @@ namespace NorbeTiaLT.Formular
         }
         private void BtnLizenzAktivieren_Clicked(object sender, EventArgs e)
         {
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 using (frmProgress frmp = new frmProgress())
                 {
@@ -520,7 +520,7 @@ namespace NorbeTiaLT.Formular
 
         private void btnHSTEinstellen(object sender, EventArgs e)
         {
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 await HöhenStatusEinstellenAsync();
                 // A null HST is kept out of the cell, so the previous text stays visible.
@@ -532,7 +532,7 @@ namespace NorbeTiaLT.Formular
         }
         private void btnUndulationEinstellungen(object sender, EventArgs e)
         {
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 await UndulationsTabelleEinstellungenAsync();
                 if (string.IsNullOrWhiteSpace(Projektmanager.Instanz.Einstellung.LokaleEinstellungen.Standard_Undulationstabelle))
@@ -700,7 +700,7 @@ namespace NorbeTiaLT.Formular
             List<string> values = new List<string>();
             values.Add(Texte.EinstellungenAntennenhöheFix);
             values.Add(Texte.EinstellungenAntennenhöheFrei);
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 // Entry 0 means fixed antenna height and entry 1 means free, so the boolean is
                 // true only for the first entry.
@@ -711,7 +711,7 @@ namespace NorbeTiaLT.Formular
         }
         private void btnAntennenhöhe(object sender, System.EventArgs e)
         {
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 var res = await AntennenHöheEinstellenAsync();
                 // The setting is written only for Ergebnis. Cancel and manual-then-cancel both
@@ -1223,7 +1223,7 @@ namespace NorbeTiaLT.Formular
             values.Add(Texte.EinstellungenPDOP);
             values.Add(Texte.EinstellungenHDOP);
 
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 var erg = await DisplayActionSheet(Texte.EinstellungenDOPprüfen,
                 Texte.AllgemeinAbbruch, null, values.ToArray());
@@ -1269,7 +1269,7 @@ namespace NorbeTiaLT.Formular
             values.Add(Texte.EinstellungenKqNurPosition);
             values.Add(Texte.EinstellungenKqPositionHöhe);
 
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 var erg = await DisplayActionSheet(Texte.EinstellungenKQPrüfen, Texte.AllgemeinAbbruch, null, values.ToArray());
                 if (erg != null)
@@ -1285,7 +1285,7 @@ namespace NorbeTiaLT.Formular
         private void btnEistellungenExportieren_Clicked(object sender, EventArgs e)
         {
 
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 Log.TraceStart();
                 using (frmProgress frmp = new frmProgress())
@@ -1342,7 +1342,7 @@ namespace NorbeTiaLT.Formular
         }
         private void btnEistellungenImportieren_Clicked(object sender, EventArgs e)
         {
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 using (frmProgress frmp = new frmProgress())
                 {
@@ -1404,7 +1404,7 @@ namespace NorbeTiaLT.Formular
         private void DiagnoseDatenNachIXRITRA_Clicked(object sender, EventArgs e)
         {
             Log.TraceStart();
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 await DiagnosedatenSendenAsync((Button)sender, false);
             });
@@ -1413,7 +1413,7 @@ namespace NorbeTiaLT.Formular
         private void DiagnoseDatenKomplettNachIXRITRA_Clicked(object sender, EventArgs e)
         {
             Log.TraceStart();
-            var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 await DiagnosedatenSendenAsync((Button)sender, true);
             });
@@ -1428,7 +1428,7 @@ namespace NorbeTiaLT.Formular
                     try
                     {
                         Log.TraceStart();
-                        using Diagnosedaten Diagnose = new Diagnosedaten(Konstanten.Pfade.vDaten);
+                        using Diagnosedaten Diagnose = new Diagnosedaten(Klassen.Konstanten.Pfade.vDaten);
                         frmp.Titel = Texte.AllgemeinBitteWartenDatenWerdenÜbertragen;
                         Diagnose.StatusMeldung += Diagnose_StatusMeldung;
                         // The subject carries the licence customer taken from the cell text, so it
@@ -1489,8 +1489,8 @@ namespace NorbeTiaLT.Formular
                         {
                             // The log and parameter folders are always included, both for the
                             // short diagnosis and the full one.
-                            await Diagnose.AddDirectoryAsync(Konstanten.Pfade.vLog, true);
-                            await Diagnose.AddDirectoryAsync(Konstanten.Pfade.ParameterVerzeichnis, true);
+                            await Diagnose.AddDirectoryAsync(Klassen.Konstanten.Pfade.vLog, true);
+                            await Diagnose.AddDirectoryAsync(Klassen.Konstanten.Pfade.ParameterVerzeichnis, true);
                         }
                         catch
                         {
@@ -1501,8 +1501,8 @@ namespace NorbeTiaLT.Formular
                         Diagnose.AdditionalSystemInformationText.Add("Lizenz-Kunde: " + cellLizenzKunde.Detail);
                         Diagnose.AdditionalSystemInformationText.Add("Lizenz-Status: " + cellLizenzStatus.Detail);
                         Diagnose.AdditionalSystemInformationText.Add("-------------------------------------");
-                        Diagnose.AdditionalSystemInformationText.Add("GMLT-Daten-Pfad: " + Konstanten.Pfade.vDaten);
-                        Diagnose.AdditionalSystemInformationText.Add("GMLT-Parameter-Pfad: " + Konstanten.Pfade.ParameterVerzeichnis);
+                        Diagnose.AdditionalSystemInformationText.Add("GMLT-Daten-Pfad: " + Klassen.Konstanten.Pfade.vDaten);
+                        Diagnose.AdditionalSystemInformationText.Add("GMLT-Parameter-Pfad: " + Klassen.Konstanten.Pfade.ParameterVerzeichnis);
 
                         Betreff = Diagnosedaten.TodoistAufbereitung(Betreff, "@GMLT");
 
@@ -1554,7 +1554,7 @@ namespace NorbeTiaLT.Formular
             if (counter == 5)
             {
                 counter = 0;
-                var a = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+                var a = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
                 {
 
 

@@ -4,7 +4,7 @@ namespace NorbeTiaLT.Formular
     using NorbeTia.Treiber.NMEA;
     using NorbeTiaLT.Controls;
     using NorbeTiaLT.Klassen;
-    using NorbeTiaLT.Klassen.Konstanten;
+    using static NorbeTiaLT.Klassen.Konstanten;
     using IXRITRA.Formelsammlung.Geometrie;
     using IXRITRA.Skia;
     using IXRITRA.XF.Controls;

@@ -1,4 +1,4 @@
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.Funktionen.MVVM;
 using System;
 using System.Windows.Input;

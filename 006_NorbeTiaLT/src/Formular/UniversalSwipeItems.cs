@@ -1,5 +1,5 @@
 using DevExpress.XamarinForms.CollectionView;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 
 namespace NorbeTiaLT.Formular
 {

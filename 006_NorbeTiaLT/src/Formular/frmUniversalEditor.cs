@@ -1,7 +1,7 @@
 using NorbeTiaLT.Controls;
 using NorbeTiaLT.Einstellungen.Eingabehilfen;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.XF.Controls;
 using Serilog;
 using System;

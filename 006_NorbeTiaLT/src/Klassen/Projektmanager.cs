@@ -814,7 +814,7 @@ namespace NorbeTiaLT.Klassen
             // next free file name is used.
             if (!(Projektname.ToLower().EndsWith(".db2"))) Projektname += ".db2";
 
-            string Pfad = Dateisystem.GetNächstenFreienDateiNamen(GetProjektPfad(Projektname));
+            string Pfad = IXRITRA.Funktionen.Dateisystem.GetNächstenFreienDateiNamen(GetProjektPfad(Projektname));
             File.WriteAllBytes(Pfad, b);
 
             var p = new Projekt(Pfad);

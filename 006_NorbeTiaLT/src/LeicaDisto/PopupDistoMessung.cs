@@ -72,11 +72,11 @@ namespace NorbeTiaLT.LeicaDisto
             pnlAnleitung = new StackLayout()
             {
                 Orientation = StackOrientation.Horizontal,
-                BackgroundColor = Konstanten.Farben.Grün,
+                BackgroundColor = Klassen.Konstanten.Farben.Grün,
                 Children ={
-                    new Image(){Source = Konstanten.Icons.DistoAn.Hell}
+                    new Image(){Source = Klassen.Konstanten.Icons.DistoAn.Hell}
                 },
-                HeightRequest = Konstanten.Größen.GroßerButton
+                HeightRequest = Klassen.Konstanten.Größen.GroßerButton
             };
             lblAnleitung = new GsMobileLiteLabel("1. Strecke messen", NamedSize.Large)
             {
@@ -84,17 +84,17 @@ namespace NorbeTiaLT.LeicaDisto
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalTextAlignment = TextAlignment.Center,
 
-                HeightRequest = Konstanten.Größen.GroßerButton,
+                HeightRequest = Klassen.Konstanten.Größen.GroßerButton,
                 FontAttributes = FontAttributes.Bold,
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label))
             };
             pnlAnleitung.Children.Add(lblAnleitung);
             stlMain.AddChildren(pnlAnleitung);
 
-            btnMitDistoVerbinden = new GsMobileButton(Konstanten.Farben.Rot, NamedSize.Large)
+            btnMitDistoVerbinden = new GsMobileButton(Klassen.Konstanten.Farben.Rot, NamedSize.Large)
             {
                 Text = "Hier klicken, um DISTO zu suchen...".ToUpper(),
-                Icon = Konstanten.Icons.DistoAn.Hell
+                Icon = Klassen.Konstanten.Icons.DistoAn.Hell
             };
             btnMitDistoVerbinden.Clicked += BtnMitDistoVerbinden_Clicked;
             stlMain.AddChildren(btnMitDistoVerbinden);
@@ -107,8 +107,8 @@ namespace NorbeTiaLT.LeicaDisto
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 ItemsSource = PopupDistoMessung.StandardMittelAbweichungen,
-                TextColor = Konstanten.Farben.TextFarbeHell,
-                BackgroundColor = Konstanten.Farben.ControlHintergrundfarbe2
+                TextColor = Klassen.Konstanten.Farben.TextFarbeHell,
+                BackgroundColor = Klassen.Konstanten.Farben.ControlHintergrundfarbe2
             };
 
             // The binding path is spelled "StandardAbweichnung". The property-changed filter below
@@ -158,10 +158,10 @@ namespace NorbeTiaLT.LeicaDisto
             edtMittelStrecke.SetBinding(DevExpress.XamarinForms.Editors.NumericEdit.ValueProperty, "GemittelteStrecke");
             stlMain.AddChildren(edtMittelStrecke);
 
-            btnSpeichern = new GsMobileButton(Konstanten.Farben.Grün, NamedSize.Large)
+            btnSpeichern = new GsMobileButton(Klassen.Konstanten.Farben.Grün, NamedSize.Large)
             {
                 Text = "übernehmen",
-                HeightRequest = Konstanten.Größen.GroßerButton
+                HeightRequest = Klassen.Konstanten.Größen.GroßerButton
             };
             btnSpeichern.Clicked += BtnSpeichern_Clicked;
             stlMain.AddChildren(btnSpeichern);
@@ -175,7 +175,7 @@ namespace NorbeTiaLT.LeicaDisto
             this.CornerRadius = 5;
             this.Content = new GsMobileLiteFrame()
             {
-                BackgroundColor = Konstanten.Farben.FensterHintergrundfarbe,
+                BackgroundColor = Klassen.Konstanten.Farben.FensterHintergrundfarbe,
                 Padding = new Thickness(5, 5, 5, 0),
                 Content = stlMain
             };

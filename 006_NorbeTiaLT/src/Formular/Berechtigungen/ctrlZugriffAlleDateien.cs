@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using NorbeTiaLT.Controls;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.XF.Controls;
 using IXRITRA.XF.Klassen;
 using Xamarin.Essentials;

@@ -69,9 +69,9 @@ namespace NorbeTiaLT.Formular.Einstellungen
             if (!Netzwerk.IsNetworkConnectionAvailable)
             {
                 await Parent.DisplayAlert(
-                    Konstanten.Texte.VerbindungKeinInternetTitel,
-                    Konstanten.Texte.VerbindungKeinInternetText,
-                    Konstanten.Texte.AllgemeinOK);
+                    Klassen.Konstanten.Texte.VerbindungKeinInternetTitel,
+                    Klassen.Konstanten.Texte.VerbindungKeinInternetText,
+                    Klassen.Konstanten.Texte.AllgemeinOK);
                 return;
             }
             if (Current == null) Current = new FormularKonfigurator();
@@ -80,10 +80,10 @@ namespace NorbeTiaLT.Formular.Einstellungen
                 // AllwaysNew skips the question; otherwise the dialog's accept button starts a new
                 // session and the cancel button continues the old one.
                 bool kk = AllwaysNew || await Parent.DisplayAlert(
-                    Konstanten.Texte.KonfiguratorSitzngGefundenTitel,
-                    Konstanten.Texte.KonfiguratorSitzngGefundenNachricht,
-                    Konstanten.Texte.AllgemeinNeu,
-                    Konstanten.Texte.AllgemeinFortsetzen);
+                    Klassen.Konstanten.Texte.KonfiguratorSitzngGefundenTitel,
+                    Klassen.Konstanten.Texte.KonfiguratorSitzngGefundenNachricht,
+                    Klassen.Konstanten.Texte.AllgemeinNeu,
+                    Klassen.Konstanten.Texte.AllgemeinFortsetzen);
                 if (kk)
                 {
                     // Not awaited, so the old session's exit-code upload may still be running
@@ -117,20 +117,20 @@ namespace NorbeTiaLT.Formular.Einstellungen
 
         private void BuildView()
         {
-            Title = Einstellungen.Konstanten.KonfiguratorBezeichnung;
+            Title = NorbeTiaLT.Einstellungen.Konstanten.KonfiguratorBezeichnung;
 
             var sl = new StackLayout();
 
             var header = new Image
             {
-                Source = Konstanten.Icons.HeaderProfilsammlung,
+                Source = Klassen.Konstanten.Icons.HeaderProfilsammlung,
                 IsVisible = Funktionen.HeaderGrafikVerwenden()
             };
             sl.Children.Add(header);
 
             imgStatus = new Image
             {
-                Source = Konstanten.Icons.Bearbeiten.Hell,
+                Source = Klassen.Konstanten.Icons.Bearbeiten.Hell,
                 HeightRequest = 150,
                 WidthRequest = 150,
                 VerticalOptions = LayoutOptions.CenterAndExpand
@@ -141,17 +141,17 @@ namespace NorbeTiaLT.Formular.Einstellungen
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.End,
-                Margin = Konstanten.Größen.MarginLinksRechtsUnten,
+                Margin = Klassen.Konstanten.Größen.MarginLinksRechtsUnten,
                 HorizontalTextAlignment = TextAlignment.Center
             };
             sl.Children.Add(statusButton);
 
             aktionsButton = new GsMobileButton()
             {
-                Margin = Konstanten.Größen.MarginLinksRechtsUnten,
-                HeightRequest = Konstanten.Größen.GroßerButton,
+                Margin = Klassen.Konstanten.Größen.MarginLinksRechtsUnten,
+                HeightRequest = Klassen.Konstanten.Größen.GroßerButton,
                 VerticalOptions = LayoutOptions.End,
-                Text = Konstanten.Texte.AllgemeinAbbruch
+                Text = Klassen.Konstanten.Texte.AllgemeinAbbruch
             };
             aktionsButton.Clicked += Aktion_Clicked;
 
@@ -202,13 +202,13 @@ namespace NorbeTiaLT.Formular.Einstellungen
         private void Startup()
         {
             _status = StatusOption.Startup;
-            imgStatus.Source = Konstanten.Icons.Upload.Hell;
-            statusButton.Text = Konstanten.Texte.KonfiguratorStatusQRScan;
+            imgStatus.Source = Klassen.Konstanten.Icons.Upload.Hell;
+            statusButton.Text = Klassen.Konstanten.Texte.KonfiguratorStatusQRScan;
             aktionsButton.Text = "QR-Code Scannen";
             // With an external QR text no scanner opens and that text is used at once.
             _aktionButton = () =>
               {
-                  Konstanten.JoinableTaskFactory.RunAsync(async () =>
+                  Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
                   {
                       Result erg = null;
                       if (_externalQrCodeText == null) erg = await QrCodeScanner.Scan(Konstanten.Texte.KonfiguratorQRScaner);
@@ -300,7 +300,7 @@ namespace NorbeTiaLT.Formular.Einstellungen
 
             _idleBreakSource = new CancellationTokenSource();
             _idleBreak = _idleBreakSource.Token;
-            _idleLoop = new Task(() => Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            _idleLoop = new Task(() => Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 // Polls every second while the server answers and the edited file is not there
                 // yet.
@@ -353,7 +353,7 @@ namespace NorbeTiaLT.Formular.Einstellungen
 
             _idleBreakSource = new CancellationTokenSource();
             _idleBreak = _idleBreakSource.Token;
-            _idleLoop = new Task(() => Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            _idleLoop = new Task(() => Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 while (!Netzwerk.IsNetworkConnectionAvailable && !_idleBreak.IsCancellationRequested) await Task.Delay(1000);
 
@@ -406,7 +406,7 @@ namespace NorbeTiaLT.Formular.Einstellungen
             {
                 using (var frmp = new frmProgress())
                 {
-                    frmp.Titel = Konstanten.Texte.KonfiguratorSpeichern;
+                    frmp.Titel = Klassen.Konstanten.Texte.KonfiguratorSpeichern;
                     if (await _qrCodeWebExchange.ExistsAsync())
                     {
                         byte[] erg;
@@ -446,7 +446,7 @@ namespace NorbeTiaLT.Formular.Einstellungen
             {
                 // Tells the other side that the session is over. A failure here, for example when
                 // no upload ever happened and the exchange is null, is ignored.
-                await _qrCodeWebExchange.UploadAsync(Einstellungen.Konstanten.KonfiguratorExitCode);
+                await _qrCodeWebExchange.UploadAsync(NorbeTiaLT.Einstellungen.Konstanten.KonfiguratorExitCode);
             }
             catch (Exception)
             {

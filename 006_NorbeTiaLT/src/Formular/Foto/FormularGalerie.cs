@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTiaLT.Einstellungen;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using static IXRITRA.Logging.SerilogExtension;
 using Microsoft.VisualStudio.Threading;
 using Serilog;
@@ -84,7 +84,7 @@ namespace NorbeTiaLT.Formular.Foto
             {
                 JoinableTask task = Konstanten.JoinableTaskFactory.RunAsync(async () =>
                 {
-                    if (await DisplayAlert("", "Foto unwiderruflich löschen?", Einstellungen.Konstanten.JA, Einstellungen.Konstanten.NEIN))
+                    if (await DisplayAlert("", "Foto unwiderruflich löschen?", NorbeTiaLT.Einstellungen.Konstanten.JA, NorbeTiaLT.Einstellungen.Konstanten.NEIN))
                     {
                         Blob foto = (Blob)this.CurrentPage.BindingContext;
                         if (foto != null)

@@ -3,7 +3,7 @@ using Ixritra.Funktionen.Interface;
 using NorbeTiaLT.Controls;
 using NorbeTiaLT.Einstellungen;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.XF.Controls;
 using IXRITRA.XF.Forms.Progress;
 using IXRITRA.XF.Funktionen;
@@ -207,19 +207,19 @@ namespace NorbeTiaLT.Formular.Lizenz
                             }
                             else
                             {
-                                await DisplayAlert(Status, Texte.LizenzProduktschlüsselKonnteNichtaktiviert, Einstellungen.Konstanten.OK);
+                                await DisplayAlert(Status, Texte.LizenzProduktschlüsselKonnteNichtaktiviert, NorbeTiaLT.Einstellungen.Konstanten.OK);
                             }
                         }
                         else
                         {
                             _Log.Information("ungültiger Produktschlüssel");
-                            await DisplayAlert("", Texte.LizenzUngültig, Einstellungen.Konstanten.OK);
+                            await DisplayAlert("", Texte.LizenzUngültig, NorbeTiaLT.Einstellungen.Konstanten.OK);
                         }
                     }
                     else
                     {
                         _Log.Information("Dieser Produktschlüssel kann nicht verwendet werden #1");
-                        await DisplayAlert("", Texte.LizenzProduktschlüsselUnvollständig, Einstellungen.Konstanten.OK);
+                        await DisplayAlert("", Texte.LizenzProduktschlüsselUnvollständig, NorbeTiaLT.Einstellungen.Konstanten.OK);
                     }
                 }
                 catch (Exception ex)

@@ -505,7 +505,7 @@ namespace NorbeTiaLT.Formular.Messen
                 {
                     // Only a positive epoch count is stored; 0 or a negative result leaves the
                     // setting as it was.
-                    int intEPoche = await Funktionen.EpochenWählenAsync();
+                    int intEPoche = await Klassen.Funktionen.EpochenWählenAsync();
                     if (intEPoche > 0)
                     {
                         Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Messung_automatisch_beenden_Epochen = intEPoche;
@@ -622,7 +622,7 @@ namespace NorbeTiaLT.Formular.Messen
         {
             if (!string.IsNullOrWhiteSpace(SY))
             {
-                btnSY.Icon = Funktionen.GetSyImageSource(SY, 24, eSVGColor.farbig, false);
+                btnSY.Icon = Klassen.Funktionen.GetSyImageSource(SY, 24, eSVGColor.farbig, false);
             }
             else
             {
@@ -751,7 +751,7 @@ namespace NorbeTiaLT.Formular.Messen
                 // Punkt hat vorhandene Werte
                 if (Schritt.Werte.GNSS_ANZEP.HasValue)
                 {
-                    Boolean erg = await Funktionen.DisplayAlertAsync(Konstanten.Texte.PunktMesswerteVorhandenTrotzdemAuslösen,
+                    Boolean erg = await Klassen.Funktionen.DisplayAlertAsync(Konstanten.Texte.PunktMesswerteVorhandenTrotzdemAuslösen,
                         Konstanten.Texte.AllgemeinJa, Konstanten.Texte.AllgemeinNein);
 
                     if (erg == false)
@@ -761,7 +761,7 @@ namespace NorbeTiaLT.Formular.Messen
                     }
                 }
 
-                Messergebnis Messergebnis = await Funktionen.GNSSMessungStartenAsync(this);
+                Messergebnis Messergebnis = await Klassen.Funktionen.GNSSMessungStartenAsync(this);
 
                 // A null result plays the error sound, and nothing is written to the point.
                 if (Messergebnis != null)
@@ -903,7 +903,7 @@ namespace NorbeTiaLT.Formular.Messen
                 if (Messung.IstGültig == true)
                 {
                     // Werte anhand Einstellungen ausfüllen
-                    this.Schritt.Werte = await Funktionen.FülleBerechnungsschrittAsync(Schritt.Werte, Messung);
+                    this.Schritt.Werte = await Klassen.Funktionen.FülleBerechnungsschrittAsync(Schritt.Werte, Messung);
 
                     // Darstellung auffrischen
                     CheckKoordinatenInfo();

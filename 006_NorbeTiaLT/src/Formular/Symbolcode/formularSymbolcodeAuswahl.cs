@@ -6,7 +6,7 @@ using NorbeTiaLT.Controls;
 using NorbeTiaLT.Einstellungen;
 using NorbeTiaLT.Einstellungen.Eingabehilfen;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.Funktionen.Extensions;
 using IXRITRA.Funktionen.MVVM;
 using IXRITRA.Logging;

@@ -1,5 +1,5 @@
 using NorbeTiaLT.Controls;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.Logging;
 using IXRITRA.XF.Controls;
 using IXRITRA.XF.Funktionen;

@@ -1,7 +1,7 @@
 using NorbeTiaLT.Einstellungen;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
-using NorbeTiaLT.Klassen.Konstanten.Icons;
+using static NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten.Icons;
 using Xamarin.Forms;
 using GsControls=IXRITRA.XF.Controls;
 
@@ -29,7 +29,7 @@ namespace NorbeTiaLT.Formular.ViewCells
 
 
             lblBezeichnung = new GsControls.GsLabel(GsControls.eFont.Small, NamedSize.Medium);
-            lblBezeichnung.SetBinding(Label.TextProperty, "Bezeichnung");
+            lblBezeichnung.SetBinding(Xamarin.Forms.Label.TextProperty, "Bezeichnung");
             
             lblBezeichnung.VerticalOptions = LayoutOptions.CenterAndExpand;
             lblBezeichnung.TextColor= Farben.TextFarbeHell;
@@ -44,7 +44,7 @@ namespace NorbeTiaLT.Formular.ViewCells
             lblDatum = new GsControls.GsLabel(GsControls.eFont.Small, NamedSize.Body);
             // Day and month without leading zeros and a two-digit year, so 5 March 2024 at 09:07
             // shows as "5/3/24   09:07".
-            lblDatum.SetBinding(Label.TextProperty, "BearbeitetAm", stringFormat: "{0:d/M/yy   HH:mm}" );
+            lblDatum.SetBinding(Xamarin.Forms.Label.TextProperty, "BearbeitetAm", stringFormat: "{0:d/M/yy   HH:mm}" );
             lblDatum.TextColor = Farben.TextFarbeHell;
             pnlDatum.Children.Add(lblDatum);
             Children.Add(pnlDatum);

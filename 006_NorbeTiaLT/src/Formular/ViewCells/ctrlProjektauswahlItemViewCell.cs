@@ -1,8 +1,8 @@
 using Xamarin.Forms;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
-using NorbeTiaLT.Klassen.Konstanten.Icons;
+using static NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten.Icons;
 using System;
 using System.Windows.Input;
 using static SQLite.SQLite3;
@@ -35,7 +35,7 @@ namespace NorbeTiaLT.Formular.ViewCells
                     Projekt Projekt= BindingContext as Projekt;
                     // Deletion happens only after the user confirms; choosing no leaves the
                     // project untouched.
-                    var erg = await App.Instance.MainPage.DisplayAlert("", String.Format(NorbeTiaLT.Klassen.Konstanten.Texte.ProjektLöschen, Projekt.Bezeichnung), Texte.AllgemeinJaUnwiderruflich, Einstellungen.Konstanten.NEIN );
+                    var erg = await App.Instance.MainPage.DisplayAlert("", String.Format(NorbeTiaLT.Klassen.Konstanten.Texte.ProjektLöschen, Projekt.Bezeichnung), Texte.AllgemeinJaUnwiderruflich, NorbeTiaLT.Einstellungen.Konstanten.NEIN );
                     if (erg)
                     {
                         await NorbeTiaLT.Klassen.Projektmanager.Instanz.ProjektLöschenAsync(Projekt);

@@ -1,7 +1,7 @@
 using NorbeTiaLT.Einstellungen;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
-using NorbeTiaLT.Klassen.Konstanten.Icons;
+using static NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten.Icons;
 using GsControls=IXRITRA.XF.Controls;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
@@ -39,7 +39,7 @@ namespace NorbeTiaLT.Formular.ViewCells
             RowDefinitions.Add(new RowDefinition());
 
             lblBezeichnung = new GsControls.GsLabel(GsControls.eFont.SmallBold, NamedSize.Medium);
-            lblBezeichnung.SetBinding(Label.TextProperty, "Punkt.PNR");
+            lblBezeichnung.SetBinding(Xamarin.Forms.Label.TextProperty, "Punkt.PNR");
             
             lblBezeichnung.VerticalOptions = LayoutOptions.CenterAndExpand;
             lblBezeichnung.TextColor= Farben.TextFarbeHell;
@@ -49,7 +49,7 @@ namespace NorbeTiaLT.Formular.ViewCells
             StackLayout pnlOrdnungsAbstand = new StackLayout() { Orientation = StackOrientation.Horizontal};
 
             GsControls.GsLabel lblOA = new GsControls.GsLabel(GsControls.eFont.Small, NamedSize.Caption);
-            lblOA.SetBinding(Label.TextProperty, "Punkt.OA");
+            lblOA.SetBinding(Xamarin.Forms.Label.TextProperty, "Punkt.OA");
             lblOA.TextColor = Farben.TextFarbeHell;
             lblOA.HorizontalOptions = LayoutOptions.EndAndExpand;
             pnlOrdnungsAbstand.Children.Add(lblOA);

@@ -1,7 +1,7 @@
 using NorbeTiaLT.Allgemein;
 using NorbeTiaLT.Controls;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using System;
 using System.Linq;
 using Xamarin.Forms;

@@ -190,7 +190,7 @@ namespace NorbeTiaLT.Formular.Views
             {
                 // The project is deleted only after the user confirms; the name is inserted into
                 // the prompt text.
-                var erg = await App.Instance.MainPage.DisplayAlert(Klassen.Konstanten.Texte.EmtyString, string.Format(Klassen.Konstanten.Texte.ProjektLöschen, Projekt.Bezeichnung), Klassen.Konstanten.Texte.AllgemeinJaUnwiderruflich, Einstellungen.Konstanten.NEIN);
+                var erg = await App.Instance.MainPage.DisplayAlert(Klassen.Konstanten.Texte.EmtyString, string.Format(Klassen.Konstanten.Texte.ProjektLöschen, Projekt.Bezeichnung), Klassen.Konstanten.Texte.AllgemeinJaUnwiderruflich, NorbeTiaLT.Einstellungen.Konstanten.NEIN);
                 if (erg)
                     await Klassen.Projektmanager.Instanz.ProjektLöschenAsync(Projekt);
             });

@@ -2,7 +2,7 @@ using NorbeTia.Datenbank.Projekt;
 using IXRITRA.Funktionen;
 using IXRITRA.Funktionen.MVVM;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge;
 using SkiaSharp;
 using System;
@@ -132,7 +132,7 @@ namespace NorbeTiaLT.KartenZeichnen.Objekte
         {
             // The map scale is clamped to 5..250 before being normalised over 0..250, so values
             // outside that range give the same factor as the nearest limit.
-            return (float)Funktionen.Normalize(Funktionen.LimitValue(GsTouchCanvasView.Current.Massstab, 5, 250), 0.0, 250.0);
+            return (float)Klassen.Funktionen.Normalize(Klassen.Funktionen.LimitValue(GsTouchCanvasView.Current.Massstab, 5, 250), 0.0, 250.0);
         }
 
         /// <summary>

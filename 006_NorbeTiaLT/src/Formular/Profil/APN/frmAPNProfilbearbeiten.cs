@@ -41,7 +41,7 @@ namespace NorbeTiaLT.Formular.Profil.APN
             ll.Children.Add(new Image() { Source = HeaderProfilsammlung, IsVisible = Klassen.Funktionen.HeaderGrafikVerwenden() });
 
             // Lable und EntryBox für Profilname
-            ll.Children.Add(new GsLabel() { TextColor = TextFarbeHell, Text = LabelBezeichnung, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)), Margin = new Thickness(Spacing, 0, Spacing, 0) });
+            ll.Children.Add(new GsLabel() { TextColor = TextFarbeHell, Text = LabelBezeichnung, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Xamarin.Forms.Label)), Margin = new Thickness(Spacing, 0, Spacing, 0) });
             // TabIndex 0 to 4 and ReturnType Next give the keyboard order name, access point, PIN,
             // user name, password. The last field uses Default because no field follows it.
             var txt = new GsEntryBox() { Margin = MarginLinksRechtsUnten, TextColor = TextFarbeHell, TabIndex = 0, ReturnType = ReturnType.Next };
@@ -49,25 +49,25 @@ namespace NorbeTiaLT.Formular.Profil.APN
             ll.Children.Add(txt);
 
             // Lable und EntryBox für AP Name
-            ll.Children.Add(new GsLabel() { TextColor = TextFarbeHell, Text = APNProfilBearbeitenLblAPN, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)), Margin = new Thickness(Spacing, 0, Spacing, 0) });
+            ll.Children.Add(new GsLabel() { TextColor = TextFarbeHell, Text = APNProfilBearbeitenLblAPN, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Xamarin.Forms.Label)), Margin = new Thickness(Spacing, 0, Spacing, 0) });
             txt = new GsEntryBox() { Margin = MarginLinksRechtsUnten, TextColor = TextFarbeHell, PlaceholderColor = TextFarbeHell, TabIndex = 1, ReturnType = ReturnType.Next };
             txt.SetBinding(Entry.TextProperty, nameof(NorbeTia.Treiber.Zugangsprofile.APNProfil.APN));
             ll.Children.Add(txt);
 
             // Lable und EntryBox für PIN
-            ll.Children.Add(new GsLabel() { TextColor = TextFarbeHell, Text = APNProfilBearbeitenLblPIN, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)), Margin = new Thickness(Spacing, 0, Spacing, 0) });
+            ll.Children.Add(new GsLabel() { TextColor = TextFarbeHell, Text = APNProfilBearbeitenLblPIN, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Xamarin.Forms.Label)), Margin = new Thickness(Spacing, 0, Spacing, 0) });
             txt = new GsEntryBox() { Margin = MarginLinksRechtsUnten, TextColor = TextFarbeHell, PlaceholderColor = TextFarbeHell, TabIndex = 2, ReturnType = ReturnType.Next };
             txt.SetBinding(Entry.TextProperty, nameof(NorbeTia.Treiber.Zugangsprofile.APNProfil.PIN));
             ll.Children.Add(txt);
 
             // Lable und EntryBox für Benutzername
-            ll.Children.Add(new GsLabel() { TextColor = TextFarbeHell, Text = APNProfilBearbeitenLblBenutzername, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)), Margin = new Thickness(Spacing, 0, Spacing, 0) });
+            ll.Children.Add(new GsLabel() { TextColor = TextFarbeHell, Text = APNProfilBearbeitenLblBenutzername, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Xamarin.Forms.Label)), Margin = new Thickness(Spacing, 0, Spacing, 0) });
             txt = new GsEntryBox() { Margin = MarginLinksRechtsUnten, TextColor = TextFarbeHell, PlaceholderColor = TextFarbeHell, TabIndex = 3, ReturnType = ReturnType.Next };
             txt.SetBinding(Entry.TextProperty, nameof(NorbeTia.Treiber.Zugangsprofile.APNProfil.Benutzername));
             ll.Children.Add(txt);
 
             // Lable und EntryBox für Kennwort
-            ll.Children.Add(new GsLabel() { TextColor = TextFarbeHell, Text = APNProfilBearbeitenLblKennwort, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)), Margin = new Thickness(Spacing, 0, Spacing, 0) });
+            ll.Children.Add(new GsLabel() { TextColor = TextFarbeHell, Text = APNProfilBearbeitenLblKennwort, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Xamarin.Forms.Label)), Margin = new Thickness(Spacing, 0, Spacing, 0) });
             txt = new GsEntryBox() { Margin = MarginLinksRechtsUnten, TextColor = TextFarbeHell, PlaceholderColor = TextFarbeHell, TabIndex = 4, ReturnType = ReturnType.Default };
             // The handler is attached before the binding, so it also runs on the stored password
             // when the binding first fills the field.

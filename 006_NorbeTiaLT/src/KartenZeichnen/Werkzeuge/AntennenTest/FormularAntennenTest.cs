@@ -14,7 +14,7 @@ using NorbeTiaLT.Klassen;
 using IXRITRA.Logging;
 using SkiaSharp;
 using DevExpress.XamarinForms.CollectionView;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using NorbeTiaLT.Controls.CollectionView;
 using NorbeTiaLT.KartenZeichnen;
 using Serilog;

@@ -3,7 +3,7 @@ using NorbeTiaLT.Controls;
 using NorbeTiaLT.Einstellungen.Eingabehilfen;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Bogenschnitt;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using NorbeTiaLT.Mathe;
 using NorbeTiaLT.Nmea;
 using NorbeTiaLT.Nmea.GGA;

@@ -9,14 +9,13 @@ using NorbeTiaLT.Controls;
 using Xamarin.Forms;
 
 
-using jnsFont = NorbeTiaLT.Klassen.Konstanten.Schriften;
 using jnsFarben = NorbeTiaLT.Klassen.Konstanten.Farben;
 using jnsGröße = NorbeTiaLT.Klassen.Konstanten.Größen;
 using System.Threading.Tasks;
 using dxe = DevExpress.XamarinForms.Editors;
 using IXRITRA.XF;
 using NorbeTiaLT.Klassen.Converter;
-using NorbeTiaLT.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using NorbeTiaLT.Klassen;
 using Serilog;
 using IXRITRA.Logging;

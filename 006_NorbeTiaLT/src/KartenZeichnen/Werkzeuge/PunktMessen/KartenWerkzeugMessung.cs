@@ -12,7 +12,7 @@ using NorbeTiaLT.KartenZeichnen.Grafiken;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Messungsübersicht;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Klassen.Converter;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using NorbeTiaLT.Klassen.Projektmanager;
 using IXRITRA.Logging;
 using Serilog;
@@ -212,7 +212,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.PunktMessen
 
         private void BtnBemerkung_Clicked(object sender, EventArgs e)
         {
-            Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 _log.TraceStart();
 
@@ -310,7 +310,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.PunktMessen
 
         private void BtnSY_Clicked(object sender, EventArgs e)
         {
-            _ = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            _ = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
            {
                _log.TraceStart();
                string sy = await NorbeTiaLT.Formular.Symbolcode.formularSymbolcodeAuswahl.StartAsync();
@@ -369,7 +369,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.PunktMessen
 
         private void BtnMessen_Clicked(object sender, EventArgs e)
         {
-            _ = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            _ = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 // Without a connected GNSS antenna no measurement starts; the user is told and the
                 // map form is closed.
@@ -404,7 +404,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.PunktMessen
             // before it is overwritten.
             if (Berechnungsschritt.Werte.GNSS_ANZEP != null)
             {
-                bool erg = await Funktionen.DisplayAlertAsync(Texte.KarteMessungÜberschreiben, Konstanten.JA, Konstanten.NEIN);
+                bool erg = await Funktionen.DisplayAlertAsync(Texte.KarteMessungÜberschreiben, Einstellungen.Konstanten.JA, Einstellungen.Konstanten.NEIN);
                 if (erg == false)
                 {
                     // On refusal the point popup is reopened instead of measuring.

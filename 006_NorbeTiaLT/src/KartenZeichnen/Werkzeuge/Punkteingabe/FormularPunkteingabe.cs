@@ -21,7 +21,7 @@ using NorbeTiaLT.Klassen;
 using NorbeTiaLT.HilfsKlassen;
 using NorbeTiaLT.Mathe;
 using IXRITRA.Logging;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 
 namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Punkteingabe
 {

@@ -1,6 +1,6 @@
 using NorbeTiaLT.KartenZeichnen.Grafiken;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Punktliste;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.Logging;
 using Serilog;
 using System.Threading.Tasks;
@@ -48,7 +48,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Punktliste
         {
             log.TraceStart();
 
-            _ = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            _ = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
              {
 
                  FormularKarte.Current.AltPunktlisteAnzeigen();

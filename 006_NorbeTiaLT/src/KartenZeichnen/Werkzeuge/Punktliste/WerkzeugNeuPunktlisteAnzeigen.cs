@@ -1,5 +1,5 @@
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Punktliste;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.Logging;
 using Serilog;
 using System.Threading.Tasks;
@@ -46,7 +46,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Punktliste
         {
             log.TraceStart();
 
-            _ = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            _ = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
 
                 FormularKarte.Current.NeuPunktlisteAnzeigen();

@@ -4,7 +4,7 @@ using NorbeTia.Treiber.NMEA.EpochenAbschluss;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Digitalisieren;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using NorbeTiaLT.Mathe;
 using NorbeTiaLT.Tachymetrie;
 using IXRITRA.Logging;

@@ -7,7 +7,7 @@ using NorbeTiaLT.HilfsKlassen;
 using NorbeTiaLT.KartenZeichnen.Objekte;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Klassen.Converter;
-using NorbeTiaLT.Klassen.Konstanten;
+using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.Logging;
 using SkiaSharp;
 using Serilog;
