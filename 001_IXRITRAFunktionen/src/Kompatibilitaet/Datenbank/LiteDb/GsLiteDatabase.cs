@@ -26,7 +26,7 @@ namespace IXRITRA.Funktionen.Kompatibilitaet.Datenbank.LiteDb
 		/// Neue Datenbank Instanz
 		/// </summary>
 		public GsLiteDatabase(string ConnectionString, BsonMapper mapper = null)
-			: this(new ConnectionString(ConnectionString), null)
+			: this(new ConnectionString(ConnectionString), mapper)
 		{
 		}
 

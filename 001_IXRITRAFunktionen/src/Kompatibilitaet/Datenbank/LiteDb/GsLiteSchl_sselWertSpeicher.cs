@@ -2,34 +2,15 @@ using LiteDB;
 using System;
 using System.Threading.Tasks;
 
-namespace IXRITRA.Funktionen.Datenbank.LiteDb.SchluesselWertSpeicher
+namespace IXRITRA.Funktionen.Kompatibilitaet.Datenbank.LiteDb
 {
-    class SchlüsselWert
-    {
-        public SchlüsselWert()
-        {
-        }
-
-        internal SchlüsselWert(string Id, string Value)
-        {
-            this.Id = Id;
-            this.Value = Value;
-        }
-
-        public string Id { get; set; }
-        public string Value { get; set; }
-    }
-
-
-
-
     public class GsLiteSchlüsselWertSpeicher
     {
 
         public string sharedName { get; private set; }
         public GsLiteDatabase db { get; private set; }
 
-        private ILiteCollection<SchlüsselWert> Tabelle { get; set; }
+        private ILiteCollection<GsLiteSchlüsselWert> Tabelle { get; set; }
 
         /// <summary>
         /// A blank sharedName leaves the prefix null, so keys are stored unprefixed; otherwise a
@@ -42,7 +23,7 @@ namespace IXRITRA.Funktionen.Datenbank.LiteDb.SchluesselWertSpeicher
                 this.sharedName = sharedName + ".";
 
             this.db = db;
-            Tabelle = db.GetCollection<SchlüsselWert>();
+            Tabelle = db.GetCollection<GsLiteSchlüsselWert>();
 
         }
 
@@ -78,7 +59,7 @@ namespace IXRITRA.Funktionen.Datenbank.LiteDb.SchluesselWertSpeicher
                 }
                 else
                 {
-                    sw = new SchlüsselWert(Key, System.Text.Json.JsonSerializer.Serialize(value));
+                    sw = new GsLiteSchlüsselWert(Key, System.Text.Json.JsonSerializer.Serialize(value));
                     Tabelle.Insert(sw);
                     return true;
                 }
@@ -143,6 +124,12 @@ namespace IXRITRA.Funktionen.Datenbank.LiteDb.SchluesselWertSpeicher
                     return (T)System.Text.Json.JsonSerializer.Deserialize(sw.Value, typeof(T));
                 }
             }
+        }
+
+
+        public async Task<T> GetAsync<T>(string Key)
+        {
+            return await GetAsync<T>(Key, default(T));
         }
 
 

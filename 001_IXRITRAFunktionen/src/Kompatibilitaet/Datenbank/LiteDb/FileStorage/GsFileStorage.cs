@@ -5,7 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using LiteDB;
 
-namespace IXRITRA.Funktionen.Datenbank.FileStorage;
+namespace IXRITRA.Funktionen.Kompatibilitaet.Datenbank.LiteDb.FileStorage;
 
 public class GsFileStorage
 {
@@ -63,17 +63,17 @@ public class GsFileStorage
     /// <summary>
     /// Binarie Dateien laden
     /// </summary>
-    public List<GsLiteFileInfo> GetFiles(string Path)
+    public List<GsSQLiteFileInfo> GetFiles(string Path)
     {
         // The argument is used as a LIKE prefix: "/docs" also matches "/docs2/a.txt", and an empty
         // string matches every file.
-        return FileStorage.Find("_id LIKE @0", Path + "%").Select(x => new GsLiteFileInfo(this, x)).ToList();
+        return FileStorage.Find("_id LIKE @0", Path + "%").Select(x => new GsSQLiteFileInfo(this, x)).ToList();
     }
 
     /// <summary>
     /// Datei in die LiteDB Datenbank speichern. Wenn die Datei schon vorhanden ist, wird sie überschrieben.
     /// </summary>
-    public GsLiteFileInfo Upload(string DbDateiname, FileInfo FileInfo)
+    public GsSQLiteFileInfo Upload(string DbDateiname, FileInfo FileInfo)
     {
         // Backslashes become slashes and a leading slash is added, so "a\b.txt" is stored as
         // "/a/b.txt".
@@ -99,13 +99,13 @@ public class GsFileStorage
             uploadedFile = FileStorage.Upload(DbDateiname, FileInfo.Name, stream, metaData);
         }
 
-        return new GsLiteFileInfo(this, uploadedFile);
+        return new GsSQLiteFileInfo(this, uploadedFile);
     }
 
     /// <summary>
     /// Data Array in die LiteDB Datenbank speichern. Wenn die Datei schon vorhanden ist, wird sie überschrieben.
     /// </summary>
-    public GsLiteFileInfo Upload(string DbDateiname, byte[] data)
+    public GsSQLiteFileInfo Upload(string DbDateiname, byte[] data)
     {
         using (MemoryStream stream = new MemoryStream(data))
         {
@@ -116,7 +116,7 @@ public class GsFileStorage
     /// <summary>
     /// Data Stream in die LiteDB Datenbank speichern.  Wenn die Datei schon vorhanden ist, wird sie überschrieben.
     /// </summary>
-    public GsLiteFileInfo Upload(string DbDateiname, MemoryStream data)
+    public GsSQLiteFileInfo Upload(string DbDateiname, MemoryStream data)
     {
         DbDateiname = DbDateiname.Replace("\\", "/");
 
@@ -141,13 +141,13 @@ public class GsFileStorage
         uploadedFile = FileStorage.Upload(DbDateiname, DbDateiname, data, metaData);
 
 
-        return new GsLiteFileInfo(this, uploadedFile);
+        return new GsSQLiteFileInfo(this, uploadedFile);
     }
 
     /// <summary>
     /// Daten Stream in Asynchron in die LiteDB Datenbank speichern. Wenn die Datei schon vorhanden ist, wird sie überschrieben.
     /// </summary>
-    public async Task<GsLiteFileInfo> UploadAsync(string DbDateiname, MemoryStream data)
+    public async Task<GsSQLiteFileInfo> UploadAsync(string DbDateiname, MemoryStream data)
     {
         // Runs the synchronous upload on a pool thread; the caller must not use the stream until
         // the task finishes.
@@ -157,7 +157,7 @@ public class GsFileStorage
     /// <summary>
     /// Daten Array Asynchron in die LiteDB Datenbank speichern. Wenn die Datei schon vorhanden ist, wird sie überschrieben.
     /// </summary>
-    public async Task<GsLiteFileInfo> UploadAsync(string DbDateiname, byte[] data)
+    public async Task<GsSQLiteFileInfo> UploadAsync(string DbDateiname, byte[] data)
     {
         return await Task.Run(() => Upload(DbDateiname, data));
     }

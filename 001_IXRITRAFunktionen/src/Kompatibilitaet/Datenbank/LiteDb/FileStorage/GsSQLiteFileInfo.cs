@@ -2,20 +2,20 @@ using System;
 using System.IO;
 using LiteDB;
 
-namespace IXRITRA.Funktionen.Datenbank.FileStorage;
+namespace IXRITRA.Funktionen.Kompatibilitaet.Datenbank.LiteDb.FileStorage;
 
 /// <summary>
 /// Wraps one stored file together with the storage it came from, so it can read its own bytes and
 /// delete itself; both references are null when built with the parameterless constructor.
 /// </summary>
-public class GsLiteFileInfo
+public class GsSQLiteFileInfo
 {
     public LiteFileInfo<string>? LiteFileInfo { get; }
     public GsFileStorage? GsFileStorage { get; }
 
-    public GsLiteFileInfo() { }
+    public GsSQLiteFileInfo() { }
 
-    public GsLiteFileInfo(GsFileStorage FileStorage, LiteFileInfo<string> LiteFileInfo)
+    public GsSQLiteFileInfo(GsFileStorage FileStorage, LiteFileInfo<string> LiteFileInfo)
     {
         GsFileStorage = FileStorage;
         this.LiteFileInfo = LiteFileInfo;
