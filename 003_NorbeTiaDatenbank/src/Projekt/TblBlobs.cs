@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using SQLite;
 using NorbeTia.Datenbank.Konstanten;
-using NorbeTia.Datenbank.TblGeneral;
 
 namespace NorbeTia.Datenbank.Projekt
 {
