@@ -31,6 +31,8 @@ namespace NorbeTiaLT.Formular.Lizenz
         GsMobileButton btnDemoAktivieren;
         public License Lizenz { get; set; }
         string _Produktschlüssel;
+        /// <summary>Der zuletzt aktivierte Produktschlüssel.</summary>
+        public string Produktschlüssel => _Produktschlüssel;
 
         public frmLizenzEingabe(string Produktschlüssel)
         {
