@@ -84,6 +84,8 @@ namespace Android.Content
 
 		public Intent PutExtra(string name, Java.Lang.Object value) => Setzen(name, value);
 
+		public Intent PutStringArrayListExtra(string name, IList<string> value) => Setzen(name, value);
+
 		private Intent Setzen(string name, object value)
 		{
 			_extras[name] = value;

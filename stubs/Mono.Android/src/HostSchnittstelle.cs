@@ -1,5 +1,5 @@
 // Not an Android type: the hook through which the stand-ins of Mono.Android, Xamarin.Essentials and
-// Xamarin.Forms.Platform.Android reach the host's text screen (stubs/AndroidHost sets it).
+// Xamarin.Forms.Platform.Android reach the host's text screen (its text screen sets these).
 using System;
 using System.Threading.Tasks;
 
@@ -10,8 +10,15 @@ namespace Android.Runtime
 		/// <summary>Shows a line on the text screen (toast, notification, shared file, opened link).</summary>
 		public static Action<string> Melden { get; set; } = text => Console.WriteLine(text);
 
-		/// <summary>Asks the user for one line (a file path, ...); null when nothing is given.</summary>
+		/// <summary>Asks the user for one line (a file path, spoken text, ...); null when nothing is given.</summary>
 		public static Func<string, Task<string>> Erfragen { get; set; } = frage => Task.FromResult<string>(null);
+
+		/// <summary>Shows a dialog with buttons; the answer is the chosen button's text, null when cancelled.</summary>
+		public static Func<string, string, string[], Task<string>> Auswählen { get; set; } =
+			(titel, text, knöpfe) => Task.FromResult<string>(null);
+
+		/// <summary>Called when the app ends its task (FinishAffinity).</summary>
+		public static Action Beenden { get; set; } = () => { };
 
 		/// <summary>The data folder: $NORBETIA_DATA, default ~/.local/share/NorbeTiaLT.</summary>
 		public static string Datenordner
@@ -32,6 +39,29 @@ namespace Android.Runtime
 			string ordner = System.IO.Path.Combine(Datenordner, name);
 			System.IO.Directory.CreateDirectory(ordner);
 			return ordner;
+		}
+
+		/// <summary>Runs an action on the main looper (the UI thread), or at once without one.</summary>
+		public static void AufUiThread(Action aktion)
+		{
+			var looper = Android.OS.Looper.MainLooper;
+			if (looper == null || looper.IsCurrentThread)
+				aktion();
+			else
+				new Android.OS.Handler(looper).Post(aktion);
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+	public sealed class GeneratedEnumAttribute : Attribute
+	{
+	}
+
+	public static class ResourceIdManager
+	{
+		/// <summary>Resource ids are constants here; nothing to update.</summary>
+		public static void UpdateIdValues()
+		{
 		}
 	}
 }

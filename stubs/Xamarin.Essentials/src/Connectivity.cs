@@ -45,10 +45,9 @@ namespace Xamarin.Essentials
 			}
 		}
 
+		/// <summary>The machine's network counts as the phone's Wi-Fi.</summary>
 		public static IEnumerable<ConnectionProfile> ConnectionProfiles =>
-			AktiveSchnittstellen.Select(n => n.NetworkInterfaceType == NetworkInterfaceType.Wireless80211 ? ConnectionProfile.WiFi
-				: n.NetworkInterfaceType == NetworkInterfaceType.Ethernet ? ConnectionProfile.Ethernet : ConnectionProfile.Unknown)
-				.Distinct().ToList();
+			AktiveSchnittstellen.Any() ? new[] { ConnectionProfile.WiFi } : new ConnectionProfile[0];
 	}
 
 	public enum PermissionStatus
