@@ -1,12 +1,14 @@
 using System;
 using System.Drawing;
 using System.IO;
-using IXRITRA.Logging.SerilogExtension;
+using static IXRITRA.Logging.SerilogExtension;
 using IXRITRA.XF.Funktionen.Interfaces;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using static Android.Graphics.Bitmap;
 using Matrix = Android.Graphics.Matrix;
+
+[assembly: Dependency(typeof(IXRITRA.XF.Platform.GoogleAndroid.IXRITRAXamarinBildbearbeitungImplementation))]
 
 namespace IXRITRA.XF.Platform.GoogleAndroid
 {

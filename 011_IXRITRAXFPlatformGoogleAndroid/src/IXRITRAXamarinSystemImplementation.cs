@@ -16,11 +16,10 @@ using Android.OS;
 using Android.Provider;
 using Android.Widget;
 using Android.Net.Wifi;
-using AndroidX.Core.View;
-using IXRITRA.Logging.SerilogExtension;
+using static IXRITRA.Logging.SerilogExtension;
 using IXRITRA.XF.Funktionen;
 using IXRITRA.XF.Funktionen.Interfaces;
-using IXRITRA.XF.Funktionen.Netzwerk;
+using static IXRITRA.XF.Funktionen.Netzwerk;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using Application = Android.App.Application;
@@ -29,6 +28,8 @@ using HttpClientHandler = System.Net.Http.HttpClientHandler;
 using Uri = Android.Net.Uri;
 using Android.Views;
 using AndroidX.Core.App;
+
+[assembly: Dependency(typeof(IXRITRA.XF.Platform.GoogleAndroid.IXRITRAXamarinSystemImplementation))]
 
 namespace IXRITRA.XF.Platform.GoogleAndroid
 {
@@ -488,10 +489,10 @@ namespace IXRITRA.XF.Platform.GoogleAndroid
 			if (activeNetwork != null)
 				cap = cm.GetNetworkCapabilities(activeNetwork); // may be null
 
-			if (cap == null) return eNetzwerkStatus.Offline;
-			if (cap.HasTransport(TransportType.Wifi)) return eNetzwerkStatus.WIFI;
-			if (cap.HasTransport(TransportType.Cellular)) return eNetzwerkStatus.Mobilnetz;
-			return eNetzwerkStatus.Offline;
+			if (cap == null) return eNetzwerkStatus.KeinNetz;
+			if (cap.HasTransport(TransportType.Wifi)) return eNetzwerkStatus.WLAN;
+			if (cap.HasTransport(TransportType.Cellular)) return eNetzwerkStatus.MobileDaten;
+			return eNetzwerkStatus.KeinNetz;
 		}
 
 		public event Action<int> ProgressChangedEvent;

@@ -1,9 +1,7 @@
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
-using AndroidX.Core.View;
 using IXRITRA.XF.Funktionen.Interfaces;
-using IXRITRA.XF.KameraPicker;
 using Serilog;
 using Xamarin.Essentials;
 using Xamarin.Forms;

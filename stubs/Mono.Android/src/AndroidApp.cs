@@ -225,6 +225,8 @@ namespace Android.App
 		public string Id { get; }
 
 		public string Name { get; }
+
+		public string Description { get; set; }
 	}
 
 	/// <summary>Notifications are lines on the text screen.</summary>
@@ -264,5 +266,71 @@ namespace Android.Content
 		}
 
 		public int Which { get; }
+	}
+}
+
+namespace Android.App
+{
+	/// <summary>A progress dialog: each change is shown as a line on the text screen.</summary>
+	public class ProgressDialog : Java.Lang.Object
+	{
+		private string _titel;
+
+		public ProgressDialog(Context context)
+		{
+		}
+
+		public bool Indeterminate { get; set; }
+
+		public int Progress { get; set; }
+
+		public bool IsShowing { get; private set; }
+
+		public void SetTitle(string title) => _titel = title;
+
+		public void SetCancelable(bool flag)
+		{
+		}
+
+		public void Show()
+		{
+			IsShowing = true;
+			HostSchnittstelle.Melden("Fortschritt: " + _titel + (Indeterminate ? string.Empty : $" {Progress}%"));
+		}
+
+		public void Dismiss()
+		{
+			if (IsShowing)
+				HostSchnittstelle.Melden("Fortschritt beendet: " + _titel);
+			IsShowing = false;
+		}
+	}
+}
+
+namespace AndroidX.Core.Content
+{
+	public static class ContextCompat
+	{
+		public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) =>
+			HostSchnittstelle.BerechtigungenErteilt ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
+	}
+}
+
+namespace AndroidX.Core.App
+{
+	public static class ActivityCompat
+	{
+		/// <summary>The user allows all: the permissions are granted and the result goes to the activity.</summary>
+		public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode)
+		{
+			HostSchnittstelle.Melden("Berechtigungen erteilt: " + string.Join(", ", permissions));
+			HostSchnittstelle.BerechtigungenErteilt = true;
+			var ergebnisse = permissions.Select(p => Android.Content.PM.Permission.Granted).ToArray();
+			Action ergebnis = () => activity.OnRequestPermissionsResult(requestCode, permissions, ergebnisse);
+			if (Looper.MainLooper != null)
+				new Handler(Looper.MainLooper).Post(ergebnis);
+			else
+				ergebnis();
+		}
 	}
 }

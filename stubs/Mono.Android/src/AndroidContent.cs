@@ -147,6 +147,9 @@ namespace Android.Content.PM
 		/// <summary>No other app is installed on the host.</summary>
 		public Intent GetLaunchIntentForPackage(string packageName) => null;
 
+		/// <summary>The host cannot install app packages.</summary>
+		public bool CanRequestPackageInstalls() => false;
+
 		/// <summary>Installed by hand, not from a store.</summary>
 		public string GetInstallerPackageName(string packageName) => null;
 	}

@@ -13,6 +13,7 @@ namespace Android.Content
 	{
 		NewTask = 0x10000000,
 		ClearTask = 0x8000,
+		GrantReadUriPermission = 0x1,
 	}
 
 	public class Intent : Java.Lang.Object

@@ -19,6 +19,20 @@ namespace Android.Locations
 
 	public class Location : Java.Lang.Object
 	{
+		public double Latitude { get; set; }
+
+		public double Longitude { get; set; }
+
+		public double Altitude { get; set; }
+
+		public float Accuracy { get; set; }
+
+		public float Speed { get; set; }
+
+		public float Bearing { get; set; }
+
+		/// <summary>UTC time of the fix in milliseconds since 1970.</summary>
+		public long Time { get; set; }
 	}
 
 	public interface ILocationListener

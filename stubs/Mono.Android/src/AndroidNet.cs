@@ -65,6 +65,7 @@ namespace Android.Provider
 		public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
 		public const string ActionBluetoothSettings = "android.settings.BLUETOOTH_SETTINGS";
 		public const string ActionDateSettings = "android.settings.DATE_SETTINGS";
+		public const string ActionManageUnknownAppSources = "android.settings.MANAGE_UNKNOWN_APP_SOURCES";
 		public const string ActionManageAppAllFilesAccessPermission = "android.settings.MANAGE_APP_ALL_FILES_ACCESS_PERMISSION";
 
 		public static class Secure

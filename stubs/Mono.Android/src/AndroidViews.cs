@@ -138,6 +138,7 @@ namespace AndroidX.Core.App
 		public class Builder : Java.Lang.Object
 		{
 			private string _titel;
+			private string _text;
 			private Android.Widget.RemoteViews _inhalt;
 
 			public Builder(Context context, string channelId)
@@ -175,7 +176,13 @@ namespace AndroidX.Core.App
 				return this;
 			}
 
-			public Notification Build() => new Notification(string.Join(" ", new[] { _titel, _inhalt?.ToString() }.Where(t => !string.IsNullOrEmpty(t))));
+			public Builder SetContentText(string text)
+			{
+				_text = text;
+				return this;
+			}
+
+			public Notification Build() => new Notification(string.Join(" ", new[] { _titel, _text, _inhalt?.ToString() }.Where(t => !string.IsNullOrEmpty(t))));
 		}
 	}
 }

@@ -17,6 +17,9 @@ namespace Android.Runtime
 		public static Func<string, string, string[], Task<string>> Auswählen { get; set; } =
 			(titel, text, knöpfe) => Task.FromResult<string>(null);
 
+		/// <summary>Whether the app's permissions are granted; when not, the first request grants them, as a user would.</summary>
+		public static bool BerechtigungenErteilt { get; set; } = true;
+
 		/// <summary>Called when the app ends its task (FinishAffinity).</summary>
 		public static Action Beenden { get; set; } = () => { };
 
