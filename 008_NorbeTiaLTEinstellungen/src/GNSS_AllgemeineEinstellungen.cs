@@ -423,10 +423,7 @@ namespace NorbeTiaLT.Einstellungen
                             }
                             else if (zeile.StartsWith("GPS_Abweichung_Epochen_Max = "))
                             {
-                                // The ini key for the epoch deviation is imported into
-                                // NachmessungGrenzwert. Abweichung_Epochen_max is not set by the
-                                // import.
-                                NachmessungGrenzwert = double.Parse(zeile.Split("=".ToArray())[1].Trim(), Culture);
+                                Abweichung_Epochen_max = double.Parse(zeile.Split("=".ToArray())[1].Trim(), Culture);
                             }
                             else if (zeile.StartsWith("nächste_Neupunktnummer_allgemein = "))
                             {

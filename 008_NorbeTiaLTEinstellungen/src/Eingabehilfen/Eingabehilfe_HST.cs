@@ -1,6 +1,5 @@
 using IXRITRA.Funktionen;
 using IXRITRA.Funktionen.MVVM;
-using IXRITRA.Funktionen.Validation;
 using System;
 
 namespace NorbeTiaLT.Einstellungen.Eingabehilfen

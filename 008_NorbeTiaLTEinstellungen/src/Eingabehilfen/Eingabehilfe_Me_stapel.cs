@@ -1,7 +1,6 @@
 using NorbeTia.Datenbank;
 using IXRITRA.Funktionen;
 using IXRITRA.Funktionen.MVVM;
-using IXRITRA.Funktionen.Validation;
 using LiteDB;
 using Serilog;
 using SQLite;

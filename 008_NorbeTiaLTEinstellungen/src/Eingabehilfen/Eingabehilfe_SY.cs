@@ -1,12 +1,11 @@
 using IXRITRA.Funktionen;
 using IXRITRA.Funktionen.MVVM;
-using IXRITRA.Funktionen.Validation;
 using LiteDB;
 using SQLite;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json;
+using JsonSerializer = System.Text.Json.JsonSerializer;
 using System.Xml.Serialization;
 
 namespace NorbeTiaLT.Einstellungen.Eingabehilfen

@@ -70,7 +70,7 @@ namespace NorbeTiaLT.Einstellungen.Eingabehilfen
 		/// </summary>
 		public void DoXmlUpdate()
 		{
-			TraceStart(Logger, "DoXmlUpdate");
+			Logger.TraceStart("DoXmlUpdate");
 
 			string F1 = Path.Combine(Ordner, "Eingabehilfen", "ABM.xml");
 			Logger.Debug("Import " + F1);
@@ -336,7 +336,7 @@ namespace NorbeTiaLT.Einstellungen.Eingabehilfen
 		/// Returns whatever was read before an error; on failure the list is empty and the
 		/// exception is only logged.
 		/// </summary>
-		public static List<Eingabehilfe_SY> EingabehilfeWertSy(byte[] Data, string OrdnerDerSymbole)
+		public static List<Eingabehilfe_SY> EingabehilfeWertSy(byte[] Data, string OrdnerDerSymbole = null)
 		{
 			Logger.Verbose("EingabehilfeWertSy");
 
@@ -364,7 +364,7 @@ namespace NorbeTiaLT.Einstellungen.Eingabehilfen
 			return itms;
 		}
 
-		public static List<Eingabehilfe_HST> Eingabehilfe_HST(byte[] Data, string OrdnerDerSymbole)
+		public static List<Eingabehilfe_HST> Eingabehilfe_HST(byte[] Data, string OrdnerDerSymbole = null)
 		{
 			Logger.Verbose("Eingabehilfe_HST");
 
@@ -417,7 +417,7 @@ namespace NorbeTiaLT.Einstellungen.Eingabehilfen
 			return dts;
 		}
 
-		public static List<Eingabehilfe_RH_AH> Eingabehilfe_RH(byte[] Data, string OrdnerDerSymbole)
+		public static List<Eingabehilfe_RH_AH> Eingabehilfe_RH(byte[] Data, string OrdnerDerSymbole = null)
 		{
 			Logger.Verbose("Eingabehilfe_RH");
 
@@ -440,7 +440,7 @@ namespace NorbeTiaLT.Einstellungen.Eingabehilfen
 			return itms;
 		}
 
-		public static List<Eingabehilfe_Meßstapel> Eingabehilfe_Messtapel(byte[] Data, string OrdnerDerSymbole)
+		public static List<Eingabehilfe_Meßstapel> Eingabehilfe_Messtapel(byte[] Data, string OrdnerDerSymbole = null)
 		{
 			Logger.Verbose("Eingabehilfe_Messtapel");
 
@@ -463,7 +463,7 @@ namespace NorbeTiaLT.Einstellungen.Eingabehilfen
 			return itms;
 		}
 
-		public static List<Eingabehilfe_Bemerkung> Eingabehilfe_Bemerkung(byte[] Data, string OrdnerDerSymbole)
+		public static List<Eingabehilfe_Bemerkung> Eingabehilfe_Bemerkung(byte[] Data, string OrdnerDerSymbole = null)
 		{
 			Logger.Verbose("EingabehilfeWertBemerkungen");
 			List<Eingabehilfe_Bemerkung> itms = new List<Eingabehilfe_Bemerkung>();

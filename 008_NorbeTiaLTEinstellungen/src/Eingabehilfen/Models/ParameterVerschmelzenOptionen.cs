@@ -1,6 +1,5 @@
 using IXRITRA.Funktionen;
 using IXRITRA.Funktionen.MVVM;
-using IXRITRA.Funktionen.Validation;
 using System.Reflection;
 
 namespace NorbeTiaLT.Einstellungen.Eingabehilfen.Models
@@ -125,6 +124,13 @@ namespace NorbeTiaLT.Einstellungen.Eingabehilfen.Models
                 Ziel.Messtapel.DeleteAll();
                 foreach (var item in Quelle.Messtapel.FindAll())
                     Ziel.Messtapel.Upsert(item);
+            }
+
+            if (RH)
+            {
+                Ziel.RH.DeleteAll();
+                foreach (var item in Quelle.RH.FindAll())
+                    Ziel.RH.Upsert(item);
             }
 
             // Only Bemerkungen and Symbolcodes default to true; the other categories are copied

@@ -2,6 +2,7 @@ using IXRITRA.Logging;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.Http.Connections.Client;
 using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using System;
 using System.Collections.Concurrent;
@@ -21,6 +22,12 @@ namespace JallaTia.Data.Datenrücktransport.SignalrClient {
         public string UserToken { get; set; }
 
         public string ServerToken { get; set; }
+
+        /// <summary>
+        /// Handler for the connection's HTTP requests (e.g. one accepting any certificate); null
+        /// uses the default.
+        /// </summary>
+        public System.Net.Http.HttpMessageHandler HttpMessageHandler { get; set; }
         public Uri _baseAddrese;
         public Uri BaseAddress {
             get { return _baseAddrese; }
@@ -99,6 +106,7 @@ namespace JallaTia.Data.Datenrücktransport.SignalrClient {
                     {
                         opts.ApplicationMaxBufferSize = Konstanten.MaxPayloadSizeInBytes;
                         opts.Transports = HttpTransportType.WebSockets;
+                        if (HttpMessageHandler != null) opts.HttpMessageHandlerFactory = _ => HttpMessageHandler;
                     })
                     .AddJsonProtocol(opt => {
                         // Property names are sent unchanged, so the remote side must use the same
