@@ -377,7 +377,16 @@ namespace NorbeTiaLT
                 // evaluated when there is no import.
                 if (ImportData != null) await ImportData.DoImportAsync();
                 else if (_TempFremdCommand != null) await FremdProgrammAufrufAuswertenAsync();
-                await Klassen.Konstanten.Lizenzprüfung.DoLizenzprüfungAsync();
+                // A failing licence check is logged, so the start still finishes and blnOnstart
+                // is reset.
+                try
+                {
+                    await Klassen.Konstanten.Lizenzprüfung.DoLizenzprüfungAsync();
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex, "OnStart->DoLizenzprüfungAsync");
+                }
                 await new CheckAllFilesBerechtigung().CheckAllFilesAccessAsync();
                 blnOnstart = false;
                 
@@ -478,7 +487,8 @@ namespace NorbeTiaLT
         public async void PririlorAuftragStarten(string ServerToken, string UserToken, string Auftrag)
         {
             var gfc = new GTG_Fremdprogramm_Command();
-            gfc.PririlorBaseAdress = "https://hub.example/v2/hub/";
+            // The order hub's address is a setting (Preferences "PririlorServer").
+            gfc.PririlorBaseAdress = Preferences.Get("PririlorServer", "http://127.0.0.1:5000/v2/hub/");
             gfc.UserToken = UserToken;
             gfc.ServerToken = ServerToken;
             gfc.Auftrag = new GTG_Auftrag();

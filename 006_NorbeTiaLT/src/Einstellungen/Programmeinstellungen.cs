@@ -185,10 +185,9 @@ public class Programmeinstellungen
                                     {
                                         Logger.Debug("schreibe Datei " + Entry.FullName);
 
-                                        // OpenOrCreate does not truncate, so if the existing file
-                                        // is longer than the entry, its trailing bytes remain
-                                        // after the copy.
-                                        using (FileStream fStreamn = new FileStream(Ziel, FileMode.OpenOrCreate))
+                                        // Create truncates an existing file, so no trailing bytes
+                                        // of a longer old file remain after the copy.
+                                        using (FileStream fStreamn = new FileStream(Ziel, FileMode.Create))
                                         {
                                             await rd.CopyToAsync(fStreamn);
                                             await fStreamn.FlushAsync();

@@ -243,8 +243,8 @@ namespace NorbeTiaLT.Klassen
                     catch { }
 
                     // Assigns the shared connection in Programmeinstellungen and disposes it at
-                    // the end of the block. Code using CnKonfig afterwards gets a disposed
-                    // connection.
+                    // the end of the block; CnKonfig is cleared after the block, so the next
+                    // user opens the database again.
                     using (Einstellungen.Programmeinstellungen.CnKonfig = new NorbeTia.Datenbank.NorbeTiaEinstellungenLiteDB(System.IO.Path.Combine(Konstanten.Pfade.ParameterVerzeichnis, "NorbeTiaEinstellungen.liteDb")))
                     {
                         try
@@ -347,6 +347,7 @@ namespace NorbeTiaLT.Klassen
                             await GNSSProfilSammlung.IniDateiLesenAsync(Einstellungen.Programmeinstellungen.CnKonfig.DatabasePath);
                         } catch (Exception ex) { ex.Ereignislog(); }
                     }
+                    Einstellungen.Programmeinstellungen.CnKonfig = null;
 
                     var tmpPfad = System.IO.Path.Combine(Konstanten.Pfade.ParameterVerzeichnis, "Inet.ini");
                     if (File.Exists(tmpPfad))

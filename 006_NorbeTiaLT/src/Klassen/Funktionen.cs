@@ -379,9 +379,7 @@ namespace NorbeTiaLT.Klassen
 						{
 							Funktionen._log.Information("Am Telefon ist WIFI deaktiviert.");
 							IXRITRA.XF.Funktionen.Netzwerk.WIFI.SetWifiEnabled(true);
-							Einschalten = await DisplayAlertAsync("Bitte aktivieren Sie WLAN und verbinden sich über WLAN mit Ihrer GNSS-Antenne", "OK");
-							if (Einschalten)
-								IXRITRA.XF.Funktionen.Geolocation.GPS.GpsEinstellungsFensterZeigen();
+							await DisplayAlertAsync("Bitte aktivieren Sie WLAN und verbinden sich über WLAN mit Ihrer GNSS-Antenne", "OK");
 						}
 					}
 				}
@@ -896,17 +894,18 @@ namespace NorbeTiaLT.Klassen
 				frmGPSMessung frmMessung = new frmGPSMessung();
 				await Shell.Current.Navigation.PushModalAsync(frmMessung);
 
-				// When the IMU is in use, any IMU status other than Error shows the IMU message
-				// and ends without measuring. The measuring page pushed just before is left open.
+				// When the IMU is in use, an IMU in error shows the IMU message and ends without
+				// measuring; the measuring page pushed just before is closed again.
 				if (App.Instance.GNSSAntenne != null && App.Instance.GNSSAntenne.HatImu && App.Instance.GNSSAntenne.ImuVerwenden)
 				{
 					var messdaten = App.Instance.GNSSAntenne.GPSHandler.AktuellerEpochenAbschluss;
 					if (messdaten != null && messdaten.Imu != null)
 					{
 						Funktionen._log.Information(string.Format("IMU Status {0}", messdaten.Imu.Status));
-						if (messdaten.Imu.Status != EpochenAbschluss.EpochenImu.ImuStatusEnum.Error)
+						if (messdaten.Imu.Status == EpochenAbschluss.EpochenImu.ImuStatusEnum.Fehler)
 						{
 							await page.DisplayAlert("IMU Meldung", messdaten.Imu.Nachricht, "OK");
+							await Shell.Current.Navigation.PopModalAsync();
 							return null;
 						}
 					}
@@ -1291,6 +1290,8 @@ namespace NorbeTiaLT.Klassen
 			if (IXRITRA.XF.Funktionen.Netzwerk.IsNetworkConnectionAvailable)
             {
 				ApkUpdater apkUpdater = new ApkUpdater();
+				// The update server's address is a setting (Preferences "UpdateServer").
+				apkUpdater.ServerBasePath = Xamarin.Essentials.Preferences.Get("UpdateServer", "http://127.0.0.1:5000/dl/");
 				if (überprüfungErzwingen || apkUpdater.AutomatischUpdatePrüfung)
                 {
 					// The automatic check is switched off once it has run. A forced check always

@@ -479,13 +479,13 @@ namespace NorbeTiaLT.Klassen
                 }
                 else
                 {
-                    // A decimal point is turned into a comma before parsing. Parsing uses the
-                    // current culture, so the result depends on it. For example, "12.5" becomes
-                    // 13.5 in a comma-decimal culture.
-                    P1 = P1.Replace(".", ",");
+                    // A decimal comma is turned into a point and the number is read and written
+                    // with the invariant culture, so "12.5" gives "13.5" in every culture (the
+                    // same form GetNächsteFreiePunktnummerAsync returns).
+                    P1 = P1.Replace(",", ".");
                     // A non-numeric P1 leaves the new step's P1 unset.
-                    if (double.TryParse(P1, out double tmp))
-                        b.Werte.P1 = (tmp + 1).ToString();
+                    if (double.TryParse(P1, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double tmp))
+                        b.Werte.P1 = (tmp + 1).ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
                 b.Werte.GST = Einstellung.Globalparameter.GNSS.Default_GST;
                 b.Werte.GNSS_AH = (decimal)(Einstellung.Globalparameter.GNSS.GPS_AH );
