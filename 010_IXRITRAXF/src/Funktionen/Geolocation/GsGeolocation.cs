@@ -6,12 +6,9 @@ using Xamarin.Essentials;
 
 using Serilog;
 using IXRITRA.Logging;
-using IXRITRA.Funktionen.Files;
-using IXRITRA.Funktionen.Platforms;
 using IXRITRA.XF.Funktionen.Interfaces;
 using Xamarin.Forms;
 
-using Xamarin.Forms.Internals;
 
 namespace IXRITRA.XF.Funktionen.Geolocation
 {

@@ -1,4 +1,3 @@
-using Ixritra.Funktionen.Interfaces;
 using IXRITRA.XF.Funktionen;
 using Serilog;
 using System;
