@@ -10,9 +10,9 @@ namespace NorbeTia.Treiber
     {
      
         /// <summary>
-        /// One factory with its own context, shared by every user of this class.
+        /// The one factory of IXRITRA.Funktionen.Extentions.Helfer, shared by every user of this class.
         /// </summary>
-        public static JoinableTaskFactory JoinableTaskFactory = new JoinableTaskFactory(new JoinableTaskContext());
+        public static JoinableTaskFactory JoinableTaskFactory = IXRITRA.Funktionen.Extentions.Helfer.JoinableTaskFactory;
 
         /// <summary>
         /// The logger reference is copied once at type initialization, so a later reassignment of

@@ -21,6 +21,7 @@ namespace IXRITRA.Funktionen.JsonRpc
         /// <summary>
         /// Eventuell muss auf http://localhost:8080 eingebettet werden - Nicht verwenden
         /// </summary>
-        MessagePackFormatter
+        MessagePackFormatter,
+        SystemTextJSON = SystemTextJsonFormatter
     }
 }

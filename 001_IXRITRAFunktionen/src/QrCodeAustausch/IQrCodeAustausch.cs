@@ -63,6 +63,11 @@ namespace IXRITRA.Funktionen.QrCodeAustausch
         /// <summary>
         /// The data type does not match the server side.
         /// </summary>
-        FalscherDatentyp
+        FalscherDatentyp,
+        OK = Erfolgreich,
+        Fehler = UploadFehler,
+        FailedUnknown = UploadFehler,
+        AccessCodeInvalid = FalscherDatentyp,
+        Reference_QrCode_Not_Valid = FalscherDatentyp
     }
 }

@@ -23,7 +23,8 @@ namespace IXRITRA.Funktionen.Kompatibilitaet.Datenbank.LiteDb
                 this.sharedName = sharedName + ".";
 
             this.db = db;
-            Tabelle = db.GetCollection<GsLiteSchlüsselWert>();
+            // LiteDB builds the type's mapping here; under the lock so that no other store reads a half-built one.
+            lock (locker) Tabelle = db.GetCollection<GsLiteSchlüsselWert>();
 
         }
 
