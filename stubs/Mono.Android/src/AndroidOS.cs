@@ -59,6 +59,11 @@ namespace Android.OS
 
 		public System.Threading.Thread Thread { get; }
 
+		/// <summary>Not Android's: how many messages the loop has run (the host waits for quiet with it).</summary>
+		public long Ausgeführt => Interlocked.Read(ref _ausgeführt);
+
+		private long _ausgeführt;
+
 		public bool IsCurrentThread => System.Threading.Thread.CurrentThread == Thread;
 
 		public static Looper MyLooper() => _eigener;
@@ -89,6 +94,10 @@ namespace Android.OS
 				{
 					// On a device an uncaught exception ends the app; the host reports it and goes on.
 					Android.Runtime.HostSchnittstelle.Melden("Ausnahme im UI-Thread: " + ex);
+				}
+				finally
+				{
+					Interlocked.Increment(ref looper._ausgeführt);
 				}
 			}
 		}

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
-using SkiaSharp;
 using Xamarin.Forms.Internals;
 using HostSchnittstelle = global::Android.Runtime.HostSchnittstelle;
 
@@ -223,7 +222,7 @@ namespace Xamarin.Forms.Platform.Android
 			}
 			// An open popup (a view with IsOpen) covers the page.
 			Element popup = Nachfahren(seite).FirstOrDefault(e => Lesen(e, "IsOpen") is bool offen && offen);
-			Schreiben(popup != null ? Inhalt(popup) : seite, sb, 0, popup != null);
+			Schreiben(popup != null ? Inhalt(popup) : seite, sb, 0, popup != null, false);
 			return sb.ToString();
 		}
 
@@ -247,7 +246,8 @@ namespace Xamarin.Forms.Platform.Android
 			return p != null && p.GetIndexParameters().Length == 0 ? p.GetValue(o) : null;
 		}
 
-		private void Schreiben(Element element, StringBuilder sb, int tiefe, bool imPopup)
+		/// <summary>Inside a tappable view its labels are already in its line: only controls are listed.</summary>
+		private void Schreiben(Element element, StringBuilder sb, int tiefe, bool imPopup, bool ohneLabels)
 		{
 			foreach (var kind in ((IElementController)element).LogicalChildren)
 			{
@@ -256,18 +256,20 @@ namespace Xamarin.Forms.Platform.Android
 				// Closed popups are not on show.
 				if (!imPopup && Lesen(kind, "IsOpen") is bool offen && !offen)
 					continue;
-				string zeile = Beschreiben(kind);
+				string zeile = ohneLabels && kind is Label ? null : Beschreiben(kind);
 				if (zeile != null)
 				{
 					_einträge.Add(new Eintrag { Element = kind });
 					sb.AppendLine($"{new string(' ', tiefe * 2)}{_einträge.Count}: {zeile}");
 				}
-				if (Lesen(kind, "ItemsSource") is IEnumerable items && !(kind is Picker))
+				// Xamarin.Forms' own lists have no item views headless: their items are listed from the template.
+				if ((kind is ItemsView || kind is ListView) && Lesen(kind, "ItemsSource") is IEnumerable items)
 				{
 					ItemsSchreiben(kind, items, sb, tiefe + 1);
 					continue;
 				}
-				Schreiben(kind, sb, zeile != null ? tiefe + 1 : tiefe, imPopup);
+				bool tippbar = kind is View tv && tv.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+				Schreiben(kind, sb, zeile != null ? tiefe + 1 : tiefe, imPopup, ohneLabels || tippbar);
 			}
 		}
 
@@ -580,23 +582,11 @@ namespace Xamarin.Forms.Platform.Android
 			foreach (View leinwand in leinwände)
 			{
 				i++;
-				double dichte = 2.625;
-				int breite = (int)((leinwand.Width > 0 ? leinwand.Width : Bildschirmgröße.Width) * dichte);
-				int höhe = (int)((leinwand.Height > 0 ? leinwand.Height : Bildschirmgröße.Height) * dichte);
-				var info = new SKImageInfo(breite, höhe);
-				using (var fläche = SKSurface.Create(info))
-				{
-					Type argsTyp = leinwand.GetType().Assembly.GetType("SkiaSharp.Views.Forms.SKPaintSurfaceEventArgs");
-					object args = Activator.CreateInstance(argsTyp, fläche, info);
-					var methode = leinwand.GetType().GetMethod("OnPaintSurface", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-					methode.Invoke(leinwand, new[] { args });
-					string datei = Path.Combine(HostSchnittstelle.Unterordner("shots"), $"{DateTime.Now:yyyyMMdd-HHmmss}-{seite.GetType().Name}-{i}.png");
-					using (var bild = fläche.Snapshot())
-					using (var daten = bild.Encode(SKEncodedImageFormat.Png, 100))
-					using (var datei2 = File.Create(datei))
-						daten.SaveTo(datei2);
-					Melden("Bild gespeichert: " + datei);
-				}
+				string datei = Path.Combine(HostSchnittstelle.Unterordner("shots"), $"{DateTime.Now:yyyyMMdd-HHmmss}-{seite.GetType().Name}-{i}.png");
+				// The SKCanvasView stand-in paints into a raster surface and saves it itself.
+				leinwand.GetType().GetMethod("InvalidateSurface", Type.EmptyTypes)?.Invoke(leinwand, null);
+				leinwand.GetType().GetMethod("SaveAsPng", new[] { typeof(string) }).Invoke(leinwand, new object[] { datei });
+				Melden("Bild gespeichert: " + datei);
 			}
 			return null;
 		}

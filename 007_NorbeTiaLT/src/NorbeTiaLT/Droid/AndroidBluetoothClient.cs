@@ -16,6 +16,8 @@ using IXRITRA.Logging;
 
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(NorbeTiaLT.Droid.AndroidBluetoothClient))]
+
 namespace NorbeTiaLT.Droid
 {
     /// <summary>

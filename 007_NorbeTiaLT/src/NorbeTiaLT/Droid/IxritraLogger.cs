@@ -113,6 +113,8 @@ namespace NorbeTiaLT.Droid
 				options.ProfilesSampleRate = 1.0;
 			} );
 
+			// Marks the logger as made, so the guard above stops a second file sink and Sentry set-up.
+			_Logger = Serilog.Log.Logger;
 			return config;
 		}
 	}

@@ -20,11 +20,9 @@ using NorbeTia.Treiber.GNSS;
 using NorbeTia.Treiber.Socket;
 using NorbeTiaLT.Droid.Klassen;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Klassen.Fremdprogramm;
 using JallaTia.Data.Datenhaltung.JsonDB;
 using JallaTia.Data.Fremdprogramm;
 using IXRITRA.Funktionen.CloudSpeicher.MSGraph;
-using IXRITRA.Funktionen.Logging;
 using IXRITRA.Logging;
 using IXRITRA.XF.Klassen.Updater;
 using IXRITRA.XF.Platform.GoogleAndroid;
@@ -35,9 +33,11 @@ using Serilog.Formatting.Log4Net;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Activity = Android.App.Activity;
 using AlertDialog = Android.App.AlertDialog;
-using Settings = NorbeTiaLT.Klassen.Settings;
 using Thread = System.Threading.Thread;
+
+[assembly: Dependency(typeof(NorbeTiaLT.Droid.AndroidNMEAListener))]
 
 namespace NorbeTiaLT.Droid
 {
@@ -76,7 +76,10 @@ namespace NorbeTiaLT.Droid
 
         public void AppStarten()
         {
-            LoadApplication(new App(GetLogger(), null));
+            LoadApplication(new App(GetLogger(), GetSendToData()));
+            App.Instance.AntenneAusgewählt += Instance_AntenneAusgewählt;
+            Benachrichtigung.Init();
+            VerarbeiteNorbetiaUrl(this.Intent);
         }
 
         protected override void OnCreate(Bundle savedInstanceState)
@@ -397,6 +400,7 @@ namespace NorbeTiaLT.Droid
         public void StopNMEA()
         {
             loc.RemoveUpdates(this);
+            loc.RemoveNmeaListener(this);
         }
 
         public void OnNmeaMessage(string message, long timestamp)

@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Runtime;
 using Android.Webkit;
 using NorbeTiaLT.Controls;
-using Org.W3c.Dom;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Java.Lang;
