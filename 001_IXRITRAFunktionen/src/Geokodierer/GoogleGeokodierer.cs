@@ -19,6 +19,11 @@ namespace IXRITRA.Funktionen.Geokodierer
         /// </summary>
         private string Parameter { get; set; }
 
+        /// <summary>
+        /// Einstellung: Adresse des Geokodierdienstes
+        /// </summary>
+        public static string Dienstadresse { get; set; } = "https://maps.googleapis.com/maps/api/geocode/json";
+
         public GoogleGeokodierer(string APIKey)
         {
             this.Parameter = APIKey;
@@ -50,6 +55,9 @@ namespace IXRITRA.Funktionen.Geokodierer
                 if (suchergebnis.Length > 0) suchergebnis = suchergebnis + " " + Ortsname; else suchergebnis = Ortsname;
             }
 
+            // The country closes the address, e.g. "Hauptstr 5 Bonn,DEU".
+            suchergebnis = suchergebnis + Land;
+
             // Encoding keeps spaces and umlauts from breaking the query string.
             suchergebnis = HttpUtility.UrlEncode(suchergebnis);
 
@@ -58,7 +66,7 @@ namespace IXRITRA.Funktionen.Geokodierer
 
             //URL zusammenbauen
 
-            string AbfrageURI = "https://maps.googleapis.com/maps/api/geocode/json?address=" + suchergebnis + "&sensor=false&language=de&key=" + GotAPIKey;
+            string AbfrageURI = Dienstadresse + "?address=" + suchergebnis + "&sensor=false&language=de&key=" + GotAPIKey;
 
             using (WebClient wc = new WebClient())
             {

@@ -303,7 +303,9 @@ namespace IXRITRA.Funktionen.Datenbank.SQLite
 
 
 
-                                    cmd.CommandText = $"INSERT INTO {tabellenName} ({NoSQLiteConnectionExtensions.jsonColumn}) VALUES(@value); SELECT LAST_INSERT_ROWID();";
+                                    // The row takes the Id written into the JSON, so both stay the same.
+                                    cmd.CommandText = $"INSERT INTO {tabellenName} (Id, {NoSQLiteConnectionExtensions.jsonColumn}) VALUES(@id, @value); SELECT LAST_INSERT_ROWID();";
+                                    cmd.Parameters.AddWithValue("@id", primär);
                                     cmd.Parameters.AddWithValue("@value", JsonSerializer.Serialize(item));
 
                                     primär = (long)cmd.ExecuteScalar()!;
@@ -642,6 +644,12 @@ namespace IXRITRA.Funktionen.Datenbank.SQLite
 
         private static string ParseMemberAccess(MemberExpression expression, string jsonColumn)
         {
+            // A member not reached from the lambda's parameter (a captured local or field) is a value, not a JSON path.
+            Expression wurzel = expression;
+            while (wurzel is MemberExpression m) wurzel = m.Expression;
+            if (!(wurzel is ParameterExpression))
+                return ParseConstantExpression(Expression.Constant(Expression.Lambda(expression).Compile().DynamicInvoke(), expression.Type));
+
             if (expression.Member.Name == "Count")
             {
                 // Annahme: Der Ausdruck ist wahrscheinlich von der Form 'contract.vp.Count'

@@ -83,8 +83,9 @@ namespace IXRITRA.Funktionen.Datenbank.SQLite.FileStorage
 
                     using (var cmd = this.Connection.CreateCommand())
                     {
-                        cmd.CommandText = "SELECT FullName, CreationTimeUtc, LastWriteTimeUtc FROM _FileStorasge WHERE FullName LIKE @FullName";
-                        cmd.Parameters.AddWithValue("@FullName", Path);
+                        // '_' and '%' in the name are escaped, so only this one name matches.
+                        cmd.CommandText = "SELECT FullName, CreationTimeUtc, LastWriteTimeUtc FROM _FileStorasge WHERE FullName LIKE @FullName ESCAPE '\\'";
+                        cmd.Parameters.AddWithValue("@FullName", Path.Replace("\\", "\\\\").Replace("%", "\\%").Replace("_", "\\_"));
                         SqliteDataReader rd = await cmd.ExecuteReaderAsync();
                         if (await rd.ReadAsync())
                             itm = new GsSQLiteFileInfo(this, rd);
