@@ -1,4 +1,3 @@
-using IxriTra.IRW.Tools;
 using IXRITRA.Funktionen.Boris.IRW;
 using IXRITRA.Logging;
 using Serilog;
@@ -99,7 +98,7 @@ namespace IXRITRA.Funktionen.Boris.BW
             {
                 try
                 {
-                    logger.Verbose("DownloadStringTaskAsync(0)", url);
+                    logger.Verbose("DownloadStringTaskAsync({0})", url);
                     string jsonString = await c.DownloadStringTaskAsync(url);
                     logger.Verbose("Ergebnis {0}", jsonString);
                     var flst = JsonSerializer.Deserialize<Flurstuecksdaten>(jsonString);
