@@ -136,7 +136,8 @@ namespace NorbeTia.Treiber.GNSS
 
         private async Task WriteHexAsync(string hex)
         {
-            var c = StringToByteArrayFastest(hex);
+            // The commands are written as "0x24 0x3B ..."; the converter takes bare hex digits.
+            var c = StringToByteArrayFastest(hex.Replace("0x", "").Replace(" ", ""));
             await Socket.Write(c);
             // The pause paces the receiver, because no acknowledgement is read back.
             await Task.Delay(500);

@@ -202,8 +202,9 @@ namespace NorbeTia.Treiber.Messverfahren
         private Coordinate KoordinatenMittelGeografisch()
         {
             logger.TraceStart();
-            var B = Math.Round(lstGGA.Sum(itm => itm.UtmKoordinate.GeografischeKoordinate.X) / lstGGA.Count, 3, MidpointRounding.AwayFromZero);
-            var L = Math.Round(lstGGA.Sum(itm => itm.UtmKoordinate.GeografischeKoordinate.Y) / lstGGA.Count, 3, MidpointRounding.AwayFromZero);
+            // Degrees: 9 decimals are about 0.1 mm (3 decimals would be about 100 m).
+            var B = Math.Round(lstGGA.Sum(itm => itm.UtmKoordinate.GeografischeKoordinate.X) / lstGGA.Count, 9, MidpointRounding.AwayFromZero);
+            var L = Math.Round(lstGGA.Sum(itm => itm.UtmKoordinate.GeografischeKoordinate.Y) / lstGGA.Count, 9, MidpointRounding.AwayFromZero);
             return new Coordinate(B, L);
         }
 

@@ -38,12 +38,13 @@ namespace NorbeTia.Treiber.NMEA
         /// <summary>
         /// Example $GPGGA,123519.00,4807.038,N,01131.000,E,4,08,0.9,545.4,M,46.9,M,1.0,0001*xx.
         /// Fields 2-5 position, 6 fix, 9 altitude, 11 geoid separation, 14 station. The time of
-        /// day is put on today's UTC date and fractions are dropped, as in GPRMC. A short sentence keeps the fields not yet
-        /// reached.
+        /// day is put on today's UTC date and fractions are dropped, as in GPRMC. A sentence too
+        /// short to hold a position gives no fix; fields after the fix keep their last values.
         /// </summary>
         public void ParseGGA(string NMEAsentence)
         {
             RawData = NMEAsentence;
+            FixQuality = FixQualityEnum.Invalid;
             try
             {
                 if (NMEAsentence.IndexOf('*') > 0)

@@ -527,11 +527,13 @@ namespace NorbeTia.Treiber.NMEA
 
         /// <summary>
         /// Characters 3 to 5 are the sentence type after "$" and the two-letter talker. For
-        /// example, "$GNGGA" and "$GPGGA" both give "GGA". Strings shorter than six characters
-        /// throw.
+        /// example, "$GNGGA" and "$GPGGA" both give "GGA". Strings shorter than six characters are
+        /// Unknown (a cut-off sentence must not end the caller's read loop).
         /// </summary>
         internal static GPSEventType String2Eventtype(string strData)
         {
+            if (strData.Length < 6)
+                return GPSEventType.Unknown;
             switch (strData.Substring(3, 3))
             {
                 case "GGA":
@@ -625,7 +627,7 @@ namespace NorbeTia.Treiber.NMEA
                 // without any check. Lowercase hex digits never match.
                 int iStart = strSentence.IndexOf('$');
                 int iEnd = strSentence.IndexOf('*');
-                if (iStart >= iEnd) return true; //ggf. wird in der Funktion String2Eventyp() eine Exception ausgelöst! (wenn der String nicht identifiziert wird)
+                if (iStart >= iEnd) return true;
                 if (iEnd + 3 > strSentence.Length) return true;
 
                 byte iTmpChecksum = 0;

@@ -242,7 +242,9 @@ namespace NorbeTia.Treiber.GNSS.EMLID
 			// Exceptions from configuring pass to the caller and leave KorrekturDatenVerbunden
 			// unchanged.
 			await AntenneKonfigurierenAsync ();
-			KorrekturDatenVerbunden = true;
+			// With NTRIP from the app the client sets this once the caster answered "ICY 200".
+			if(APNProfil.IstFestInAntenneHinterlegt)
+				KorrekturDatenVerbunden = true;
 			return true;
 		}
 

@@ -246,7 +246,8 @@ namespace NorbeTia.Treiber.GNSS.EMLID
         {
             await AntenneKonfigurierenAsync();
 
-            KorrekturDatenVerbunden = true;
+            // KorrekturDatenVerbunden is set by the NTRIP client once the caster answered
+            // "ICY 200"; set here already, the answer itself went to the receiver as RTCM.
 
             return true;
         }

@@ -71,6 +71,7 @@ public class LeicaGS14 : BasisGNSS
             tmrBatterie.Interval = 30 * 1000; // Intervall auf 30 Sekunden setzen
 
         tmrBatterie.Elapsed += tmrStatusDaten;
+        tmrBatterie.Start();
         await InterneStatusDatenAbfragenAsync();
     }
 

@@ -155,10 +155,10 @@ namespace NorbeTia.Treiber.GNSS.Pronivo
                     logger.Information("BatteryStatus");
                     string[] token = Line.Split(',');
 
-                    if (token.Length == 3 && token[2].Contains("%"))
+                    if (token.Length == 6 && token[4].Contains("%"))
                     {
                         // Keeps the digits before "%", for example "53%" gives 53.
-                        string t = token[2].Substring(0, token[2].IndexOf("%")).Replace("%", "").Trim();
+                        string t = token[4].Substring(0, token[4].IndexOf("%")).Replace("%", "").Trim();
                         int i = 0;
 
                         if (int.TryParse(t, out i))
@@ -174,10 +174,10 @@ namespace NorbeTia.Treiber.GNSS.Pronivo
                     // * #GET,ANTENNA,0004,OK,V3.1,0.105,0.008,1017352734,NT38EF00010148,
                     string[] aToken = Line.Split(',');
 
-                    if (aToken.Length == 7)
+                    if (aToken.Length == 10)
                     {
-                        double d1 = Convert.ToDouble(aToken[4].Replace(".", ","));
-                        double d2 = Convert.ToDouble(aToken[5].Replace(".", ","));
+                        double d1 = Convert.ToDouble(aToken[5], System.Globalization.CultureInfo.InvariantCulture);
+                        double d2 = Convert.ToDouble(aToken[6], System.Globalization.CultureInfo.InvariantCulture);
                         // Sum of the two antenna fields divided by 1000. It is used as
                         // ChipsatzOffset in the height sent to the device.
                         _Höhenoffset = (d1 + d2) / 1000;

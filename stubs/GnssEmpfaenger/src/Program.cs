@@ -1,0 +1,42 @@
+// Stands in for a GNSS receiver (a Bluetooth/Wi-Fi rover): NMEA 0183 over TCP on 127.0.0.1, RTCM corrections in.
+// Start: dotnet run --project stubs/GnssEmpfaenger -- --port 9001 --breite 51.5123 --laenge 7.4652 --hoehe 95.3
+using System;
+using System.Globalization;
+using System.Threading;
+
+namespace GnssEmpfaenger
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var e = new Empfaenger();
+            int port = 9001;
+            for (int i = 0; i + 1 < args.Length; i += 2)
+            {
+                string wert = args[i + 1];
+                switch (args[i])
+                {
+                    case "--port": port = int.Parse(wert); break;
+                    case "--breite": e.Breite = Zahl(wert); break;
+                    case "--laenge": e.Laenge = Zahl(wert); break;
+                    case "--hoehe": e.Hoehe = Zahl(wert); break;
+                    case "--geoid": e.Geoid = Zahl(wert); break;
+                    case "--fix": e.Fix = int.Parse(wert); break;
+                    case "--takt": e.TaktMs = int.Parse(wert); break;
+                    case "--streuung": e.Streuung = Zahl(wert); break;
+                    default:
+                        Console.Error.WriteLine("Optionen: --port N --breite GRAD --laenge GRAD --hoehe M [--geoid M] [--fix 0-8] [--takt MS] [--streuung M]");
+                        return 2;
+                }
+            }
+            port = e.Start(port);
+            Console.WriteLine($"GnssEmpfaenger auf 127.0.0.1:{port}, Position {e.Breite.ToString(CultureInfo.InvariantCulture)} {e.Laenge.ToString(CultureInfo.InvariantCulture)}, Fix {e.Fix}, Takt {e.TaktMs} ms");
+            e.KorrekturEmpfangen += (s, a) => Console.WriteLine($"Korrekturdaten: {e.RtcmRahmen} RTCM3-Rahmen, {e.RtcmBytes} Bytes (Nachricht {a}), sonstige Bytes {e.SonstigeBytes}");
+            new ManualResetEvent(false).WaitOne();
+            return 0;
+        }
+
+        static double Zahl(string s) => double.Parse(s, CultureInfo.InvariantCulture);
+    }
+}
