@@ -16,8 +16,8 @@ using NorbeTia.Treiber.GNSS;
 using NorbeTia.Treiber.GNSS.GeneralLaser.GRLM;
 using NorbeTia.Treiber.Messverfahren;
 using NorbeTia.Treiber.NMEA;
-using NorbeTia.Treiber.NMEA.GGA;
-using NorbeTia.Treiber.NMEA.GPSHandler;
+using static NorbeTia.Treiber.NMEA.GGA;
+using static NorbeTia.Treiber.NMEA.GPSHandler;
 using NorbeTiaLT.Einstellungen;
 using NorbeTiaLT.Formular;
 using NorbeTiaLT.Klassen;
@@ -287,7 +287,7 @@ namespace NorbeTiaLT
                         int KnotenprüfungArt = Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.KQ_prüfen;
 
                         // True when an IMU is installed but not active; this always blocks green.
-                        var odo = e.Value.Imu.Status != ImuInfos.EnumImuStatus.NichtInstalliert &&
+                        var odo = e.Value.Imu.Status != EpochenAbschluss.EpochenImu.ImuStatusEnum.Aus &&
                                   !e.Value.Imu.Aktiv;
 
                         if (KnotenprüfungArt == 0)
@@ -396,6 +396,7 @@ namespace NorbeTiaLT
             await NorbeTiaLT.Klassen.Funktionen.CheckForUpdateAsync((ContentPage)Shell.Current.CurrentPage, false);
         }
 
+#if BLE_TREIBER // tries the GLRM driver, a Bluetooth LE driver that exists nowhere in the repo (README); nothing calls it
         private async Task TreiberTesten()
         {
             // Looks up the RTK profile by its exact Bezeichnung.
@@ -434,6 +435,7 @@ namespace NorbeTiaLT
                 }
             }
         }
+#endif
 
         
 

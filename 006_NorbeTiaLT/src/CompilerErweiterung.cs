@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTia.Treiber.NMEA;
-using NorbeTia.Treiber.NMEA.EpochenAbschluss;
+using static NorbeTia.Treiber.NMEA.EpochenAbschluss;
 using NorbeTiaLT.KartenZeichnen;
 using NorbeTiaLT.Klassen;
 using SkiaSharp;

@@ -164,7 +164,7 @@ namespace NorbeTiaLT.Controls
             var imu = e.Value.Imu;
             // Epochs are ignored until the receiver reports active tilt with calibration finished,
             // so the bubble keeps its last position meanwhile.
-            if (imu.Aktiv == false || imu.Status != NorbeTia.Treiber.NMEA.EpochenAbschluss.EpochenImu.ImuStatusEnum.GyrolbrationCompleted)
+            if (imu.Aktiv == false || imu.Status != NorbeTia.Treiber.NMEA.EpochenAbschluss.EpochenImu.ImuStatusEnum.Kompensiere)
                 return;
 
             // Tilt is scaled by 0.06 into the same units as the accelerometer path: 10 degrees of

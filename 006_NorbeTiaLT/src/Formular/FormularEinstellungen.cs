@@ -38,7 +38,6 @@ using IXRITRA.Funktionen.WebApi.MailClient;
 using SkiaSharp.Extended.Svg;
 using System.Diagnostics;
 using IXRITRA.Funktionen.QrCodeAustausch;
-using NorbeTia.Treiber.GNSS.GeoNavInoRTK;
 
 namespace NorbeTiaLT.Formular
 {

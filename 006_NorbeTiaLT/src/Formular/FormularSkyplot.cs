@@ -677,7 +677,7 @@ namespace NorbeTiaLT.Formular
                                 paint.Color = this._Satelliten_GALILEO_Farbe; break;
                             case SatelliteSystem.GLONASS:
                                 paint.Color = this._Satelliten_GLONASS_Farbe; break;
-                            case SatelliteSystem.Unbekannt:
+                            case SatelliteSystem.UNKNOWN:
                                 paint.Color = this._Satelliten_Unbekannt_Farbe; break;
                         }
 

@@ -41,7 +41,6 @@ using NorbeTia.Treiber.Socket;
 using NorbeTia.Treiber.GNSS.Leica;
 using NorbeTia.Datenbank.GeoId;
 using NorbeTia.Treiber.GNSS.GeneralLaser.GRLM;
-using NorbeTia.Treiber.Messverfahren.GNSS;
 using NorbeTiaLT.Formular.Updater;
 using IXRITRA.XF.Klassen.Updater.Android;
 using NorbeTiaLT.Base;
@@ -68,14 +67,14 @@ namespace NorbeTiaLT.Klassen
 		public static async Task<BasisGNSS> GetGnssAntenne(GNSSProfil Profil)
 		{
 			iGsTextStreamSocket sckt = null;
-			if (Profil.Treiber == eGNSSTreiber.Keiner)
+			if (Profil.Treiber == eGNSSTreiber.KeinTreiber)
 			{
 				_log.Information("kein Treiber geählt.");
 				await DisplayAlertAsync("Kein Treiber ausgewählt", "OK");
 				return null;
 			}
 
-			if (Profil.Treiber != eGNSSTreiber.DummyGPS)
+			if (Profil.Treiber != eGNSSTreiber.GNSSDummy)
 			{
 				if (Profil.BluetoothGerät != null)
 				{
@@ -120,7 +119,7 @@ namespace NorbeTiaLT.Klassen
 				// This only applies when the connection type is the enum default and no socket was
 				// found. Smart RX receivers are exempt because they are searched for on their own
 				// further down.
-				if (Profil.Verbindungsart == default(eVerbindungsart) && sckt == null && Profil.Treiber != eGNSSTreiber.EmlidRX_Smart)
+				if (Profil.Verbindungsart == default(eVerbindungsart) && sckt == null && Profil.Treiber != eGNSSTreiber.EMLID_RX_BT_SMART)
 				{
 					_log.Information("Bluetooth Gerät nicht gefunden");
 					if (!await Shell.Current.CurrentPage.DisplayAlert("", Konstanten.Texte.BluetoothGerätNichtGefunden, Konstanten.Texte.AllgemeinOK, Konstanten.Texte.BluetoothGerätSuchen))
@@ -151,50 +150,50 @@ namespace NorbeTiaLT.Klassen
 			BasisGNSS Rückgabe = null;
 			switch (Profil.Treiber)
 			{
-				case eGNSSTreiber.South_G1:
+				case eGNSSTreiber.SOUTHG1:
 					Rückgabe = new SouthG1(sckt, aPNProfil, rTKProfil);
 					break;
-				case eGNSSTreiber.South_S82V:
+				case eGNSSTreiber.SOUTHS82V:
 					Rückgabe = new SouthS82V(sckt, aPNProfil, rTKProfil);
 					break;
-				case eGNSSTreiber.Pronivo_PNR21:
+				case eGNSSTreiber.PNR21:
 					Rückgabe = new PNR21(sckt, aPNProfil, rTKProfil);
 					break;
-				case eGNSSTreiber.ALTUS_NR3:
+				case eGNSSTreiber.ALTUSNR3:
 					Rückgabe = new ALTUSNR3(sckt, aPNProfil, rTKProfil);
 					break;
-				case eGNSSTreiber.DummyGPS:
+				case eGNSSTreiber.GNSSDummy:
 					Rückgabe = new DummyGPS(aPNProfil, rTKProfil);
 					break;
-				case eGNSSTreiber.GenericNMEABT:
+				case eGNSSTreiber.BTNMEA:
 					Rückgabe = new BTNMEA(sckt);
 					break;
-				case eGNSSTreiber.Leica_GS14:
+				case eGNSSTreiber.LeicaGS14:
 					Rückgabe = new LeicaGS14(sckt, aPNProfil, rTKProfil);
 					break;
-				case eGNSSTreiber.Leica_GS18:
+				case eGNSSTreiber.LeicaGS18:
 					Rückgabe = new LeicaGS18(sckt, aPNProfil, rTKProfil);
 					break;
-				case eGNSSTreiber.InterneAntenne:
+				case eGNSSTreiber.Intern:
 					Rückgabe = new InternGNSS(DependencyService.Get<iInternGNSS>());
 					break;
-				case eGNSSTreiber.EmlidRS2_WIFI:
+				case eGNSSTreiber.EMLID_RS2_WIFI:
 					if (Projektmanager.Instanz.Einstellung.LokaleEinstellungen.NMEALoggen)
 						pfad = Konstanten.Pfade.NMEALogDatei;
 					Rückgabe = new EMLID_RS2_WIFI((iGsTextStreamSocket)new TCP(Profil.IPAdresse.Trim(), pfad));
 					break;
-				case eGNSSTreiber.EmlidRX:
+				case eGNSSTreiber.EMLID_RX:
 					Rückgabe = new EMLID_RX(sckt, aPNProfil, rTKProfil);
 					// The receiver's own elevation mask is copied into the global setting here.
 					// Line 364 then writes that global value back onto the driver, so the two stay
 					// equal for EMLID RX and RS3 BT.
 					Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Elevationswinkel = Rückgabe.ElevationMask;
 					break;
-				case eGNSSTreiber.EmlidRS3_BT:
+				case eGNSSTreiber.EMLID_RS3_BT:
 					Rückgabe = new EMLID_RS3_BT(sckt, aPNProfil, rTKProfil);
 					Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Elevationswinkel = Rückgabe.ElevationMask;
 					break;
-				case eGNSSTreiber.EmlidRS3_WIFI:
+				case eGNSSTreiber.EMLID_RS3_WIFI:
 					{
 						string altAntenne;
 						// "letzteAntenne" is one preference key shared by RS3 WIFI, RX Smart and
@@ -227,7 +226,8 @@ namespace NorbeTiaLT.Klassen
 						break;
 					}
 
-				case eGNSSTreiber.EmlidRX_Smart:
+#if BLE_TREIBER // EMLID RX Smart and GLRM are Bluetooth LE drivers that exist nowhere in the repo (README)
+				case eGNSSTreiber.EMLID_RX_BT_SMART:
 					{
 						string altAntenne;
 						altAntenne = Preferences.Get("letzteAntenne", string.Empty);
@@ -289,7 +289,7 @@ namespace NorbeTiaLT.Klassen
 						break;
 					}
 
-				case eGNSSTreiber.GRLM2_BTSmart:
+				case eGNSSTreiber.GLRM:
 					{
 						string altAntenne;
 						altAntenne = Preferences.Get("letzteAntenne", string.Empty);
@@ -343,6 +343,7 @@ namespace NorbeTiaLT.Klassen
 							Funktionen._log.Information("keine Antenne in Reichweite");
 						break;
 					}
+#endif
 			}
 
 			// No driver was obtained. The static driver list is used to find the connection type,
@@ -372,7 +373,7 @@ namespace NorbeTiaLT.Klassen
 						else
 							await DisplayAlertAsync("keine Antenne in Reichweite", "OK");
 					}
-					else if (gNSS.Verbindungsart == eVerbindungsart.WIFI)
+					else if (gNSS.Verbindungsart == eVerbindungsart.TCPIP)
 					{
 						bool Einschalten = IXRITRA.XF.Funktionen.Netzwerk.WIFI.IsWifiEnabled;
 						if (!Einschalten)
@@ -409,7 +410,9 @@ namespace NorbeTiaLT.Klassen
 			IXRITRA.Logging.SerilogExtension.TraceStart(_log, nameof(GetGnssTreiber));
 			List<BasisGNSS> Rückgabe = new List<BasisGNSS>();
 			Rückgabe.Add(new ALTUSNR3());
+#if BLE_TREIBER // left-out BLE driver (README)
 			Rückgabe.Add(new EMLID_RX_SMART());
+#endif
 			Rückgabe.Add(new EMLID_RS3_WIFI());
 			Rückgabe.Add(new LeicaGS14());
 			Rückgabe.Add(new LeicaGS18());
@@ -418,7 +421,9 @@ namespace NorbeTiaLT.Klassen
 			Rückgabe.Add(new SouthS82V());
 			Rückgabe = Rückgabe.OrderBy(x => x.Bezeichnung).ToList();
 			Rückgabe.Insert(0, new EMLID_RX());
+#if BLE_TREIBER // left-out BLE driver (README)
 			Rückgabe.Insert(1, new GLRM());
+#endif
 			Rückgabe.Insert(2, new EMLID_RS3_BT());
 			Rückgabe.Insert(3, new EMLID_RS2_WIFI());
 			Rückgabe.Insert(4, new InternGNSS());

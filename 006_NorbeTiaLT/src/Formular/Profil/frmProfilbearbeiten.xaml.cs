@@ -39,7 +39,7 @@ namespace NorbeTiaLT.Formular.Profil
 			ToolbarItems.Add(new ToolbarItem(string.Empty,Konstanten.Icons.ABC.Hell,()=> { GenerateProfileName(); }));
 			ToolbarItems.Add(new ToolbarItem(string.Empty,Konstanten.Icons.Haken.Hell,()=> 
 			{
-				if(((GNSSProfil)BindingContext).Treiber==eGNSSTreiber.Keine)
+				if(((GNSSProfil)BindingContext).Treiber==eGNSSTreiber.KeinTreiber)
 				{
 					DisplayAlert("",Konstanten.Texte.ProfileKeinAntennetreiberAusgewählt,Texte.AllgemeinOK);
 				}
@@ -249,7 +249,7 @@ namespace NorbeTiaLT.Formular.Profil
 					// A driver without its own modem that still accepts correction data uses the
 					// phone's connection, so the first local APN profile is assigned automatically
 					// before saving.
-					if(gnss.ArtDesModems==eModemArt.Kein &&
+					if(gnss.ArtDesModems==eModemArt.keinInternesModem &&
 					   gnss.UnterstütztKorrekturDaten)
 					{
 						var apn = Klassen.Projektmanager.Instanz.Einstellung.Globalparameter.GNSSProfile.APNProfile.FindOne(x => x.IstLocal);
@@ -342,7 +342,7 @@ namespace NorbeTiaLT.Formular.Profil
 				if(btnRTKProfile!=null) btnRTKProfile.IsEnabled=true;
 				if(btnCustomKonfig3!=null) btnCustomKonfig3.IsVisible=false;
 			}
-			else if(gnss!=null && gnss.ArtDesModems==eModemArt.Kein)
+			else if(gnss!=null && gnss.ArtDesModems==eModemArt.keinInternesModem)
 			{
 				if(btnAPNProfile!=null) btnAPNProfile.IsEnabled=false;
 				if(((GNSSProfil) BindingContext).Treiber==eGNSSTreiber.allRTKSTCPWlan) btnRTKProfile.IsEnabled=true;
@@ -580,13 +580,13 @@ namespace NorbeTiaLT.Formular.Profil
 						var gnss = bc.Treiber;
 						// Only hides nothing: the serial-number field is made visible for any real
 						// driver except this one, and never hidden again here.
-						if(gnss != eGNSSTreiber.EMLIDRTKProPlusTSTCP && gnss != eGNSSTreiber.Keine)
+						if(gnss != eGNSSTreiber.EMLIDRTKProPlusTSTCP && gnss != eGNSSTreiber.KeinTreiber)
 						{
 							txtSeriennummer.IsVisible=true;
 							lblSeriennummerTitel.IsVisible=true;
 						}
 
-						if(gnss==eGNSSTreiber.Keine)
+						if(gnss==eGNSSTreiber.KeinTreiber)
 						{
 							logger.Information("Kein GNSS Treiber ausgewählt.");
 							btnGNSS.Text=Texte.btnAntennenTreiber;
@@ -643,7 +643,7 @@ namespace NorbeTiaLT.Formular.Profil
 				catch(Exception)
 				{
 					logger.Information("GNSS Treiber Abfrage: NULL");
-					((GNSSProfil)BindingContext).Treiber=eGNSSTreiber.Keine;
+					((GNSSProfil)BindingContext).Treiber=eGNSSTreiber.KeinTreiber;
 					txtSeriennummer.IsReadOnly=false;
 					txtSeriennummer.Placeholder="optional";
 				}
@@ -746,9 +746,9 @@ namespace NorbeTiaLT.Formular.Profil
 
 
 					//Wenn der Antennentreiber aus der ntrip Version stammt, also keine Modem (Treiber) in sich hat
-					if(treiber.ArtDesModems==eModemArt.Kein && treiber.UnterstütztExterneKorrekturDaten) lstApns = alleApns.Where(x => x.IstLocal).ToList();
+					if(treiber.ArtDesModems==eModemArt.keinInternesModem && treiber.UnterstütztExterneKorrekturDaten) lstApns = alleApns.Where(x => x.IstLocal).ToList();
 					//Das Modem wird mit separat angesteuert, aber der Treiber 'Modem über TCP' wird nicht verwendet.
-					else if(treiber.ArtDesModems==eModemArt.ExtenesModem)
+					else if(treiber.ArtDesModems==eModemArt.ApnUeberAntenne)
 					{
 						// An external modem gets local profiles when it takes external
 						// corrections, plus profiles stored in the receiver.
@@ -980,7 +980,7 @@ namespace NorbeTiaLT.Formular.Profil
 			bool IstGenerisch = false;
 			// With neither a Bluetooth device nor a driver there is nothing to build a name from,
 			// so the current name is left unchanged.
-			if(string.IsNullOrWhiteSpace(Profil.BluetoothGerät) && Profil.Treiber == eGNSSTreiber.Keine) return;
+			if(string.IsNullOrWhiteSpace(Profil.BluetoothGerät) && Profil.Treiber == eGNSSTreiber.KeinTreiber) return;
 			// The Bluetooth device name takes precedence over the driver description when both are
 			// set.
 			if(!string.IsNullOrWhiteSpace(Profil.BluetoothGerät))
@@ -988,7 +988,7 @@ namespace NorbeTiaLT.Formular.Profil
 				Profil.Bezeichnung=Profil.BluetoothGerät;
 				IstGenerisch=true;
 			}
-			else if(Profil.Treiber !=eGNSSTreiber.Keine)
+			else if(Profil.Treiber !=eGNSSTreiber.KeinTreiber)
 			{
 				Profil.Bezeichnung=Profil.GetGNSSTreiberBezeichnung();
 				IstGenerisch=true;

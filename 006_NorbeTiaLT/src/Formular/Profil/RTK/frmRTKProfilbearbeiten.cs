@@ -5,7 +5,6 @@ using System;
 using Xamarin.Forms;
 using NorbeTiaLT.Klassen;
 using static NorbeTiaLT.Klassen.Konstanten;
-using NorbeTia.Treiber.SourceTable;
 using System.Net.Sockets;
 using System.Text;
 using Xamarin.Essentials;

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTia.Treiber.Messverfahren;
 using NorbeTia.Treiber.NMEA;
-using NorbeTia.Treiber.NMEA.GPSHandler;
+using static NorbeTia.Treiber.NMEA.GPSHandler;
 using NorbeTiaLT.Controls;
 using NorbeTiaLT.HilfsKlassen;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Absteckung;

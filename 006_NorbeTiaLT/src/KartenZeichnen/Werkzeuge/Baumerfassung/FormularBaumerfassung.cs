@@ -5,8 +5,6 @@ using NorbeTiaLT.KartenZeichnen.Werkzeuge.Bogenschnitt;
 using NorbeTiaLT.Klassen;
 using static NorbeTiaLT.Klassen.Konstanten;
 using NorbeTiaLT.Mathe;
-using NorbeTiaLT.Nmea;
-using NorbeTiaLT.Nmea.GGA;
 using NorbeTiaLT.Navigator;
 using IXRITRA.Logging;
 using Serilog;
@@ -17,7 +15,7 @@ using System.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Microsoft.VisualStudio.Threading;
-using NorbeTia.Treiber.NMEA.EpochenAbschluss;
+using static NorbeTia.Treiber.NMEA.EpochenAbschluss;
 using NorbeTiaLT.Treiber;
 
 namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Baumerfassung

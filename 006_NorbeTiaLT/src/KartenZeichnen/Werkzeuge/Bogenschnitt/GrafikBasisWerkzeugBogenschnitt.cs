@@ -20,7 +20,7 @@ using View = Xamarin.Forms.View;
 using Binding = Xamarin.Forms.Binding;
 using Placemark = Xamarin.Essentials.Placemark;
 using NorbeTia.Treiber.Messverfahren;
-using NorbeTia.Treiber.NMEA.EpochenAbschluss;
+using static NorbeTia.Treiber.NMEA.EpochenAbschluss;
 using Serilog;
 using IXRITRA.Logging;
 

@@ -1,6 +1,5 @@
 using DevExpress.XamarinForms.Editors;
 using NorbeTia.Datenbank.Projekt;
-using NorbeTia.Treiber.GNSS.Empfänger;
 using NorbeTia.Treiber.Messverfahren;
 using NorbeTiaLT.Auswerten;
 using NorbeTiaLT.Controls;

@@ -1,6 +1,6 @@
 using IXRITRA.Funktionen.MVVM;
 using NorbeTia.Treiber.NMEA;
-using NorbeTia.Treiber.NMEA.EpochenAbschluss;
+using static NorbeTia.Treiber.NMEA.EpochenAbschluss;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Digitalisieren;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung;
 using NorbeTiaLT.Klassen;
