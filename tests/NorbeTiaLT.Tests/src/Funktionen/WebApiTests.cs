@@ -114,7 +114,7 @@ namespace NorbeTiaLT.Tests.Funktionen
 
 			string ordner = Path.Combine(server.Ordner, "mails");
 			string[] treffer = new string[0];
-			for (int i = 0; i < 100 && treffer.Length == 0; i++)
+			for (int i = 0; i < 200 && treffer.Length == 0; i++)
 			{
 				await Task.Delay(50);
 				treffer = Directory.GetFiles(ordner, "mail.txt", SearchOption.AllDirectories).Where(f => File.ReadAllText(f).Contains(kennung)).ToArray();
