@@ -4,8 +4,6 @@ using NorbeTiaLT.Klassen;
 using NorbeTiaLT.KartenZeichnen;
 using IXRITRA.XF.Forms.Progress;
 using IXRITRA.XF.Funktionen;
-using GeoBasisPririlor.Geometrie;
-using GeoFunktionen.Geometrie.Options;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
@@ -103,7 +101,7 @@ namespace NorbeTiaLT
                     using (frmProgress frmp = new frmProgress())
                     {
                         frmp.Titel = "Bitte warten, Lizenz wird freigegeben";
-                        bool erg = await Konstanten.Lizenzprüfung.AbmeldenAsync();
+                        bool erg = await Klassen.Konstanten.Lizenzprüfung.AbmeldenAsync();
                         if (erg == true)
                         {
                             frmp.Close();

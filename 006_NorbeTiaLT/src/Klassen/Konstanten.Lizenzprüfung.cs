@@ -83,8 +83,8 @@ namespace NorbeTiaLT.Klassen
 				{
 					if (File.Exists(LizenzPfad)) File.Delete(LizenzPfad);
 					LizenzDatei = null;
-					Preferences.Remove("Lizenz.Kunde");
-					Preferences.Remove("Lizenz.Lizenznummer");
+					Preferences.Set("Lizenz.Kunde", string.Empty);
+					Preferences.Set("Lizenz.Lizenznummer", string.Empty);
 					return Task.FromResult(true);
 				}
 				catch (Exception ex)
