@@ -1,7 +1,6 @@
 using NorbeTia.Datenbank.GeoId;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTia.Formeln;
-using NorbeTia.Grafik;
 using NorbeTia.Treiber.Zugangsprofile;
 using NorbeTiaLT.Einstellungen.Eingabehilfen;
 using NorbeTiaLT.Einstellungen.Eingabehilfen.Models;

@@ -1,3 +1,4 @@
+using IXRITRA.Logging;
 using Serilog;
 using System;
 using System.IO;

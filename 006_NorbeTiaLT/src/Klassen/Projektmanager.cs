@@ -12,7 +12,6 @@ using NorbeTiaLT.KartenZeichnen;
 using NorbeTiaLT.KartenZeichnen.Objekte;
 using NorbeTiaLT.SicherungUndWiederherstellung;
 using IXRITRA.Funktionen.MVVM;
-using IXRITRA.Helper;
 using IXRITRA.Logging;
 using IXRITRA.XF.Controls;
 using IXRITRA.XF.Forms.Progress;

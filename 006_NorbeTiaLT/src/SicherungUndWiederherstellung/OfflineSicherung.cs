@@ -2,7 +2,6 @@ using Serilog;
 using System;
 using System.Threading.Tasks;
 using System.IO;
-using NorbeTiaLT.Klassen.ExtensionMethods;
 using IXRITRA.Logging;
 
 using NorbeTiaLT.Einstellungen;
