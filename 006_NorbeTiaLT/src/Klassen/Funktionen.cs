@@ -1295,8 +1295,9 @@ namespace NorbeTiaLT.Klassen
 			if (IXRITRA.XF.Funktionen.Netzwerk.IsNetworkConnectionAvailable)
             {
 				ApkUpdater apkUpdater = new ApkUpdater();
-				// The update server's address is a setting (Preferences "UpdateServer").
-				apkUpdater.ServerBasePath = Xamarin.Essentials.Preferences.Get("UpdateServer", "http://127.0.0.1:5000/dl/");
+				// The updates lie in the web API's downloads folder, whose address is a setting
+				// (WebApiClient.Adresse).
+				apkUpdater.ServerBasePath = IXRITRA.Funktionen.WebApi.WebApiClient.Adresse + "downloads/";
 				if (überprüfungErzwingen || apkUpdater.AutomatischUpdatePrüfung)
                 {
 					// The automatic check is switched off once it has run. A forced check always
