@@ -11,7 +11,7 @@ using IXRITRA.XF.Forms.Progress;
 using IXRITRA.XF.Funktionen;
 using IXRITRA.XF.Klassen.QrCode;
 using IXRITRA.XF.Klassen.Threading;
-using IXRITRA.XF.Klassen.UserDialogs;
+using IXRITRA.XF.UserDialogs;
 using GeoBasisPririlor.Geometrie;
 using JallaTia.Data.Datenhaltung.JsonDB;
 using JallaTia.Data.Datenrücktransport;
@@ -175,7 +175,7 @@ namespace NorbeTiaLT
                     false
                     );
                 
-                if (Netzwerk.getNetzwerkStatus() != Netzwerk.eNetzwerkStatus.WIFI_CONNECT)
+                if (Netzwerk.getNetzwerkStatus() != Netzwerk.eNetzwerkStatus.WLAN)
                 {
                     await App.Instance.MainPage.DisplayAlert(Klassen.Konstanten.Texte.AlertTitle_Achtung, Klassen.Konstanten.Texte.AlertWlanIstAus, Klassen.Konstanten.Texte.AllgemeinOK);
                 }

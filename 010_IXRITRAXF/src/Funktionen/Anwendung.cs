@@ -326,7 +326,9 @@ namespace IXRITRA.XF.Funktionen
 		{
 			Niedrig,
 			Standard,
-			Fein
+			Fein,
+			// The app's name for the middle quality
+			mittel = Standard,
 		}
 		static int GetQualität(eJpgQualität Qualität)
 		{
@@ -348,6 +350,8 @@ namespace IXRITRA.XF.Funktionen
 			Klein,
 			Mittel,
 			Original,
+			// The app's name for the middle resolution
+			mittel = Mittel,
 		}
 		public static bool MitGeoTaggingVersuchen { get; set; } = true;
 

@@ -21,7 +21,13 @@ namespace IXRITRA.XF.Klassen
             DiagnosedatenGesendet,
             VersucheInternetzuAktivieren,
             InternetAktiviert,
-            DiagnosedatenVerpacken
+            DiagnosedatenVerpacken,
+            // Steps the app's settings page names
+            VBA,
+            ArchivDaten,
+            ZielDateien,
+            Ordner,
+            SendeEMail
         }
         public event EventHandler<Status> StatusMeldung;
         public const string SEPERATOR = "_____________________________________________________________";
