@@ -14,7 +14,7 @@ using Xamarin.Essentials;
 
 namespace NorbeTiaLT
 {
-    public class StartShell : GsStandardShell
+    public partial class StartShell : GsStandardShell
     {
         public static StartShell Instanz;
 
@@ -140,7 +140,7 @@ namespace NorbeTiaLT
 
             SetBackgroundColor(Klassen.Konstanten.Farben.Rot);
 
-            Routing.RegisterRoute("karte", typeof(FormularKarte));
+            KartenRouteRegistrieren();
 
             PropertyChanged += FrmStart_PropertyChanged;
         }
@@ -176,5 +176,8 @@ namespace NorbeTiaLT
         {
             return base.OnBackButtonPressed();
         }
+    
+        /// <summary>Registers the map page as route "karte" (StartShell.Karte.cs).</summary>
+        partial void KartenRouteRegistrieren();
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using JallaTia.Data.Fremdprogramm;
@@ -16,7 +17,7 @@ namespace NorbeTiaLT.Formular
 	/// zuerst). Ein Projekt wird angelegt (Symbolleiste "neu"), per Tippen geöffnet, exportiert oder gelöscht;
 	/// ein geöffnetes Projekt führt weiter zur Verbindung mit der Antenne.
 	/// </summary>
-	public class FormularProjektauswahl : GsMobileLitePage
+	public partial class FormularProjektauswahl : GsMobileLitePage
 	{
 		public static FormularProjektauswahl Current { get; private set; }
 
@@ -31,11 +32,14 @@ namespace NorbeTiaLT.Formular
 			lstProjekte = new ListView
 			{
 				ItemsSource = Projektmanager.Instanz.Projekts,
-				ItemTemplate = new DataTemplate(typeof(ctrlProjektauswahlItemViewCell)),
+				ItemTemplate = new DataTemplate(() => new ViewCell { View = new ctrlProjektauswahlItem() }),
 				HasUnevenRows = true,
 				BackgroundColor = Farben.FensterHintergrundfarbe,
 				SeparatorColor = Farben.ControlHintergrundfarbe2
 			};
+			// With the export (FormularProjektauswahl.Export.cs) the rows are ctrlProjektauswahlItemViewCell,
+			// whose menu holds delete and send.
+			ListenvorlageSetzen(lstProjekte);
 			lstProjekte.ItemTapped += LstProjekte_ItemTapped;
 			Content = lstProjekte;
 
@@ -54,11 +58,17 @@ namespace NorbeTiaLT.Formular
 		/// </summary>
 		internal async Task ProjektAktionAsync(Projekt projekt)
 		{
-			string erg = await DisplayActionSheet(projekt.Bezeichnung, Texte.AllgemeinAbbruch, Texte.AllgemeinLöschen, Texte.Öffnen, Texte.Exportieren);
+			var aktionen = new List<string> { Texte.Öffnen };
+			if (_exportVorhanden) aktionen.Add(Texte.Exportieren);
+			string erg = await DisplayActionSheet(projekt.Bezeichnung, Texte.AllgemeinAbbruch, Texte.AllgemeinLöschen, aktionen.ToArray());
 			if (erg == Texte.Öffnen)
 				await ProjektLadenAsync(projekt.Bezeichnung);
 			else if (erg == Texte.Exportieren)
-				await projekt.ExportBenutzerabfrageAsync();
+			{
+				Task export = null;
+				ProjektExportieren(projekt, ref export);
+				if (export != null) await export;
+			}
 			else if (erg == Texte.AllgemeinLöschen)
 				await ProjektLöschenAsync(projekt);
 		}
@@ -105,8 +115,21 @@ namespace NorbeTiaLT.Formular
 				return;
 			}
 			await Projektmanager.Instanz.SetAktivesProjektAsync(projekt);
-			await Navigation.PushAsync(FormularVerbindungZurAntenne.Instanz);
+			Task weiter = null;
+			VerbindungZurAntenneÖffnen(ref weiter);
+			if (weiter != null) await weiter;
 		}
+
+		private bool _exportVorhanden = false;
+
+		/// <summary>Setzt die Zeilenvorlage mit Export-Menü (FormularProjektauswahl.Export.cs).</summary>
+		partial void ListenvorlageSetzen(ListView liste);
+
+		/// <summary>Startet den Export des Projekts (FormularProjektauswahl.Export.cs).</summary>
+		partial void ProjektExportieren(Projekt projekt, ref Task aufgabe);
+
+		/// <summary>Öffnet die Verbindung zur Antenne (FormularProjektauswahl.Verbindung.cs).</summary>
+		partial void VerbindungZurAntenneÖffnen(ref Task aufgabe);
 
 		/// <summary>
 		/// Legt das Projekt eines Auftrags aus einem Fremdprogramm an (Bezeichnung: die interne Auftragsnummer ohne
