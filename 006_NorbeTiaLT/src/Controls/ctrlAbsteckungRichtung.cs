@@ -2,7 +2,6 @@ using DevExpress.XamarinForms.Editors;
 using NorbeTiaLT.Klassen;
 using static NorbeTiaLT.Klassen.Konstanten;
 using NorbeTia.Datenbank.Projekt;
-using NorbeTiaLT.Resx;
 using IXRITRA.XF.Controls;
 using Microsoft.VisualStudio.Threading;
 using System;

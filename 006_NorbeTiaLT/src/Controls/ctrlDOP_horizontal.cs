@@ -4,20 +4,15 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using NorbeTia.Treiber.GNSS;
-using IXRITRA.Funktionen.Tools;
 using NorbeTiaLT.Klassen;
-using NorbeTiaLT.Resx;
 using Serilog;
 using static NorbeTia.Treiber.NMEA.GPSHandler;
 using IXRITRA.XF;
 using IXRITRA.Logging;
 using IXRITRA.XF.Controls;
 using NorbeTiaLT;
-using Point = IXRITRA.Funktionen.Positionierung.Point;
 using static NorbeTiaLT.Klassen.Konstanten;
-using Parameter;
 using NorbeTia.Treiber.NMEA;
-using NorbeTia.Einstellungen;
 using NorbeTiaLT.Formular;
 
 namespace NorbeTiaLT.Controls

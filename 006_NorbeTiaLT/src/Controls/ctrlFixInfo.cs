@@ -1,5 +1,4 @@
 using static NorbeTiaLT.Klassen.Konstanten;
-using NorbeTiaLT.Resx;
 using IXRITRA.XF.Controls;
 using Xamarin.Forms;
 using static NorbeTiaLT.Controls.ctrlAbsteckungRichtung;

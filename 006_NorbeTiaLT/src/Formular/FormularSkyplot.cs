@@ -5,13 +5,13 @@ namespace NorbeTiaLT.Formular
     using NorbeTiaLT.Controls;
     using NorbeTiaLT.Klassen;
     using static NorbeTiaLT.Klassen.Konstanten;
-    using IXRITRA.Formelsammlung.Geometrie;
+    using static IXRITRA.Formelsammlung.Geometrie;
     using IXRITRA.Skia;
     using IXRITRA.XF.Controls;
     using Serilog;
     using SkiaSharp;
     using SkiaSharp.Views.Forms;
-    using SkiaSharp.Views.Forms.Extensions;
+    using static SkiaSharp.Views.Forms.Extensions;
     using System;
     using Xamarin.Essentials;
     using Xamarin.Forms;

@@ -7,7 +7,6 @@ using NorbeTiaLT.HilfsKlassen;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Klassen.Converter;
 using static NorbeTiaLT.Klassen.Konstanten;
-using IxriTra.GP;
 using IXRITRA.Logging;
 using IXRITRA.XF.Controls;
 using IXRITRA.XF.Forms.Progress;

@@ -5,8 +5,6 @@ using NorbeTiaLT.Formular;
 using NorbeTiaLT.HilfsKlassen;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Klassen.PointEditorManager;
-using NorbeTiaLT.Localization;
-using NorbeTiaLT.Resources.fonts;
 using IXRITRA.Logging;
 using Microsoft.VisualStudio.Threading;
 using Serilog;

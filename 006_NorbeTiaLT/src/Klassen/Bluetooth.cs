@@ -1,4 +1,3 @@
-using NorbeTiaLT.Treiber.IPBasis;
 
 namespace NorbeTiaLT.Klassen
 {

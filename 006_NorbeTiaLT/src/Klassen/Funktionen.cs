@@ -42,15 +42,8 @@ using NorbeTia.Treiber.GNSS.Leica;
 using NorbeTia.Datenbank.GeoId;
 using NorbeTia.Treiber.GNSS.GeneralLaser.GRLM;
 using NorbeTiaLT.Formular.Updater;
-using IXRITRA.XF.Klassen.Updater.Android;
-using NorbeTiaLT.Base;
-using NorbeTiaLT.Formular.SyPositionieren;
-using NorbeTia.Datenbank.Projektdaten;
-using NorbeTiaLT.KartenZeichnen.Infrastrukturdaten;
 using SkiaSharp.Extended.Svg;
-using NorbeTiaLT.Formular.Bluetooth;
 using NorbeTiaLT.KartenZeichnen.Objekte;
-using NorbeTia.Formeln.Berechnungen.GNSS;
 
 namespace NorbeTiaLT.Klassen
 {

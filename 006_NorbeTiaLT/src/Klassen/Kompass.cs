@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Geo;
 using Geo.Abstractions.Interfaces;
 
-using NorbeTiaLT.Navigation;
 
 using IXRITRA.Funktionen.MVVM;
 using IXRITRA.Logging;

@@ -1,8 +1,6 @@
 using DevExpress.XamarinForms.CollectionView;
 using DevExpress.XamarinForms.Editors;
 using NorbeTia.Datenbank.Projekt;
-using NorbeTia.Grafik.Grafische_Elemente;
-using NorbeTia.SpezielleTypen;
 using NorbeTia.Treiber;
 using NorbeTia.Treiber.NMEA;
 using NorbeTiaLT.Controls;

@@ -10,7 +10,6 @@ using IXRITRA.XF.Klassen.QrCode;
 using IXRITRA.XF.Forms.Progress;
 using IXRITRA.Funktionen.QrCodeAustausch;
 using System.IO;
-using NorbeTiaLT.Formular.FormularAllgemein;
 using NorbeTiaLT.Einstellungen;
 using System.Threading;
 using NorbeTiaLT.Controls;

@@ -1,4 +1,3 @@
-using NorbeTiaLT.Werkzeuge.Fotos.Models;
 using IXRITRA.XF.Controls;
 using Microsoft.VisualStudio.Threading;
 using System;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using Ixritra.Funktionen.Interface;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTiaLT.Klassen;
 using static IXRITRA.Logging.SerilogExtension;

@@ -1,5 +1,4 @@
 using DevExpress.XamarinForms.Editors;
-using Ixritra.Funktionen.Interface;
 using NorbeTiaLT.Controls;
 using NorbeTiaLT.Einstellungen;
 using NorbeTiaLT.Klassen;

@@ -1,7 +1,7 @@
 using NorbeTiaLT.Klassen;
 using IXRITRA.Logging;
 using IXRITRA.XF.Forms.Progress;
-using IXRITRA.XF.Funktionen.Netzwerk;
+using static IXRITRA.XF.Funktionen.Netzwerk;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

@@ -17,7 +17,7 @@ using IXRITRA.Funktionen.MVVM;
 using IXRITRA.Logging;
 using IXRITRA.XF.Controls;
 using IXRITRA.XF.Forms.Progress;
-using IXRITRA.XF.Funktionen.Netzwerk;
+using static IXRITRA.XF.Funktionen.Netzwerk;
 using Serilog;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using NorbeTiaLT.Allgemein;
 using NorbeTiaLT.Controls;
 using NorbeTiaLT.Klassen;
 using static NorbeTiaLT.Klassen.Konstanten;

@@ -1,5 +1,4 @@
 using NorbeTiaLT.Klassen;
-using IXRITRA.Xamarin.Forms.App;
 using IXRITRA.Logging;
 using Microsoft.VisualStudio.Threading;
 using SkiaSharp;
@@ -11,7 +10,6 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
-using Map = NorbeTiaLT.KartenZeichnen.Objekte.SVG.Map;
 using Serilog;
 using System.Globalization;
 using SkiaSharp.Extended.Svg;

@@ -1,5 +1,4 @@
 using NorbeTia.Datenbank.Projekt;
-using NorbeTia.ImEx;
 using NorbeTiaLT.Klassen;
 using IXRITRA.Funktionen.MVVM;
 using IXRITRA.Logging;

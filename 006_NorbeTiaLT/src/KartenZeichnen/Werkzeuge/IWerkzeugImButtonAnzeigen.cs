@@ -1,12 +1,9 @@
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Bogenschnitt;
-using NorbeTiaLT.KartenZeichnen.Werkzeuge.Lagebeschreibung;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Messungsübersicht;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.ProjektFotos;
-using NorbeTiaLT.KartenZeichnen.Werkzeuge.Punktalternativen;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Punkteingabe;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Punktliste;
-using NorbeTiaLT.KartenZeichnen.Werkzeuge.Vermessungspunkt;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,5 +1,4 @@
 using NorbeTia.Datenbank.Projekt;
-using Ixritra.Klassen.Farben;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -2,7 +2,6 @@ using SkiaSharp;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
-using Ixritra.Basis_Erweiterungen;
 using System;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;

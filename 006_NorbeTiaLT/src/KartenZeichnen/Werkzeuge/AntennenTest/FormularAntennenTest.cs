@@ -15,7 +15,6 @@ using IXRITRA.Logging;
 using SkiaSharp;
 using DevExpress.XamarinForms.CollectionView;
 using static NorbeTiaLT.Klassen.Konstanten;
-using NorbeTiaLT.Controls.CollectionView;
 using NorbeTiaLT.KartenZeichnen;
 using Serilog;
 using Xamarin.Essentials;

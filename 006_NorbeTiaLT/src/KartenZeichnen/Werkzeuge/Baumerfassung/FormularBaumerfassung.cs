@@ -5,7 +5,6 @@ using NorbeTiaLT.KartenZeichnen.Werkzeuge.Bogenschnitt;
 using NorbeTiaLT.Klassen;
 using static NorbeTiaLT.Klassen.Konstanten;
 using NorbeTiaLT.Mathe;
-using NorbeTiaLT.Navigator;
 using IXRITRA.Logging;
 using Serilog;
 using Serilog.Events;
@@ -16,7 +15,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Microsoft.VisualStudio.Threading;
 using static NorbeTia.Treiber.NMEA.EpochenAbschluss;
-using NorbeTiaLT.Treiber;
 
 namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Baumerfassung
 {

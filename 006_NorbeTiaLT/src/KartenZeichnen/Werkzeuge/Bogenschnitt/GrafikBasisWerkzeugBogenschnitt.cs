@@ -1,6 +1,5 @@
 using DevExpress.XamarinForms.CollectionView;
 using NorbeTiaLT.Controls;
-using NorbeTiaLT.KartenZeichnen.AktiveKartenWerkzeuge;
 using NorbeTiaLT.KartenZeichnen.Objekte;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.PunktMessen;
 using NorbeTiaLT.Klassen;

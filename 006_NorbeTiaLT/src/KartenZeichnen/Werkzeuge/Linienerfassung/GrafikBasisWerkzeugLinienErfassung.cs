@@ -1,6 +1,4 @@
 using DevExpress.XamarinForms.CollectionView;
-using PELNOMEX.ImEx.Norbetia2.Datenpool;
-using PELNOMEX.ImEx.Norbetia2.Levelcontroll;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTia.Formeln;
 using NorbeTiaLT.Controls;
@@ -9,11 +7,9 @@ using NorbeTiaLT.HilfsKlassen;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Klassen.Converter;
 using static NorbeTiaLT.Klassen.Konstanten;
-using NorbeTiaLT.KartenZeichnen.Messungserfassung;
 using NorbeTiaLT.KartenZeichnen.Objekte;
 using NorbeTiaLT.Mathe;
 using IXRITRA.Logging;
-using IXRITRA.UserDialog;
 using Microsoft.VisualStudio.Threading;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;

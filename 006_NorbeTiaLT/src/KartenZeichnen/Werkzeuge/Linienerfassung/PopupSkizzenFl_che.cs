@@ -1,6 +1,5 @@
 using NorbeTia.Datenbank.Projekt;
 using NorbeTiaLT.Controls;
-using NorbeTiaLT.Datenbank.Projekt;
 using NorbeTiaLT.Klassen;
 using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.Logging;

@@ -8,7 +8,6 @@ using dxlis = DevExpress.XamarinForms.CollectionView;
 using NorbeTiaLT.Controls;
 using NorbeTiaLT.KartenZeichnen;
 using NorbeTiaLT.KartenZeichnen.Objekte;
-using NorbeTiaLT.KartenZeichnen.Punkte;
 using NorbeTia.Datenbank;
 using NorbeTia.Datenbank.Projekt;
 using SkiaSharp;

@@ -1,4 +1,3 @@
-using NorbeTiaLT.KartenZeichnen.Grafiken;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Punktliste;
 using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.Logging;

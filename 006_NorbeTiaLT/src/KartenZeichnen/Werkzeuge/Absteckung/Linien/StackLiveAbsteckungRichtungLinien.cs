@@ -1,12 +1,10 @@
 using IXRITRA.Funktionen.MVVM;
 using NorbeTia.Treiber.NMEA;
 using static NorbeTia.Treiber.NMEA.EpochenAbschluss;
-using NorbeTiaLT.KartenZeichnen.Werkzeuge.Digitalisieren;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung;
 using NorbeTiaLT.Klassen;
 using static NorbeTiaLT.Klassen.Konstanten;
 using NorbeTiaLT.Mathe;
-using NorbeTiaLT.Tachymetrie;
 using IXRITRA.Logging;
 using IXRITRA.XF.Controls;
 using Serilog;
