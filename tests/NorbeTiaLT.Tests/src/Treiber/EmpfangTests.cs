@@ -40,5 +40,20 @@ namespace NorbeTiaLT.Tests.Treiber
             Assert.Equal(Empfaenger.Satelliten.Length, epoche.Genauigkeiten.SatsInUse);
             Assert.Equal(0.0092, epoche.Genauigkeiten.KQ2D, 4);
         }
+
+        [Fact]
+        public async Task DummyGPS_spielt_seine_Aufzeichnung_ab()
+        {
+            var antenne = new DummyGPS { Takt = 0 };
+            var epochen = new List<EpochenAbschluss>();
+            antenne.GPSHandler.OnEpochComplete += (s, e) => { lock (epochen) epochen.Add(e.Value); };
+            Assert.True(await antenne.AntenneVerbindenAsync(new CancellationTokenSource()));
+            bool genug = await Warten.BisAsync(() => epochen.Count >= 10);
+            await antenne.AntenneTrennenAsync();
+
+            Assert.True(genug);
+            Assert.Equal(GGA.FixQualityEnum.RTK, epochen[5].FixQuality);
+            Assert.Equal(51.5123, epochen[5].UtmKoordinate.GeografischeKoordinate.Y, 6);
+        }
     }
 }
