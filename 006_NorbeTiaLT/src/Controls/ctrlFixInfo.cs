@@ -1,7 +1,6 @@
 using static NorbeTiaLT.Klassen.Konstanten;
 using IXRITRA.XF.Controls;
 using Xamarin.Forms;
-using static NorbeTiaLT.Controls.ctrlAbsteckungRichtung;
 
 namespace NorbeTiaLT.Controls
 {
