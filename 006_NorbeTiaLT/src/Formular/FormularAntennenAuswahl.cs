@@ -154,9 +154,9 @@ namespace NorbeTiaLT.Formular
             // Subscribed on every call, so repeated showings of the singleton add further
             // handlers; the autoNewActive flag keeps them from creating profiles twice at once.
             this.Appearing += FormularAntennenAuswahl_Appearing;
-            this.Init();
+            this.LoadProfiles();
 
-            bool showDialog = await ShowModal();
+            bool showDialog = await base.ShowDialogAsync();
 
             return showDialog;
         }

@@ -170,8 +170,8 @@ namespace NorbeTiaLT.Formular
             Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
                 await FormularEinstellungen.HöhenStatusEinstellenAsync();
+                BeschreibeParameter();
             });
-            BeschreibeParameter();
         }
 
         /// <summary>

@@ -165,11 +165,9 @@ namespace NorbeTiaLT.Formular.BerechnungsschritteMitteln
             {
                 MittelY = lstZumitteln.Sum(x => x.Schritt.Werte.Y.Value) / lstZumitteln.Count();
                 MittelX = lstZumitteln.Sum(x => x.Schritt.Werte.X.Value) / lstZumitteln.Count();
-                // Z is averaged only when the first selected item has a Z; all selected items are
-                // then assumed to have one, otherwise Z.Value throws. If the first has no Z,
-                // MittelZ keeps its previous value.
-                if (lstZumitteln.First().Schritt.Werte.Z != null)
-                    MittelZ = lstZumitteln.Sum(x => x.Schritt.Werte.Z.Value) / lstZumitteln.Count();
+                // Z is averaged over the selected items that have a Z; without any it is 0.
+                var mitZ = lstZumitteln.Where(x => x.Schritt.Werte.Z != null).ToList();
+                MittelZ = mitZ.Any() ? mitZ.Sum(x => x.Schritt.Werte.Z.Value) / mitZ.Count() : 0;
             }
             else
             {

@@ -1026,7 +1026,7 @@ namespace NorbeTiaLT.Formular.Messen
                     // Nächsten Berechnungspunkt anhand Konfiguration anlegen
                     Datenbank.Projekt.Berechnungsschritt tmpNew = await Projektmanager.Instanz.GetNächsterBerechnungsschrittAsync(
                         Konstanten.BerechnungsschrittTypen.GPS,
-                        tmpLast.Werte.OA, tmpLast.Werte.SY, tmpLast.Werte.BEM, tmpLast.Werte.P1);
+                        tmpLast?.Werte.OA, tmpLast?.Werte.SY, tmpLast?.Werte.BEM, tmpLast?.Werte.P1);
                     // Einmalige Werte
 
                     if (tmpLast != null && tmpLast.Werte.GST.HasValue)
@@ -1041,7 +1041,7 @@ namespace NorbeTiaLT.Formular.Messen
                     {
                         tmpNew.Werte.BEM = tmpLast.Werte.BEM;
                     }
-                    if (tmpLast != null && !string.IsNullOrEmpty(tmpLast.Werte.BEM))
+                    if (tmpLast != null && !string.IsNullOrEmpty(tmpLast.Werte.SY))
                     {
                         tmpNew.Werte.SY = tmpLast.Werte.SY;
                     }
@@ -1153,7 +1153,7 @@ namespace NorbeTiaLT.Formular.Messen
         {
             JoinableTask T = Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
-                List<Einstellungen.Eingabehilfen.EingabehilfenObjektArt> Objekte =
+                List<NorbeTiaLT.Einstellungen.Eingabehilfen.EingabehilfenObjektArt> Objekte =
                 Projektmanager.Instanz.Einstellung.Globalparameter.Eingabehilfen.OA.ToList();
                 String erg = await DisplayActionSheet(Konstanten.Texte.PunktObjektart,
                         Konstanten.Texte.AllgemeinAbbruch, Konstanten.Texte.AllgemeinEntfernen,
@@ -1183,7 +1183,7 @@ namespace NorbeTiaLT.Formular.Messen
         {
             JoinableTask T = Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
-                List<Einstellungen.Eingabehilfen.EingabehilfeWertBezeichnung> Objekte =
+                List<NorbeTiaLT.Einstellungen.Eingabehilfen.EingabehilfeWertBezeichnung> Objekte =
                 Projektmanager.Instanz.Einstellung.Globalparameter.Eingabehilfen.ABM.FindAll().ToList();
                 String erg = await DisplayActionSheet(Konstanten.Texte.PunktAbmarkungsart,
                         Konstanten.Texte.AllgemeinAbbruch, Konstanten.Texte.AllgemeinEntfernen,
@@ -1212,7 +1212,7 @@ namespace NorbeTiaLT.Formular.Messen
         {
             JoinableTask T = Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
-                List<Einstellungen.Eingabehilfen.EingabehilfeWertBezeichnung> Objekte =
+                List<NorbeTiaLT.Einstellungen.Eingabehilfen.EingabehilfeWertBezeichnung> Objekte =
                 Projektmanager.Instanz.Einstellung.Globalparameter.Eingabehilfen.GST.FindAll().ToList();
                 String erg = await DisplayActionSheet(Konstanten.Texte.PunktGenaugkeitsStufeLang,
                         Konstanten.Texte.AllgemeinAbbruch, Konstanten.Texte.AllgemeinEntfernen,
@@ -1240,7 +1240,7 @@ namespace NorbeTiaLT.Formular.Messen
         private void cellDES_Clicked()
         {
             // The DES list is read when the cell is tapped, before the action sheet is shown.
-            List<Einstellungen.Eingabehilfen.EingabehilfeWertBezeichnung> Objekte =
+            List<NorbeTiaLT.Einstellungen.Eingabehilfen.EingabehilfeWertBezeichnung> Objekte =
             Projektmanager.Instanz.Einstellung.Globalparameter.Eingabehilfen.DES.FindAll().ToList();
             JoinableTask T = Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {

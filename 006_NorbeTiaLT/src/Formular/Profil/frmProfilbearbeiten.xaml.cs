@@ -443,11 +443,13 @@ namespace NorbeTiaLT.Formular.Profil
 						{
 							((GNSSProfil)BindingContext).IPAdresse=erg.Trim();
 						}
+						else
+							((GNSSProfil)BindingContext).IPAdresse=IP;
 					}
 
 
 					// The test is only offered when an address is set; cancelling the prompt
-					// leaves it empty.
+					// keeps the previous one.
 					if(((GNSSProfil)BindingContext).IPAdresse.Any())
 					{
 						if(await DisplayAlert(string.Empty,Texte.AlertVerbindungTestenFrage,Texte.AllgemeinJa,Texte.AllgemeinNein))

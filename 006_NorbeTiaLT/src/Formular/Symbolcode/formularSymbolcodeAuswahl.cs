@@ -125,9 +125,9 @@ namespace NorbeTiaLT.Formular.Symbolcode
             if (SelectedItem != null)
             {
                 if (((formularSymbolcode)SelectedItem).Art == eArt.Kataster)
-                    CurrentIndex = eArt.Topografie;
-                else
                     CurrentIndex = eArt.Kataster;
+                else
+                    CurrentIndex = eArt.Topografie;
             }
         }
 
@@ -141,7 +141,7 @@ namespace NorbeTiaLT.Formular.Symbolcode
             Log.TraceStart();
 
             //Sprache aktiviert?
-            if (Einstellungen.LokaleEinstellungen.SpracheingabeMöglich &&
+            if (NorbeTiaLT.Einstellungen.LokaleEinstellungen.SpracheingabeMöglich &&
                 Projektmanager.Instanz.Einstellung.LokaleEinstellungen.SpracheingabeSymbolcode)
             {
                 var ret = await SymbolcodePerSpracheWählenAsync();
@@ -153,15 +153,21 @@ namespace NorbeTiaLT.Formular.Symbolcode
             await SymbolcodePerÜbersichtWählenAsync();
             await Shell.Current.Navigation.PushAsync(this);
             Log.TraceStop();
-            // This completes only through Symbolcodeauswählen, so the returned task waits until an
-            // item is chosen.
+            // This completes through Symbolcodeauswählen, or with null when the page is left by
+            // Back (OnDisappearing).
             return await tcs.Task;
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            tcs.TrySetResult(null);
         }
 
         public async Task<Eingabehilfe_SY> SymbolcodePerSpracheWählenAsync()
         {
             //Sprache aktiviert?
-            if (!Einstellungen.LokaleEinstellungen.SpracheingabeMöglich) return null;
+            if (!NorbeTiaLT.Einstellungen.LokaleEinstellungen.SpracheingabeMöglich) return null;
 
             Log.Information("SymbolcodePerSpracheWählen - StartAsync");
 

@@ -188,8 +188,9 @@ namespace NorbeTiaLT.Formular.ViewCells
             // reselect.
             if (gridButtonRaster.IsVisible)
                 return;
-            // Taps are ignored while the collection view allows drag and drop.
-            if ( FormularAntennenAuswahl.Instanz.CollectionView_AllowDragDropItems)
+            // Taps are ignored while the hosting collection view allows drag and drop.
+            Element liste = Parent; while (liste != null && !(liste is DevExpress.XamarinForms.CollectionView.DXCollectionView)) liste = liste.Parent;
+            if ((liste as DevExpress.XamarinForms.CollectionView.DXCollectionView)?.AllowDragDropItems == true)
                 return;
             RaiseCloseItem();
             // Entries without commands are selected right away instead of showing the panel.
@@ -227,16 +228,10 @@ namespace NorbeTiaLT.Formular.ViewCells
             base.OnBindingContextChanged();
             if (Context != null)
             {
-                // Buttons are only ever hidden here, never shown again, so a recycled view keeps
-                // them hidden for later contexts that do have commands.
-                if (Context.BearbeitenCommand == null)
-                {
-                    btnBearbeiten.IsVisible = false;
-                }
-                if (Context.LöschenCommand == null)
-                {
-                    btnLöschen.IsVisible = false;
-                }
+                // Buttons follow each context, so a recycled view shows them again for entries
+                // that have the commands.
+                btnBearbeiten.IsVisible = Context.BearbeitenCommand != null;
+                btnLöschen.IsVisible = Context.LöschenCommand != null;
                 // Shows the separator strip above entries that start a new group.
                 pnlStartGroupSeparator.IsVisible = Context.StartGroup;
 

@@ -69,9 +69,6 @@ namespace NorbeTiaLT.Formular.Profil.APN
             // Lable und EntryBox für Kennwort
             ll.Children.Add(new GsLabel() { TextColor = TextFarbeHell, Text = APNProfilBearbeitenLblKennwort, VerticalOptions = LayoutOptions.Center, FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Xamarin.Forms.Label)), Margin = new Thickness(Spacing, 0, Spacing, 0) });
             txt = new GsEntryBox() { Margin = MarginLinksRechtsUnten, TextColor = TextFarbeHell, PlaceholderColor = TextFarbeHell, TabIndex = 4, ReturnType = ReturnType.Default };
-            // The handler is attached before the binding, so it also runs on the stored password
-            // when the binding first fills the field.
-            txt.TextChanged += Txt_IP_TextChanged;
             txt.SetBinding(Entry.TextProperty, nameof(NorbeTia.Treiber.Zugangsprofile.APNProfil.Kennwort));
             ll.Children.Add(txt);
             Content = new ScrollView() { Content = ll };

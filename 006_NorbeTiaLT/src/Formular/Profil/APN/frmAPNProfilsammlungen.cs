@@ -103,10 +103,12 @@ namespace NorbeTiaLT.Formular.Profil.APN
         private void Mnu_Clicked(object sender, EventArgs e) => Konstanten.JoinableTaskFactory.RunAsync(async () =>
         {
             var mi = ((MenuItem)sender);
-            // On confirmation only the row is removed from the table. The stored profile stays in
-            // the collection and comes back on the next load.
+            // On confirmation the row is removed from the table and the profile from the store.
             if (await DisplayAlert(string.Empty, $"Profil '{((TextCell)mi.CommandParameter).Text}' löschen?", JA, NEIN))
+            {
                 SektionProfile.Remove((TextCell)mi.CommandParameter);
+                Projektmanager.Instanz.Einstellung.Globalparameter.GNSSProfile.APNProfile.Delete(((NorbeTia.Treiber.Zugangsprofile.APNProfil)((TextCell)mi.CommandParameter).BindingContext).ID);
+            }
         });
 
         private void Mnu2_Clicked(object sender, EventArgs e)

@@ -128,7 +128,7 @@ namespace NorbeTiaLT.Formular.Profil.RTK
             // the UI stays responsive while the progress form is shown.
             Konstanten.JoinableTaskFactory.RunAsync(async () =>
             {
-                TraceStart(Log);
+                Log.TraceStart();
                 using (frmProgress frmp = new frmProgress())
                     {
                     frmp.Titel = "Bitte warten, NTRIP Zugangsdaten werden getestet";
@@ -136,7 +136,7 @@ namespace NorbeTiaLT.Formular.Profil.RTK
             try
                 {
 
-                        TraceStart(Log);
+                        Log.TraceStart();
                         Log.Information("Mountpoints werden abgefragt");
                         Log.Debug("IP:" + p.IPAdresse);
                         Log.Debug("Port:" + p.Port.ToString());
@@ -216,7 +216,7 @@ namespace NorbeTiaLT.Formular.Profil.RTK
                     }
                     catch (SocketException x)
                     {
-                        Error(Log, x);
+                        Log.Error(x);
                         // The progress form is closed before the alert is shown, so the message is
                         // not hidden behind it. The using block disposes the form again
                         // afterwards.
@@ -225,12 +225,12 @@ namespace NorbeTiaLT.Formular.Profil.RTK
                     }
                     catch (Exception x)
                     {
-                        Error(Log, x);
+                        Log.Error(x);
                         frmp.Close();
                         await DisplayAlert(string.Empty, Texte.RTKProfilBearbeitenAlertMounpointNichtAbfragbar, Texte.AllgemeinOK);
                     }
                 }
-                TraceStop(Log);
+                Log.TraceStop();
             });
         }
 
@@ -247,7 +247,7 @@ namespace NorbeTiaLT.Formular.Profil.RTK
                     frmp.Titel = Texte.RTKProfilBearbeitenProgressMountpointsAbrufen;
                     try
                     {
-                        TraceStart(Log);
+                        Log.TraceStart();
                         Log.Information("Mountpoints werden abgefragt");
                         Log.Debug("IP:" + p.IPAdresse);
                         Log.Debug("Port:" + p.Port.ToString());
@@ -320,12 +320,12 @@ namespace NorbeTiaLT.Formular.Profil.RTK
                     }
                     catch (Exception x)
                     {
-                        Error(Log, x);
+                        Log.Error(x);
                         frmp.Close();
                         await DisplayAlert(string.Empty, Texte.RTKProfilBearbeitenAlertMounpointNichtAbfragbar, Texte.AllgemeinOK);
                     }
                 }
-                TraceStop(Log);
+                Log.TraceStop();
             });
         }
 
