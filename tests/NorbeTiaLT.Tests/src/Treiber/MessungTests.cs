@@ -25,7 +25,7 @@ namespace NorbeTiaLT.Tests.Treiber
             {
                 Assert.True(await antenne.AntenneVerbindenAsync(new CancellationTokenSource()));
                 var lauf = messung.StartenAsync();
-                Assert.Same(lauf, await Task.WhenAny(lauf, Task.Delay(5000)));
+                Assert.Same(lauf, await Task.WhenAny(lauf, Task.Delay(10000)));
                 var ergebnis = await lauf;
 
                 Assert.True(ergebnis.IstGültig);

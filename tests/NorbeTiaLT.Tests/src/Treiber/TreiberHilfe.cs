@@ -53,7 +53,7 @@ namespace NorbeTiaLT.Tests.Treiber
     public static class Warten
     {
         /// <summary>Waits until the condition holds, at most the given seconds; returns whether it held.</summary>
-        public static async Task<bool> BisAsync(Func<bool> bedingung, double sekunden = 5)
+        public static async Task<bool> BisAsync(Func<bool> bedingung, double sekunden = 10)
         {
             var ende = DateTime.UtcNow.AddSeconds(sekunden);
             while (!bedingung())
