@@ -507,8 +507,7 @@ namespace NorbeTiaLT.Formular.Profil
 				{
 					FormularUniversalAuswahl frm = null;
 					ObservableCollection<UniversalAuswahlItem> itms = new ObservableCollection<UniversalAuswahlItem>();
-					// The list is built from device aliases, while the refresh option below
-					// reloads device names, so entries can differ after refreshing.
+					// The list is built from device aliases, as is the refresh option below.
 					foreach(var itm in App.Bluetooth.GetParedDevices().Select(x => x.Alias).OrderBy(x => x).ToArray())
 					{
 						itms.Add(new UniversalAuswahlItem(itm));
@@ -526,7 +525,7 @@ namespace NorbeTiaLT.Formular.Profil
 					{
 						logger.Information("Lade gekoppelte Bluetooth Geräte neu.");
 						itms.Clear();
-						foreach(var targetNames in App.Bluetooth.GetParedDevices().Select(x => x.Name).OrderBy(x => x).ToArray())
+						foreach(var targetNames in App.Bluetooth.GetParedDevices().Select(x => x.Alias).OrderBy(x => x).ToArray())
                         {
 							itms.Add(new UniversalAuswahlItem(targetNames));
                         }
@@ -859,7 +858,7 @@ namespace NorbeTiaLT.Formular.Profil
 
 												 //Standardmäßig als korrektur Dienst festlegen.
 										((GNSSProfil)BindingContext).RTKProfil=itm.ID;
-										btnRTKProfile.Text=string.Format(Texte.btnRTKProfilMitBezeichnung,itm.Bezeichnung);
+										btnRTKProfile.Text=string.Format(Texte.btnRTKProfilMitBezeichnung,profil.Bezeichnung);
 										frmRTKWählen.DialogResult=true;
 									}
 									else
