@@ -121,7 +121,7 @@ namespace NorbeTiaLT
                     })
                 });
 
-                NorbeTia.Datenbank.Projekt.Parameter georgparameter = await Projekt.Parameter.GetParameterAsync("GTG_Fremdprogramm_Command");
+                NorbeTia.Datenbank.Projekt.Parameter georgparameter = await Projekt.Parameter.GetParameterAsync("GTG_Fremdprogramm_Command", null);
                 if (georgparameter != null && !string.IsNullOrWhiteSpace(georgparameter.Value))
                 {
                     ExportArt.Add(new UniversalAuswahlItem("Export nach PRIRILOR", eExportart.PRIRILOR)
@@ -351,7 +351,7 @@ namespace NorbeTiaLT
             try
             {
                 Projekt.Log.TraceStart();
-                NorbeTia.Datenbank.Projekt.Parameter p = await Projekt.Parameter.GetParameterAsync("GTG_Fremdprogramm_Command");
+                NorbeTia.Datenbank.Projekt.Parameter p = await Projekt.Parameter.GetParameterAsync("GTG_Fremdprogramm_Command", null);
 
                 if (p != null && !string.IsNullOrWhiteSpace(p.Value))
                 {

@@ -35,6 +35,7 @@ using IXRITRA.Funktionen.WebApi.MailClient;
 using SkiaSharp.Extended.Svg;
 using System.Diagnostics;
 using IXRITRA.Funktionen.QrCodeAustausch;
+using NorbeTiaLT.Formular.FormularAllgemein;
 
 namespace NorbeTiaLT.Formular
 {
@@ -270,7 +271,7 @@ namespace NorbeTiaLT.Formular
             var swGeoTagging = new GsSwitchCell() { Text = "Geotagging aktivieren" };
             swGeoTagging.TextColor = Color.White;
             swGeoTagging.Switch.BindingContext = Projektmanager.Instanz.Einstellung.LokaleEinstellungen;
-            swGeoTagging.Switch.SetBinding(Switch.IsToggledProperty, new Binding("GeoTagging", BindingMode.Default));
+            swGeoTagging.Switch.SetBinding(Xamarin.Forms.Switch.IsToggledProperty, new Binding("GeoTagging", BindingMode.Default));
             sec.Add(swGeoTagging);
 
             GsMobileButtonClassic btnToolTipRest = new GsMobileButtonClassic()
@@ -502,7 +503,7 @@ namespace NorbeTiaLT.Formular
                     // before the licence check runs.
                     if (await App.WebApi.PingAsync())
                     {
-                        await Konstanten.Lizenzprüfung.DoLizenzprüfungAsync();
+                        await Klassen.Konstanten.Lizenzprüfung.DoLizenzprüfungAsync();
                         UpdateLizenzInformation();
                     }
                     else
@@ -1298,7 +1299,7 @@ namespace NorbeTiaLT.Formular
                         byte[] Data = null;
                         // The export runs only when the parameter folder exists. Otherwise only a
                         // log entry is written.
-                        if (Directory.Exists(Konstanten.Pfade.ParameterVerzeichnis))
+                        if (Directory.Exists(Klassen.Konstanten.Pfade.ParameterVerzeichnis))
                         {
                             Log.Information("Parameter ZIP Datei gefunden, bereite Export vor");
 
@@ -1324,7 +1325,7 @@ namespace NorbeTiaLT.Formular
                         }
                         else
                         {
-                            Log.Information("Kein Einstellungs-Ordner gefunden " + Konstanten.Pfade.ParameterVerzeichnis);
+                            Log.Information("Kein Einstellungs-Ordner gefunden " + Klassen.Konstanten.Pfade.ParameterVerzeichnis);
 
                         }
                     }
@@ -1367,7 +1368,7 @@ namespace NorbeTiaLT.Formular
                                         frmp.Show(Texte.AllgemeinBitteWartenDatenWerdenÜbertragen);
                                         Log.Information("QrCodeAustausch GMLTE");
                                         QrCodeAustausch<byte[]> Leser = new QrCodeAustausch<byte[]>("GMLTE", data);
-                                        var task = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+                                        var task = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
                                         {
                                             if (await Leser.ExistsAsync())
                                             {

@@ -11,7 +11,6 @@ using IXRITRA.XF.UserDialogs;
 
 using Serilog;
 
-using Xamarin.CommunityToolkit.Extensions;
 
 namespace NorbeTiaLT.Klassen;
 

@@ -180,13 +180,13 @@ namespace NorbeTiaLT.Formular.Einstellungen
                     )
                 {
                     await Task.Delay(250);
-                    await MainThread.InvokeOnMainThreadAsync(() => statusButton.Text = Konstanten.Texte.KonfiguratorWarteAuf);
+                    await MainThread.InvokeOnMainThreadAsync(() => statusButton.Text = Klassen.Konstanten.Texte.KonfiguratorWarteAuf);
                     await Task.Delay(250);
-                    await MainThread.InvokeOnMainThreadAsync(() => statusButton.Text = Konstanten.Texte.KonfiguratorWarteAuf + " .");
+                    await MainThread.InvokeOnMainThreadAsync(() => statusButton.Text = Klassen.Konstanten.Texte.KonfiguratorWarteAuf + " .");
                     await Task.Delay(250);
-                    await MainThread.InvokeOnMainThreadAsync(() => statusButton.Text = Konstanten.Texte.KonfiguratorWarteAuf + " ..");
+                    await MainThread.InvokeOnMainThreadAsync(() => statusButton.Text = Klassen.Konstanten.Texte.KonfiguratorWarteAuf + " ..");
                     await Task.Delay(250);
-                    await MainThread.InvokeOnMainThreadAsync(() => statusButton.Text = Konstanten.Texte.KonfiguratorWarteAuf + " ...");
+                    await MainThread.InvokeOnMainThreadAsync(() => statusButton.Text = Klassen.Konstanten.Texte.KonfiguratorWarteAuf + " ...");
                 }
                 // Started without awaiting so this loop can end; WaitForDownloadAsync itself
                 // awaits _idleLoop, which is this loop.
@@ -210,7 +210,7 @@ namespace NorbeTiaLT.Formular.Einstellungen
                   Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
                   {
                       Result erg = null;
-                      if (_externalQrCodeText == null) erg = await QrCodeScanner.Scan(Konstanten.Texte.KonfiguratorQRScaner);
+                      if (_externalQrCodeText == null) erg = await QrCodeScanner.Scan(Klassen.Konstanten.Texte.KonfiguratorQRScaner);
 
                       if (erg != null || _externalQrCodeText != null)
                       {
@@ -224,7 +224,7 @@ namespace NorbeTiaLT.Formular.Einstellungen
                               eSaveUploadResult result;
                               using (frmProgress frmp = new frmProgress())
                               {
-                                  frmp.Titel = Konstanten.Texte.AllgemeinBitteWartenDatenWerdenÜbertragen;
+                                  frmp.Titel = Klassen.Konstanten.Texte.AllgemeinBitteWartenDatenWerdenÜbertragen;
                                   // The whole settings database file is read into memory and
                                   // uploaded as one byte array.
                                   var file = File.ReadAllBytes(Programmeinstellungen.CnKonfig.DatabasePath);
@@ -239,16 +239,16 @@ namespace NorbeTiaLT.Formular.Einstellungen
                                   switch (result)
                                   {
                                       case eSaveUploadResult.FailedUnknown:
-                                          await DisplayAlert(string.Empty, Konstanten.Texte.KonfiguratorUploadFehler, Konstanten.Texte.AllgemeinOK);
+                                          await DisplayAlert(string.Empty, Klassen.Konstanten.Texte.KonfiguratorUploadFehler, Klassen.Konstanten.Texte.AllgemeinOK);
                                           return;
                                       case eSaveUploadResult.Reference_QrCode_Not_Valid:
-                                          await DisplayAlert(string.Empty, Konstanten.Texte.FalscherQrCode, Konstanten.Texte.AllgemeinOK);
+                                          await DisplayAlert(string.Empty, Klassen.Konstanten.Texte.FalscherQrCode, Klassen.Konstanten.Texte.AllgemeinOK);
                                           return;
                                   }
                               }
                               catch (Exception)
                               {
-                                  await DisplayAlert(string.Empty, Konstanten.Texte.KonfiguratorUploadFehler, Konstanten.Texte.AllgemeinOK);
+                                  await DisplayAlert(string.Empty, Klassen.Konstanten.Texte.KonfiguratorUploadFehler, Klassen.Konstanten.Texte.AllgemeinOK);
                                   return;
                               }
 
@@ -257,11 +257,11 @@ namespace NorbeTiaLT.Formular.Einstellungen
                               _idleBreak = _idleBreakSource.Token;
                               // The task is created cold and started only after the button text is
                               // updated on the main thread.
-                              _idleLoop = new Task(() => Konstanten.JoinableTaskFactory.RunAsync(async () => await IdleLoopAsync()), _idleBreak);
+                              _idleLoop = new Task(() => Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () => await IdleLoopAsync()), _idleBreak);
 
                               await MainThread.InvokeOnMainThreadAsync(() =>
                               {
-                                  this.aktionsButton.Text = Konstanten.Texte.KonfiguratorButtonErneutScannen;
+                                  this.aktionsButton.Text = Klassen.Konstanten.Texte.KonfiguratorButtonErneutScannen;
                               });
 
                               _idleLoop.Start();
@@ -280,15 +280,15 @@ namespace NorbeTiaLT.Formular.Einstellungen
             _status = StatusOption.WaitForDownload;
             await MainThread.InvokeOnMainThreadAsync(() =>
             {
-                imgStatus.Source = Konstanten.Icons.KonfigBearbeiten.Hell;
-                statusButton.Text = Konstanten.Texte.KonfiguratorStatusWarten;
+                imgStatus.Source = Klassen.Konstanten.Icons.KonfigBearbeiten.Hell;
+                statusButton.Text = Klassen.Konstanten.Texte.KonfiguratorStatusWarten;
                 switch (_abbruchStatus)
                 {
                     case AbbruchStatus.Zurück:
-                        this.aktionsButton.Text = Konstanten.Texte.AllgemeinZurück;
+                        this.aktionsButton.Text = Klassen.Konstanten.Texte.AllgemeinZurück;
                         break;
                     case AbbruchStatus.Beenden:
-                        this.aktionsButton.Text = Konstanten.Texte.AllgemeinBeenden;
+                        this.aktionsButton.Text = Klassen.Konstanten.Texte.AllgemeinBeenden;
                         break;
                 }
             });
@@ -346,8 +346,8 @@ namespace NorbeTiaLT.Formular.Einstellungen
 
             await MainThread.InvokeOnMainThreadAsync(() =>
             {
-                imgStatus.Source = Konstanten.Icons.Offline.Hell;
-                statusButton.Text = Konstanten.Texte.KonfiguratorStatusOffline;
+                imgStatus.Source = Klassen.Konstanten.Icons.Offline.Hell;
+                statusButton.Text = Klassen.Konstanten.Texte.KonfiguratorStatusOffline;
             });
 
             _idleBreakSource = new CancellationTokenSource();
@@ -358,7 +358,7 @@ namespace NorbeTiaLT.Formular.Einstellungen
 
                 using (frmProgress frmp = new frmProgress())
                 {
-                    frmp.Titel = Konstanten.Texte.KonfiguratorVerbinde;
+                    frmp.Titel = Klassen.Konstanten.Texte.KonfiguratorVerbinde;
                     bool keepTrying = true;
                     while (keepTrying)
                     {
@@ -393,8 +393,8 @@ namespace NorbeTiaLT.Formular.Einstellungen
 
             await MainThread.InvokeOnMainThreadAsync(() =>
             {
-                imgStatus.Source = Konstanten.Icons.Download.Hell;
-                statusButton.Text = Konstanten.Texte.KonfiguratorButtonSpeichern;
+                imgStatus.Source = Klassen.Konstanten.Icons.Download.Hell;
+                statusButton.Text = Klassen.Konstanten.Texte.KonfiguratorButtonSpeichern;
             });
 
             // Cleared so AbortIdleAsync has no source left to cancel once the download has
