@@ -460,6 +460,7 @@ namespace NorbeTiaLT.Formular
                     cellLizenzStatus.Detail = Texte.EinstellungenLizenzDEMO + " - " + Lizenzprüfung.LizenzDatei.AdditionalAttributes.Get("status");
                 else
                 {
+                    cellLizenzStatus.Detail = string.Empty;
                     if (Lizenzprüfung.FloatingLizenz)
                     {
                         cellLizenzStatus.Detail += Texte.EinstellungenLizenzfloating;

@@ -112,20 +112,19 @@ namespace NorbeTiaLT.Formular.Lizenz
 
         private void Büroname_Unfocused(object sender, FocusEventArgs e)
         {
-            // The exact type check only trims when the sender is a GsMobileLiteTextEditor. For any
-            // other sender type, including a subclass, the text is left as entered.
-            if (sender != null && sender.GetType() == typeof(GsMobileLiteTextEditor))
+            // Trims the entry's text when the field loses focus.
+            if (sender != null && sender.GetType() == typeof(GsEntryBox))
             {
-                GsMobileLiteTextEditor txt = (GsMobileLiteTextEditor)sender;
+                GsEntryBox txt = (GsEntryBox)sender;
                 txt.Text = txt.Text.Trim();
             }
         }
 
         private void Email_Unfocused(object sender, FocusEventArgs e)
         {
-            if (sender != null && sender.GetType() == typeof(GsMobileLiteTextEditor))
+            if (sender != null && sender.GetType() == typeof(GsEntryBox))
             {
-                GsMobileLiteTextEditor txt = (GsMobileLiteTextEditor)sender;
+                GsEntryBox txt = (GsEntryBox)sender;
                 txt.Text = txt.Text.Trim();
             }
         }
