@@ -129,8 +129,8 @@ namespace NorbeTiaLT.Controls
                     double dPosL = 0;
                     double dStrecke = 0;
                 
-                    double y = AktuelleLage.Y.Value - e.Value.UtmKoordinate.Y;
-                    double x = AktuelleLage.X.Value - e.Value.UtmKoordinate.X;
+                    double y = (double)AktuelleLage.Y - e.Value.UtmKoordinate.Y;
+                    double x = (double)AktuelleLage.X - e.Value.UtmKoordinate.X;
                     // Atan only covers ±100 gon. dKqds adds the quadrant in gon, and π/200
                     // converts gon to radians. For example, y=10 and x=-10 give -50 + 200 = 150
                     // gon, which is 135°. y=-10 and x=10 give -50 + 400 = 350 gon, which is 315°.

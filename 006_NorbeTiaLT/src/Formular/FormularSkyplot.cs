@@ -424,7 +424,7 @@ namespace NorbeTiaLT.Formular
 
                 if (App.Instance.GNSSAntenne.HatImu == true)
                 {
-                    if (Epoche.Imu.Status == eIMUStatus.Ausgeschaltet)
+                    if (Epoche.Imu.Status == EpochenAbschluss.EpochenImu.ImuStatusEnum.Aus)
                         this.lblImuStatus.Text = "ausgeschaltet";
                     else
                         this.lblImuStatus.Text = Epoche.Imu.Nachricht;

@@ -211,7 +211,7 @@ namespace NorbeTiaLT.Formular.Messen
         //Anpassen des Epochenzählers
         private void Messung_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // A fresh progress dialog and token are made on every property change. Cancelling the
+            // A fresh token is made on every property change. Cancelling the
             // token stops the Nachmessung by setting NachmessungAbbrechen and clearing
             // Nachmessung.
             System.Threading.CancellationTokenSource cts = new();
@@ -221,9 +221,6 @@ namespace NorbeTiaLT.Formular.Messen
                 App.GPSMessung.NachmessungAbbrechen = true;
                 App.GPSMessung.Nachmessung = false;
             });
-            // The dialog is disposed when this handler returns, so it only lives for the duration
-            // of one change notification.
-            using var frmp = new IXRITRA.XF.Forms.Progress.frmProgress(cts);
 
             if (e.PropertyName == "GemesseneEpochen")
             {
@@ -248,15 +245,18 @@ namespace NorbeTiaLT.Formular.Messen
             {
                 if (App.GPSMessung.Nachmessung)
                 {
-                    frmp.Titel = NorbeTiaLT.Klassen.Konstanten.Texte.MessungNachmessungLäuft;
+                    // The dialog lives in a field from the start of the Nachmessung until it ends.
+                    frmNachmessung = new IXRITRA.XF.Forms.Progress.frmProgress(cts);
+                    frmNachmessung.Titel = NorbeTiaLT.Klassen.Konstanten.Texte.MessungNachmessungLäuft;
                     //Epochenanzeige ausblenden 
                     SetEpochentext(".");
                     tmr.Interval = 1d;
                     tmr.Start();
                 }
-                else frmp.Close();
+                else { frmNachmessung?.Close(); frmNachmessung?.Dispose(); frmNachmessung = null; }
             }
         }
+        IXRITRA.XF.Forms.Progress.frmProgress frmNachmessung;
 
         private void Stoppen()
         {
