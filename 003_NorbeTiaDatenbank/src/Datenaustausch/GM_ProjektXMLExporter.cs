@@ -173,9 +173,9 @@ namespace NorbeTia.Datenbank.Datenaustausch
                     }
                     Stapel.GM_Berechnungen.Add(lstBerechnung);
 
-                    // The same lstFotos instance is added once per calculation that has photos, so
-                    // it can appear more than once in the list.
-                    if (lstFotos.Berechnungsschritte.Any())
+                    // The shared lstFotos instance is added once, after the first calculation
+                    // while photos exist.
+                    if (lstFotos.Berechnungsschritte.Any() && !Stapel.GM_Berechnungen.Contains(lstFotos))
                     {
                         Stapel.GM_Berechnungen.Add(lstFotos);
                     }

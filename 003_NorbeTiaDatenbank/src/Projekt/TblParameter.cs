@@ -79,7 +79,7 @@ namespace NorbeTia.Datenbank.Projekt
         /// Returns the stored setting, or an unsaved setting with the given default when the key
         /// does not exist.
         /// </summary>
-        public async Task<Parameter> GetParameterAsync(string parameter, string Default)
+        public async Task<Parameter> GetParameterAsync(string parameter, string Default = null)
         {
             Parameter ret = null;
 

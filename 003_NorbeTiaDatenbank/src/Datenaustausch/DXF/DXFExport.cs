@@ -58,9 +58,9 @@ namespace NorbeTia.Datenbank.Datenaustausch.DXF {
                                     if (berechnungsschritt != null)
                                     {
                                         netDxf.Entities.Point dxfp = new netDxf.Entities.Point();
-                                        // Coordinates are rounded to 3 decimals. X stays first
-                                        // here, unlike in the Agisoft CSV export.
-                                        dxfp.Position = new Vector3(lage.X.AlsDouble(3), lage.Y.AlsDouble(3), hoehe.Z.AlsDouble(3));
+                                        // Coordinates are rounded to 3 decimals. East (Y) goes on
+                                        // the DXF x axis, as in the Agisoft CSV export.
+                                        dxfp.Position = new Vector3(lage.Y.AlsDouble(3), lage.X.AlsDouble(3), hoehe.Z.AlsDouble(3));
 
                                         // The label sits at the point's position with a text
                                         // height of 10.

@@ -44,16 +44,13 @@ namespace NorbeTia.Datenbank.Datenaustausch.Kivid
 
         [System.Xml.Serialization.XmlAttribute("Name")]
         public string Name { get; set; } = "489";
-        /// <summary>
-        /// With a private setter, the XmlSerializer writes Stufe but cannot read it back in.
-        /// </summary>
-        public int Stufe { get; private set; } = 100;
+        public int Stufe { get; set; } = 100;
     }
 
     [Serializable]
     public class Hoehe
     {
         public decimal? Z { get; set; }
-        public int Stufe { get; private set; } = 100;
+        public int Stufe { get; set; } = 100;
     }
 }

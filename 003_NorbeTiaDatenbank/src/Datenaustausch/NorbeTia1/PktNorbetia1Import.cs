@@ -101,9 +101,7 @@ namespace NorbeTia.Datenbank.Datenaustausch.NorbeTia1
                             MyLinestring.SegmentList.Add(new SegmentId(MySegment.Id));
 
                             projekt.Objects.LineStrings.Add(MyLinestring);
-                            // Import stops after the first line row, so any rows after it are not
-                            // read.
-                            break;
+                            continue;
                         }
                         else
                         {

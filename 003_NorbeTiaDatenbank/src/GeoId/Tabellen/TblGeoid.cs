@@ -16,11 +16,10 @@ namespace NorbeTia.Datenbank.GeoId.Tabellen
         private GeoidDatenbank db;
         private SQLite.SQLiteAsyncConnection cn;
         /// <summary>
-        /// Static, so every instance shares one grid spacing; each constructor resets it to 0,
-        /// which makes the next lookup query it again.
+        /// The grid spacing of this table; 0 until the first lookup queries it.
         /// </summary>
-        private static double _Gitterabstand_X;
-        private static double _Gitterabstand_Y;
+        private double _Gitterabstand_X;
+        private double _Gitterabstand_Y;
         private class Gitterpunkt
         {
             public double Breite;

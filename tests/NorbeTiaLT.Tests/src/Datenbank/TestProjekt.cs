@@ -59,7 +59,6 @@ namespace NorbeTiaLT.Tests.Datenbank
         public async ValueTask DisposeAsync()
         {
             await Projekt.CloseAsync();
-            SQLite.SQLiteAsyncConnection.ResetPool();
             try { Directory.Delete(Ordner, true); } catch (IOException) { }
         }
     }
