@@ -133,7 +133,7 @@ namespace NorbeTiaLT.Formular.Lizenz
         {
             // The same handler serves the button and the e-mail keyboard's Send key, so the button
             // is disabled first to block a second request while one is running.
-            _ = Konstanten.JoinableTaskFactory.RunAsync(async () =>
+            _ = Klassen.Konstanten.JoinableTaskFactory.RunAsync(async () =>
               {
                   Log.Information("Anfordern_Clicked");
 
