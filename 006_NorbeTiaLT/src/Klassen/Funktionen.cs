@@ -8,7 +8,6 @@ using Xamarin.Forms;
 using NorbeTia.Treiber;
 using Serilog;
 using IXRITRA.Funktionen.Extensions;
-using Xamarin.CommunityToolkit.UI.Views;
 using DevExpress.XamarinForms.CollectionView;
 using System.IO;
 using NorbeTia.Treiber.Zugangsprofile;
@@ -30,7 +29,6 @@ using System.ComponentModel.DataAnnotations;
 using SkiaSharp;
 using System.Collections.ObjectModel;
 using IXRITRA.XF.Funktionen;
-using BruTile.Predefined;
 using NorbeTiaLT.Formular.Sachdatenabfrage;
 using NorbeTia.Treiber.NMEA;
 using ZXing;
@@ -743,7 +741,7 @@ namespace NorbeTiaLT.Klassen
 					{
 						Lage atmp = Projektmanager.Instanz.GrafikAnzeige.GrafikObjekte
 							.Where(x => x.Geometrie == GeometrieOption.Punkt)
-							.Select(x => ((KartenZeichnen.GrafikPunkt)x).DatenbankPunkt.Lagen.Where(l=>l.LST ==Projektmanager.Instanz.Einstellung.LokaleEinstellungen.Standard_LST).LastOrDefault()).FirstOrDefault();
+							.Select(x => ((KartenZeichnen.Objekte.GrafikPunkt)x).DatenbankPunkt.Lagen.Where(l=>l.LST ==Projektmanager.Instanz.Einstellung.LokaleEinstellungen.Standard_LST).LastOrDefault()).FirstOrDefault();
 						if (atmp != null)
 						{
 							double B = 0;
