@@ -24,6 +24,19 @@ namespace IXRITRA.Logging
 			logger?.Verbose("Stop {Name}", name);
 		}
 
+		private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, System.Diagnostics.Stopwatch> _stoppuhren = new System.Collections.Concurrent.ConcurrentDictionary<string, System.Diagnostics.Stopwatch>();
+
+		public static void StoppUhrStarten(ILogger logger, string name)
+		{
+			_stoppuhren[name] = System.Diagnostics.Stopwatch.StartNew();
+		}
+
+		public static void StoppUhrStoppen(ILogger logger, string name)
+		{
+			if (_stoppuhren.TryRemove(name, out var uhr))
+				logger?.Debug("{Name} dauerte {Ms} ms", name, uhr.ElapsedMilliseconds);
+		}
+
 		public static Exception Error(this ILogger logger, Exception ex)
 		{
 			logger?.Error(ex, ex?.Message ?? string.Empty);

@@ -378,7 +378,7 @@ namespace NorbeTiaLT.KartenZeichnen
             set
             {
                 // Clamped to 10..250000, which keeps Faktor finite and non-zero.
-                _Massstab = value.LimitValue(10, 250000);
+                _Massstab = Funktionen.LimitValue(value, 10, 250000);
             }
         }
 
@@ -410,7 +410,7 @@ namespace NorbeTiaLT.KartenZeichnen
                 // to the canvas centre.
                 var matrix = SKMatrix.CreateScaleTranslation(Faktor(), Faktor(), -(punkt.X * Faktor()), -(punkt.Y * Faktor()));
                 
-                matrix = matrix.PostConcat(SKMatrix.CreateTranslation((float)CanvasSize.Width/ 2, (int)X+(float)CanvasSize.Height/ 2));
+                matrix = matrix.PostConcat(SKMatrix.CreateTranslation((float)CanvasSize.Width/ 2, (float)CanvasSize.Height/ 2));
                 var matrixChanged = true;
                 var matrixData = string.Join(";", matrix.Values);
                 var matrixDataOld = string.Join(";", Matrix.Values);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NorbeTiaLT.Controls;
+using NorbeTiaLT.Einstellungen.Eingabehilfen;
 using NorbeTiaLT.HilfsKlassen;
 using NorbeTiaLT.Klassen;
 using static NorbeTiaLT.Klassen.Konstanten;

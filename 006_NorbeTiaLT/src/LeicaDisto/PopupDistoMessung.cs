@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading.Tasks;
 
-using Ixritra.Funktionen;
 
 using NorbeTiaLT.Controls;
 using NorbeTiaLT.Einstellungen;

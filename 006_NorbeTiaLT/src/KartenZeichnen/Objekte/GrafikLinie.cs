@@ -39,7 +39,7 @@ namespace NorbeTiaLT.KartenZeichnen.Objekte
 
             // The path is built once here, so later changes to the master's coordinate list are
             // not reflected until a new instance is made.
-            Linienzug = master.lstKoordinaten.GetGrafikLinienzug();
+            Linienzug = master.lstKoordinaten.GetGrafikLinienzug(false);
         }
 
         #endregion Konstruktor
@@ -126,9 +126,9 @@ namespace NorbeTiaLT.KartenZeichnen.Objekte
                 {                    
                     _Linienstärke = 0.25F;
                     String sLinienstärke = GetGrafikeigenschaftswert(Zeicheneigenschaft_Linienstärke);
-                    // On parse failure TryParse writes 0 into the field, overriding the 0.25
-                    // default, so a missing or bad value yields width 0, not 0.25.
-                    Single.TryParse(sLinienstärke, NumberStyles.Float, Konstanten.Kultur, out _Linienstärke);
+                    // A missing or bad value keeps the 0.25 default.
+                    if (!Single.TryParse(sLinienstärke, NumberStyles.Float, Konstanten.Kultur, out _Linienstärke))
+                        _Linienstärke = 0.25F;
                 }
                 return _Linienstärke;
             }

@@ -168,7 +168,7 @@ namespace NorbeTiaLT.KartenZeichnen.Objekte
                     if (SY == null || !Projektmanager.Instanz.GrafikAnzeige.PunktAnzeigeOptionen.SymboleFürPunkteZeigen) Mindestpfad = 0.01f;
                     // Offsets the label diagonally off the symbol, with a minimum offset of 0.4
                     // next to symbols and 0.01 next to circles.
-                    var pfad = (float)((double)(0.75f * Symbolgröße)).LimitValue(Mindestpfad, double.PositiveInfinity);
+                    var pfad = (float)Klassen.Funktionen.LimitValue((double)(0.75f * Symbolgröße), Mindestpfad, double.PositiveInfinity);
                     schwerpunkt.Offset(pfad, pfad);
                     
                     // White copies shifted in four directions form a halo so the black text stays

@@ -299,33 +299,32 @@ namespace NorbeTiaLT.KartenZeichnen.Objekte
 
 
 
-            // The bitmap is size×density high and width/height times that wide, so the width
-            // varies with the aspect ratio while the scale fits the longer side into width.
-            float width = Math.Min((int)(size * thedensity), (int)(((float)size) * svgVektor.CanvasSize.Width / svgVektor.CanvasSize.Height * thedensity));
+            // The bitmap is a square of size×density; the scale fits the longer side into it.
+            float width = (int)(size * thedensity);
             float scale =  width / (float)maxwidth;
             var matrix = SKMatrix.CreateScale(scale, scale);
             var matrix2 = SKMatrix.CreateTranslation(0,0);
 
             // Shifts the picture by half the difference between the longer side and the shorter
-            // side, scaled by density, to centre it along the shorter axis.
+            // side (in picture units, before the scale) to centre it along the shorter axis.
             if (svgVektor.CanvasSize.Width / svgVektor.CanvasSize.Height > 1)
             {
-                var myheight = maxwidth * thedensity;
-                var currentheight = svgVektor.CanvasSize.Height * thedensity;
+                var myheight = maxwidth;
+                var currentheight = svgVektor.CanvasSize.Height;
                 var difference = myheight - currentheight;
                 matrix2 = SKMatrix.CreateTranslation(0, (float)(difference / 2));
             }
             else if (svgVektor.CanvasSize.Width / svgVektor.CanvasSize.Height < 1)
             {
-                var myheight = maxwidth * thedensity;
-                var currentwidth = svgVektor.CanvasSize.Width * thedensity;
+                var myheight = maxwidth;
+                var currentwidth = svgVektor.CanvasSize.Width;
                 var difference = myheight - currentwidth;
                 matrix2 = SKMatrix.CreateTranslation((float)(difference / 2), 0 );
             }
 
 
             var matrix3 = SKMatrix.Concat(matrix, matrix2);
-            using (SKBitmap svgBitmap = new SKBitmap((int)(size * thedensity), (int)(((float)size) * svgVektor.CanvasSize.Width / svgVektor.CanvasSize.Height * thedensity), false))
+            using (SKBitmap svgBitmap = new SKBitmap((int)(size * thedensity), (int)(size * thedensity), false))
             {
 
                 using (SKCanvas sKCanvas = new SKCanvas(svgBitmap))

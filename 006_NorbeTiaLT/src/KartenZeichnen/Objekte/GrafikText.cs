@@ -1,5 +1,4 @@
 using NorbeTia.Datenbank.Projekt;
-using Ixritra.Funktionen;
 using NorbeTiaLT.Klassen;
 using SkiaSharp;
 using System;
@@ -435,7 +434,7 @@ namespace NorbeTiaLT.KartenZeichnen.Objekte
         /// <param name="Master">Master</param>
         public GrafikText(GrafikObjekt Master)
         {
-            _Geometrie = GrafikBasis.GeometrieOption.Text;
+            _Geometrie = GeometrieOption.Text;
             master = Master;
             // The anchor point is taken from the first master coordinate, so the master needs at
             // least one coordinate.

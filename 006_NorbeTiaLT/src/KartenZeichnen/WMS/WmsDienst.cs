@@ -1,5 +1,3 @@
-using BruTile.Cache;
-using BruTile.Web;
 using NorbeTiaLT.KartenZeichnen.Objekte;
 using SkiaSharp;
 using System;
@@ -12,7 +10,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using static IXRITRA.Logging.SerilogExtension;
-using static IXRITRA.XF.Funktionen.Dateisystem;
 
 namespace NorbeTiaLT.KartenZeichnen.WMS
 {
@@ -64,9 +61,9 @@ namespace NorbeTiaLT.KartenZeichnen.WMS
             this.Layer = Layer;
             this.Bezeichnung = Title;
 
+            CapabilitiesUri = CapabilitiesUrl;
             if (string.IsNullOrEmpty(CapabilitiesUrl))
             {
-                CapabilitiesUri = CapabilitiesUrl;
                 var SercviceUrl = MapUrl;
                 // Drops one trailing slash so the query is appended straight to the path.
                 if (SercviceUrl.EndsWith("/")) SercviceUrl = SercviceUrl.Remove(SercviceUrl.Length - 1, 1);
@@ -90,6 +87,18 @@ namespace NorbeTiaLT.KartenZeichnen.WMS
         public static WmsDienst LeererWmsDienst()
         {
             return new WmsDienst(string.Empty, string.Empty, string.Empty, "Keine", 1, true, "jpeg");
+        }
+
+        /// <summary>
+        /// Adresse des WMS-Servers, an den alle Dienste ihre Anfragen richten (Einstellung NORBETIA_WMS,
+        /// sonst der WMS-Ersatz auf 127.0.0.1:8090); Pfad und Abfrage des Dienstes bleiben.
+        /// </summary>
+        public static string Server { get; set; } = Environment.GetEnvironmentVariable("NORBETIA_WMS") ?? "http://127.0.0.1:8090";
+
+        private static string AnServer(string url)
+        {
+            var s = new Uri(Server);
+            return new UriBuilder(url) { Scheme = s.Scheme, Host = s.Host, Port = s.Port }.Uri.ToString();
         }
 
         private CancellationTokenSource _aktuellerVorgang = null;
@@ -163,7 +172,7 @@ namespace NorbeTiaLT.KartenZeichnen.WMS
                     // not repeated.
                     if (!MaxAusdehnung.HasValue && CapabilitiesUri != null)
                     {
-                        var tmp = await httpClient.GetStringAsync(CapabilitiesUri);
+                        var tmp = await httpClient.GetStringAsync(AnServer(CapabilitiesUri));
 
                         XDocument xDoc = XDocument.Parse(tmp);
                         var maxw = xDoc.Descendants()
@@ -213,13 +222,13 @@ namespace NorbeTiaLT.KartenZeichnen.WMS
                     var size = (MaxAuflösung == 1 ? (nahtloseKachel ? new SKSize(geräteMaße.Width * 3, geräteMaße.Height * 3) : new SKSize(geräteMaße.Width, geräteMaße.Height)) : new SKSize(geräteMaße.Width * MaxAuflösung, geräteMaße.Height * MaxAuflösung));
                     size = BegrenzeProportionalSK(size, MaxAusdehnung);
 
-                    _query["WIDTH"] = string.Format("{0}", geräteMaße.Width);
-                    _query["HEIGHT"] = string.Format("{0}", geräteMaße.Height);
+                    _query["WIDTH"] = string.Format("{0}", (int)size.Width);
+                    _query["HEIGHT"] = string.Format("{0}", (int)size.Height);
                     _query["LAYERS"] = Layer;
                     // Example: zone 32 gives EPSG:25832.
                     _query["SRS"] = string.Format("EPSG:258{0}", streifen);
 
-                    var uriBuilder = new UriBuilder(MapUrl);
+                    var uriBuilder = new UriBuilder(AnServer(MapUrl));
                     uriBuilder.Query = GetQueryString(_query);
 
                     _log.Information("Lade WMS Karte nach");
@@ -276,36 +285,6 @@ namespace NorbeTiaLT.KartenZeichnen.WMS
             }
 
             return s;
-        }
-    }
-
-    /// <summary>
-    /// In-memory tile cache; Add throws on an existing index, and Find returns null on a miss.
-    /// </summary>
-    class ArbeitsspeicherZwischenspeicher : IPersistentCache<byte[]>
-    {
-        Dictionary<BruTile.TileIndex, byte[]> _dict = new Dictionary<BruTile.TileIndex, byte[]>();
-
-        public void Add(BruTile.TileIndex index, byte[] tile)
-        {
-            _dict.Add(index, tile);
-        }
-
-        public byte[] Find(BruTile.TileIndex index)
-        {
-            if (_dict.TryGetValue(index, out byte[] result))
-            {
-                return result;
-            }
-            else
-            {
-                return null;
-            }
-        }
-
-        public void Remove(BruTile.TileIndex index)
-        {
-            _dict.Remove(index);
         }
     }
 }

@@ -53,7 +53,7 @@ namespace NorbeTiaLT.KartenZeichnen.WMS
 
                 var minX = Math.Min(etrsOL.Y, etrsUR.Y);
                 var maxX = Math.Max(etrsOL.Y, etrsUR.Y);
-                var minY = Math.Max(etrsOL.Y, etrsUR.X);
+                var minY = Math.Min(etrsOL.X, etrsUR.X);
                 var maxY = Math.Max(etrsOL.X, etrsUR.X);
 
                 var darstellungsGebiet = new Extent(minX, minY, maxX, maxY);
@@ -116,7 +116,6 @@ namespace NorbeTiaLT.KartenZeichnen.WMS
                     }
                 }
 
-                canvas.DrawRect((float)zielX, (float)zielY, 50f, 50f, new SKPaint() { Color = SKColors.Red, StrokeWidth = 2 });
                 return new WmsKarte(bitmap, zeichenflächeMaße);
 
             }
@@ -126,6 +125,36 @@ namespace NorbeTiaLT.KartenZeichnen.WMS
             }
 
             return null;
+        }
+    }
+
+    /// <summary>
+    /// In-memory tile cache; Add throws on an existing index, and Find returns null on a miss.
+    /// </summary>
+    class ArbeitsspeicherZwischenspeicher : IPersistentCache<byte[]>
+    {
+        Dictionary<BruTile.TileIndex, byte[]> _dict = new Dictionary<BruTile.TileIndex, byte[]>();
+
+        public void Add(BruTile.TileIndex index, byte[] tile)
+        {
+            _dict.Add(index, tile);
+        }
+
+        public byte[] Find(BruTile.TileIndex index)
+        {
+            if (_dict.TryGetValue(index, out byte[] result))
+            {
+                return result;
+            }
+            else
+            {
+                return null;
+            }
+        }
+
+        public void Remove(BruTile.TileIndex index)
+        {
+            _dict.Remove(index);
         }
     }
 }

@@ -165,6 +165,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.AntennenTest
                                 string tmpnächstePunktnummer = nächstePunktnummer + "." + i.ToString();
                                 Berechnungsschritt Schritt = await Projektmanager.Instanz.GetNächsterBerechnungsschrittAsync(NorbeTia.Datenbank.Projekt.Typdefinitionen_BS.Messung, "","","", tmpnächstePunktnummer);
 
+                                Schritt.Werte = await Klassen.Funktionen.FülleBerechnungsschrittAsync(Schritt.Werte, Messergebnis);
                                 Schritt.Werte.P1 = tmpnächstePunktnummer;
                                 // This delay takes no token, so cancelling cannot interrupt it.
                                 await Task.Delay(500);

@@ -197,7 +197,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Bogenschnitt
         {
             _log.TraceStart();
             Messergebnis messergebnis = await Klassen.Funktionen.GNSSMessungStartenAsync(FormularKarte.Current);
-            if(messergebnis.IstGültig && !messergebnis.IstAbgebrochen)
+            if(messergebnis != null && messergebnis.IstGültig && !messergebnis.IstAbgebrochen)
             {
                 // Only point 1 updates Messergebnis for display. A failed or cancelled point 1
                 // measurement clears Messergebnis but keeps the previous Punkt1.
@@ -219,7 +219,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Bogenschnitt
         {
             _log.TraceStart();
             Messergebnis messergebnis = await Klassen.Funktionen.GNSSMessungStartenAsync(FormularKarte.Current);
-            if (messergebnis.IstGültig && !messergebnis.IstAbgebrochen)
+            if (messergebnis != null && messergebnis.IstGültig && !messergebnis.IstAbgebrochen)
             {
                 // Unlike point 1, point 2 leaves Messergebnis unchanged on both success and
                 // failure.

@@ -58,11 +58,11 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung
                         {
                             using var ms = new System.IO.MemoryStream(Encoding.UTF8.GetBytes(itm.Wert));
                             Rückgabe.Segemente.Add(await JsonSerializer.DeserializeAsync<SkizzenLinienSegment>(ms, opt));
+                            await Rückgabe.Segemente.Last().AusDbLadenAsync();
                         }
                         catch (Exception)
                         {
                         }
-                        await Rückgabe.Segemente.Last().AusDbLadenAsync();
                         break;
                 }
             }

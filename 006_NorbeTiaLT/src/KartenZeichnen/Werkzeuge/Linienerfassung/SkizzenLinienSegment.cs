@@ -1,6 +1,7 @@
 using NorbeTia.Datenbank.Projekt;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Mathe;
+using Punkt = NorbeTia.Datenbank.Projekt.Punkt;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -25,12 +26,13 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung
             this.P2 = P2;
         }
         /// <summary>
-        /// Replaces both placeholder points with the full records from the active project; both P1
-        /// and P2 must be non-null beforehand.
+        /// Replaces the placeholder points with the full records from the active project; P1 must
+        /// be non-null beforehand, P2 is missing in a one-point sketch.
         /// </summary>
         public async Task AusDbLadenAsync()
         {
             P1 = await Projektmanager.Instanz.AktivesProjekt.Punkte.GetAsync(P1.ID);
+            if (P2 != null)
             P2 = await Projektmanager.Instanz.AktivesProjekt.Punkte.GetAsync(P2.ID);
         }
         /// <summary>

@@ -47,12 +47,12 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung
 
         public override void Write(Utf8JsonWriter writer, SkizzenLinienSegment value, JsonSerializerOptions options)
         {
-            // A segment missing either point writes nothing at all, so an incomplete segment drops
-            // out of the output.
-            if (value.P1 != null && value.P2 != null)
+            // A segment without P2 (a one-point sketch) is written with P1ID only.
+            if (value.P1 != null)
             {
                 writer.WriteStartObject();
                 writer.WriteNumber("P1ID", value.P1.ID);
+                if (value.P2 != null)
                 writer.WriteNumber("P2ID", value.P2.ID);
 
                 writer.WriteEndObject();

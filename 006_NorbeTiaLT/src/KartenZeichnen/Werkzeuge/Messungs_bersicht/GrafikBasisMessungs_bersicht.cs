@@ -1,5 +1,4 @@
 using System;
-using Ixritra;
 using IXRITRA.Skia;
 
 using SkiaSharp;

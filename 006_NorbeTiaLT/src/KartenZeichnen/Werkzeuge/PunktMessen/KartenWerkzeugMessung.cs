@@ -5,6 +5,7 @@ using NorbeTiaLT.Controls;
 using NorbeTiaLT.Einstellungen;
 using NorbeTiaLT.Formular.Symbolcode;
 using NorbeTiaLT.HilfsKlassen;
+using NorbeTiaLT.KartenZeichnen.Objekte;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Messungsübersicht;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Klassen.Converter;

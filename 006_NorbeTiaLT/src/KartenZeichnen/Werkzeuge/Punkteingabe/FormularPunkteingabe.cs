@@ -15,7 +15,6 @@ using Serilog;
 
 using Jns = NorbeTiaLT.Klassen.Konstanten.Größen;
 using jnsArt = NorbeTiaLT.Klassen.Konstanten.Icons;
-using Xamarin.CommunityToolkit.Extensions;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.HilfsKlassen;
 using NorbeTiaLT.Mathe;
@@ -148,11 +147,8 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Punkteingabe
                         decimal.TryParse(txtZWert.Text, out z);
                         bs.Werte.Z = z;
 
-                        // The step is written with its new values first. Older points of the same
-                        // number are marked afterwards, so they are flagged only once the new step
-                        // is saved.
-                        await Projektmanager.Instanz.UpsertBerechnungsschrittAsync(bs);
-
+                        // Older points of the same number are marked first; the step is written
+                        // with its new values afterwards, so the new position stays current.
                         //gleichnamige Punkte auf veraltet stellen
                         var pkt = await Projektmanager.Instanz.AktivesProjekt.Punkte.GetAsync(Pnr.Pnr);
                         // Every stored position and height of an existing point with this number
@@ -172,6 +168,8 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Punkteingabe
                             await Projektmanager.Instanz.AktivesProjekt.Hoehen.UpdateAllAsync(lstHöhen);
 
                         }
+
+                        await Projektmanager.Instanz.UpsertBerechnungsschrittAsync(bs);
 
 
                         // The step is deleted right after the upsert, and only then is a new next

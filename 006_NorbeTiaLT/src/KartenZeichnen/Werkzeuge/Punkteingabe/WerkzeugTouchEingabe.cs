@@ -16,7 +16,6 @@ using Serilog;
 using Jnw = NorbeTiaLT.Klassen.Konstanten.Farben;
 using Jns = NorbeTiaLT.Klassen.Konstanten.Größen;
 using jnsArt = NorbeTiaLT.Klassen.Konstanten.Icons;
-using Xamarin.CommunityToolkit.Extensions;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.HilfsKlassen;
 using NorbeTiaLT.Mathe;

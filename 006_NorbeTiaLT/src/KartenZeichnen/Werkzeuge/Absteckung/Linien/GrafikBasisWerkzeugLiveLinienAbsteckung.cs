@@ -309,7 +309,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Absteckung.Linien
             }
         }
 
-        private void Skizze_AbsteckpunktChanged(object sender, Punkt Absteckpunkt)
+        private void Skizze_AbsteckpunktChanged(object sender, Mathe.Punkt Absteckpunkt)
         {
             // Each foot point change restarts the live display with the current sketch; the point
             // passed in is not used here.

@@ -170,7 +170,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Absteckung.Punkte
                 string sy = btnSymbolcode.Text;
                 string bem = btnBemerkung.Text;
 
-                Berechnungsschritt Schritt = await Projektmanager.Instanz.GetNächsterBerechnungsschrittAsync(NorbeTia.Datenbank.Projekt.Typdefinitionen_BS.Messung, string.Empty, sy, bem, PNR);
+                NorbeTia.Datenbank.Projekt.Berechnungsschritt Schritt = await Projektmanager.Instanz.GetNächsterBerechnungsschrittAsync(NorbeTia.Datenbank.Projekt.Typdefinitionen_BS.Messung, string.Empty, sy, bem, PNR);
                 Schritt.Werte.P1 = PNR;
                 await Projektmanager.Instanz.MessungStartenAsync(Schritt);
             });

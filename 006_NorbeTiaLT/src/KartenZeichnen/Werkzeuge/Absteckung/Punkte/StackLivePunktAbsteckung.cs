@@ -242,8 +242,8 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Absteckung.Punkte
 
                     // Offsets run from the current position to the target. A positive value means
                     // the target lies further in +Y or +X.
-                    double deltaY = AktuelleLage.Y - e.Value.UtmKoordinate.Y;
-                    double deltaX = AktuelleLage.X - e.Value.UtmKoordinate.X;
+                    double deltaY = (double)AktuelleLage.Y - e.Value.UtmKoordinate.Y;
+                    double deltaX = (double)AktuelleLage.X - e.Value.UtmKoordinate.X;
 
                     // Berechnung der Zielrichtung
                     double richtung = Math.Atan(deltaY / deltaX);
