@@ -61,11 +61,44 @@ namespace Xamarin.Forms.Platform.Android
 
 		public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-		public void BeginInvokeOnMainThread(Action action) => HostSchnittstelle.AufUiThread(action);
+		/// <summary>Posted to the main looper, also from the UI thread itself, as on Android.</summary>
+		public void BeginInvokeOnMainThread(Action action)
+		{
+			if (Looper.MainLooper != null)
+				new global::Android.OS.Handler(Looper.MainLooper).Post(action);
+			else
+				action();
+		}
 
 		public Ticker CreateTicker() => new HeadlessTicker();
 
-		public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+		/// <summary>
+		/// The app's assemblies: those loaded and all they reference (on the phone the whole app is loaded at
+		/// start), so that DependencyService finds every [assembly: Dependency].
+		/// </summary>
+		public Assembly[] GetAssemblies()
+		{
+			var geladen = AppDomain.CurrentDomain.GetAssemblies().ToDictionary(a => a.GetName().Name, a => a);
+			var offen = new Queue<Assembly>(geladen.Values);
+			while (offen.Count > 0)
+			{
+				foreach (AssemblyName name in offen.Dequeue().GetReferencedAssemblies())
+				{
+					if (geladen.ContainsKey(name.Name) || name.Name.StartsWith("System") || name.Name.StartsWith("Microsoft") || name.Name == "netstandard" || name.Name == "mscorlib")
+						continue;
+					try
+					{
+						Assembly assembly = Assembly.Load(name);
+						geladen[name.Name] = assembly;
+						offen.Enqueue(assembly);
+					}
+					catch (Exception)
+					{
+					}
+				}
+			}
+			return geladen.Values.ToArray();
+		}
 
 		public string GetHash(string input) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input))).ToLowerInvariant();
 

@@ -133,7 +133,7 @@ namespace Xamarin.Forms.Platform.Android
 			{
 				Page innen = seite switch
 				{
-					Shell shell => shell.CurrentPage,
+					Shell shell => shell.CurrentPage ?? ((IShellContentController)shell.CurrentItem?.CurrentItem?.CurrentItem)?.GetOrCreateContent(),
 					NavigationPage navigation => navigation.CurrentPage,
 					TabbedPage tabs => tabs.CurrentPage,
 					CarouselPage karussell => karussell.CurrentPage,
