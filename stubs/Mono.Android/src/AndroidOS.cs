@@ -102,8 +102,11 @@ namespace Android.OS
 			}
 		}
 
+		/// <summary>Ends the loop; the host's main looper may end too (then work runs on the calling thread).</summary>
 		public void Quit()
 		{
+			if (MainLooper == this)
+				MainLooper = null;
 			_warteschlange.CompleteAdding();
 		}
 

@@ -78,7 +78,9 @@ namespace Xamarin.Forms.Platform.Android
 		/// </summary>
 		public Assembly[] GetAssemblies()
 		{
-			var geladen = AppDomain.CurrentDomain.GetAssemblies().ToDictionary(a => a.GetName().Name, a => a);
+			var geladen = new Dictionary<string, Assembly>();
+			foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+				geladen.TryAdd(assembly.GetName().Name, assembly);
 			var offen = new Queue<Assembly>(geladen.Values);
 			while (offen.Count > 0)
 			{
