@@ -83,8 +83,6 @@ namespace Android.Content
 
 		public Intent PutExtra(string name, Java.IO.ISerializable value) => Setzen(name, value);
 
-		public Intent PutExtra(string name, Java.Lang.Object value) => Setzen(name, value);
-
 		public Intent PutStringArrayListExtra(string name, IList<string> value) => Setzen(name, value);
 
 		private Intent Setzen(string name, object value)
