@@ -104,12 +104,12 @@ namespace NorbeTiaLT
         /// </summary>
         private decimal GetStandardAntennenHöhe()
         {
-            // The default comes from the RH entry marked Standard with Art Genau. Its Höhe is used
+            // The default comes from the RH entry marked Standard with Art Antennenhöhe. Its Höhe is used
             // as is.
             Einstellungen.Eingabehilfen.Eingabehilfe_RH_AH eingabehilfe =
                 NorbeTiaLT.Klassen.Projektmanager.Instanz.Einstellung.Globalparameter.Eingabehilfen.RH.FindOne
                 (x => x.Standard == true &&
-                x.Art == NorbeTiaLT.Basis.Eingabehilfe.Genau);
+                x.Art == Einstellungen.Eingabehilfen.Eingabehilfe_RH_AH.eArt.Antennenhöhe);
 
             decimal höhe =
                 eingabehilfe.Höhe;

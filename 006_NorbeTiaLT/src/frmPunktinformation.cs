@@ -1,5 +1,6 @@
 using NorbeTiaLT.Controls;
 using NorbeTiaLT.KartenZeichnen;
+using IXRITRA.Logging;
 using Serilog;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,5 @@
+using System;
+
 namespace NorbeTia.Treiber.NMEA
 {
     /// <summary>
@@ -28,6 +30,14 @@ namespace NorbeTia.Treiber.NMEA
             };
 
             return P3dUTM;
+        }
+
+        /// <summary>
+        /// Horizontal distance only, with Z ignored, as EpochenUtmKoordinate3D.GetDestinceTo.
+        /// </summary>
+        public double GetDestinceTo(Coordinate3D koordinate)
+        {
+            return Math.Sqrt(Math.Pow(X - koordinate.X, 2) + Math.Pow(Y - koordinate.Y, 2));
         }
 
 

@@ -11,7 +11,6 @@ using IXRITRA.XF.Funktionen.Datenübertragung;
 
 using Microsoft.VisualStudio.Threading;
 
-using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

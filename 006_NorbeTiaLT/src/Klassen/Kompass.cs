@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 
 using Geo;
-using Geo.Abstractions.Interfaces;
 
 
 using IXRITRA.Funktionen.MVVM;

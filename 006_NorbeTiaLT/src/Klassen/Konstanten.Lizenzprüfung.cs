@@ -12,8 +12,8 @@ namespace NorbeTiaLT.Klassen
 	{
 		/// <summary>
 		/// Die Lizenzprüfung: die gespeicherte Lizenz (Parameter/Lizenz.lic) gilt nur mit gültiger Signatur und dem
-		/// Status "aktiv". Ohne gültige Lizenz öffnet die Prüfung frmLizenzEingabe; eine dort aktivierte Lizenz
-		/// wird gespeichert.
+		/// Status "aktiv". Ohne gültige Lizenz öffnet die Prüfung frmLizenzEingabe, bis dort eine Lizenz aktiviert
+		/// ist; sie wird gespeichert.
 		/// </summary>
 		public static class Lizenzprüfung
 		{
@@ -60,8 +60,9 @@ namespace NorbeTiaLT.Klassen
 			public static async Task DoLizenzprüfungAsync()
 			{
 				LizenzDatei = LizenzLaden();
-				if (IstGültig(LizenzDatei)) return;
-
+				// Ohne gültige Lizenz geht es nicht weiter: die Lizenzeingabe öffnet sich wieder, bis eine aktiviert ist.
+				while (!IstGültig(LizenzDatei))
+				{
 				App.Log?.Information("Keine gültige Lizenz, Lizenzeingabe wird geöffnet");
 				var frm = new frmLizenzEingabe(ProduktSchlüssel);
 				if (await frm.ShowDialogAsync() && frm.Lizenz != null)
@@ -71,6 +72,7 @@ namespace NorbeTiaLT.Klassen
 					Preferences.Set(PreferencesProduktschlüssel, frm.Produktschlüssel);
 					Preferences.Set("Lizenz.Kunde", frm.Lizenz.Customer?.Name ?? string.Empty);
 					Preferences.Set("Lizenz.Lizenznummer", ProduktSchlüssel);
+				}
 				}
 			}
 

@@ -282,7 +282,7 @@ namespace NorbeTiaLT.Klassen
                         ControlPopupNeuPunktFang.Current.BindingContext = Instanz.AktuellerSchritt;
 
                         //hier wird der Berechnungsschritt gespeichert
-                        bool erg = await ControlPopupNeuPunktFang.Current.ShowDialog(moveMap: true);
+                        bool erg = await ControlPopupNeuPunktFang.Current.ShowDialog();
 
                         // On cancel the raw values are restored and the step becomes current
                         // again, but it is not saved.

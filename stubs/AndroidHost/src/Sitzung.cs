@@ -81,8 +81,7 @@ namespace AndroidHost
 			return sitzung;
 		}
 
-		private static Activity HauptActivity() =>
-			(Activity)Activator.CreateInstance(Type.GetType("NorbeTiaLT.Droid.MainActivity, NorbeTiaLT.Android", true));
+		private static Activity HauptActivity() => new NorbeTiaLT.Droid.MainActivity();
 
 		/// <summary>A later intent (another shared file or link) goes to OnNewIntent, as with launch mode SingleTop.</summary>
 		public void NeuerIntent(Intent intent)

@@ -519,7 +519,7 @@ namespace NorbeTiaLT.Formular.Profil
 						Command = new Command(() => 
 						{
 							logger.Information("Öffne Bluetooth Systemeinstellungen");
-							Bluetooth.SystemEinstellungenÖffnen();
+							IXRITRA.XF.Funktionen.Netzwerk.Bluetooth.SystemEinstellungenÖffnen();
 						})});
 					lstUniversalOptionItem.Add(new UniversalOptionItem(string.Empty) { IconImageSource = Konstanten.Icons.Aktualisieren.Hell, Command = new Command(() =>
 					{
