@@ -12,8 +12,8 @@ namespace NorbeTiaLT.Klassen
 	{
 		/// <summary>
 		/// Die Lizenzprüfung: die gespeicherte Lizenz (Parameter/Lizenz.lic) gilt nur mit gültiger Signatur und dem
-		/// Status "aktiv". Ohne gültige Lizenz öffnet die Prüfung frmLizenzEingabe, bis dort eine Lizenz aktiviert
-		/// ist; sie wird gespeichert.
+		/// Status "aktiv". Ohne gültige Lizenz öffnet die Prüfung frmLizenzEingabe; eine dort aktivierte Lizenz
+		/// wird gespeichert, ohne sie wird die App beendet.
 		/// </summary>
 		public static class Lizenzprüfung
 		{
@@ -60,9 +60,8 @@ namespace NorbeTiaLT.Klassen
 			public static async Task DoLizenzprüfungAsync()
 			{
 				LizenzDatei = LizenzLaden();
-				// Ohne gültige Lizenz geht es nicht weiter: die Lizenzeingabe öffnet sich wieder, bis eine aktiviert ist.
-				while (!IstGültig(LizenzDatei))
-				{
+				if (IstGültig(LizenzDatei)) return;
+
 				App.Log?.Information("Keine gültige Lizenz, Lizenzeingabe wird geöffnet");
 				var frm = new frmLizenzEingabe(ProduktSchlüssel);
 				if (await frm.ShowDialogAsync() && frm.Lizenz != null)
@@ -73,7 +72,9 @@ namespace NorbeTiaLT.Klassen
 					Preferences.Set("Lizenz.Kunde", frm.Lizenz.Customer?.Name ?? string.Empty);
 					Preferences.Set("Lizenz.Lizenznummer", ProduktSchlüssel);
 				}
-				}
+				// Ohne gültige Lizenz geht es nicht weiter: die App wird beendet.
+				if (!IstGültig(LizenzDatei))
+					Anwendung.Close();
 			}
 
 			/// <summary>

@@ -1,7 +1,7 @@
 // Stands in for the maker's web API, whose address and protocol are not in the repo. It listens on 127.0.0.1 and
 // keeps blobs by id in a folder (QR code exchange), writes the mails it is sent into a folder, serves a folder of
 // downloads, and refuses every licence activation and demo request.
-// Routes: GET /ping; HEAD, GET, PUT, DELETE /blob/{guid}; POST /mail (JSON); GET /downloads/{name};
+// Routes: GET /ping; HEAD, GET, PUT, DELETE /blob/{guid}; POST /mail (JSON); GET /downloads/{path};
 // POST /lizenz/aktivieren (403); POST /lizenz/demo (Erfolg false).
 using System;
 using System.Collections.Generic;
@@ -85,10 +85,12 @@ namespace WebApi
 				return Results.Ok();
 			});
 
-			app.MapGet("/downloads/{name}", (string name) =>
+			// The update check asks for <package>/info.json; without one the server has no newer version.
+			app.MapGet("/downloads/{**name}", (string name) =>
 			{
-				string p = Path.Combine(downloads, Path.GetFileName(name));
-				return File.Exists(p) ? Results.Bytes(File.ReadAllBytes(p), "application/octet-stream") : Results.NotFound();
+				string p = Path.GetFullPath(Path.Combine(downloads, name));
+				if (p.StartsWith(Path.GetFullPath(downloads)) && File.Exists(p)) return Results.Bytes(File.ReadAllBytes(p), "application/octet-stream");
+				return Path.GetFileName(name) == "info.json" ? Results.Json(new Dictionary<string, object> { ["versionCode"] = 0, ["versionName"] = "" }) : Results.NotFound();
 			});
 
 			app.MapPost("/lizenz/aktivieren", () => Results.Text("Lizenzaktivierung abgelehnt: dieser Server stellt keine Lizenzen aus.", statusCode: 403));
