@@ -347,6 +347,7 @@ namespace NorbeTiaLT
         }
 
         private bool blnOnstart = false;
+        private bool projekteGeladen = false;
 
         /// <summary>
         /// async void: the platform does not await this. blnOnstart skips the load block while an
@@ -362,7 +363,7 @@ namespace NorbeTiaLT
                 try
                 {
                     await Projektmanager.Instanz.LadenAsync();
-
+                    projekteGeladen = true;
                 }
                 catch (Exception ex)
                 {
@@ -491,6 +492,9 @@ namespace NorbeTiaLT
             gfc.ServerToken = ServerToken;
             gfc.Auftrag = new GTG_Auftrag();
             gfc.Auftrag.AuftragsnummerIntern = Auftrag;
+            // Before the projects are loaded (a link at the start) OnStart evaluates the order after loading them;
+            // creating the project now would race with the loading of the list.
+            if (!projekteGeladen) { Fremdprogramm_Command(gfc); return; }
             await FormularProjektauswahl.Current.ProjektAnlegenAsync(gfc);
         }
 

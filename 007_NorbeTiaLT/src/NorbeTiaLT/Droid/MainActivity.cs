@@ -76,7 +76,9 @@ namespace NorbeTiaLT.Droid
 
         public void AppStarten()
         {
-            LoadApplication(new App(GetLogger(), GetSendToData()));
+            // ImportData's constructor logs through App.Log, so the logger is set before the intent is read.
+            App.Log = GetLogger();
+            LoadApplication(new App(App.Log, GetSendToData()));
             App.Instance.AntenneAusgewählt += Instance_AntenneAusgewählt;
             Benachrichtigung.Init();
             VerarbeiteNorbetiaUrl(this.Intent);
@@ -123,9 +125,11 @@ namespace NorbeTiaLT.Droid
             }
             if (Rechte.RechteÜberprüfenUndGgfSetzen(berechtigungenListe, false))
             {
+                // ImportData's constructor logs through App.Log, so the logger is set before the intent is read.
+                App.Log = GetLogger();
                 var sendData = GetSendToData();
 
-                LoadApplication(new App(GetLogger(), sendData));
+                LoadApplication(new App(App.Log, sendData));
                 App.Instance.AntenneAusgewählt += Instance_AntenneAusgewählt;
             }
 

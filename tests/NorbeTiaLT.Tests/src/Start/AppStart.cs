@@ -29,7 +29,7 @@ namespace NorbeTiaLT.Tests.Start
 			if (webApi == null)
 			{
 				webApi = Task.Run(() => WebApi.WebApiServer.StartAsync(Path.Combine(Environment.GetEnvironmentVariable("NORBETIA_DATA"), "WebApi"), 0)).GetAwaiter().GetResult();
-				WebApiClient.Adresse = webApi.Urls.First();
+				WebApiClient.Adresse = webApi.Urls.First() + "/";
 			}
 			return Sitzung.Starten(argumente);
 		}
