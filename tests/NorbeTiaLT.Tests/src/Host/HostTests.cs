@@ -111,6 +111,26 @@ namespace NorbeTiaLT.Tests.Host
 		}
 
 		[Fact]
+		public void Erster_Start_fragt_nach_Berechtigungen_und_startet_dann_mit_der_geteilten_Datei()
+		{
+			string name = "Erlaubt" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string datei = Path.Combine(Path.GetTempPath(), name + ".csv");
+			File.WriteAllText(datei, "1,32512345.678,5600000.123,101.500\r\n");
+			// a fresh process: no logger yet when the deferred start (AppStarten) reads the intent
+			App.Log = null;
+			try
+			{
+				using var sitzung = StartTests.Starten("--berechtigungen-fragen", datei);
+				Assert.Contains(Projektmanager.Instanz.Projekts, p => p.Bezeichnung == name);
+				Assert.NotNull(App.Instance.OnBatterieNotification);
+			}
+			finally
+			{
+				File.Delete(datei);
+			}
+		}
+
+		[Fact]
 		public void Logger_der_MainActivity_schreibt_ohne_DSN_und_Logserver()
 		{
 			using var sitzung = StartTests.Starten();

@@ -131,6 +131,23 @@ namespace NorbeTiaLT.Tests.Start
 		}
 
 		[Fact]
+		public void Nächste_Punktnummer_hängt_nicht_von_der_Kultur_ab()
+		{
+			using var sitzung = Starten();
+			string name = Name("Pnr");
+			string[] p1 = sitzung.Ausführen(async () =>
+			{
+				var projekt = await Projektmanager.Instanz.ErstelleNeuesProjektAsync(name);
+				await Projektmanager.Instanz.SetAktivesProjektAsync(projekt);
+				// the UI thread runs in de-DE (MainActivity.OnCreate)
+				var punkt = await Projektmanager.Instanz.GetNächsterBerechnungsschrittAsync(Typdefinitionen_BS.BERECHNUNG, "", "", "", "12.5");
+				var komma = await Projektmanager.Instanz.GetNächsterBerechnungsschrittAsync(Typdefinitionen_BS.BERECHNUNG, "", "", "", "12,5");
+				return new[] { System.Globalization.CultureInfo.CurrentCulture.Name, punkt.Werte.P1, komma.Werte.P1 };
+			});
+			Assert.Equal(new[] { "de-DE", "13.5", "13.5" }, p1);
+		}
+
+		[Fact]
 		public void Gespeicherte_Lizenz_wird_abgelehnt_und_die_Lizenzeingabe_geöffnet()
 		{
 			string lizenz = Path.Combine(Konstanten.Pfade.ParameterVerzeichnis, "Lizenz.lic");
