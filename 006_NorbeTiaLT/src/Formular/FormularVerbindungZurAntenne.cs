@@ -345,8 +345,8 @@ namespace NorbeTiaLT.Formular
                                     frmp.Show(Texte.VerbindungZurAntenneBitteWarten);
                                     // The IMU setting is copied to the receiver before
                                     // AntenneVerbindenAsync, so the connection is made with the
-                                    // project's current choice.
-                                    Antenne.ImuVerwenden = Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.ImuVerwenden;
+                                    // project's current choice (a receiver without IMU measures without it).
+                                    Antenne.ImuVerwenden = Antenne.HatImu && Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.ImuVerwenden;
                                     if (await Antenne.AntenneVerbindenAsync(cts))
                                     {
                                         // These four project parameters are written only after a

@@ -165,8 +165,9 @@ namespace IXRITRA.XF.Controls
 
         private void Seite_Disappearing(object sender, EventArgs e)
         {
-            // Leaving the page any other way still completes the awaited task with false.
-            if (!DialogResult.HasValue) DialogResult = false;
+            // Leaving the page any other way still completes the awaited task with false (a page pushed above it
+            // hides it without leaving it).
+            if (!DialogResult.HasValue && !Shell.Current.Navigation.NavigationStack.Contains(this)) DialogResult = false;
         }
     }
 }

@@ -218,7 +218,7 @@ namespace Xamarin.Forms.Platform.Android
 			foreach (var werkzeug in seite.ToolbarItems)
 			{
 				_einträge.Add(new Eintrag { Werkzeug = werkzeug });
-				sb.AppendLine($"{_einträge.Count}: [Menü] {werkzeug.Text}");
+				sb.AppendLine($"{_einträge.Count}: [Menü] {(string.IsNullOrEmpty(werkzeug.Text) ? (werkzeug.IconImageSource as FileImageSource)?.File : werkzeug.Text)}");
 			}
 			// An open popup (a view with IsOpen) covers the page.
 			Element popup = Nachfahren(seite).FirstOrDefault(e => Lesen(e, "IsOpen") is bool offen && offen);
