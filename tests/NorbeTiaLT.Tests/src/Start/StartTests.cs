@@ -77,6 +77,77 @@ namespace NorbeTiaLT.Tests.Start
 		}
 
 		[Fact]
+		public void Nach_der_Übernahme_einer_alten_ini_wird_die_Einstellungsdatenbank_neu_geöffnet()
+		{
+			// an old installation: NorbeTia.ini and no settings database (the folder of the test run is put aside)
+			string parameter = Konstanten.Pfade.ParameterVerzeichnis;
+			string beiseite = Path.Combine(Path.GetTempPath(), Name("Parameter"));
+			NorbeTiaLT.Einstellungen.Programmeinstellungen.CnKonfig?.Dispose();
+			NorbeTiaLT.Einstellungen.Programmeinstellungen.CnKonfig = null;
+			Directory.Move(parameter, beiseite);
+			Directory.CreateDirectory(parameter);
+			File.WriteAllText(Path.Combine(parameter, "NorbeTia.ini"), "[NorbeTia]\r\n");
+			Preferences.Set("LokaleEinstellungen.Standard_HST", "150");
+			try
+			{
+				using var sitzung = Starten();
+				Assert.False(File.Exists(Path.Combine(parameter, "NorbeTia.ini")));
+				// read through the database opened after the migration (slip: the disposed one was kept)
+				Assert.Equal("150", Projektmanager.Instanz.Einstellung.LokaleEinstellungen.Standard_HST);
+			}
+			finally
+			{
+				Preferences.Set("LokaleEinstellungen.Standard_HST", "170");
+				NorbeTiaLT.Einstellungen.Programmeinstellungen.CnKonfig?.Dispose();
+				NorbeTiaLT.Einstellungen.Programmeinstellungen.CnKonfig = null;
+				Directory.Delete(parameter, true);
+				Directory.Move(beiseite, parameter);
+			}
+		}
+
+		[Fact]
+		public void Wiederhergestellte_Parameter_behalten_keine_alten_Bytes()
+		{
+			// a fresh parameter folder (the one of the test run is put aside) and a parameter backup whose
+			// settings database is shorter than the one the first start writes
+			string parameter = Konstanten.Pfade.ParameterVerzeichnis;
+			string beiseite = Path.Combine(Path.GetTempPath(), Name("Parameter"));
+			string leer = Path.Combine(Path.GetTempPath(), Name("leer") + ".liteDb");
+			new LiteDB.LiteDatabase(leer).Dispose();
+			byte[] datenbank = File.ReadAllBytes(leer);
+			File.Delete(leer);
+			var zip = new MemoryStream();
+			using (var archiv = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create, true))
+			using (var eintrag = archiv.CreateEntry("NorbeTiaEinstellungen.liteDb").Open())
+				eintrag.Write(datenbank, 0, datenbank.Length);
+			string sicherungen = NorbeTiaLT.SicherungUndWiederherstellung.Sicherung.Instance.GetSicherungsPfad("Parameter");
+			var vorher = Directory.GetFiles(sicherungen).ToList();
+			NorbeTiaLT.SicherungUndWiederherstellung.Sicherung.Instance.AddSicherung("Parameter", zip.ToArray(), true).Wait();
+			NorbeTiaLT.Einstellungen.Programmeinstellungen.CnKonfig?.Dispose();
+			NorbeTiaLT.Einstellungen.Programmeinstellungen.CnKonfig = null;
+			Directory.Move(parameter, beiseite);
+			Directory.CreateDirectory(parameter);
+			try
+			{
+				using var sitzung = AppStart.Starten();
+				WartenAuf(sitzung, "Ja, Sicherung wiederherstellen");
+				Assert.Null(sitzung.Eingabe("answer Ja, Sicherung wiederherstellen"));
+				WartenAuf(sitzung, Konstanten.Texte.Lizenzschlüssel);
+				Assert.Equal(datenbank.Length, new FileInfo(Path.Combine(parameter, "NorbeTiaEinstellungen.liteDb")).Length);
+				Assert.NotNull(Projektmanager.Instanz.Einstellung.LokaleEinstellungen);
+			}
+			finally
+			{
+				foreach (string neu in Directory.GetFiles(sicherungen).Except(vorher))
+					File.Delete(neu);
+				NorbeTiaLT.Einstellungen.Programmeinstellungen.CnKonfig?.Dispose();
+				NorbeTiaLT.Einstellungen.Programmeinstellungen.CnKonfig = null;
+				Directory.Delete(parameter, true);
+				Directory.Move(beiseite, parameter);
+			}
+		}
+
+		[Fact]
 		public async Task Projektliste_legt_an_öffnet_und_löscht_Projekte()
 		{
 			using var sitzung = Starten();
