@@ -19,12 +19,8 @@ namespace NorbeTiaLT.Klassen;
 /// </summary>
 public class ImportData
 {
-    private ILogger Log { get; }
-
-    public ImportData()
-    {
-        this.Log = App.Log.ForContext<ImportData>();
-    }
+    // MainActivity builds it before the App (and App.Log) exists, so the logger is taken when used.
+    private ILogger Log => App.Log.ForContext<ImportData>();
 
     public string FileName { get; set; }
     public string MimeType { get; set; }
@@ -133,7 +129,8 @@ public class ImportData
             string[] spl = this.FileName.ToLower().Split('.');
             // Parameter ZIPs are recognised only by a .zip file name plus their content; they
             // bypass the extension switch entirely.
-            if (spl.Last().ToLower() == "zip" && this.IstNorbeTia2TabletParameterZip(this.Data)) // Hat die Datei die Endung ZIP und sind die internen NorbeTia.ini oder Parameter-Zipdatei eines Systems
+            // MainActivity hands the name over without its extension, which then stands in Extension.
+            if ((spl.Last().ToLower() == "zip" || this.Extension?.ToLower() == ".zip") && this.IstNorbeTia2TabletParameterZip(this.Data)) // Hat die Datei die Endung ZIP und sind die internen NorbeTia.ini oder Parameter-Zipdatei eines Systems
             {
                 await Projektmanager.Instanz.Einstellung.ImportNorbeTia2TabletParameterAsync(this.Data, true); // aufrufen Methode dafür
                 return;
