@@ -214,10 +214,15 @@ namespace NorbeTiaLT
         public NorbeTia.Treiber.GNSS.BasisGNSS GNSSAntenne
         {
             get => _GNSSAntenne;
-            // Subscribes to the new antenna and creates a fresh GPSEpochenMessung for it.
+            // Leaves the old antenna, subscribes to the new one and creates a fresh GPSEpochenMessung for it.
             // Subscribers to AntenneAusgewählt receive the battery status as the sender argument.
             set
             {
+                if (_GNSSAntenne != null)
+                {
+                    _GNSSAntenne.PropertyChanged -= _GNSSAntenne_PropertyChanged;
+                    _GNSSAntenne.GPSHandler.OnEpochComplete -= GPSHandler_OnEpochComplete;
+                }
                 _GNSSAntenne = value;
                 _GNSSAntenne.PropertyChanged += _GNSSAntenne_PropertyChanged;
                 _GNSSAntenne.GPSHandler.OnEpochComplete += GPSHandler_OnEpochComplete;

@@ -219,6 +219,20 @@ namespace NorbeTiaLT.Tests.Start
 		}
 
 		[Fact]
+		public void Die_vorige_Antenne_bestimmt_die_Statusfarbe_nicht_mehr()
+		{
+			using var sitzung = Starten();
+			var alt = new NorbeTiaLT.Tests.Treiber.TestSocket();
+			var antenne = new NorbeTia.Treiber.GNSS.BTNMEA(alt);
+			sitzung.AufUi(() => App.Instance.GNSSAntenne = antenne);
+			sitzung.AufUi(() => App.Instance.GNSSAntenne = new NorbeTia.Treiber.GNSS.BTNMEA(new NorbeTiaLT.Tests.Treiber.TestSocket()));
+			foreach (string zeile in new GnssEmpfaenger.Empfaenger().Epoche(DateTime.UtcNow, 1))
+				alt.Senden(zeile);
+			sitzung.AufRuheWarten();
+			Assert.Null(App.Instance.EpochenAbschluss);
+		}
+
+		[Fact]
 		public void Gespeicherte_Lizenz_wird_abgelehnt_und_die_Lizenzeingabe_geöffnet()
 		{
 			string lizenz = Path.Combine(Konstanten.Pfade.ParameterVerzeichnis, "Lizenz.lic");
