@@ -74,7 +74,8 @@ namespace SkiaSharp.Views.Forms
 		private void Zeichnen()
 		{
 			SKImageInfo neu = new SKImageInfo(Pixel(Width, WidthRequest, true), Pixel(Height, HeightRequest, false));
-			if (surface == null || neu.Width != info.Width || neu.Height != info.Height)
+			// a new surface (and canvas) each pass, as Android's view draws each frame into a new one: the map
+			// keeps its visible box per canvas instance (CompilerErweiterung.Erweitern)
 			{
 				surface?.Dispose();
 				info = neu;

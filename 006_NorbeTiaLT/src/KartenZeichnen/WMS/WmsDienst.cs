@@ -110,7 +110,9 @@ namespace NorbeTiaLT.KartenZeichnen.WMS
         /// </summary>
         private SKSize BegrenzeProportionalSK(SKSize aktuelleGroesse, SKSize? MaxAusdehnung)
         {
-            if (MaxAusdehnung.HasValue && MaxAusdehnung.Value.Width > 0 && MaxAusdehnung.Value.Height > 0)
+            // only a size beyond the limit is shrunk (a smaller one was blown up to the limit)
+            if (MaxAusdehnung.HasValue && MaxAusdehnung.Value.Width > 0 && MaxAusdehnung.Value.Height > 0
+                && (aktuelleGroesse.Width > MaxAusdehnung.Value.Width || aktuelleGroesse.Height > MaxAusdehnung.Value.Height))
             {
                 var maxw = MaxAusdehnung.Value.Width;
                 var maxh = MaxAusdehnung.Value.Height;

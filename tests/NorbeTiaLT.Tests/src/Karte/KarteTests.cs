@@ -6,16 +6,19 @@ using Xunit;
 
 namespace NorbeTiaLT.Tests.Karte
 {
+    [Collection("Xamarin.Forms headless")]
     public class KarteTests
     {
         /// <summary>
         /// The background map: WmsDienst asks the WMS of its setting (the stand-in on a free port) for the
         /// visible box enlarged 3x3 and gets a picture back; the picture is asked at 3x the device size
-        /// (slip: WIDTH/HEIGHT were the device size, a third of the resolution).
+        /// (slip: WIDTH/HEIGHT were the device size, a third of the resolution). The services log through
+        /// the app's logger (App.Log), so the app is started as the host starts it.
         /// </summary>
         [Fact]
         public async Task WmsKarteWirdFürDenSichtbarenBereichGeladen()
         {
+            using var sitzung = NorbeTiaLT.Tests.Start.AppStart.Starten();
             using var server = new WmsServer.WmsServer(0);
             WmsDienst.Server = server.Adresse;
             var dienst = new WmsDienst("https://sgx.geodatenzentrum.de/wms_basemapde", "https://basemap.de/dienste/wms_capabilities_web_raster.xml", "raster", "basemap", 1f, true, "jpeg");

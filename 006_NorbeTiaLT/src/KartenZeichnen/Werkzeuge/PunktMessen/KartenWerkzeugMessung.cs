@@ -77,7 +77,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.PunktMessen
                 Text = "1000\nPNR",
                 TextColor = Farben.TextFarbeHell
             };
-            // TwoWay bindings on P1, SY and BEM write button edits back into the
+            // TwoWay bindings on P1 and BEM (SY one way: SYKonverter has no way back) write button edits back into the
             // Berechnungsschritt set as BindingContext; the initial Text values show only until a
             // context is bound.
             btnPunktnummer.SetBinding(SimpleButton.TextProperty, new Binding("Werte.P1",
@@ -96,7 +96,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.PunktMessen
                 TextColor = Farben.TextFarbeHell
             };
             btnSymbolcode.SetBinding(SimpleButton.TextProperty, new Binding("Werte.SY",
-                                                                          BindingMode.TwoWay,
+                                                                          BindingMode.OneWay,
                                                                           new SYKonverter(), string.Empty));
 
             #endregion
