@@ -174,6 +174,10 @@ namespace NorbeTiaLT.Droid
             }
             catch (Exception)
             {
+                // A later start in the same process (a new activity) gets the logger made before: the guard
+                // refuses a second one.
+                if (IXRITRA.Logging.SerilogExtension.Logger is Serilog.Core.Logger)
+                    return IXRITRA.Logging.SerilogExtension.Logger;
                 if (_silentLogger == null)
                     _silentLogger = new Serilog.LoggerConfiguration().CreateLogger();
                 return _silentLogger;

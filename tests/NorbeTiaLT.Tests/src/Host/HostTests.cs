@@ -133,12 +133,17 @@ namespace NorbeTiaLT.Tests.Host
 		[Fact]
 		public void Logger_der_MainActivity_schreibt_ohne_DSN_und_Logserver()
 		{
+			using (StartTests.Starten()) { }
+			// a second start in the same process (a new activity) logs on into the same file
 			using var sitzung = StartTests.Starten();
+			string id = Guid.NewGuid().ToString("N");
+			App.Log.Information("zweiter Start {Id}", id);
 			string datei = Path.Combine(Konstanten.Pfade.vLog, DateTime.Now.ToString("yyyy-MM-dd") + " NorbeTiaLT.xml");
 			using var leser = new StreamReader(new FileStream(datei, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 			string inhalt = leser.ReadToEnd();
 			Assert.Contains("<event", inhalt);
 			Assert.Contains("Starte LadenAsync", inhalt);
+			Assert.Contains(id, inhalt);
 		}
 	}
 }
