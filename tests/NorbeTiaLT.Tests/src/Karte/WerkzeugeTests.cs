@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using NorbeTiaLT.KartenZeichnen;
+using NorbeTiaLT.KartenZeichnen.Werkzeuge.Bogenschnitt;
+using NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung;
+using NorbeTiaLT.KartenZeichnen.Werkzeuge.Punkteingabe;
+using NorbeTiaLT.Klassen;
+using NorbeTiaLT.Tests.Start;
+using Xunit;
+using static NorbeTiaLT.Tests.Karte.KartenseiteTests;
+
+namespace NorbeTiaLT.Tests.Karte
+{
+	/// <summary>The map's tools on an active project with the map page shown, through the tools' own classes.</summary>
+	[Collection("Xamarin.Forms headless")]
+	public class WerkzeugeTests
+	{
+		/// <summary>
+		/// Arc intersection: two points 10 m apart, a distance from each; the target lies on both circles whose
+		/// radii are distance + object Ø/2 + |laser offset|, at the mean height of the two points.
+		/// </summary>
+		[Fact]
+		public void Bogenschnitt_berechnet_das_Ziel_aus_zwei_Strecken()
+		{
+			using var sitzung = AppStart.Starten();
+			ProjektMitPunkt(sitzung, "8001", 32500000m, 5710000m);
+			KarteZeigen(sitzung);
+
+			var b = sitzung.AufUi(() =>
+			{
+				var r = new BogenschnittBerechnung();
+				r.Punkt1 = new NorbeTiaLT.Mathe.Punkt(5710000m, 32500000m) { Z = 100 };
+				r.Punkt2 = new NorbeTiaLT.Mathe.Punkt(5710000m, 32500010m) { Z = 102 };
+				r.ObjektDurchmesser = 0.2;
+				r.Strecke1 = 7;
+				r.Strecke2 = 7;
+				return r;
+			});
+
+			double radius = 7 + 0.1 + Math.Abs(Projektmanager.Instanz.Einstellung.Globalparameter.LaserDistanzer.Offset);
+			var ziel = b.Ergebnis.ZielPunkt;
+			Assert.False(b.Ergebnis.WarnungFehler, b.Ergebnis.Meldung);
+			Assert.Equal(radius, Math.Sqrt(Math.Pow(ziel.X - 5710000, 2) + Math.Pow(ziel.Y - 32500000, 2)), 3);
+			Assert.Equal(radius, Math.Sqrt(Math.Pow(ziel.X - 5710000, 2) + Math.Pow(ziel.Y - 32500010, 2)), 3);
+			Assert.Equal(101, ziel.Z, 3);
+
+			// slip: a measurement that gives no result (no antenna here) is no longer dereferenced
+			Assert.False(sitzung.Ausführen(() => b.Punkt1MessenAsync()));
+			Assert.Null(b.Messergebnis);
+			Assert.Equal(5710000, b.Punkt1.X, 3);
+		}
+
+		/// <summary>
+		/// Line sketch: the points tapped become segments, saved as a graphic object of the project and loaded back
+		/// when the map is built; slip: a one-point sketch is saved with its point and loads again.
+		/// </summary>
+		[Fact]
+		public void Linienskizze_wird_gespeichert_und_geladen()
+		{
+			using var sitzung = AppStart.Starten();
+			ProjektMitPunkt(sitzung, "9001", 32500000m, 5710000m);
+			KarteZeigen(sitzung);
+			var (ganz, eins) = sitzung.Ausführen(async () =>
+			{
+				var pm = Projektmanager.Instanz;
+				foreach (var (pnr, y, x) in new[] { ("9002", 32500030m, 5710000m), ("9003", 32500030m, 5710040m) })
+				{
+					var s = await pm.GetNächsterBerechnungsschrittAsync(NorbeTia.Datenbank.Projekt.Typdefinitionen_BS.Messung, "", "", "", "");
+					s.Werte.P1 = pnr; s.Werte.Y = y; s.Werte.X = x; s.Werte.Z = 100m;
+					await pm.UpsertBerechnungsschrittAsync(s, true);
+				}
+				var skizze = new GrafikBasisLinienSkizze { Bezeichnung = "Zaun" };
+				foreach (var pnr in new[] { "9001", "9002", "9003" })
+					skizze.AddLinienPunkt(await pm.AktivesProjekt.Punkte.GetAsync(pnr));
+				await skizze.SpeichernAsync();
+				var einzeln = new GrafikBasisLinienSkizze { Bezeichnung = "Baum" };
+				einzeln.AddLinienPunkt(await pm.AktivesProjekt.Punkte.GetAsync("9001"));
+				await einzeln.SpeichernAsync();
+
+				await pm.GrafikAnzeige.GrafikAufbauenAsync();
+				var skizzen = pm.GrafikAnzeige.GrafikObjekte.OfType<GrafikBasisLinienSkizze>().ToList();
+				return (skizzen.Single(x => x.ID == skizze.ID), skizzen.Single(x => x.ID == einzeln.ID));
+			});
+
+			Assert.Equal("Zaun", ganz.Bezeichnung);
+			Assert.Equal(2, ganz.Segemente.Count);
+			Assert.Equal(70, ganz.GetUmfang(), 2);
+			Assert.Equal("9003", ganz.Segemente[1].P2.PNR);
+			var segment = Assert.Single(eins.Segemente);
+			Assert.Equal("9001", segment.P1.PNR);
+			Assert.Null(segment.P2);
+		}
+
+		/// <summary>
+		/// Manual point entry: number, Y, X, Z typed into the tool's page and saved; slip: the earlier position of the
+		/// same number becomes outdated, the new one stays current.
+		/// </summary>
+		[Fact]
+		public void Punkteingabe_speichert_den_Punkt_und_setzt_nur_den_alten_veraltet()
+		{
+			using var sitzung = AppStart.Starten();
+			// an earlier point of that number without a step (entered or imported before; a measured step of the
+			// same number would lead to the averaging page instead)
+			var schritt = ProjektMitPunkt(sitzung, "6001", 32500000m, 5710000m);
+			sitzung.Ausführen(async () => { await Projektmanager.Instanz.AktivesProjekt.Berechnungsschritte.DeleteAsync(schritt); return true; });
+			KarteZeigen(sitzung);
+			sitzung.AufUi(() => FormularKarte.Current.NächsterBerechnungsschritt.Werte.P1 = "6001");
+			sitzung.Ausführen(() => WerkzeugPunkteingabe.Current.StartAsync());
+
+			string schirm = sitzung.Bildschirm();
+			Assert.Contains("== Neuer Punkt ==", schirm);
+			var editoren = schirm.Split('\n').Where(z => z.Contains("[Text]")).Select(z => int.Parse(z.Substring(0, z.IndexOf(':')).Trim())).ToList();
+			Assert.Equal(3, editoren.Count);
+			sitzung.Eingabe($"text {editoren[0]} 32500020");
+			sitzung.Eingabe($"text {editoren[1]} 5710030");
+			sitzung.Eingabe($"text {editoren[2]} 101");
+			sitzung.Eingabe("tap " + Nummer(schirm, "icon_haken"));
+
+			var lagen = sitzung.Ausführen(async () => (await Projektmanager.Instanz.AktivesProjekt.Punkte.GetAsync("6001")).Lagen);
+			var neu = Assert.Single(lagen, l => l.ALT == 0);
+			Assert.Equal(32500020m, neu.Y);
+			Assert.Equal(5710030m, neu.X);
+			var alt = Assert.Single(lagen, l => l.ALT == 1);
+			Assert.Equal(32500000m, alt.Y);
+		}
+	}
+}
