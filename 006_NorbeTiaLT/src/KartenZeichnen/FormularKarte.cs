@@ -52,8 +52,11 @@ namespace NorbeTiaLT.KartenZeichnen
             var gridBottom = new Grid { RowSpacing = 0 };
             foreach (var werkzeug in IAktivKartenWerkzeug.GetKartenwerkzeuge())
             {
-                if (werkzeug.TopControl != null && werkzeug.TopControl.Parent == null) gridTop.Children.Add(werkzeug.TopControl);
-                if (werkzeug.BottomControl != null && werkzeug.BottomControl.Parent == null) gridBottom.Children.Add(werkzeug.BottomControl);
+                // the panels belong to the tools (one each): a map page opened again takes them from the previous one
+                foreach (var v in new[] { werkzeug.TopControl, werkzeug.BottomControl })
+                    (v?.Parent as Layout<View>)?.Children.Remove(v);
+                if (werkzeug.TopControl != null) gridTop.Children.Add(werkzeug.TopControl);
+                if (werkzeug.BottomControl != null) gridBottom.Children.Add(werkzeug.BottomControl);
             }
 
             btnPosition = new GsMobileButton { Text = "Position", WidthRequest = Größen.GroßerButton * 2, HeightRequest = Größen.KleinerButton };
