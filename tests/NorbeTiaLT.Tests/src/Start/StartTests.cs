@@ -67,6 +67,7 @@ namespace NorbeTiaLT.Tests.Start
 			{
 				var einstellung = Projektmanager.Instanz.Einstellung;
 				Assert.NotEmpty(einstellung.Globalparameter.Eingabehilfen.SY.FindAll());
+				Assert.Contains(einstellung.Globalparameter.Eingabehilfen.HST.FindAll(), h => h.HST == "300");
 				hst = einstellung.LokaleEinstellungen.Standard_HST == "300" ? "170" : "300";
 				sitzung.AufUi(() => einstellung.LokaleEinstellungen.Standard_HST = hst);
 			}
