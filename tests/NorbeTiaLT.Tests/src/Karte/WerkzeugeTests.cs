@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using NorbeTiaLT.KartenZeichnen;
+using NorbeTiaLT.KartenZeichnen.Objekte;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Bogenschnitt;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Punkteingabe;
@@ -124,6 +125,56 @@ namespace NorbeTiaLT.Tests.Karte
 			Assert.Equal(5710030m, neu.X);
 			var alt = Assert.Single(lagen, l => l.ALT == 1);
 			Assert.Equal(32500000m, alt.Y);
+		}
+			/// <summary>
+		/// The tool menu of the measuring panel (its tape measure button): the point lists and the project photos open
+		/// their pages, the measurement overview switches the map's point display and shows its factor.
+		/// </summary>
+		[Fact]
+		public void Werkzeugmenü_öffnet_Listen_Fotos_und_Messungsübersicht()
+		{
+			using var sitzung = AppStart.Starten();
+			ProjektMitPunkt(sitzung, "5001", 32500000m, 5710000m);
+			KarteZeigen(sitzung);
+
+			string Wählen(string werkzeug)
+			{
+				string karte = sitzung.Bildschirm();
+				// the tape measure button is the one after "messen" (an icon without text)
+				sitzung.Eingabe("tap " + (Nummer(karte, "[Knopf] messen") + 1));
+				// the menu (GsActionSheet) lists the tools as buttons
+				sitzung.Eingabe("tap " + Nummer(sitzung.Bildschirm(), "[Knopf] " + werkzeug));
+				return sitzung.Bildschirm();
+			}
+
+			Assert.Contains("== NEU-Punkte ==", Wählen("Liste Neupunkte"));
+			sitzung.Eingabe("back");
+			Assert.Contains("== Absteckung ==", Wählen("Liste Altpunkte / Absteckung"));
+			sitzung.Eingabe("back");
+			// the photo gallery starts with the camera (the text screen asks for a picture file); cancelled
+			Assert.Contains("Foto aufnehmen", Wählen("Projekt-Fotos"));
+			for (int i = 0; i < 3 && !sitzung.Bildschirm().Contains("== Karte =="); i++)
+				sitzung.Eingabe("back");
+
+			string übersicht = Wählen("Messungsübersicht");
+			Assert.Contains("Skalierungsfaktor", übersicht);
+			Assert.Equal(PunktAnzeigeOptionen.ePunktAnzeigeArt.Messungsübersicht, sitzung.AufUi(() => Projektmanager.Instanz.GrafikAnzeige.PunktAnzeigeOptionen.PunktAnzeigeArt));
+			// back to the measuring panel: standard display again
+			sitzung.AufUi(() => { FormularKarte.Current.WerkzeugZeigen(typeof(NorbeTiaLT.KartenZeichnen.Werkzeuge.PunktMessen.KartenWerkzeugNächsterBerechnungsschrittMessung)); return true; });
+			Assert.Equal(PunktAnzeigeOptionen.ePunktAnzeigeArt.Standard, sitzung.AufUi(() => Projektmanager.Instanz.GrafikAnzeige.PunktAnzeigeOptionen.PunktAnzeigeArt));
+		}
+
+		/// <summary>Slip: a line without a "Linienstärke" property is drawn 0.25 wide (it was a hairline).</summary>
+		[Fact]
+		public void Linie_ohne_Linienstärke_hat_die_Vorgabe()
+		{
+			using var sitzung = AppStart.Starten();
+			var linie = sitzung.AufUi(() => new NorbeTiaLT.KartenZeichnen.Objekte.GrafikLinie(new NorbeTia.Datenbank.Projekt.GrafikObjekt
+			{
+				GEOMETRIE = 2,
+				lstKoordinaten = { new NorbeTia.Datenbank.Projekt.Grafikkoordinate { X = 5710000m, Y = 32500000m }, new NorbeTia.Datenbank.Projekt.Grafikkoordinate { X = 5710010m, Y = 32500000m } }
+			}));
+			Assert.Equal(0.25f, linie.Linienstärke);
 		}
 	}
 }
