@@ -294,6 +294,16 @@ namespace NorbeTiaLT.Tests.Start
 			Assert.Equal("server-1", gfc.ServerToken);
 			Assert.Equal("benutzer-1", gfc.UserToken);
 			Assert.Equal(Preferences.Get("PririlorServer", "http://127.0.0.1:5000/v2/hub/"), gfc.PririlorBaseAdress);
+
+			// a link while the app runs (OnNewIntent) creates the order's project at once
+			string zweite = Name("");
+			sitzung.NeuerIntent(AndroidHost.Sitzung.IntentAus(new[] { "norbetia://auftrag?servertoken=s&usertoken=u&auftrag=AB" + zweite }));
+			var ende = DateTime.UtcNow.AddSeconds(15);
+			while (Projektmanager.Instanz.AktivesProjekt.Bezeichnung != zweite && DateTime.UtcNow < ende)
+				sitzung.AufRuheWarten();
+			// the antenna page is open already (under the licence page): it is not pushed a second time
+			Assert.DoesNotContain("Ausnahme", sitzung.Bildschirm());
+			Assert.Equal(zweite, Projektmanager.Instanz.AktivesProjekt.Bezeichnung);
 		}
 	}
 }
