@@ -176,5 +176,43 @@ namespace NorbeTiaLT.Tests.Karte
 			}));
 			Assert.Equal(0.25f, linie.Linienstärke);
 		}
+			/// <summary>
+		/// Live point stake-out: each epoch of the antenna gives the offsets across and along (Y, X) and the distance to
+		/// the chosen point; the map's position marker follows the epochs.
+		/// </summary>
+		[Fact]
+		public void Punktabsteckung_zeigt_Ablage_und_Positionsmarke_folgt_den_Epochen()
+		{
+			using var sitzung = AppStart.Starten();
+			ProjektMitPunkt(sitzung, "4001", 32500000m, 5710000m);
+			// an antenna as the antenna page hands it over (not connected: the test hands the epochs in); the
+			// drivers' shared GPSHandler.Current is given back at once (the driver tests use it)
+			var vorher = NorbeTia.Treiber.NMEA.GPSHandler.Current;
+			var antenne = sitzung.AufUi(() =>
+			{
+				var a = new NorbeTia.Treiber.GNSS.BTNMEA(new NorbeTia.Treiber.TCP("127.0.0.1:1", null));
+				Interlocked.CompareExchange(ref NorbeTia.Treiber.NMEA.GPSHandler.Current, vorher, a.GPSHandler);
+				App.Instance.GNSSAntenne = a;
+				return a;
+			});
+			KarteZeigen(sitzung);
+			sitzung.Ausführen(async () =>
+			{
+				FormularKarte.Current.PunktAbstecken(await Projektmanager.Instanz.AktivesProjekt.Punkte.GetAsync("4001"));
+				await Task.Delay(300);
+				return true;
+			});
+
+			// 3 m west and 4 m south of the point
+			var epoche = new NorbeTia.Treiber.NMEA.EpochenAbschluss { UtmKoordinate = new NorbeTia.Treiber.NMEA.EpochenAbschluss.EpochenUtmKoordinate3D(5709996, 32499997, 100) };
+			antenne.GPSHandler.FireEpochenAbschluss(epoche);
+			sitzung.AufRuheWarten();
+
+			string schirm = sitzung.Bildschirm();
+			// ΔQ, ΔL and the distance, in the app's culture
+			foreach (var wert in new[] { 3.0, 4.0, 5.0 })
+				Assert.Contains(sitzung.AufUi(() => wert.ToString("0.000")), schirm);
+			Assert.Equal(GrafikAnzeige.GetGrafikKoordinate(5709996m, 32499997m), sitzung.AufUi(() => Projektmanager.Instanz.GrafikAnzeige.AktuellePosition.Schwerpunkt));
+		}
 	}
 }
