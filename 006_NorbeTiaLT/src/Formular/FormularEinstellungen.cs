@@ -1426,7 +1426,9 @@ namespace NorbeTiaLT.Formular
                     try
                     {
                         Log.TraceStart();
-                        using Diagnosedaten Diagnose = new Diagnosedaten(Klassen.Konstanten.Pfade.vDaten);
+                        // The base folder holding Log and Parameter: their copies are placed below the diagnosis folder
+                        // by it (the Daten subfolder left each copy on its own source).
+                        using Diagnosedaten Diagnose = new Diagnosedaten(Klassen.Konstanten.Pfade.Datenordner);
                         frmp.Titel = Texte.AllgemeinBitteWartenDatenWerdenÜbertragen;
                         Diagnose.StatusMeldung += Diagnose_StatusMeldung;
                         // The subject carries the licence customer taken from the cell text, so it

@@ -268,6 +268,25 @@ namespace Xamarin.Forms.Platform.Android
 					ItemsSchreiben(kind, items, sb, tiefe + 1);
 					continue;
 				}
+				// A table's cells: text and switch cells are lines of their own, a view cell shows its view.
+				if (kind is TableView tabelle)
+				{
+					foreach (TableSection abschnitt in tabelle.Root)
+						foreach (Cell zelle in abschnitt)
+						{
+							string z = zelle is SwitchCell sc ? "[Schalter] " + sc.Text + ": " + (sc.On ? "an" : "aus")
+								: zelle is EntryCell ec ? "[Eingabe] " + ec.Label + ": " + (string.IsNullOrEmpty(ec.Text) ? "(" + ec.Placeholder + ")" : ec.Text)
+								: zelle is TextCell tc ? "[Zelle] " + string.Join(" | ", new[] { tc.Text, tc.Detail }.Where(t => !string.IsNullOrWhiteSpace(t))) : null;
+							if (z != null)
+							{
+								_einträge.Add(new Eintrag { Element = zelle });
+								sb.AppendLine($"{new string(' ', tiefe * 2)}{_einträge.Count}: {z}");
+							}
+							else
+								Schreiben(zelle, sb, tiefe, imPopup, ohneLabels);
+						}
+					continue;
+				}
 				bool tippbar = kind is View tv && tv.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 				Schreiben(kind, sb, zeile != null ? tiefe + 1 : tiefe, imPopup, ohneLabels || tippbar);
 			}
@@ -485,6 +504,12 @@ namespace Xamarin.Forms.Platform.Android
 					return null;
 				case View v when v.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
 					GestenAuslösen(v);
+					return null;
+				case SwitchCell sc:
+					sc.On = !sc.On;
+					return null;
+				case TextCell tc:
+					typeof(Cell).GetMethod("OnTapped", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(tc, null);
 					return null;
 				default:
 					return "Nicht tippbar; für Eingaben: text N WERT";
