@@ -185,16 +185,7 @@ namespace NorbeTiaLT.Tests.Karte
 		{
 			using var sitzung = AppStart.Starten();
 			ProjektMitPunkt(sitzung, "4001", 32500000m, 5710000m);
-			// an antenna as the antenna page hands it over (not connected: the test hands the epochs in); the
-			// drivers' shared GPSHandler.Current is given back at once (the driver tests use it)
-			var vorher = NorbeTia.Treiber.NMEA.GPSHandler.Current;
-			var antenne = sitzung.AufUi(() =>
-			{
-				var a = new NorbeTia.Treiber.GNSS.BTNMEA(new NorbeTia.Treiber.TCP("127.0.0.1:1", null));
-				Interlocked.CompareExchange(ref NorbeTia.Treiber.NMEA.GPSHandler.Current, vorher, a.GPSHandler);
-				App.Instance.GNSSAntenne = a;
-				return a;
-			});
+			var antenne = Antenne(sitzung);
 			KarteZeigen(sitzung);
 			sitzung.Ausführen(async () =>
 			{
@@ -204,8 +195,7 @@ namespace NorbeTiaLT.Tests.Karte
 			});
 
 			// 3 m west and 4 m south of the point
-			var epoche = new NorbeTia.Treiber.NMEA.EpochenAbschluss { UtmKoordinate = new NorbeTia.Treiber.NMEA.EpochenAbschluss.EpochenUtmKoordinate3D(5709996, 32499997, 100) };
-			antenne.GPSHandler.FireEpochenAbschluss(epoche);
+			antenne.GPSHandler.FireEpochenAbschluss(Epoche(5709996, 32499997));
 			sitzung.AufRuheWarten();
 
 			string schirm = sitzung.Bildschirm();
@@ -213,6 +203,89 @@ namespace NorbeTiaLT.Tests.Karte
 			foreach (var wert in new[] { 3.0, 4.0, 5.0 })
 				Assert.Contains(sitzung.AufUi(() => wert.ToString("0.000")), schirm);
 			Assert.Equal(GrafikAnzeige.GetGrafikKoordinate(5709996m, 32499997m), sitzung.AufUi(() => Projektmanager.Instanz.GrafikAnzeige.AktuellePosition.Schwerpunkt));
+		}
+			/// <summary>
+		/// An antenna as the antenna page hands it over (not connected: the test hands the epochs in); the drivers'
+		/// shared GPSHandler.Current is given back at once (the driver tests use it).
+		/// </summary>
+		static NorbeTia.Treiber.GNSS.BTNMEA Antenne(AndroidHost.Sitzung sitzung)
+		{
+			var vorher = NorbeTia.Treiber.NMEA.GPSHandler.Current;
+			return sitzung.AufUi(() =>
+			{
+				var a = new NorbeTia.Treiber.GNSS.BTNMEA(new NorbeTia.Treiber.TCP("127.0.0.1:1", null));
+				Interlocked.CompareExchange(ref NorbeTia.Treiber.NMEA.GPSHandler.Current, vorher, a.GPSHandler);
+				App.Instance.GNSSAntenne = a;
+				return a;
+			});
+		}
+
+		static NorbeTia.Treiber.NMEA.EpochenAbschluss Epoche(double x, double y) =>
+			new NorbeTia.Treiber.NMEA.EpochenAbschluss { UtmKoordinate = new NorbeTia.Treiber.NMEA.EpochenAbschluss.EpochenUtmKoordinate3D(x, y, 100) };
+
+		/// <summary>
+		/// Live line stake-out of a sketch's first segment: each epoch gives the distances from the foot point to the
+		/// line's start and end and the distance to the foot point.
+		/// </summary>
+		[Fact]
+		public void Linienabsteckung_zeigt_Abstände_zum_Lotfußpunkt()
+		{
+			using var sitzung = AppStart.Starten();
+			ProjektMitPunkt(sitzung, "9101", 32500000m, 5710000m);
+			var antenne = Antenne(sitzung);
+			KarteZeigen(sitzung);
+			sitzung.Ausführen(async () =>
+			{
+				var pm = Projektmanager.Instanz;
+				var s = await pm.GetNächsterBerechnungsschrittAsync(NorbeTia.Datenbank.Projekt.Typdefinitionen_BS.Messung, "", "", "", "");
+				s.Werte.P1 = "9102"; s.Werte.Y = 32500020m; s.Werte.X = 5710000m; s.Werte.Z = 100m;
+				await pm.UpsertBerechnungsschrittAsync(s, true);
+				var skizze = new GrafikBasisLinienSkizze { Bezeichnung = "Bordstein" };
+				skizze.AddLinienPunkt(await pm.AktivesProjekt.Punkte.GetAsync("9101"));
+				skizze.AddLinienPunkt(await pm.AktivesProjekt.Punkte.GetAsync("9102"));
+				FormularKarte.Current.LinieAbstecken(skizze);
+				await Task.Delay(300);
+				return true;
+			});
+
+			// 5 m along the line, 3 m beside it
+			antenne.GPSHandler.FireEpochenAbschluss(Epoche(5710003, 32500005));
+			sitzung.AufRuheWarten();
+
+			string schirm = sitzung.Bildschirm();
+			foreach (var wert in new[] { 5.0, 15.0, 3.0 })
+				Assert.Contains(sitzung.AufUi(() => wert.ToString("0.000")), schirm);
+		}
+
+		/// <summary>
+		/// Tree capture: the arc intersection to the trunk's centre (trunk Ø), and the tree's attributes for the
+		/// remark template and the attribute fields.
+		/// </summary>
+		[Fact]
+		public void Baumerfassung_berechnet_Stammmitte_und_Sachdaten()
+		{
+			using var sitzung = AppStart.Starten();
+			var b = sitzung.AufUi(() =>
+			{
+				var r = new NorbeTiaLT.KartenZeichnen.Werkzeuge.Baumerfassung.BaumerfassungBerechnung();
+				r.Punkt1 = new NorbeTiaLT.Mathe.Punkt(5710000m, 32500000m);
+				r.Punkt2 = new NorbeTiaLT.Mathe.Punkt(5710000m, 32500010m);
+				r.ObjektDurchmesser = 0.4;
+				r.Strecke1 = 6.9;
+				r.Strecke2 = 6.9;
+				r.KroneDurchmesser = 6;
+				r.Baumhöhe = 12.5;
+				r.Baumart = "Linde";
+				return r;
+			});
+
+			double radius = 6.9 + 0.2 + Math.Abs(Projektmanager.Instanz.Einstellung.Globalparameter.LaserDistanzer.Offset);
+			var ziel = b.Ergebnis.ZielPunkt;
+			Assert.False(b.Ergebnis.WarnungFehler, b.Ergebnis.Meldung);
+			Assert.Equal(radius, Math.Sqrt(Math.Pow(ziel.X - 5710000, 2) + Math.Pow(ziel.Y - 32500000, 2)), 3);
+			Assert.Equal(32500005, ziel.Y, 3);
+			Assert.Equal("Linde Ø0,40 Krone 6,00 H 12,50", b.SachdatenFeldBemerkung("@Baumart Ø@Stamm Krone @Krone H @Höhe"));
+			Assert.Contains(new System.Collections.Generic.KeyValuePair<string, string>("Traufe", ""), b.ErstelleSachdatenFelder());
 		}
 	}
 }
