@@ -214,8 +214,11 @@ namespace Xamarin.Forms.Platform.Android
 			Page seite = AktuelleSeite();
 			if (seite == null)
 				return "(keine Seite)" + Environment.NewLine;
-			sb.AppendLine("== " + (string.IsNullOrEmpty(seite.Title) ? seite.GetType().Name : seite.Title) + " ==");
-			foreach (var werkzeug in seite.ToolbarItems)
+			// A tab's or carousel's page shows the title and toolbar of the page around it too.
+			Page rahmen = seite.Parent is TabbedPage || seite.Parent is CarouselPage ? (Page)seite.Parent : seite;
+			string titel = string.IsNullOrEmpty(seite.Title) ? rahmen.Title : seite.Title;
+			sb.AppendLine("== " + (string.IsNullOrEmpty(titel) ? seite.GetType().Name : titel) + " ==");
+			foreach (var werkzeug in (rahmen != seite ? rahmen.ToolbarItems : Enumerable.Empty<ToolbarItem>()).Concat(seite.ToolbarItems))
 			{
 				_einträge.Add(new Eintrag { Werkzeug = werkzeug });
 				sb.AppendLine($"{_einträge.Count}: [Menü] {(string.IsNullOrEmpty(werkzeug.Text) ? (werkzeug.IconImageSource as FileImageSource)?.File : werkzeug.Text)}");

@@ -128,10 +128,9 @@ namespace NorbeTiaLT.Formular.Foto
             _log.Debug("Anzahl Fotos {0}", listeFotos.Count);
             if (FirstStart && listeFotos.Count == 0)
             {
+                // TakePictureAsync loads the pages itself; loading them here too showed each photo twice.
                 await TakePictureAsync();
-                listeFotos = await Projektmanager.Instanz.AktivesProjekt
-                    .Blobs.GetFotos(_berechnungsschrittId).OrderByDescending(x => x.Datum).ToListAsync();
-                _log.Debug("Anzahl Fotos {0}", listeFotos.Count);
+                return;
             }
             foreach (Blob foto in listeFotos)
             {

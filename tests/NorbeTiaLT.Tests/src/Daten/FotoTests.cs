@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using NorbeTia.Datenbank.Projekt;
+using NorbeTiaLT.Formular.Foto;
+using NorbeTiaLT.Klassen;
+using NorbeTiaLT.Tests.Start;
+using SkiaSharp;
+using Xamarin.Forms;
+using Xunit;
+
+namespace NorbeTiaLT.Tests.Daten
+{
+	// The photo gallery of a step: "aufnehmen" takes pictures through the camera (MediaPicker stand-in: a
+	// picture file named on the text screen) until none is given; each is stored as a Blob of the step,
+	// shown, shared and deleted.
+	[Collection("Xamarin.Forms headless")]
+	public class FotoTests
+	{
+		static string Bild()
+		{
+			string pfad = Path.Combine(Path.GetTempPath(), "nt-foto-" + Guid.NewGuid().ToString("N") + ".jpg");
+			using var bmp = new SKBitmap(64, 48);
+			using (var c = new SKCanvas(bmp)) c.Clear(SKColors.Orange);
+			using var data = bmp.Encode(SKEncodedImageFormat.Jpeg, 80);
+			File.WriteAllBytes(pfad, data.ToArray());
+			return pfad;
+		}
+
+		[Fact]
+		public void Galerie_des_Schritts_nimmt_auf_teilt_und_loescht()
+		{
+			using var sitzung = AppStart.Starten();
+			string name = "foto" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			Berechnungsschritt schritt = sitzung.Ausführen(async () =>
+			{
+				Projekt p = await Projektmanager.Instanz.ErstelleNeuesProjektAsync(name);
+				await Projektmanager.Instanz.SetAktivesProjektAsync(p);
+				var s = new Berechnungsschritt { BERECHNUNG_ID = Projektmanager.Instanz.AktiveBerechnung.ID, TYP = Typdefinitionen_BS.Messung };
+				s.Werte.P1 = "4711";
+				await p.Berechnungsschritte.InsertAsync(s);
+				await Shell.Current.Navigation.PushAsync(new FormularGalerie(s), false);
+				return s;
+			});
+			// an empty gallery starts the camera at once
+			Assert.Contains("Foto aufnehmen", sitzung.Bildschirm());
+			sitzung.Eingabe("answer " + Bild());
+			sitzung.Eingabe("answer " + Bild());
+			Assert.Contains("Foto aufnehmen", sitzung.Bildschirm());
+			sitzung.Eingabe("answer");
+
+			var fotos = sitzung.Ausführen(() => Projektmanager.Instanz.AktivesProjekt.Blobs.Get(schritt));
+			Assert.Equal(2, fotos.Count);
+			Assert.All(fotos, b => Assert.Equal(Blob.eType.Foto, b.TYP));
+			Assert.Equal(2, sitzung.AufUi(() => ((CarouselPage)Shell.Current.CurrentPage).Children.Count));
+			// each photo once (the first start's camera session loaded them twice)
+			Assert.Contains("== Foto - 1 / 2 ==", sitzung.Bildschirm());
+
+			sitzung.Eingabe("tap 2");
+			Assert.Contains("> Teilen: 4711:", sitzung.Bildschirm());
+
+			sitzung.Eingabe("tap 3");
+			sitzung.Eingabe("answer 1");
+			Assert.Single(sitzung.Ausführen(() => Projektmanager.Instanz.AktivesProjekt.Blobs.Get(schritt)));
+		}
+	}
+}
