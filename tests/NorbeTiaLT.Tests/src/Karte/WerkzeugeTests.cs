@@ -287,5 +287,35 @@ namespace NorbeTiaLT.Tests.Karte
 			Assert.Equal("Linde Ø0,40 Krone 6,00 H 12,50", b.SachdatenFeldBemerkung("@Baumart Ø@Stamm Krone @Krone H @Höhe"));
 			Assert.Contains(new System.Collections.Generic.KeyValuePair<string, string>("Traufe", ""), b.ErstelleSachdatenFelder());
 		}
+			/// <summary>
+		/// Slip: a point symbol rendered as icon (lists, buttons) fills a square bitmap, centred on its shorter axis (a
+		/// wide symbol got a bitmap twice as high with the symbol in its upper half).
+		/// </summary>
+		[Fact]
+		public void Symbolbild_ist_quadratisch_und_zentriert()
+		{
+			using var sitzung = AppStart.Starten();
+			// a symbol twice as wide as high, from a settings file store as the app keeps its symbols
+			using var db = new LiteDB.LiteDatabase(new System.IO.MemoryStream());
+			var ablage = new IXRITRA.Funktionen.Kompatibilitaet.Datenbank.LiteDb.FileStorage.GsFileStorage(db.FileStorage);
+			var datei = ablage.UploadAsync("/Symbole/9999_breit.svg", System.Text.Encoding.UTF8.GetBytes(
+				"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"40\" height=\"20\" viewBox=\"0 0 40 20\"><rect x=\"0\" y=\"0\" width=\"40\" height=\"20\" fill=\"#ff0000\"/></svg>")).GetAwaiter().GetResult();
+			var symbol = sitzung.Ausführen(() => GrafikSymbol.StartLoadAsync(datei));
+			var quelle = (Xamarin.Forms.StreamImageSource)sitzung.AufUi(() => symbol.getAsImageSource(48));
+			using var strom = quelle.Stream(CancellationToken.None).GetAwaiter().GetResult();
+			using var bild = SkiaSharp.SKBitmap.Decode(strom);
+
+			Assert.Equal(bild.Width, bild.Height);
+			int oben = bild.Height, unten = -1, links = bild.Width, rechts = -1;
+			for (int x = 0; x < bild.Width; x++)
+				for (int y = 0; y < bild.Height; y++)
+					if (bild.GetPixel(x, y).Alpha > 0)
+					{
+						oben = Math.Min(oben, y); unten = Math.Max(unten, y); links = Math.Min(links, x); rechts = Math.Max(rechts, x);
+					}
+			Assert.True(unten >= 0);
+			Assert.InRange(oben - (bild.Height - 1 - unten), -2, 2);
+			Assert.InRange(links - (bild.Width - 1 - rechts), -2, 2);
+		}
 	}
 }
