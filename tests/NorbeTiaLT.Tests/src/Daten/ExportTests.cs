@@ -61,8 +61,10 @@ namespace NorbeTiaLT.Tests.Daten
 				Assert.Contains("Dateityp", sitzung.Bildschirm());
 				sitzung.Eingabe("tap " + typ);
 			}
+			// the export's file work may still run after the UI thread is idle
+			bool fertig = t.Wait(30000);
 			string schirm = sitzung.Bildschirm();
-			Assert.True(t.IsCompletedSuccessfully, schirm);
+			Assert.True(fertig && t.IsCompletedSuccessfully, schirm);
 			string teilen = schirm.Split('\n').FirstOrDefault(z => z.StartsWith("> Teilen: NorbeTia LT Export " + p.Bezeichnung + ": "));
 			return teilen?.Substring(teilen.LastIndexOf(": ") + 2).Trim();
 		}
