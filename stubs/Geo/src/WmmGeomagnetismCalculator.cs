@@ -8,16 +8,15 @@ namespace Geo
 {
 	public class CoordinateZ
 	{
+		/// <summary>The height does not change the dipole's declination.</summary>
 		public CoordinateZ(double latitude, double longitude, double z)
 		{
 			Latitude = latitude;
 			Longitude = longitude;
-			Z = z;
 		}
 
 		public double Latitude { get; }
 		public double Longitude { get; }
-		public double Z { get; }
 	}
 }
 
