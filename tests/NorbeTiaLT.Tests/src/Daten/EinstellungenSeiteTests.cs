@@ -11,8 +11,8 @@ using Xunit.Abstractions;
 
 namespace NorbeTiaLT.Tests.Daten
 {
-	// The settings page (FormularEinstellungen, opened from the flyout header) and the update check it
-	// forces against the web API stand-in's downloads folder.
+	// The settings page (FormularEinstellungen, opened from the flyout header), its settings export and import
+	// through the QR code exchange, and the update check it forces against the web API stand-in's downloads folder.
 	[Collection("Xamarin.Forms headless")]
 	public class EinstellungenSeiteTests
 	{
@@ -48,6 +48,9 @@ namespace NorbeTiaLT.Tests.Daten
 			sitzung.AufUi(() => Shell.Current.Navigation.PushAsync(new FormularEinstellungen(), false));
 			sitzung.AufRuheWarten();
 		}
+
+		static TableView Tabelle(Element e) => e as TableView
+			?? ((IElementController)e).LogicalChildren.Select(Tabelle).FirstOrDefault(t => t != null);
 
 		static int Nummer(string schirm, string text) =>
 			int.Parse(schirm.Split('\n').First(z => z.Contains(text)).Split(':')[0]);
@@ -99,6 +102,45 @@ namespace NorbeTiaLT.Tests.Daten
 			using var zip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(mail, "Diagnosedaten.zip"));
 			Assert.Contains(zip.Entries, e => e.FullName.Contains("Parameter/NorbeTiaEinstellungen.liteDb"));
 			Assert.Contains(zip.Entries, e => e.FullName.Contains("Log/"));
+		}
+			[Fact]
+		public void Einstellungen_per_QrCode_exportiert_kommen_beim_Import_zurueck()
+		{
+			using var sitzung = AppStart.Starten();
+			var hilfen = Projektmanager.Instanz.Einstellung.Globalparameter.Eingabehilfen;
+			string sy = new Random().Next(60000, 69999).ToString();
+			sitzung.AufUi(() => hilfen.SY.Insert(new NorbeTiaLT.Einstellungen.Eingabehilfen.Eingabehilfe_SY { SY = sy, Bezeichnung = "QR-Austausch" }));
+			Öffnen(sitzung);
+			var seite = sitzung.AufUi(() => (FormularEinstellungen)Shell.Current.Navigation.NavigationStack.Last());
+			string schirm = sitzung.Bildschirm();
+			sitzung.Eingabe("tap " + Nummer(schirm, Konstanten.Texte.EinstellungenEinstellungenExportieren));
+			schirm = StartTests.WartenAuf(sitzung, "Scannen Sie diesen Qr-Code");
+			sitzung.Eingabe("shot");
+			schirm = sitzung.Bildschirm();
+			string bild = schirm.Split('\n').First(z => z.StartsWith("> Bild gespeichert: ")).Substring(20).Trim();
+
+			// changed in between: the code is gone
+			sitzung.AufUi(() => hilfen.SY.DeleteMany(x => x.SY == sy));
+			Assert.DoesNotContain(hilfen.SY.FindAll(), x => x.SY == sy);
+
+			// the other device scans the code shown (here the same app, the settings page under the code's page)
+			sitzung.AufUi(() =>
+			{
+				var knopf = Tabelle(seite).Root.SelectMany(s => s).OfType<ViewCell>().Select(c => c.View).OfType<Button>()
+					.Single(b => b.Text == Konstanten.Texte.EinstellungenEinstellungenimportieren);
+				((IButtonController)knopf).SendClicked();
+				return true;
+			});
+			sitzung.AufRuheWarten();
+			Assert.Null(sitzung.Eingabe("answer " + bild));
+			StartTests.WartenAuf(sitzung, "Importoptionen");
+			sitzung.Eingabe("tap 1"); // the options as given: symbol codes and remarks are taken over
+			Assert.Contains(hilfen.SY.FindAll(), x => x.SY == sy);
+
+			// OK closes the code's page (its settings are taken off the exchange)
+			sitzung.Eingabe("tap " + Nummer(sitzung.Bildschirm(), "[Knopf] OK"));
+			Assert.Contains(Konstanten.Texte.EinstellungenEinstellungenimportieren, sitzung.Bildschirm());
+			File.Delete(bild);
 		}
 	}
 }

@@ -3,6 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using AndroidHost;
+using JallaTia.Data.Datenrücktransport.SignalrClient;
+using JallaTia.Data.Fremdprogramm;
+using Microsoft.AspNetCore.SignalR;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Tests.Start;
@@ -143,6 +146,36 @@ namespace NorbeTiaLT.Tests.Daten
 			{
 				ZXing.Mobile.MobileBarcodeScanner.BildDateiAbfragen = vorher;
 			}
+		}
+			/// <summary>The order server's hub: a user token it knows is "nutzer-7".</summary>
+		public class AuftragsHub : Hub
+		{
+			public Task SendeRpc(RpcNachricht n) => Clients.Caller.SendAsync("EmpfangeRpc",
+				new RpcNachricht(n.Ziel, n.Absender) { NachrichtenId = n.NachrichtenId, IstAntwort = true, Inhalt = Context.GetHttpContext().Request.Query["x-client-id"] == "nutzer-7" });
+		}
+
+		[Fact]
+		public async Task PRIRILOR_Export_wird_mit_Auftrag_angeboten_und_geschrieben()
+		{
+			var (hub, adresse) = await NorbeTiaLT.Tests.JallaTia.JallaTiaTests.HubStartenAsync<AuftragsHub>();
+			await using var _ = hub;
+			using var sitzung = AppStart.Starten();
+			Projekt p = KleinesProjekt(sitzung, "exppri" + Guid.NewGuid().ToString("N").Substring(0, 6));
+			var auftrag = new GTG_Fremdprogramm_Command { PririlorBaseAdress = adresse + "/v2/hub/", UserToken = "nutzer-7", ServerToken = "s" };
+			sitzung.Ausführen(() => p.Parameter.SetParameterAsync("GTG_Fremdprogramm_Command", auftrag.AsJson()));
+
+			Task t = sitzung.AufUi(() => p.ExportBenutzerabfrageAsync());
+			sitzung.AufRuheWarten();
+			string schirm = sitzung.Bildschirm();
+			sitzung.Eingabe("tap " + schirm.Split('\n').First(z => z.EndsWith("Export nach PRIRILOR")).Split(':')[0]);
+			Assert.Contains("Dateityp", sitzung.Bildschirm());
+			sitzung.Eingabe("tap 4");
+			Assert.True(t.Wait(30000) && t.IsCompletedSuccessfully);
+			schirm = sitzung.Bildschirm();
+			Assert.Contains("> Fortschritt: übertrage Export-Datei", schirm);
+			Assert.DoesNotContain("Es konnte keine Verbindung zu PRIRILOR aufgebaut werden.", schirm);
+			Assert.StartsWith("100,32512345.500,5600000.125,101.250\r\n",
+				File.ReadAllText(Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, "GMLT " + p.Bezeichnung + ".csv")));
 		}
 	}
 }

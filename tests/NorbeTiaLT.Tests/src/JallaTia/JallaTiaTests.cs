@@ -67,18 +67,25 @@ namespace NorbeTiaLT.Tests.JallaTia
 			}
 		}
 
-		[Fact]
-		public async Task PRIRILOR_Verbindung_erreicht_lokalen_Hub()
+		/// <summary>A hub on 127.0.0.1 (free port) at /v2/hub, as the order server's; its address.</summary>
+		internal static async Task<(WebApplication, string)> HubStartenAsync<THub>() where THub : Hub
 		{
 			var builder = WebApplication.CreateSlimBuilder();
 			builder.WebHost.UseUrls("http://127.0.0.1:0");
 			builder.Logging.ClearProviders();
 			builder.Services.AddSignalR().AddJsonProtocol(o => o.PayloadSerializerOptions.PropertyNamingPolicy = null);
-			await using var app = builder.Build();
+			var app = builder.Build();
 			app.UseWebSockets();
-			app.MapHub<TestHub>("/v2/hub");
+			app.MapHub<THub>("/v2/hub");
 			await app.StartAsync();
-			string adresse = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+			return (app, app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First());
+		}
+
+		[Fact]
+		public async Task PRIRILOR_Verbindung_erreicht_lokalen_Hub()
+		{
+			var (app, adresse) = await HubStartenAsync<TestHub>();
+			await using var _ = app;
 
 			// As ExtensionProjekt.ExportNachPririlorAsync connects: the command's own hub address.
 			using (var cts = new CancellationTokenSource(TimeSpan.FromSeconds(20)))
