@@ -110,6 +110,10 @@ namespace Android.App
 		{
 		}
 
+		protected virtual void OnPause()
+		{
+		}
+
 		protected virtual void OnNewIntent(Intent intent)
 		{
 		}
@@ -132,6 +136,8 @@ namespace Android.App
 		public void PerformStart() => OnStart();
 
 		public void PerformResume() => OnResume();
+
+		public void PerformPause() => OnPause();
 
 		public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
 	}

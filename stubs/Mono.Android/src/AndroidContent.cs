@@ -86,10 +86,20 @@ namespace Android.Content
 				Android.Runtime.HostSchnittstelle.AufUiThread(() => empfänger.OnReceive(this, intent));
 		}
 
-		/// <summary>No other app runs on the host: the started activity is shown on the text screen.</summary>
+		/// <summary>
+		/// No other app runs on the host: the started activity is shown on the text screen. The all-files access
+		/// settings page pauses the app, grants the access and returns to the app (resume).
+		/// </summary>
 		public void StartActivity(Intent intent)
 		{
 			Android.Runtime.HostSchnittstelle.Melden("Startet: " + intent.Action + (intent.Data != null ? " " + intent.Data : string.Empty));
+			if (intent.Action == Android.Provider.Settings.ActionManageAppAllFilesAccessPermission && this is Android.App.Activity activity)
+				new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() =>
+				{
+					activity.PerformPause();
+					Android.Runtime.HostSchnittstelle.AlleDateienZugriff = true;
+					activity.PerformResume();
+				});
 		}
 	}
 

@@ -39,7 +39,7 @@ namespace Android.OS
 		/// <summary>The user's data folder ($NORBETIA_DATA).</summary>
 		public static Java.IO.File DataDirectory => new Java.IO.File(Android.Runtime.HostSchnittstelle.Datenordner);
 
-		public static bool IsExternalStorageManager => true;
+		public static bool IsExternalStorageManager => Android.Runtime.HostSchnittstelle.AlleDateienZugriff;
 	}
 
 	/// <summary>A thread's message queue; the main looper is the host's UI thread.</summary>

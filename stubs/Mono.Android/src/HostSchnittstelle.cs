@@ -20,6 +20,12 @@ namespace Android.Runtime
 		/// <summary>Whether the app's permissions are granted; when not, the first request grants them, as a user would.</summary>
 		public static bool BerechtigungenErteilt { get; set; } = true;
 
+		/// <summary>
+		/// Whether the app holds all-files access (MANAGE_EXTERNAL_STORAGE); granted unless withheld. The system's
+		/// settings page for it grants it, as the user would there.
+		/// </summary>
+		public static bool AlleDateienZugriff { get; set; } = true;
+
 		/// <summary>Called when the app ends its task (FinishAffinity).</summary>
 		public static Action Beenden { get; set; } = () => { };
 

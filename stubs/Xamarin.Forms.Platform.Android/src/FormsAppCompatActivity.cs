@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity, the renderer base types and
 // ExportRendererAttribute. The activity hands the loaded application to the text screen and sends it
-// start, sleep and back; renderers are not created headless.
+// start, sleep, resume and back; renderers are not created headless.
 using System;
 using Xamarin.Forms;
 using HostSchnittstelle = global::Android.Runtime.HostSchnittstelle;
@@ -15,6 +15,7 @@ namespace Xamarin.Forms.Platform.Android
 
 		private Application _application;
 		private bool _gestartet;
+		private bool _pausiert;
 
 		protected override void OnCreate(global::Android.OS.Bundle savedInstanceState)
 		{
@@ -28,9 +29,21 @@ namespace Xamarin.Forms.Platform.Android
 			_application?.SendStart();
 		}
 
+		/// <summary>Back from another activity (after OnPause) the app resumes.</summary>
 		protected override void OnResume()
 		{
 			base.OnResume();
+			if (_pausiert)
+				_application?.SendResume();
+			_pausiert = false;
+		}
+
+		/// <summary>Another activity in front (e.g. a settings page): the app sleeps.</summary>
+		protected override void OnPause()
+		{
+			base.OnPause();
+			_pausiert = true;
+			_application?.SendSleep();
 		}
 
 		protected override void OnNewIntent(global::Android.Content.Intent intent)
