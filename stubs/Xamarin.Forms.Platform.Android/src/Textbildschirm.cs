@@ -303,7 +303,7 @@ namespace Xamarin.Forms.Platform.Android
 					string text = l.Text ?? l.FormattedText?.ToString();
 					return string.IsNullOrWhiteSpace(text) ? null : text;
 				case Button b:
-					return "[Knopf] " + b.Text;
+					return "[Knopf] " + (string.IsNullOrEmpty(b.Text) ? (b.ImageSource as FileImageSource)?.File : b.Text);
 				case ImageButton _:
 					return "[Bildknopf]";
 				case SearchBar s:
@@ -573,6 +573,10 @@ namespace Xamarin.Forms.Platform.Android
 				case Editor ed:
 					ed.Text = wert;
 					((IEditorController)ed).SendCompleted();
+					return null;
+				case EntryCell ec:
+					ec.Text = wert;
+					ec.SendCompleted();
 					return null;
 				case Picker p:
 					int index = int.TryParse(wert, out int nr) && nr >= 1 && nr <= p.Items.Count ? nr - 1 : p.Items.IndexOf(wert);

@@ -553,8 +553,8 @@ namespace NorbeTiaLT.Formular.Messen
                 {
                     if (!string.IsNullOrWhiteSpace(P1.Value.Pnr))
                     {
-                        Schritt.Werte.P1 = P1.Value.Pnr;
-                        Schritt.Werte.OA = P1.Value.ObjektArt;
+                        // The number it had is kept, so the stored point is renamed (not left behind).
+                        Schritt.Werte.SetP1ForUpdate(P1.Value.Pnr, P1.Value.ObjektArt);
                         await Projektmanager.Instanz.UpsertBerechnungsschrittAsync(Schritt, false);
                         // Dirty is set after the upsert, so the next navigation saves the point
                         // again.

@@ -24,7 +24,7 @@ namespace NorbeTiaLT.Tests.Screens
 				zeile = zeile.Substring(0, a) + s.Nr(zeile.Substring(a + 1, b - a - 1)) + zeile.Substring(b + 1);
 			string fehler = s.AufUi(() => Textbildschirm.Aktuell.Ausführen(zeile));
 			Assert.Null(fehler);
-			s.AufRuheWarten(1500);
+			s.AufRuheWarten(800);
 			return s.Text();
 		}
 

@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using GnssEmpfaenger;
+using NorbeTia.Datenbank.Projekt;
+using NorbeTiaLT.Formular.Messen;
+using NorbeTiaLT.Klassen;
+using NtripCaster;
+using Xunit;
+
+namespace NorbeTiaLT.Tests.Screens
+{
+	[Collection("Xamarin.Forms headless")]
+	public class MessenTests
+	{
+		// The receiver stand-in's position (51.5123 N, 7.4652 E) in UTM zone 32, as the skyplot shows it.
+		const double Rechts = 32393496.860, Hoch = 5707913.766;
+
+		[Fact]
+		public void Punkt_messen_bearbeiten_und_speichern()
+		{
+			var empfaenger = new Empfaenger { TaktMs = 300 };
+			var caster = new Caster();
+			int port = empfaenger.Start(0);
+			int casterPort = caster.Start(0);
+			using var s = Schirm.ProjektÖffnen("scr-messen");
+			try
+			{
+				s.Verbinden(port, casterPort, "Messen");
+				s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Messung_automatisch_beenden_Epochen = 4);
+
+				// the point page as the map's point popup opens it; its measuring (frmGPSMessung, 4 epochs)
+				var seite = s.AufUi(() => new FormularPunktBearbeitenEigenesFenster());
+				Task<bool> dialog = s.AufUi(() => seite.ShowDialogAsync());
+				s.Bis("Punktnummer");
+				Task messung = s.AufUi(() => seite.MessungStartenAsync());
+				s.Bis("Messung läuft");
+				Schirm.Bis(() => messung.IsCompleted);
+				Assert.Contains("FIX 4 EP", s.Bis("FIX 4 EP"));
+
+				var (punkt, lage, höhe) = Gespeichert(s, "1");
+				Assert.Equal(Rechts, (double)lage.Y, 0.01);
+				Assert.Equal(Hoch, (double)lage.X, 0.01);
+				Schritt(s, seite, out decimal gnssZ);
+				Assert.Equal(gnssZ - (decimal)Höhenoffset(s) - 2.0m, höhe.Z, 3);
+
+				// edited: number (typed), point code, antenna height; saved as the popup does after the page
+				s.Tippe("tap " + (s.Nr("Punktnummer") + 2));
+				s.Bis("Wählen Sie die nächste Punktnummer");
+				s.Tippe("tap {manuell}");
+				s.Tippe("answer 4711");
+				s.Bis("4711");
+				s.Tippe("tap " + (s.Nr("keine Bemerkung") + 1));
+				s.Bis("Grenzpunkt");
+				s.Tippe("tap {Grenzpunkt}");
+				s.Tippe("tap {sonstige Eigenschaften}");
+				s.Tippe("tap {Antennenhöhe}");
+				s.Tippe("text 2 1,5");
+				s.Tippe("tap {icon_haken_hell}");
+				Assert.Contains("Antennenhöhe | 1,5 m", s.Bis("sonstige Eigenschaften"));
+				s.Tippe("back");
+				s.Tippe("back");
+				Assert.False(s.Warte(() => dialog));
+				s.Warte(async () => { await seite.SpeichernAsync(); return true; });
+
+				Assert.Null(Gespeichert(s, "1").Item1);
+				(punkt, lage, höhe) = Gespeichert(s, "4711");
+				Assert.Equal(Rechts, (double)lage.Y, 0.01);
+				Assert.Equal(gnssZ - (decimal)Höhenoffset(s) - 1.5m, höhe.Z, 3);
+				var werte = Schritt(s, seite, out _);
+				Assert.Equal((1.5m, "4711", "1000"), (werte.GNSS_AH.Value, werte.P1, werte.SY));
+				Assert.Equal("1000", punkt.SY);
+			}
+			finally
+			{
+				s.Warte(async () => { if (App.Instance.GNSSAntenne != null) await App.Instance.GNSSAntenne.AntenneTrennenAsync(); return true; });
+				caster.Stop();
+				empfaenger.Stop();
+			}
+		}
+
+		static double Höhenoffset(AndroidHost.Sitzung s) => s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Höhenoffset);
+
+		static BerechnungsschrittWerte Schritt(AndroidHost.Sitzung s, FormularPunktBearbeitenEigenesFenster seite, out decimal gnssZ)
+		{
+			var werte = s.AufUi(() => seite.Schritt.Werte);
+			gnssZ = Convert.ToDecimal(werte.GNSS_Z);
+			return werte;
+		}
+
+		/// <summary>The point of this number as stored in the project: point, its NEU position and height.</summary>
+		internal static (Punkt, Lage, Hoehe) Gespeichert(AndroidHost.Sitzung s, string pnr) => s.Warte(async () =>
+		{
+			var p = Projektmanager.Instanz.AktivesProjekt;
+			Punkt punkt = await p.Punkte.GetAsync(pnr);
+			if (punkt == null) return (null, null, null);
+			return (punkt, (await p.Lagen.Get(punkt)).Single(l => l.ALT == 0), (await p.Hoehen.GetAsync(punkt)).Single(h => h.ALT == 0));
+		});
+	}
+}
