@@ -103,7 +103,6 @@ namespace NorbeTiaLT.Formular.Symbolcode
 
         public formularSymbolcodeAuswahl()
         {
-            CurrentPageChanged += FormularSymbolcodeAuswahl_CurrentPageChanged;
             // The static Current always refers to the most recently constructed instance.
             Current = this;
             Title = "Symbolcode";
@@ -114,17 +113,20 @@ namespace NorbeTiaLT.Formular.Symbolcode
 
             // The tab shown first is taken from CurrentIndex, which is static and therefore kept
             // across instances.
+            // (CurrentPage: a page of Children is no item of an ItemsSource, so SelectedItem would not switch the tab)
             if (CurrentIndex == eArt.Kataster)
-                SelectedItem = ctrlKataster;
+                CurrentPage = ctrlKataster;
             else
-                SelectedItem = ctrlTypografie;
+                CurrentPage = ctrlTypografie;
+            // Subscribed after the tabs are added: adding the first tab makes it current, which would store Kataster.
+            CurrentPageChanged += FormularSymbolcodeAuswahl_CurrentPageChanged;
         }
 
         private void FormularSymbolcodeAuswahl_CurrentPageChanged(object sender, System.EventArgs e)
         {
-            if (SelectedItem != null)
+            if (CurrentPage != null)
             {
-                if (((formularSymbolcode)SelectedItem).Art == eArt.Kataster)
+                if (((formularSymbolcode)CurrentPage).Art == eArt.Kataster)
                     CurrentIndex = eArt.Kataster;
                 else
                     CurrentIndex = eArt.Topografie;
