@@ -28,8 +28,7 @@ namespace NorbeTiaLT.Tests.Screens
 			{
 				s.Verbinden(port, casterPort, "Messen");
 				s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Messung_automatisch_beenden_Epochen = 4);
-				// a symbol code on both tabs (other tests may have replaced the default list)
-				s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.Eingabehilfen.SY.Upsert(new NorbeTiaLT.Einstellungen.Eingabehilfen.Eingabehilfe_SY { SY = "1000", Bezeichnung = "Grenzpunkt", Kataster = true, Topografie = true }));
+				Schirm.SymbolcodeAufBeidenReitern(s);
 
 				// the point page as the map's point popup opens it; its measuring (frmGPSMessung, 4 epochs)
 				var seite = s.AufUi(() => new FormularPunktBearbeitenEigenesFenster());

@@ -104,6 +104,10 @@ namespace NorbeTiaLT.Tests.Screens
 			s.Bis("== Karte ==");
 		}
 
+		/// <summary>A symbol code on both tabs of the chooser (other tests may have replaced the default list).</summary>
+		public static void SymbolcodeAufBeidenReitern(Sitzung s) =>
+			s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.Eingabehilfen.SY.Upsert(new NorbeTiaLT.Einstellungen.Eingabehilfen.Eingabehilfe_SY { SY = "1000", Bezeichnung = "Grenzpunkt", Kataster = true, Topografie = true }));
+
 		/// <summary>Starts the app, creates a project of this name and opens it (the antenna page).</summary>
 		public static Sitzung ProjektÖffnen(string projekt)
 		{

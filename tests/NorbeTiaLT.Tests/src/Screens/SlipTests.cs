@@ -73,6 +73,7 @@ namespace NorbeTiaLT.Tests.Screens
 		public void Symbolcodeauswahl_öffnet_wieder_den_zuletzt_gezeigten_Reiter()
 		{
 			using var s = Schirm.ProjektÖffnen("scr-reiter");
+			Schirm.SymbolcodeAufBeidenReitern(s);
 			Task<string> wahl = s.AufUi(() => formularSymbolcodeAuswahl.StartAsync());
 			s.Bis("[Tippbar]");
 			// the user swipes to the other tab and leaves
@@ -96,6 +97,7 @@ namespace NorbeTiaLT.Tests.Screens
 		public void Symbolcodeauswahl_kehrt_bei_Zurück_leer_zurück()
 		{
 			using var s = Schirm.ProjektÖffnen("scr-zurueck");
+			Schirm.SymbolcodeAufBeidenReitern(s);
 			Task<string> wahl = s.AufUi(() => formularSymbolcodeAuswahl.StartAsync());
 			s.Bis("[Tippbar]");
 			s.Tippe("back");
