@@ -167,7 +167,7 @@ namespace IXRITRA.XF.Controls
         {
             // Leaving the page any other way still completes the awaited task with false (a page pushed above it
             // hides it without leaving it).
-            if (!DialogResult.HasValue && !Shell.Current.Navigation.NavigationStack.Contains(this)) DialogResult = false;
+            if (!DialogResult.HasValue && Shell.Current?.Navigation.NavigationStack.Contains(this) != true) DialogResult = false;
         }
     }
 }

@@ -112,7 +112,7 @@ namespace NorbeTiaLT.Tests.Screens
 		public static Sitzung ProjektÖffnen(string projekt)
 		{
 			// the pages kept once per process (singletons) belong to the app of an earlier test: a new app gets its own
-			foreach (var typ in new[] { typeof(FormularVerbindungZurAntenne), typeof(FormularAntennenAuswahl) })
+			foreach (var typ in new[] { typeof(FormularAntennenAuswahl) })
 				typ.GetField("_instanz", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 			var s = AppStart.Starten();
 			s.Ausführen(async () => { await Projektmanager.Instanz.ErstelleNeuesProjektAsync(projekt); return true; });
