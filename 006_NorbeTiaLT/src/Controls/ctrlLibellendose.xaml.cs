@@ -96,11 +96,11 @@ namespace NorbeTiaLT.Controls
                 }
             }
 
-            // Redraws about 60 times a second (1/60 s period); returning true keeps the timer
-            // running, and Stop does not end it.
+            // Redraws about 60 times a second (1/60 s period) until Stop.
+            _läuft = true;
             Device.StartTimer(TimeSpan.FromSeconds(1f / 60), () => {
                 pnlZeichnung.InvalidateSurface();
-                return true;
+                return _läuft;
             });
         }
 
@@ -156,6 +156,7 @@ namespace NorbeTiaLT.Controls
 
 
         private const float _roundingValue = 100;
+        private bool _läuft;
         private Vector3 _acceleration;
         private Vector3 _startAcceleration;
 
@@ -185,6 +186,7 @@ namespace NorbeTiaLT.Controls
         public void Stop()
         {
             IXRITRA.Logging.SerilogExtension.TraceStart(_log, "Stop");
+            _läuft = false;
 
             if (_ausschlag_anhand_imu)
             {

@@ -71,6 +71,13 @@ namespace NorbeTiaLT.Tests.Screens
 				var werte = Schritt(s, seite, out _);
 				Assert.Equal((1.5m, "4711", "1000"), (werte.GNSS_AH.Value, werte.P1, werte.SY));
 				Assert.Equal("1000", punkt.SY);
+
+				// without the receiver the UI thread comes to rest: the measuring page's level bubble stopped redrawing
+				// when the page closed (slip: its 60 Hz timer ran on for good, in every later session of the process)
+				s.Warte(async () => { await App.Instance.GNSSAntenne.AntenneTrennenAsync(); return true; });
+				var uhr = System.Diagnostics.Stopwatch.StartNew();
+				s.AufRuheWarten();
+				Assert.True(uhr.Elapsed.TotalSeconds < 10, "UI-Thread kommt nicht zur Ruhe");
 			}
 			finally
 			{
