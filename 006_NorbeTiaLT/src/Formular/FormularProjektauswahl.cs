@@ -41,7 +41,8 @@ namespace NorbeTiaLT.Formular
 			// whose menu holds delete and send.
 			ListenvorlageSetzen(lstProjekte);
 			lstProjekte.ItemTapped += LstProjekte_ItemTapped;
-			Content = lstProjekte;
+			// in a panel: popups (GsPopup, e.g. the all-files access popup of the start) are hosted in the page's layout
+			Content = new Grid { Children = { lstProjekte } };
 
 			ToolbarItems.Add(new ToolbarItem(Texte.AllgemeinNeu, Icons.Plus.Hell, () => _ = JoinableTaskFactory.RunAsync(NeuesProjektAsync)));
 		}

@@ -60,12 +60,15 @@ namespace AndroidHost
 
 		/// <summary>
 		/// Starts the app: new MainActivity(), then OnCreate(null), OnStart and OnResume on the UI thread.
-		/// --berechtigungen-fragen starts without granted permissions, as a first start does.
+		/// --berechtigungen-fragen starts without granted permissions, as a first start does; --ohne-dateizugriff
+		/// without all-files access.
 		/// </summary>
 		public static Sitzung Starten(string[] argumente, Func<Activity> erzeugen = null)
 		{
 			if (argumente.Contains("--berechtigungen-fragen"))
 				HostSchnittstelle.BerechtigungenErteilt = false;
+			if (argumente.Contains("--ohne-dateizugriff"))
+				HostSchnittstelle.AlleDateienZugriff = false;
 			var sitzung = new Sitzung();
 			Intent intent = IntentAus(argumente);
 			sitzung.AufUi(() =>
