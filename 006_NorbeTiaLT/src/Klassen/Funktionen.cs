@@ -428,7 +428,7 @@ namespace NorbeTiaLT.Klassen
 		/// </summary>
 		public static List<string> FindeVariableByRegEx(string txt)
 		{
-			string pat = @"(@\Linie{1,30}@)|(@info\Linie{1,45}@)";
+			string pat = @"(@\w{1,30}@)|(@info\w{1,45}@)";
 			// An escaped "\@" is replaced by "<at>" first, so that a literal @ cannot open or
 			// close a placeholder.
 			txt = txt.Replace("\\@", "<at>");
