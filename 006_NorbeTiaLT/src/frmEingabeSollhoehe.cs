@@ -133,9 +133,8 @@ namespace NorbeTiaLT
             if (Standard is null)
                 Standard = null;
 
-            // One decimal only: 12.34 is shown as "12.3", and saving without an edit stores 12.3.
-            // A null SH is shown as "0.0", so saving without an edit stores 0 rather than null.
-            txtAntennenhöhe.Text = Standard.GetValueOrDefault().ToString("N1");
+            // Shown in full, so closing without an edit keeps the value (a null SH stays null).
+            txtAntennenhöhe.Text = Standard?.ToString();
         }
     }
 }

@@ -86,8 +86,10 @@ namespace NorbeTia.Treiber.GNSS
         EMLIDRTKProPlusSSTCP,
         GEONAV_INO_RTK,
         IXRITRA_NMEASTREAM,
-        RS3WifiRTK,
         allRTKSTCPWlan,
+
+        // The profile page's name of the RS3 over Wi-Fi: the EMLID_RS3_WIFI driver.
+        RS3WifiRTK = EMLID_RS3_WIFI,
 
         #endregion
     }

@@ -639,6 +639,8 @@ namespace NorbeTiaLT.Formular.Profil
 						// Bluetooth handler, so only names that begin exactly "GNSS Profil " are
 						// regenerated.
 						if(((GNSSProfil)BindingContext).Bezeichnung.StartsWith("GNSS Profil ")) GenerateProfileName();			
+						// the page shows the chosen driver and its buttons
+						GNSSBeschreiben();
 					}
 				}
 				catch(Exception)

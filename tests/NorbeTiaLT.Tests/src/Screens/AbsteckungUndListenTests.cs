@@ -33,7 +33,7 @@ namespace NorbeTiaLT.Tests.Screens
 		/// <summary>
 		/// A stored point 30 m east and 40 m north of the receiver, staked out on FormularAbsteckung (pushed as the map
 		/// popup's stake-out button does): the receiver's epochs give the offsets across (east, arrow right) and along
-		/// (north, arrow up) and the distance 50 m.
+		/// (north, arrow up) and the distance 50 m; measuring there stores a stake-out step of the point.
 		/// </summary>
 		[Fact]
 		public void Absteckung_zeigt_Ablage_und_Strecke_vom_Empfänger()
@@ -52,6 +52,8 @@ namespace NorbeTiaLT.Tests.Screens
 					var schritt = await pm.GetNächsterBerechnungsschrittAsync(Typdefinitionen_BS.Messung, "", "", "", "");
 					schritt.Werte.P1 = "500"; schritt.Werte.Y = (decimal)Rechts + 30m; schritt.Werte.X = (decimal)Hoch + 40m; schritt.Werte.Z = 100m;
 					await pm.UpsertBerechnungsschrittAsync(schritt, true);
+					// an old point: stored without a step of this calculation
+					await pm.AktivesProjekt.Berechnungsschritte.DeleteAsync(schritt);
 					var p = await pm.AktivesProjekt.Punkte.GetAsync("500");
 					return (p, p.Lagen.Where(x => x.LST == pm.Einstellung.LokaleEinstellungen.Standard_LST).FirstOrDefault());
 				});
@@ -77,6 +79,17 @@ namespace NorbeTiaLT.Tests.Screens
 				var pfeile = s.AufUi(() => richtung.Children.OfType<Image>().Select(i => ((FileImageSource)i.Source).File).ToArray());
 				Assert.Equal(Konstanten.Icons.PfeilRechts.Farbig.File, pfeile[1]);
 				Assert.Equal(Konstanten.Icons.PfeilHoch.Farbig.File, pfeile[2]);
+
+				// measured on the target: a stake-out step (BSA_NMEA_ST) of that point number with the receiver's position
+				s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Messung_automatisch_beenden_Epochen = 3);
+				s.Tippe("tap {Messung starten}");
+				Berechnungsschritt abgesteckt = null;
+				Schirm.Bis(() => (abgesteckt = s.Warte(async () => (await Projektmanager.Instanz.AktivesProjekt.Berechnungsschritte.GetAll(Projektmanager.Instanz.AktiveBerechnung))
+					.FirstOrDefault(x => x.TYP == Typdefinitionen_BS.BSA_NMEA_ST))) != null, 30);
+				Assert.Equal("500", abgesteckt.Werte.P1);
+				Assert.Equal(Rechts, (double)abgesteckt.Werte.Y, 0.01);
+				Assert.Equal(Hoch, (double)abgesteckt.Werte.X, 0.01);
+				s.Bis("== Absteckung ==");
 				s.Tippe("back");
 			}
 			finally
@@ -242,6 +255,89 @@ namespace NorbeTiaLT.Tests.Screens
 
 			var gespeichert = s.Warte(async () => (await Projektmanager.Instanz.AktivesProjekt.Berechnungsschritte.GetAll(Projektmanager.Instanz.AktiveBerechnung)).Single(x => x.Werte.P1 == "40"));
 			Assert.Equal(101.25m, gespeichert.Werte.SH);
+		}
+
+		/// <summary>
+		/// Slip: the target height page showed the height with one decimal and a missing one as 0,0, so leaving it
+		/// without an edit rounded the point's target height (or set it to 0).
+		/// </summary>
+		[Fact]
+		public void Sollhöhe_bleibt_beim_Verlassen_ohne_Eingabe()
+		{
+			using var s = AppStart.Starten();
+			var schritt = ProjektMitPunkt(s, "41", 32500000m, 5710000m);
+			s.AufUi(() => { schritt.Werte.SH = 101.234m; Projektmanager.Instanz.AktuellerSchritt = schritt; return true; });
+			var seite = s.AufUi(() => new FormularPunktBearbeitenEigenesFenster());
+			Task<bool> dialog = s.AufUi(() => seite.ShowDialogAsync());
+			s.Bis("Punktnummer");
+			s.Tippe("tap {sonstige Eigenschaften}");
+			foreach (decimal? sh in new decimal?[] { 101.234m, null })
+			{
+				s.AufUi(() => seite.Schritt.Werte.SH = sh);
+				s.Tippe("tap {Sollhöhe}");
+				s.Bis("Höhe in Meter");
+				s.Tippe("back");
+				s.Bis("== sonstige Eigenschaften ==");
+				Assert.Equal(sh, s.AufUi(() => seite.Schritt.Werte.SH));
+			}
+			s.Tippe("back");
+			s.Tippe("back");
+			Assert.False(s.Warte(() => dialog));
+		}
+
+		/// <summary>
+		/// A GNSS profile for the EMLID RS3 over Wi-Fi: its APN, RTK and NMEA buttons find the receiver announced on
+		/// the network (mDNS "_reach._tcp", here on 127.0.0.1) and open its web pages in the host's browser.
+		/// </summary>
+		[Fact]
+		public void RS3_Wlan_öffnet_die_Webseiten_des_Empfängers()
+		{
+			using var s = AppStart.Starten();
+			using var reach = ReachAnkündigen();
+
+			var seite = s.AufUi(() => new NorbeTiaLT.Formular.Profil.frmProfilbearbeiten(new NorbeTia.Treiber.Zugangsprofile.GNSSProfil { Bezeichnung = "RS3 WLAN" }));
+			Task<bool> dialog = s.AufUi(() => seite.ShowDialogAsync());
+			s.Tippe("tap {Antennentreiber wählen}");
+			s.Tippe("tap {" + NorbeTia.Treiber.GNSS.EMLID.EMLID_RS3_WIFI.AntennenTreiberBezeichnung + "}");
+			s.AufUi(() => Textbildschirm.Aktuell.MeldungenHolen());
+
+			string Geöffnet()
+			{
+				string zeile = null;
+				Schirm.Bis(() => (zeile = s.AufUi(() => Textbildschirm.Aktuell.MeldungenHolen()).FirstOrDefault(m => m.StartsWith("Browser öffnet"))) != null);
+				return zeile;
+			}
+			s.Tippe("tap {APN konfigurieren}");
+			Assert.Equal("Browser öffnet: http://127.0.0.1/#/mobile-data", Geöffnet());
+			s.Tippe("tap {RTK konfigurieren}");
+			Assert.Equal("Browser öffnet: http://127.0.0.1/#/correction-input", Geöffnet());
+			s.Tippe("tap {NMEA konfigurieren}");
+			s.Bis("Port: 9001");
+			s.Tippe("answer Einstellungen vornehmen");
+			Assert.Equal("Browser öffnet: http://127.0.0.1/#/position-streaming-2", Geöffnet());
+			s.Tippe("back");
+			Assert.False(s.Warte(() => dialog));
+		}
+
+		/// <summary>
+		/// A Reach receiver on the network as mDNS shows it: each query for "_reach._tcp.local" is answered with the
+		/// instance, its host and the address 127.0.0.1 (every query, as a receiver does).
+		/// </summary>
+		static Makaretu.Dns.MulticastService ReachAnkündigen()
+		{
+			var mdns = new Makaretu.Dns.MulticastService { IgnoreDuplicateMessages = false };
+			mdns.QueryReceived += (sender, e) =>
+			{
+				if (!e.Message.Questions.Any(q => q.Name.ToString().TrimEnd('.') == "_reach._tcp.local"))
+					return;
+				var antwort = e.Message.CreateResponse();
+				antwort.Answers.Add(new Makaretu.Dns.PTRRecord { Name = "_reach._tcp.local", DomainName = "rs3-test._reach._tcp.local" });
+				antwort.AdditionalRecords.Add(new Makaretu.Dns.SRVRecord { Name = "rs3-test._reach._tcp.local", Target = "rs3-test.local", Port = 80 });
+				antwort.AdditionalRecords.Add(new Makaretu.Dns.ARecord { Name = "rs3-test.local", Address = System.Net.IPAddress.Loopback });
+				mdns.SendAnswer(antwort, false);
+			};
+			mdns.Start();
+			return mdns;
 		}
 	}
 }
