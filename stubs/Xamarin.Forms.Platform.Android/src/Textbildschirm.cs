@@ -33,6 +33,7 @@ namespace Xamarin.Forms.Platform.Android
 			public object Item;
 			public Element ItemsView;
 			public ToolbarItem Werkzeug;
+			public SearchHandler Suche;
 		}
 
 		private readonly List<Dialog> _dialoge = new List<Dialog>();
@@ -222,6 +223,13 @@ namespace Xamarin.Forms.Platform.Android
 			{
 				_einträge.Add(new Eintrag { Werkzeug = werkzeug });
 				sb.AppendLine($"{_einträge.Count}: [Menü] {(string.IsNullOrEmpty(werkzeug.Text) ? (werkzeug.IconImageSource as FileImageSource)?.File : werkzeug.Text)}");
+			}
+			// The page's Shell search box (in the title bar on a device): text N WERT searches.
+			SearchHandler suche = Shell.GetSearchHandler(seite);
+			if (suche != null && suche.IsSearchEnabled && suche.SearchBoxVisibility != SearchBoxVisibility.Hidden)
+			{
+				_einträge.Add(new Eintrag { Suche = suche });
+				sb.AppendLine($"{_einträge.Count}: [Suche] {(string.IsNullOrEmpty(suche.Query) ? "(" + suche.Placeholder + ")" : suche.Query)}");
 			}
 			// An open popup (a view with IsOpen) covers the page.
 			Element popup = Nachfahren(seite).FirstOrDefault(e => Lesen(e, "IsOpen") is bool offen && offen);
@@ -434,6 +442,12 @@ namespace Xamarin.Forms.Platform.Android
 						return "Keine Nummer auf dem Schirm: " + zeile;
 					if (DialogOffen)
 						return "Erst den Dialog beantworten (answer)";
+					if (_einträge[nummer - 1].Suche is SearchHandler such)
+					{
+						such.Query = teile.Length > 2 ? teile[2] : string.Empty;
+						((ISearchHandlerController)such).QueryConfirmed();
+						return null;
+					}
 					return Eingeben(_einträge[nummer - 1].Element, teile.Length > 2 ? teile[2] : string.Empty);
 				case "shot":
 					return Aufnehmen();

@@ -10,7 +10,7 @@ namespace NorbeTiaLT.Formular.FormularSuchen
     {
         iFensterSuche Parent;
         /// <summary>
-        /// The Placeholder parameter is not read; the text is always "PNR...".
+        /// The search box shows the given placeholder.
         /// </summary>
         public FenstersuchHandler(string Placeholder, iFensterSuche frmAuftrag)
         {
@@ -18,7 +18,7 @@ namespace NorbeTiaLT.Formular.FormularSuchen
             SearchBoxVisibility = SearchBoxVisibility.Expanded;
             IsSearchEnabled = true;
             ShowsResults = false;
-            Placeholder = "PNR...";
+            this.Placeholder = Placeholder;
             FontFamily = GsControls.GetFontFamily(eFont.Light);
             FontSize = GsControls.GetNamedSize(NamedSize.Medium, typeof(Entry));
         }

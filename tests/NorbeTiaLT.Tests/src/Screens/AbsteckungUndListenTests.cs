@@ -141,13 +141,13 @@ namespace NorbeTiaLT.Tests.Screens
 			Assert.Contains("Tippbar] 2", alt);
 			Assert.Contains("Tippbar] 10", alt);
 
-			var such = s.AufUi(() => Shell.GetSearchHandler(Textbildschirm.AktuelleSeite()));
-			s.AufUi(() => { such.Query = "001"; ((ISearchHandlerController)such).QueryConfirmed(); return true; });
+			// the search box (the end of the number)
+			s.Tippe("text {[Suche] (PNR...)} 001");
 			Schirm.Bis(() => !s.Text().Contains("Tippbar] 10"));
 			alt = s.Text();
+			Assert.Contains("[Suche] 001", alt);
 			Assert.Contains("Tippbar] 7001", alt);
 			Assert.DoesNotContain("Tippbar] 2", alt);
-			Assert.Equal("001", s.AufUi(() => such.Query));
 
 			s.Tippe("tap {Tippbar] 7001}");
 			// the map with the live stake-out tool (its title is the tool's)
