@@ -615,13 +615,13 @@ namespace Xamarin.Forms.Platform.Android
 			}
 		}
 
-		/// <summary>Draws each SKCanvasView of the page into a PNG file in the data folder's "shots" folder.</summary>
+		/// <summary>Draws each SKCanvasView of the page (also a derived one, like the map's) into a PNG file in the data folder's "shots" folder.</summary>
 		private string Aufnehmen()
 		{
 			Page seite = AktuelleSeite();
 			if (seite == null)
 				return "Keine Seite";
-			var leinwände = Nachfahren(seite).OfType<View>().Where(v => v.GetType().Name == "SKCanvasView").ToList();
+			var leinwände = Nachfahren(seite).OfType<View>().Where(v => v.GetType().GetMethod("SaveAsPng", new[] { typeof(string) }) != null).ToList();
 			if (leinwände.Count == 0)
 				return "Keine Grafik auf der Seite";
 			int i = 0;

@@ -93,6 +93,35 @@ namespace NorbeTiaLT.Tests.Karte
 			Assert.True(BisBild(sitzung, bild => Leer(bild.GetPixel(2, bild.Height / 2)) && !Leer(bild.GetPixel((int)p.X, (int)p.Y))));
 		}
 
+		/// <summary>
+		/// The text screen's `shot` on the map page writes a PNG of the map showing the project's point and the GPS
+		/// marker (blue centre) where the antenna's last epoch puts it.
+		/// </summary>
+		[Fact]
+		public void Shot_zeigt_Punkt_und_Positionsmarke()
+		{
+			using var sitzung = AppStart.Starten();
+			ProjektMitPunkt(sitzung, "7101", 32500000m, 5710000m);
+			var antenne = WerkzeugeTests.Antenne(sitzung);
+			KarteZeigen(sitzung);
+			// 6 m east of the point
+			antenne.GPSHandler.FireEpochenAbschluss(WerkzeugeTests.Epoche(5710000, 32500006));
+			sitzung.AufRuheWarten();
+
+			Assert.Null(sitzung.Eingabe("shot"));
+			string datei = sitzung.Bildschirm().Split('\n').Select(z => z.Trim()).Where(z => z.StartsWith("> Bild gespeichert: ")).Last().Substring(20);
+			Assert.Contains("FormularKarte", datei);
+			using var bild = SKBitmap.Decode(datei);
+			var punkt = Pixel(sitzung, 32500000m, 5710000m);
+			var marke = Pixel(sitzung, 32500006m, 5710000m);
+			Assert.InRange(marke.X, 2, bild.Width - 3);
+			Assert.False(Leer(bild.GetPixel((int)punkt.X, (int)punkt.Y)));
+			var mitte = bild.GetPixel((int)marke.X, (int)marke.Y);
+			Assert.True(mitte.Blue > mitte.Red + 40 && mitte.Blue > mitte.Green + 40, mitte.ToString());
+			// halfway between them: empty map
+			Assert.True(Leer(bild.GetPixel((int)(punkt.X + marke.X) / 2, (int)(punkt.Y + marke.Y) / 2 + 30)));
+		}
+
 		/// <summary>Chooses the background map with the page's button.</summary>
 		static void Hintergrund(AndroidHost.Sitzung sitzung, string dienst)
 		{

@@ -208,7 +208,7 @@ namespace NorbeTiaLT.Tests.Karte
 		/// An antenna as the antenna page hands it over (not connected: the test hands the epochs in); the drivers'
 		/// shared GPSHandler.Current is given back at once (the driver tests use it).
 		/// </summary>
-		static NorbeTia.Treiber.GNSS.BTNMEA Antenne(AndroidHost.Sitzung sitzung)
+		internal static NorbeTia.Treiber.GNSS.BTNMEA Antenne(AndroidHost.Sitzung sitzung)
 		{
 			var vorher = NorbeTia.Treiber.NMEA.GPSHandler.Current;
 			return sitzung.AufUi(() =>
@@ -220,7 +220,7 @@ namespace NorbeTiaLT.Tests.Karte
 			});
 		}
 
-		static NorbeTia.Treiber.NMEA.EpochenAbschluss Epoche(double x, double y) =>
+		internal static NorbeTia.Treiber.NMEA.EpochenAbschluss Epoche(double x, double y) =>
 			new NorbeTia.Treiber.NMEA.EpochenAbschluss { UtmKoordinate = new NorbeTia.Treiber.NMEA.EpochenAbschluss.EpochenUtmKoordinate3D(x, y, 100) };
 
 		/// <summary>
