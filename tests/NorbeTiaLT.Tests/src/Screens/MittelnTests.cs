@@ -1,0 +1,66 @@
+using System.Linq;
+using GnssEmpfaenger;
+using NorbeTiaLT.Formular.BerechnungsschritteMitteln;
+using NorbeTiaLT.KartenZeichnen;
+using NorbeTiaLT.Klassen;
+using NtripCaster;
+using Xunit;
+
+namespace NorbeTiaLT.Tests.Screens
+{
+	[Collection("Xamarin.Forms headless")]
+	public class MittelnTests
+	{
+		/// <summary>
+		/// A point measured on the map, then measured again ("ern. messen") about 1.1 m further north: saving the
+		/// second measurement opens the averaging page, which shows the mean of both and stores it as the point's
+		/// position (slip: no measurement was ticked, the page showed 0,000 and stored nothing averaged).
+		/// </summary>
+		[Fact]
+		public void Zwei_Messungen_eines_Punktes_werden_gemittelt()
+		{
+			var empfaenger = new Empfaenger { TaktMs = 300 };
+			var caster = new Caster();
+			int port = empfaenger.Start(0);
+			int casterPort = caster.Start(0);
+			using var s = Schirm.ProjektÖffnen("scr-mitteln");
+			try
+			{
+				s.Verbinden(port, casterPort, "Mitteln");
+				s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Messung_automatisch_beenden_Epochen = 4);
+
+				s.Tippe("tap {] messen}");
+				s.Bis("Punkt speichern");
+				s.Tippe("tap {Punkt speichern}");
+				var erste = s.Warte(async () => (await Projektmanager.Instanz.AktivesProjekt.Berechnungsschritte.GetAllByPNR(Projektmanager.Instanz.AktiveBerechnung, "1")).Single());
+
+				// the point chosen again on the map (as its point list does), measured again from elsewhere
+				empfaenger.Breite += 0.00001;
+				s.AufUi(() => { FormularKarte.Current.BerechnungsschrittAnzeigen(erste); return true; });
+				s.Tippe("tap {ern. messen}");
+				s.Bis("Punkt verwerfen");
+				s.Tippe("tap {Punkt speichern}");
+				string schirm = s.Bis("Punkt mitteln ==");
+
+				var schritte = s.AufUi(() => FormularPunkteMitteln.Current._Mittelung.lstItems.Select(i => i.Schritt.Werte).ToList());
+				Assert.Equal(2, schritte.Count);
+				decimal y = (schritte[0].Y.Value + schritte[1].Y.Value) / 2, x = (schritte[0].X.Value + schritte[1].X.Value) / 2;
+				Assert.InRange(schritte[1].X.Value - schritte[0].X.Value, 1.0m, 1.2m);
+				// the mean on the page (and each measurement's residual, half the spread)
+				foreach (string wert in s.AufUi(() => new[] { y.ToString("N3"), x.ToString("N3"), ((schritte[1].X.Value - schritte[0].X.Value) / 2).ToString("N3") }))
+					Assert.Contains(wert, schirm);
+
+				s.Tippe("tap {Punkt speichern}");
+				Schirm.Bis(() => MessenTests.Gespeichert(s, "1").Item2?.X == x);
+				var (_, lage, _) = MessenTests.Gespeichert(s, "1");
+				Assert.Equal(y, lage.Y);
+			}
+			finally
+			{
+				s.Warte(async () => { if (App.Instance.GNSSAntenne != null) await App.Instance.GNSSAntenne.AntenneTrennenAsync(); return true; });
+				caster.Stop();
+				empfaenger.Stop();
+			}
+		}
+	}
+}
