@@ -31,7 +31,15 @@ namespace NorbeTiaLT.Tests.Start
 				webApi = Task.Run(() => WebApi.WebApiServer.StartAsync(Path.Combine(Environment.GetEnvironmentVariable("NORBETIA_DATA"), "WebApi"), 0)).GetAwaiter().GetResult();
 				WebApiClient.Adresse = webApi.Urls.First() + "/";
 			}
-			return Sitzung.Starten(argumente);
+			return Sitzung.Starten(argumente, () =>
+			{
+				// The app's JoinableTaskFactory is made once per process, bound to the UI thread it is made on; each start
+				// here has a UI thread of its own, so it is made anew on it (else the bodies the app runs with RunAsync
+				// resume off the UI thread in every later start, and their page changes race the UI thread).
+				typeof(NorbeTiaLT.Klassen.Konstanten).GetField("_joinableTaskFactory", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+				_ = NorbeTiaLT.Klassen.Konstanten.JoinableTaskFactory;
+				return new NorbeTiaLT.Droid.MainActivity();
+			});
 		}
 
 		/// <summary>Runs an async step of the app on its UI thread and waits for it.</summary>
