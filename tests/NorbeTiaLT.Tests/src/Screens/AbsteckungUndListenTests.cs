@@ -101,8 +101,8 @@ namespace NorbeTiaLT.Tests.Screens
 		}
 
 		/// <summary>
-		/// The map's point lists: NEU-Punkte lists the measured steps sorted by number and shows the chosen one on the
-		/// map; the stake-out list lists every point of the project, its search box (FenstersuchHandler) finds one by
+		/// The map's point lists: NEU-Punkte lists the measured steps sorted by number, deletes one by its swipe item
+		/// and shows the chosen one on the map; the stake-out list lists every point of the project, its search box (FenstersuchHandler) finds one by
 		/// the end of its number, and the chosen point is staked out on the map.
 		/// </summary>
 		[Fact]
@@ -132,13 +132,18 @@ namespace NorbeTiaLT.Tests.Screens
 			neu = s.Text();
 			Assert.DoesNotContain("7001", neu);
 			Assert.True(neu.IndexOf("Tippbar] 2") < neu.IndexOf("Tippbar] 10"), neu);
+			// a step deleted by its swipe item
+			s.Tippe("tap " + (s.Nr("Tippbar] 2") + 1));
+			s.Bis("Berechnungsschritt '2' löschen?");
+			s.Tippe("answer Ja, unwiderruflich");
+			Schirm.Bis(() => !s.Text().Contains("Tippbar] 2"));
+			Assert.DoesNotContain(s.Warte(() => Projektmanager.Instanz.AktivesProjekt.Berechnungsschritte.GetAll(Projektmanager.Instanz.AktiveBerechnung)), x => x.Werte.P1 == "2");
 			s.Tippe("tap {Tippbar] 10}");
 			Assert.Contains("PNR: 10", s.Bis("== Karte =="));
 
 			s.AufUi(() => { FormularKarte.Current.AltPunktlisteAnzeigen(); return true; });
 			s.Bis("== Absteckung ==");
 			string alt = s.Bis("Tippbar] 7001");
-			Assert.Contains("Tippbar] 2", alt);
 			Assert.Contains("Tippbar] 10", alt);
 
 			// the search box (the end of the number)
@@ -147,7 +152,7 @@ namespace NorbeTiaLT.Tests.Screens
 			alt = s.Text();
 			Assert.Contains("[Suche] 001", alt);
 			Assert.Contains("Tippbar] 7001", alt);
-			Assert.DoesNotContain("Tippbar] 2", alt);
+			Assert.DoesNotContain("Tippbar] 10", alt);
 
 			s.Tippe("tap {Tippbar] 7001}");
 			// the map with the live stake-out tool (its title is the tool's)
@@ -158,7 +163,7 @@ namespace NorbeTiaLT.Tests.Screens
 		/// <summary>
 		/// The attribute query of a symbol code with a numeric (2 decimals, at most 5), a text and a list field: an empty
 		/// mandatory field is refused, the answers typed and chosen are the step's attributes and fill the remark's
-		/// placeholders.
+		/// placeholders; remembered, they are the next new point's answers.
 		/// </summary>
 		[Fact]
 		public void Sachdatenabfrage_speichert_die_Antworten()
@@ -193,12 +198,20 @@ namespace NorbeTiaLT.Tests.Screens
 			s.Tippe("tap {[Knopf] gut}");
 			s.Bis("schlecht");
 			s.Tippe("answer schlecht");
+			s.Tippe("tap {merken}");
 			s.Tippe("tap {icon_haken}");
 			var ergebnis = s.Warte(() => abfrage);
 
 			string stamm = s.AufUi(() => 3.46.ToString());
 			Assert.Equal(new[] { ("Stamm", stamm), ("Art", "Linde"), ("Zustand", "schlecht") }, ergebnis.Werte.lstSachdaten.Select(x => (x.Key, x.Value)));
 			Assert.Equal($"Baum Linde {stamm}", ergebnis.Werte.BEM);
+
+			// remembered ("merken"): the next new point of that symbol code starts with these answers
+			var neuerSchritt = s.Warte(() => Projektmanager.Instanz.GetNächsterBerechnungsschrittAsync(Typdefinitionen_BS.Messung, "", "8800", "", "20"));
+			abfrage = s.AufUi(() => NorbeTiaLT.Klassen.Funktionen.SySachdatenAbfragenAsync(neuerSchritt));
+			Assert.Contains("[Knopf] schlecht", s.Bis("Linde"));
+			s.Tippe("tap {icon_haken}");
+			Assert.Equal(ergebnis.Werte.lstSachdaten, s.Warte(() => abfrage).Werte.lstSachdaten);
 		}
 
 		/// <summary>
