@@ -73,15 +73,16 @@ namespace NorbeTiaLT.Tests.Screens
 						.Select(l => double.TryParse(l.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out double d) ? d : double.NaN).ToArray());
 					return werte.All(z => !double.IsNaN(z));
 				});
-				Assert.Equal(30, werte[0], 0.01);
-				Assert.Equal(40, werte[1], 0.01);
-				Assert.Equal(50, werte[2], 0.01);
+				// the stand-in's position runs round a 5 mm circle from epoch to epoch
+				Assert.Equal(30, werte[0], 0.02);
+				Assert.Equal(40, werte[1], 0.02);
+				Assert.Equal(50, werte[2], 0.02);
 				var pfeile = s.AufUi(() => richtung.Children.OfType<Image>().Select(i => ((FileImageSource)i.Source).File).ToArray());
 				Assert.Equal(Konstanten.Icons.PfeilRechts.Farbig.File, pfeile[1]);
 				Assert.Equal(Konstanten.Icons.PfeilHoch.Farbig.File, pfeile[2]);
 
 				// measured on the target: a stake-out step (BSA_NMEA_ST) of that point number with the receiver's position
-				s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Messung_automatisch_beenden_Epochen = 3);
+				s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Messung_automatisch_beenden_Epochen = 4);
 				s.Tippe("tap {Messung starten}");
 				Berechnungsschritt abgesteckt = null;
 				Schirm.Bis(() => (abgesteckt = s.Warte(async () => (await Projektmanager.Instanz.AktivesProjekt.Berechnungsschritte.GetAll(Projektmanager.Instanz.AktiveBerechnung))
