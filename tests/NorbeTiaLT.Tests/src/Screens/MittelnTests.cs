@@ -1,5 +1,6 @@
 using System.Linq;
 using GnssEmpfaenger;
+using NorbeTia.Datenbank.Projekt;
 using NorbeTiaLT.Formular.BerechnungsschritteMitteln;
 using NorbeTiaLT.KartenZeichnen;
 using NorbeTiaLT.Klassen;
@@ -60,6 +61,27 @@ namespace NorbeTiaLT.Tests.Screens
 				s.Warte(async () => { if (App.Instance.GNSSAntenne != null) await App.Instance.GNSSAntenne.AntenneTrennenAsync(); return true; });
 				caster.Stop();
 				empfaenger.Stop();
+			}
+		}
+			/// <summary>
+		/// The height is the mean of the measurements that have one, whichever comes first (slip: a first measurement
+		/// without height left the mean height at its former value, one without height after the first threw).
+		/// </summary>
+		[Fact]
+		public void Mittlere_Höhe_aus_den_Messungen_mit_Höhe()
+		{
+			using var s = Start.AppStart.Starten();
+			Berechnungsschritt Schritt(decimal y, decimal? z)
+			{
+				var schritt = new Berechnungsschritt();
+				schritt.Werte.P1 = "5";
+				(schritt.Werte.Y, schritt.Werte.X, schritt.Werte.Z) = (y, 5700000m, z);
+				return schritt;
+			}
+			foreach (var folge in new[] { new[] { Schritt(32500000m, null), Schritt(32500002m, 101.5m) }, new[] { Schritt(32500000m, 101.5m), Schritt(32500002m, null) } })
+			{
+				var mittelung = s.AufUi(() => new FormularPunkteMitteln(folge.ToList(), null, null)._Mittelung);
+				Assert.Equal((32500001m, 101.5m), (mittelung.MittelY, mittelung.MittelZ));
 			}
 		}
 	}

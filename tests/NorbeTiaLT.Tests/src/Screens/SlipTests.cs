@@ -148,5 +148,33 @@ namespace NorbeTiaLT.Tests.Screens
 			if (s.Text().Contains("Dialog")) s.Tippe("answer 2");
 			Assert.Equal("127.0.0.1:9001", profil.IPAdresse);
 		}
+			[Fact]
+		public void Lizenzstatus_wiederholt_sich_nach_dem_Aktualisieren_nicht()
+		{
+			// (the start shows the licence page over the project list: the settings page is opened behind it)
+			using var s = AppStart.Starten();
+			s.Bis("Lizenzschlüssel ==");
+			s.AufUi(() => Shell.Current.Navigation.PushAsync(new FormularEinstellungen(), false));
+			Assert.Contains("Lizenzstatus | -\n", s.Bis("Lizenz aktualisieren"));
+			// a licence stored meanwhile, refreshed: the check (refused: its signature does not hold) loads it, asks for
+			// the key again and ends the app when left; the page shows the licence's status, not added to the old text
+			string lizenz = System.IO.Path.Combine(Konstanten.Pfade.ParameterVerzeichnis, "Lizenz.lic");
+			System.IO.File.WriteAllText(lizenz,
+				"<License><Type>Standard</Type><Customer><Name>Vermessung Status</Name></Customer>" +
+				"<LicenseAttributes><Attribute name=\"status\">aktiv</Attribute></LicenseAttributes>" +
+				"<Signature>MEUCIQ==</Signature></License>");
+			try
+			{
+				s.Tippe("tap {Lizenz aktualisieren}");
+				s.Bis("Lizenzschlüssel ==");
+				s.Tippe("back");
+				Assert.Contains("Lizenzstatus | aktiv\n", s.Bis("Kunde | Vermessung Status"));
+				Assert.True(s.Beendet);
+			}
+			finally
+			{
+				System.IO.File.Delete(lizenz);
+			}
+		}
 	}
 }
