@@ -21,7 +21,8 @@ namespace NorbeTia.Datenbank.GeoId
         /// </summary>
         private ILogger logger = SerilogExtension.Logger.ForContext<UndulationsTabellenDownloader>();
 
-        private Uri BasisUrl = new Uri(@"https://downloads.example/aktuelles/uploads/downloads/sonstiges/undulationstabellen/");
+        // The tables lie in the web API's downloads folder, whose address is a setting (WebApiClient.Adresse).
+        private Uri BasisUrl = new Uri(IXRITRA.Funktionen.WebApi.WebApiClient.Adresse + "downloads/undulationstabellen/");
 
         public UndulationsTabellenDownloader()
         {
