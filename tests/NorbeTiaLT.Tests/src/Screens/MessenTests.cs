@@ -15,6 +15,7 @@ namespace NorbeTiaLT.Tests.Screens
 	{
 		// The receiver stand-in's position (51.5123 N, 7.4652 E) in UTM zone 32, as the skyplot shows it.
 		const double Rechts = 32393496.860, Hoch = 5707913.766;
+		static readonly System.Globalization.CultureInfo Deutsch = new System.Globalization.CultureInfo("de-DE");
 
 		[Fact]
 		public void Punkt_messen_bearbeiten_und_speichern()
@@ -44,6 +45,15 @@ namespace NorbeTiaLT.Tests.Screens
 				Assert.Equal(Hoch, (double)lage.X, 0.01);
 				Schritt(s, seite, out decimal gnssZ);
 				Assert.Equal(gnssZ - (decimal)Höhenoffset(s) - 2.0m, höhe.Z, 3);
+
+				// the Info toolbar item shows the measured step (frmPunktinformation): position and epochs
+				string info = s.Tippe("tap {[Menü] Info}");
+				string Wert(string name) => info.Split('\n').SkipWhile(z => !z.EndsWith(": " + name)).Skip(1).First().Split(':').Last().Trim();
+				Assert.Equal(Rechts, double.Parse(Wert("Y"), Deutsch), 0.01);
+				Assert.Equal(Hoch, double.Parse(Wert("X"), Deutsch), 0.01);
+				Assert.Equal("4", Wert("Epochen"));
+				s.Tippe("back");
+				s.Bis("Punktnummer");
 
 				// edited: number (typed), point code, antenna height; saved as the popup does after the page
 				s.Tippe("tap " + (s.Nr("Punktnummer") + 2));
