@@ -56,7 +56,15 @@ namespace ZXing.Mobile
 					if (options?.PossibleFormats != null && options.PossibleFormats.Count > 0)
 						reader.Options.PossibleFormats = options.PossibleFormats;
 					RGBLuminanceSource source = new RGBLuminanceSource(bitmap.Bytes, bitmap.Width, bitmap.Height, RGBLuminanceSource.BitmapFormat.BGRA32);
-					return reader.Decode(source);
+					Result result = reader.Decode(source);
+					// a picture of just the code (a saved screen) whose finder patterns the search misses (some codes):
+					// read as a pure code
+					if (result == null)
+					{
+						reader.Options.PureBarcode = true;
+						result = reader.Decode(source);
+					}
+					return result;
 				}
 			}
 		}
