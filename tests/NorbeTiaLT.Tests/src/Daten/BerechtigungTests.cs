@@ -6,6 +6,7 @@ using Android.Runtime;
 using NorbeTiaLT.Formular;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Tests.Start;
+using static NorbeTiaLT.Tests.Start.AppStart;
 using Xamarin.Forms;
 using Xunit;
 
@@ -18,9 +19,6 @@ namespace NorbeTiaLT.Tests.Daten
 	[Collection("Xamarin.Forms headless")]
 	public class BerechtigungTests
 	{
-		static int Nummer(string schirm, string text) =>
-			int.Parse(schirm.Split('\n').First(z => z.Contains(text)).Split(':')[0]);
-
 		[Fact]
 		public void Zugriff_auf_alle_Dateien_beim_Einrichten_abgelehnt_dann_in_den_Einstellungen_erteilt()
 		{

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using NorbeTiaLT.Formular;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Tests.Start;
+using static NorbeTiaLT.Tests.Start.AppStart;
 using Xamarin.Forms;
 using Xunit;
 using Xunit.Abstractions;
@@ -51,9 +52,6 @@ namespace NorbeTiaLT.Tests.Daten
 
 		static TableView Tabelle(Element e) => e as TableView
 			?? ((IElementController)e).LogicalChildren.Select(Tabelle).FirstOrDefault(t => t != null);
-
-		static int Nummer(string schirm, string text) =>
-			int.Parse(schirm.Split('\n').First(z => z.Contains(text)).Split(':')[0]);
 
 		[Fact]
 		public void Einstellungsseite_speichert_und_liest_aus_der_Einstellungsdatenbank()

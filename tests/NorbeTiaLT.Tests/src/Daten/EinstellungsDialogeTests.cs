@@ -2,6 +2,7 @@ using System.Linq;
 using NorbeTiaLT.Formular;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Tests.Start;
+using static NorbeTiaLT.Tests.Start.AppStart;
 using Xamarin.Forms;
 using Xunit;
 
@@ -12,9 +13,6 @@ namespace NorbeTiaLT.Tests.Daten
 	[Collection("Xamarin.Forms headless")]
 	public class EinstellungsDialogeTests
 	{
-		static int Nummer(string schirm, string text) =>
-			int.Parse(schirm.Split('\n').First(z => z.Contains(text)).Split(':')[0]);
-
 		[Fact]
 		public void Antennenhoehe_und_Hoehenstatus_werden_gewaehlt_und_gespeichert()
 		{

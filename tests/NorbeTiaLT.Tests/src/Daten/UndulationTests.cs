@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using NorbeTiaLT.Formular;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Tests.Start;
+using static NorbeTiaLT.Tests.Start.AppStart;
 using Xamarin.Forms;
 using Xunit;
 
@@ -43,9 +44,9 @@ namespace NorbeTiaLT.Tests.Daten
 				sitzung.AufUi(() => Shell.Current.Navigation.PushAsync(new FormularEinstellungen(), false));
 				sitzung.AufRuheWarten();
 				string schirm = sitzung.Bildschirm();
-				sitzung.Eingabe("tap " + int.Parse(schirm.Split('\n').First(z => z.Contains(Konstanten.Texte.VerbindungOhneUndulationstabelle)).Split(':')[0]));
+				sitzung.Eingabe("tap " + Nummer(schirm, Konstanten.Texte.VerbindungOhneUndulationstabelle));
 				schirm = StartTests.WartenAuf(sitzung, name);
-				sitzung.Eingabe("tap " + int.Parse(schirm.Split('\n').First(z => z.Contains(name)).Split(':')[0]));
+				sitzung.Eingabe("tap " + Nummer(schirm, name));
 				schirm = StartTests.WartenAuf(sitzung, string.Format(Konstanten.Texte.VerbindungFrageUndulationsDownload, name));
 				sitzung.Eingabe("answer " + Konstanten.Texte.AllgemeinJa);
 				schirm = StartTests.WartenAuf(sitzung, "Undulationstabelle | " + name);

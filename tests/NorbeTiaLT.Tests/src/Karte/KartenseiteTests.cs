@@ -8,6 +8,7 @@ using NorbeTiaLT.KartenZeichnen;
 using NorbeTiaLT.KartenZeichnen.WMS;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Tests.Start;
+using static NorbeTiaLT.Tests.Start.AppStart;
 using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
@@ -139,13 +140,6 @@ namespace NorbeTiaLT.Tests.Karte
 				using var bild = Bild(sitzung);
 				return bedingung(bild);
 			}, 15000);
-		}
-
-		/// <summary>The number of the first screen element whose line holds the text.</summary>
-		internal static int Nummer(string schirm, string text)
-		{
-			var zeile = schirm.Split('\n').First(z => z.Contains(text) && z.Contains(':'));
-			return int.Parse(zeile.Substring(0, zeile.IndexOf(':')).Trim());
 		}
 	}
 }

@@ -9,8 +9,9 @@ using NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Punkteingabe;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Tests.Start;
-using Xunit;
+using static NorbeTiaLT.Tests.Start.AppStart;
 using static NorbeTiaLT.Tests.Karte.KartenseiteTests;
+using Xunit;
 
 namespace NorbeTiaLT.Tests.Karte
 {

@@ -42,6 +42,13 @@ namespace NorbeTiaLT.Tests.Start
 			});
 		}
 
+		/// <summary>The number of the first screen element whose line holds the text.</summary>
+		public static int Nummer(string schirm, string text)
+		{
+			var zeile = schirm.Split('\n').First(z => z.Contains(text) && z.Contains(':'));
+			return int.Parse(zeile.Substring(0, zeile.IndexOf(':')).Trim());
+		}
+
 		/// <summary>Runs an async step of the app on its UI thread and waits for it.</summary>
 		public static T Ausführen<T>(this Sitzung sitzung, Func<Task<T>> f)
 		{
