@@ -224,6 +224,16 @@ namespace Xamarin.Forms.Platform.Android
 				_einträge.Add(new Eintrag { Werkzeug = werkzeug });
 				sb.AppendLine($"{_einträge.Count}: [Menü] {(string.IsNullOrEmpty(werkzeug.Text) ? (werkzeug.IconImageSource as FileImageSource)?.File : werkzeug.Text)}");
 			}
+			// The tabs of a tabbed page, the pages of a carousel (swiped on a device): tap N shows that page.
+			if (rahmen != seite)
+			{
+				var blätter = ((IElementController)rahmen).LogicalChildren.OfType<Page>().ToList();
+				foreach (Page blatt in blätter)
+				{
+					_einträge.Add(new Eintrag { Element = blatt });
+					sb.AppendLine($"{_einträge.Count}: [{(rahmen is TabbedPage ? "Reiter" : "Seite")}] {(string.IsNullOrEmpty(blatt.Title) ? (blätter.IndexOf(blatt) + 1).ToString() : blatt.Title)}");
+				}
+			}
 			// The page's Shell search box (in the title bar on a device): text N WERT searches.
 			SearchHandler suche = Shell.GetSearchHandler(seite);
 			if (suche != null && suche.IsSearchEnabled && suche.SearchBoxVisibility != SearchBoxVisibility.Hidden)
@@ -371,15 +381,24 @@ namespace Xamarin.Forms.Platform.Android
 			if (anzahl > 50)
 				return;
 			_einträge.Add(new Eintrag { Item = item, ItemsView = liste });
-			sb.AppendLine($"{new string(' ', tiefe * 2)}{_einträge.Count}: • {ItemText(liste, item)}");
+			sb.AppendLine($"{new string(' ', tiefe * 2)}{_einträge.Count}: • {ItemText(liste, item, out Element inhalt)}");
+			// The ticks and switches of the view made for the item (bound to it) are listed under it: tap N toggles them.
+			Element wurzel = inhalt is ViewCell vc ? vc.View : inhalt;
+			if (wurzel != null)
+				foreach (var schalter in Nachfahren(wurzel).Where(e => e is CheckBox || e is Switch))
+				{
+					_einträge.Add(new Eintrag { Element = schalter });
+					sb.AppendLine($"{new string(' ', (tiefe + 1) * 2)}{_einträge.Count}: {Beschreiben(schalter)}");
+				}
 		}
 
 		/// <summary>The item as its template shows it: the texts of the template's labels and cells.</summary>
-		private static string ItemText(Element liste, object item)
+		private static string ItemText(Element liste, object item, out Element inhalt)
 		{
+			inhalt = null;
 			try
 			{
-				Element inhalt = ItemInhalt(liste, item);
+				inhalt = ItemInhalt(liste, item);
 				if (inhalt != null)
 				{
 					var texte = new List<string>();
@@ -527,6 +546,12 @@ namespace Xamarin.Forms.Platform.Android
 					return null;
 				case TextCell tc:
 					typeof(Cell).GetMethod("OnTapped", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(tc, null);
+					return null;
+				case Page reiter when reiter.Parent is TabbedPage tabs:
+					tabs.CurrentPage = reiter;
+					return null;
+				case ContentPage blatt when blatt.Parent is CarouselPage karussell:
+					karussell.CurrentPage = blatt;
 					return null;
 				default:
 					return "Nicht tippbar; für Eingaben: text N WERT";

@@ -18,11 +18,11 @@ namespace NorbeTiaLT.Tests.Daten
 	[Collection("Xamarin.Forms headless")]
 	public class FotoTests
 	{
-		static string Bild()
+		static string Bild(SKColor farbe)
 		{
 			string pfad = Path.Combine(Path.GetTempPath(), "nt-foto-" + Guid.NewGuid().ToString("N") + ".jpg");
 			using var bmp = new SKBitmap(64, 48);
-			using (var c = new SKCanvas(bmp)) c.Clear(SKColors.Orange);
+			using (var c = new SKCanvas(bmp)) c.Clear(farbe);
 			using var data = bmp.Encode(SKEncodedImageFormat.Jpeg, 80);
 			File.WriteAllBytes(pfad, data.ToArray());
 			return pfad;
@@ -45,8 +45,8 @@ namespace NorbeTiaLT.Tests.Daten
 			});
 			// an empty gallery starts the camera at once
 			Assert.Contains("Foto aufnehmen", sitzung.Bildschirm());
-			sitzung.Eingabe("answer " + Bild());
-			sitzung.Eingabe("answer " + Bild());
+			sitzung.Eingabe("answer " + Bild(SKColors.Orange));
+			sitzung.Eingabe("answer " + Bild(SKColors.Blue));
 			Assert.Contains("Foto aufnehmen", sitzung.Bildschirm());
 			sitzung.Eingabe("answer");
 
@@ -57,8 +57,12 @@ namespace NorbeTiaLT.Tests.Daten
 			// each photo once (the first start's camera session loaded them twice)
 			Assert.Contains("== Foto - 1 / 2 ==", sitzung.Bildschirm());
 
+			// the second photo shown (swiped on a device) and shared
+			sitzung.Eingabe("tap " + AppStart.Nummer(sitzung.Bildschirm(), "[Seite] 2"));
+			Assert.Contains("== Foto - 2 / 2 ==", sitzung.Bildschirm());
 			sitzung.Eingabe("tap 2");
-			Assert.Contains("> Teilen: 4711:", sitzung.Bildschirm());
+			string geteilt = sitzung.Bildschirm().Split('\n').First(z => z.StartsWith("> Teilen: 4711: ")).Substring(16).Trim();
+			Assert.Equal(sitzung.AufUi(() => ((Blob)((CarouselPage)Shell.Current.CurrentPage).Children[1].BindingContext).Data), File.ReadAllBytes(geteilt));
 
 			sitzung.Eingabe("tap 3");
 			sitzung.Eingabe("answer 1");

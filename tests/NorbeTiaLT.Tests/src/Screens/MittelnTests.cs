@@ -13,12 +13,13 @@ namespace NorbeTiaLT.Tests.Screens
 	public class MittelnTests
 	{
 		/// <summary>
-		/// A point measured on the map, then measured again ("ern. messen") about 1.1 m further north: saving the
-		/// second measurement opens the averaging page, which shows the mean of both and stores it as the point's
-		/// position (slip: no measurement was ticked, the page showed 0,000 and stored nothing averaged).
+		/// A point measured on the map, then measured again ("ern. messen") twice, each about 1.1 m further north:
+		/// saving a further measurement opens the averaging page with all of them ticked; the first is unticked by
+		/// typed input, and the page shows and stores the mean of the other two (slip: no measurement was ticked,
+		/// the page showed 0,000 and stored nothing averaged).
 		/// </summary>
 		[Fact]
-		public void Zwei_Messungen_eines_Punktes_werden_gemittelt()
+		public void Drei_Messungen_eines_Punktes_eine_abgewählt_werden_gemittelt()
 		{
 			var empfaenger = new Empfaenger { TaktMs = 300 };
 			var caster = new Caster();
@@ -35,20 +36,28 @@ namespace NorbeTiaLT.Tests.Screens
 				s.Tippe("tap {Punkt speichern}");
 				var erste = s.Warte(async () => (await Projektmanager.Instanz.AktivesProjekt.Berechnungsschritte.GetAllByPNR(Projektmanager.Instanz.AktiveBerechnung, "1")).Single());
 
-				// the point chosen again on the map (as its point list does), measured again from elsewhere
-				empfaenger.Breite += 0.00001;
-				s.AufUi(() => { FormularKarte.Current.BerechnungsschrittAnzeigen(erste); return true; });
-				s.Tippe("tap {ern. messen}");
-				s.Bis("Punkt verwerfen");
-				s.Tippe("tap {Punkt speichern}");
-				string schirm = s.Bis("Punkt mitteln ==");
+				string schirm = null;
+				for (int i = 0; i < 2; i++)
+				{
+					if (schirm != null)
+						s.Tippe("tap {Punkt speichern}");
+					// the point chosen again on the map (as its point list does), measured again from elsewhere
+					empfaenger.Breite += 0.00001;
+					s.AufUi(() => { FormularKarte.Current.BerechnungsschrittAnzeigen(erste); return true; });
+					s.Tippe("tap {ern. messen}");
+					s.Bis("Punkt verwerfen");
+					s.Tippe("tap {Punkt speichern}");
+					schirm = s.Bis("Punkt mitteln ==");
+				}
+				Assert.DoesNotContain("[Haken] aus", schirm);
+				schirm = s.Tippe("tap {[Haken] an}");
 
 				var schritte = s.AufUi(() => FormularPunkteMitteln.Current._Mittelung.lstItems.Select(i => i.Schritt.Werte).ToList());
-				Assert.Equal(2, schritte.Count);
-				decimal y = (schritte[0].Y.Value + schritte[1].Y.Value) / 2, x = (schritte[0].X.Value + schritte[1].X.Value) / 2;
-				Assert.InRange(schritte[1].X.Value - schritte[0].X.Value, 1.0m, 1.2m);
+				Assert.Equal(3, schritte.Count);
+				decimal y = (schritte[1].Y.Value + schritte[2].Y.Value) / 2, x = (schritte[1].X.Value + schritte[2].X.Value) / 2;
+				Assert.InRange(schritte[2].X.Value - schritte[1].X.Value, 1.0m, 1.2m);
 				// the mean on the page (and each measurement's residual, half the spread)
-				foreach (string wert in s.AufUi(() => new[] { y.ToString("N3"), x.ToString("N3"), ((schritte[1].X.Value - schritte[0].X.Value) / 2).ToString("N3") }))
+				foreach (string wert in s.AufUi(() => new[] { y.ToString("N3"), x.ToString("N3"), ((schritte[2].X.Value - schritte[1].X.Value) / 2).ToString("N3") }))
 					Assert.Contains(wert, schirm);
 
 				s.Tippe("tap {Punkt speichern}");

@@ -69,28 +69,26 @@ namespace NorbeTiaLT.Tests.Screens
 			Assert.Equal(("9", "3000"), (seite.Schritt.Werte.P1, seite.Schritt.Werte.SY));
 		}
 
+		/// <summary>
+		/// A code only on the "Topografie" tab (as a parameter ZIP's SY.xml may bring it) is reached by tapping the tab;
+		/// the chooser opens again on the tab last shown (slip: it always opened on "Kataster").
+		/// </summary>
 		[Fact]
-		public void Symbolcodeauswahl_öffnet_wieder_den_zuletzt_gezeigten_Reiter()
+		public void Symbolcodeauswahl_Reiter_getippt_und_wieder_geöffnet()
 		{
 			using var s = Schirm.ProjektÖffnen("scr-reiter");
-			Schirm.SymbolcodeAufBeidenReitern(s);
+			s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.Eingabehilfen.SY.Upsert(new NorbeTiaLT.Einstellungen.Eingabehilfen.Eingabehilfe_SY { SY = "4100", Bezeichnung = "Mast", Topografie = true }));
 			Task<string> wahl = s.AufUi(() => formularSymbolcodeAuswahl.StartAsync());
-			s.Bis("[Tippbar]");
-			// the user swipes to the other tab and leaves
-			string anderer = s.AufUi(() =>
-			{
-				var seite = formularSymbolcodeAuswahl.Current;
-				seite.CurrentPage = seite.Children.First(c => c != seite.CurrentPage);
-				return seite.CurrentPage.Title;
-			});
-			s.Bis("== " + anderer + " ==");
+			s.Bis("[Reiter] Kataster");
+			Assert.DoesNotContain("Mast", s.Tippe("tap {[Reiter] Kataster}"));
+			Assert.Contains("Mast", s.Tippe("tap {[Reiter] Topografie}"));
 			s.Tippe("back");
 			s.Warte(() => wahl);
 
 			wahl = s.AufUi(() => formularSymbolcodeAuswahl.StartAsync());
-			s.Bis("== " + anderer + " ==");
-			s.Tippe("back");
-			s.Warte(() => wahl);
+			s.Bis("== Topografie ==");
+			s.Tippe("tap {Mast}");
+			Assert.Equal("4100", s.Warte(() => wahl));
 		}
 
 		[Fact]
