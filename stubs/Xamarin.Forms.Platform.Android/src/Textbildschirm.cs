@@ -34,6 +34,8 @@ namespace Xamarin.Forms.Platform.Android
 			public Element ItemsView;
 			public ToolbarItem Werkzeug;
 			public SearchHandler Suche;
+			public Shell Flyout;
+			public Element FlyoutEintrag;
 		}
 
 		private readonly List<Dialog> _dialoge = new List<Dialog>();
@@ -215,6 +217,8 @@ namespace Xamarin.Forms.Platform.Android
 			Page seite = AktuelleSeite();
 			if (seite == null)
 				return "(keine Seite)" + Environment.NewLine;
+			if (FlyoutZeichnen(sb))
+				return sb.ToString();
 			// A tab's or carousel's page shows the title and toolbar of the page around it too.
 			Page rahmen = seite.Parent is TabbedPage || seite.Parent is CarouselPage ? (Page)seite.Parent : seite;
 			string titel = string.IsNullOrEmpty(seite.Title) ? rahmen.Title : seite.Title;
@@ -234,6 +238,8 @@ namespace Xamarin.Forms.Platform.Android
 			// An open popup (a view with IsOpen) covers the page.
 			Element popup = Nachfahren(seite).FirstOrDefault(e => Lesen(e, "IsOpen") is bool offen && offen);
 			Schreiben(popup != null ? Inhalt(popup) : seite, sb, 0, popup != null, false);
+			if (popup == null)
+				FlyoutAnbieten(sb);
 			return sb.ToString();
 		}
 
@@ -429,6 +435,8 @@ namespace Xamarin.Forms.Platform.Android
 				case "back":
 					if (DialogOffen)
 						return Antworten(string.Empty);
+					if (FlyoutSchließen())
+						return null;
 					_activity?.OnBackPressed();
 					return null;
 				case "tap":
@@ -484,6 +492,8 @@ namespace Xamarin.Forms.Platform.Android
 
 		private string Tippen(Eintrag eintrag)
 		{
+			if (eintrag.Flyout != null)
+				return FlyoutTippen(eintrag);
 			if (eintrag.Werkzeug != null)
 			{
 				((IMenuItemController)eintrag.Werkzeug).Activate();
@@ -613,6 +623,62 @@ namespace Xamarin.Forms.Platform.Android
 				default:
 					return "Keine Eingabe möglich";
 			}
+		}
+
+		/// <summary>The Shell whose flyout the page on show can open (Android's menu button), else null.</summary>
+		private static Shell FlyoutShell() =>
+			Application.Current?.MainPage is Shell shell && shell.Navigation.ModalStack.Count == 0 && shell.FlyoutBehavior == FlyoutBehavior.Flyout ? shell : null;
+
+		/// <summary>The menu button's entry that opens the flyout (last, so the page's numbers stay).</summary>
+		private void FlyoutAnbieten(StringBuilder sb)
+		{
+			Shell shell = FlyoutShell();
+			if (shell == null)
+				return;
+			_einträge.Add(new Eintrag { Flyout = shell });
+			sb.AppendLine($"{_einträge.Count}: [Menü] Flyout");
+		}
+
+		/// <summary>An open flyout covers the page: the header's views, the flyout items, the footer's views.</summary>
+		private bool FlyoutZeichnen(StringBuilder sb)
+		{
+			Shell shell = FlyoutShell();
+			if (shell == null || !shell.FlyoutIsPresented)
+				return false;
+			var steuerung = (IShellController)shell;
+			sb.AppendLine("== Flyout: " + shell.Title + " ==");
+			if (steuerung.FlyoutHeader != null)
+				Schreiben(steuerung.FlyoutHeader, sb, 0, false, false);
+			foreach (var gruppe in steuerung.GenerateFlyoutGrouping())
+				foreach (Element element in gruppe)
+				{
+					_einträge.Add(new Eintrag { Flyout = shell, FlyoutEintrag = element });
+					sb.AppendLine($"{_einträge.Count}: [Flyout] {(element as BaseShellItem)?.Title ?? (element as MenuItem)?.Text}");
+				}
+			if (steuerung.FlyoutFooter != null)
+				Schreiben(steuerung.FlyoutFooter, sb, 0, false, false);
+			sb.AppendLine("(back schließt das Flyout)");
+			return true;
+		}
+
+		/// <summary>The menu entry opens the flyout; a flyout item is selected as its tap in the flyout does.</summary>
+		private static string FlyoutTippen(Eintrag eintrag)
+		{
+			if (eintrag.FlyoutEintrag == null)
+				eintrag.Flyout.FlyoutIsPresented = true;
+			else
+				((IShellController)eintrag.Flyout).OnFlyoutItemSelected(eintrag.FlyoutEintrag);
+			return null;
+		}
+
+		/// <summary>Back closes an open flyout (as Android's drawer takes the back key first).</summary>
+		private static bool FlyoutSchließen()
+		{
+			Shell shell = FlyoutShell();
+			if (shell == null || !shell.FlyoutIsPresented)
+				return false;
+			shell.FlyoutIsPresented = false;
+			return true;
 		}
 
 		/// <summary>Draws each SKCanvasView of the page (also a derived one, like the map's) into a PNG file in the data folder's "shots" folder.</summary>

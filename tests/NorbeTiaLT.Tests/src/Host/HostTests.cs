@@ -20,7 +20,7 @@ using Xunit;
 namespace NorbeTiaLT.Tests.Host
 {
 	// The Android head (007) on the host's stand-ins: Bluetooth devices of bluetooth.txt, the phone's GNSS chip of
-	// gnss.txt, the back key, the logger.
+	// gnss.txt, the back key, the Shell's flyout, the logger.
 	[Collection("Xamarin.Forms headless")]
 	public class HostTests
 	{
@@ -128,6 +128,24 @@ namespace NorbeTiaLT.Tests.Host
 			{
 				File.Delete(datei);
 			}
+		}
+
+		[Fact]
+		public void Flyout_schliesst_mit_Zurueck_und_oeffnet_ueber_den_Kopf_die_Einstellungen()
+		{
+			using var sitzung = StartTests.Starten();
+			sitzung.Eingabe("tap " + AppStart.Nummer(sitzung.Bildschirm(), "[Menü] Flyout"));
+			string schirm = sitzung.Bildschirm();
+			Assert.Contains("[Flyout] Projekte laden / öffnen", schirm);
+			Assert.Contains("[Knopf] abmelden", schirm);
+			sitzung.Eingabe("back");
+			Assert.Contains("== " + Konstanten.Texte.Lizenzschlüssel + " ==", sitzung.Bildschirm());
+
+			sitzung.Eingabe("tap " + AppStart.Nummer(sitzung.Bildschirm(), "[Menü] Flyout"));
+			sitzung.Eingabe("tap " + AppStart.Nummer(sitzung.Bildschirm(), "[Tippbar]"));
+			Assert.Contains("Elevationswinkel", sitzung.Bildschirm());
+			sitzung.Eingabe("back");
+			Assert.Contains("== " + Konstanten.Texte.Lizenzschlüssel + " ==", sitzung.Bildschirm());
 		}
 
 		[Fact]
