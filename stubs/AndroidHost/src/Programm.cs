@@ -15,9 +15,8 @@ namespace AndroidHost
 				while (!sitzung.Beendet)
 				{
 					Console.Write("> ");
-					string zeile = Console.ReadLine();
-					if (zeile == null || zeile.Trim() == "quit")
-						break;
+					// the end of input leaves the app as quit does
+					string zeile = Console.ReadLine() ?? "quit";
 					if (zeile.Trim().Length == 0)
 					{
 						sitzung.AufRuheWarten();

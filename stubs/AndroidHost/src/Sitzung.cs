@@ -1,6 +1,6 @@
 // The start (stubs/AndroidHost): plays Android's part and no more. It makes the UI thread (the main
 // looper), creates MainActivity, runs OnCreate(null), OnStart and OnResume with the intent built from the
-// command line, and passes typed lines to the text screen.
+// command line, and passes typed lines to the text screen; quit ends the app as Android does when the user leaves it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -149,12 +149,34 @@ namespace AndroidHost
 			return string.Concat(meldungen.Select(m => "> " + m + System.Environment.NewLine)) + schirm;
 		}
 
-		/// <summary>Carries out one typed line; the answer is an error text or null.</summary>
+		/// <summary>Carries out one typed line (quit leaves the app); the answer is an error text or null.</summary>
 		public string Eingabe(string zeile)
 		{
+			if (zeile.Trim() == "quit")
+			{
+				Verlassen();
+				return null;
+			}
 			string fehler = AufUi(() => Textbildschirm.Aktuell.Ausführen(zeile));
 			AufRuheWarten();
 			return fehler;
+		}
+
+		/// <summary>
+		/// The user leaves the app: OnPause, OnStop and OnDestroy on the UI thread, as Android ends it; then waits
+		/// until the app is idle (the backups of App.OnSleep written) and the session ends.
+		/// </summary>
+		private void Verlassen()
+		{
+			AufUi(() =>
+			{
+				Activity.PerformPause();
+				Activity.PerformStop();
+				Activity.PerformDestroy();
+				return true;
+			});
+			AufRuheWarten();
+			_beendet.Set();
 		}
 
 		public void Dispose()

@@ -114,6 +114,14 @@ namespace Android.App
 		{
 		}
 
+		protected virtual void OnStop()
+		{
+		}
+
+		protected virtual void OnDestroy()
+		{
+		}
+
 		protected virtual void OnNewIntent(Intent intent)
 		{
 		}
@@ -138,6 +146,10 @@ namespace Android.App
 		public void PerformResume() => OnResume();
 
 		public void PerformPause() => OnPause();
+
+		public void PerformStop() => OnStop();
+
+		public void PerformDestroy() => OnDestroy();
 
 		public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
 	}
