@@ -3,12 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using AndroidHost;
-using JallaTia.Data.Datenrücktransport.SignalrClient;
-using JallaTia.Data.Fremdprogramm;
-using Microsoft.AspNetCore.SignalR;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Tests.Start;
+using Xamarin.Essentials;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -147,35 +145,44 @@ namespace NorbeTiaLT.Tests.Daten
 				ZXing.Mobile.MobileBarcodeScanner.BildDateiAbfragen = vorher;
 			}
 		}
-			/// <summary>The order server's hub: a user token it knows is "nutzer-7".</summary>
-		public class AuftragsHub : Hub
-		{
-			public Task SendeRpc(RpcNachricht n) => Clients.Caller.SendAsync("EmpfangeRpc",
-				new RpcNachricht(n.Ziel, n.Absender) { NachrichtenId = n.NachrichtenId, IstAntwort = true, Inhalt = Context.GetHttpContext().Request.Query["x-client-id"] == "nutzer-7" });
-		}
 
 		[Fact]
-		public async Task PRIRILOR_Export_wird_mit_Auftrag_angeboten_und_geschrieben()
+		public async Task PRIRILOR_Export_eines_Auftrags_aus_dem_Link_meldet_sich_am_Hub_an()
 		{
-			var (hub, adresse) = await NorbeTiaLT.Tests.JallaTia.JallaTiaTests.HubStartenAsync<AuftragsHub>();
-			await using var _ = hub;
-			using var sitzung = AppStart.Starten();
-			Projekt p = KleinesProjekt(sitzung, "exppri" + Guid.NewGuid().ToString("N").Substring(0, 6));
-			var auftrag = new GTG_Fremdprogramm_Command { PririlorBaseAdress = adresse + "/v2/hub/", UserToken = "nutzer-7", ServerToken = "s" };
-			sitzung.Ausführen(() => p.Parameter.SetParameterAsync("GTG_Fremdprogramm_Command", auftrag.AsJson()));
+			// the order hub stand-in knows the user token "nutzer-7"
+			var empfangen = new StringWriter();
+			await using var hub = await PririlorHub.HubServer.StartAsync(0, new[] { "nutzer-7" }, TextWriter.Synchronized(empfangen));
+			string vorher = Preferences.Get("PririlorServer", "http://127.0.0.1:5000/v2/hub/");
+			Preferences.Set("PririlorServer", hub.Urls.First() + "/v2/hub/");
+			try
+			{
+				string nummer = Guid.NewGuid().ToString("N").Substring(0, 8);
+				using var sitzung = StartTests.Starten("norbetia://auftrag?servertoken=s&usertoken=nutzer-7&auftrag=AB" + nummer);
+				const int Pririlor = 3, Csv = 4;
+				Assert.Null(Exportieren(sitzung, Projektmanager.Instanz.Projekts.Single(p => p.Bezeichnung == nummer), Pririlor, Csv));
+				Assert.Contains("SendeRpc von nutzer-7", empfangen.ToString());
+				Assert.Contains("api/Authentifizierung/IstAuthentifiziert", empfangen.ToString());
 
-			Task t = sitzung.AufUi(() => p.ExportBenutzerabfrageAsync());
-			sitzung.AufRuheWarten();
-			string schirm = sitzung.Bildschirm();
-			sitzung.Eingabe("tap " + schirm.Split('\n').First(z => z.EndsWith("Export nach PRIRILOR")).Split(':')[0]);
-			Assert.Contains("Dateityp", sitzung.Bildschirm());
-			sitzung.Eingabe("tap 4");
-			Assert.True(t.Wait(30000) && t.IsCompletedSuccessfully);
-			schirm = sitzung.Bildschirm();
-			Assert.Contains("> Fortschritt: übertrage Export-Datei", schirm);
-			Assert.DoesNotContain("Es konnte keine Verbindung zu PRIRILOR aufgebaut werden.", schirm);
-			Assert.StartsWith("100,32512345.500,5600000.125,101.250\r\n",
-				File.ReadAllText(Path.Combine(Xamarin.Essentials.FileSystem.CacheDirectory, "GMLT " + p.Bezeichnung + ".csv")));
+				// an order link with a user token the hub does not know: the export is refused
+				string zweite = Guid.NewGuid().ToString("N").Substring(0, 8);
+				sitzung.NeuerIntent(Sitzung.IntentAus(new[] { "norbetia://auftrag?servertoken=s&usertoken=falsch&auftrag=AB" + zweite }));
+				var ende = DateTime.UtcNow.AddSeconds(15);
+				while (Projektmanager.Instanz.AktivesProjekt.Bezeichnung != zweite && DateTime.UtcNow < ende)
+					sitzung.AufRuheWarten();
+				Task t = sitzung.AufUi(() => Projektmanager.Instanz.AktivesProjekt.ExportBenutzerabfrageAsync());
+				StartTests.WartenAuf(sitzung, "Export nach PRIRILOR");
+				sitzung.Eingabe("tap " + Pririlor);
+				StartTests.WartenAuf(sitzung, "Dateityp");
+				sitzung.Eingabe("tap " + Csv);
+				Assert.Contains("Es konnte keine Verbindung zu PRIRILOR aufgebaut werden.", StartTests.WartenAuf(sitzung, "Es konnte keine Verbindung"));
+				Assert.Contains("SendeRpc von falsch", empfangen.ToString());
+				sitzung.Eingabe("answer OK");
+				Assert.True(t.Wait(30000));
+			}
+			finally
+			{
+				Preferences.Set("PririlorServer", vorher);
+			}
 		}
 	}
 }

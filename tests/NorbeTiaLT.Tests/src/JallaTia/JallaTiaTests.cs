@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -8,16 +9,7 @@ using System.Threading.Tasks;
 using JallaTia.Data.Datenhaltung.GTG_Freieparameter;
 using JallaTia.Data.Datenhaltung.JsonDB;
 using JallaTia.Data.Datenrücktransport;
-using JallaTia.Data.Datenrücktransport.SignalrClient;
 using JallaTia.Data.Fremdprogramm;
-
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Hosting.Server;
-using Microsoft.AspNetCore.Hosting.Server.Features;
-using Microsoft.AspNetCore.SignalR;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 
 using Xunit;
 
@@ -50,55 +42,20 @@ namespace NorbeTiaLT.Tests.JallaTia
 			Assert.Equal(Enum.GetNames(typeof(eSchalter)).Length, werte.Count);
 		}
 
-		public class TestHub : Hub
-		{
-			public static RpcNachricht Empfangen;
-
-			public async Task SendeRpc(RpcNachricht nachricht)
-			{
-				Empfangen = nachricht;
-				string client = Context.GetHttpContext().Request.Query["x-client-id"];
-				await Clients.Caller.SendAsync("EmpfangeRpc", new RpcNachricht(nachricht.Ziel, nachricht.Absender)
-				{
-					NachrichtenId = nachricht.NachrichtenId,
-					IstAntwort = true,
-					Inhalt = client == "benutzer-1",
-				});
-			}
-		}
-
-		/// <summary>A hub on 127.0.0.1 (free port) at /v2/hub, as the order server's; its address.</summary>
-		internal static async Task<(WebApplication, string)> HubStartenAsync<THub>() where THub : Hub
-		{
-			var builder = WebApplication.CreateSlimBuilder();
-			builder.WebHost.UseUrls("http://127.0.0.1:0");
-			builder.Logging.ClearProviders();
-			builder.Services.AddSignalR().AddJsonProtocol(o => o.PayloadSerializerOptions.PropertyNamingPolicy = null);
-			var app = builder.Build();
-			app.UseWebSockets();
-			app.MapHub<THub>("/v2/hub");
-			await app.StartAsync();
-			return (app, app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First());
-		}
-
 		[Fact]
-		public async Task PRIRILOR_Verbindung_erreicht_lokalen_Hub()
+		public async Task PRIRILOR_Verbindung_erreicht_den_Auftragshub()
 		{
-			var (app, adresse) = await HubStartenAsync<TestHub>();
-			await using var _ = app;
+			var empfangen = new StringWriter();
+			await using var hub = await PririlorHub.HubServer.StartAsync(0, new[] { "benutzer-1" }, TextWriter.Synchronized(empfangen));
 
 			// As ExtensionProjekt.ExportNachPririlorAsync connects: the command's own hub address.
 			using (var cts = new CancellationTokenSource(TimeSpan.FromSeconds(20)))
-			using (var rs = new PRIRILOR_Connect(adresse + "/v2/hub/?servertoken=server-1", new HttpClientHandler()))
+			using (var rs = new PRIRILOR_Connect(hub.Urls.First() + "/v2/hub/?servertoken=server-1", new HttpClientHandler()))
 			{
 				rs.SetUserToken("benutzer-1");
 				Assert.True(await rs.IstAuthentifiziertAsync(cts));
 			}
-
-			Assert.Equal("WebApiKanalSignalR", TestHub.Empfangen.Kanal);
-			Assert.Equal("benutzer-1", TestHub.Empfangen.Absender);
-			Assert.Equal("server-1", TestHub.Empfangen.Ziel);
-			await app.StopAsync();
+			Assert.Contains("SendeRpc von benutzer-1 an server-1 (WebApiKanalSignalR", empfangen.ToString());
 		}
 	}
 }
