@@ -113,7 +113,7 @@ namespace NorbeTiaLT.KartenZeichnen
                         var schritt = Projektmanager.Instanz.AktuellerSchritt;
                         // A step not yet stored (new project) becomes the next step itself.
                         if (schritt != null && schritt.ID == 0 && schritt.Werte != null)
-                            KartenWerkzeugNächsterBerechnungsschrittMessung.Current.BindingContext = schritt;
+                            NächstenSchrittSetzen(schritt);
                         else
                             await NächsteBerechnungssschrittErstellenAsync();
                         WerkzeugZeigen(typeof(KartenWerkzeugNächsterBerechnungsschrittMessung));
@@ -173,7 +173,17 @@ namespace NorbeTiaLT.KartenZeichnen
                 mitSyUndBemerkung ? w?.BEM ?? string.Empty : string.Empty,
                 w?.P1 ?? string.Empty);
             if (neu != null)
-                KartenWerkzeugNächsterBerechnungsschrittMessung.Current.BindingContext = neu;
+                NächstenSchrittSetzen(neu);
+        }
+
+        /// <summary>
+        /// Bindet den nächsten Schritt an jedes Werkzeug, das mit ihm misst (der Bogenschnitt bindet seine eigene Berechnung).
+        /// </summary>
+        private static void NächstenSchrittSetzen(Berechnungsschritt schritt)
+        {
+            KartenWerkzeugNächsterBerechnungsschrittMessung.Current.BindingContext = schritt;
+            GrafikBasisWerkzeugLinienErfassung.Current.BindingContext = schritt;
+            GrafikBasisWerkzeugLiveLinienAbsteckung.Current.BindingContext = schritt;
         }
 
         public void Neuzeichnen()

@@ -1,6 +1,7 @@
 // Stands in for DevExpress.XamarinForms.Popup (DXPopup, PopupVerticalAlignment, PopupHorizontalAlignment), the
 // base of 010 GsPopup and the 006 popups. A plain Xamarin.Forms ContentView placed in the page's layout: it is
-// visible only while IsOpen, so the text screen shows its content when it is open. Opening/Closing may cancel.
+// visible only while IsOpen, so the text screen shows its content when it is open, over the page wherever it sits
+// (also inside a hidden container, as the real popup shows in a window of its own). Opening/Closing may cancel.
 using System;
 using System.ComponentModel;
 using Xamarin.Forms;

@@ -231,22 +231,22 @@ namespace Xamarin.Forms.Platform.Android
 				_einträge.Add(new Eintrag { Suche = suche });
 				sb.AppendLine($"{_einträge.Count}: [Suche] {(string.IsNullOrEmpty(suche.Query) ? "(" + suche.Placeholder + ")" : suche.Query)}");
 			}
-			// An open popup (a view with IsOpen) covers the page.
-			Element popup = Nachfahren(seite).FirstOrDefault(e => Lesen(e, "IsOpen") is bool offen && offen);
+			// An open popup (a view with IsOpen) covers the page, wherever it sits (also in a hidden container).
+			Element popup = Nachfahren(seite, true).FirstOrDefault(e => Lesen(e, "IsOpen") is bool offen && offen);
 			Schreiben(popup != null ? Inhalt(popup) : seite, sb, 0, popup != null, false);
 			return sb.ToString();
 		}
 
 		private static Element Inhalt(Element popup) => Lesen(popup, "Content") as Element ?? popup;
 
-		private static IEnumerable<Element> Nachfahren(Element element)
+		private static IEnumerable<Element> Nachfahren(Element element, bool auchVerborgene = false)
 		{
 			foreach (var kind in ((IElementController)element).LogicalChildren)
 			{
-				if (kind is VisualElement v && !v.IsVisible)
+				if (kind is VisualElement v && !v.IsVisible && !auchVerborgene)
 					continue;
 				yield return kind;
-				foreach (var enkel in Nachfahren(kind))
+				foreach (var enkel in Nachfahren(kind, auchVerborgene))
 					yield return enkel;
 			}
 		}

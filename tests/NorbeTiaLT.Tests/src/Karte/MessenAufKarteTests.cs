@@ -4,9 +4,11 @@ using GnssEmpfaenger;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTia.Treiber.NMEA;
 using NorbeTiaLT.KartenZeichnen;
+using NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Tests.Screens;
 using NtripCaster;
+using SkiaSharp;
 using Xunit;
 
 namespace NorbeTiaLT.Tests.Karte
@@ -22,22 +24,10 @@ namespace NorbeTiaLT.Tests.Karte
 		[Fact]
 		public void Messpanel_speichert_den_Punkt_mit_der_Position_des_Empfängers()
 		{
-			var empfaenger = new Empfaenger();
-			var caster = new Caster();
-			int port = empfaenger.Start(0);
-			int casterPort = caster.Start(0);
-			using var s = Schirm.ProjektÖffnen("karte-messen-" + Guid.NewGuid().ToString("N"));
-			try
+			MitEmpfänger("RS3 Messtest", (s, empfaenger) =>
 			{
-				s.Verbinden(port, casterPort, "RS3 Messtest");
 				string pnr = s.AufUi(() => FormularKarte.Current.NächsterBerechnungsschritt.Werte.P1);
-				s.Tippe("tap {[Knopf] messen}");
-				s.Bis("Punkt speichern");
-				s.Tippe("tap {Punkt speichern}");
-
-				Berechnungsschritt schritt = null;
-				Schirm.Bis(() => (schritt = s.Warte(async () => (await Projektmanager.Instanz.AktivesProjekt.Berechnungsschritte.GetAllAsync())
-					.FirstOrDefault(x => x.Werte.P1 == pnr && x.Werte.GNSS_ANZEP != null))) != null);
+				var schritt = Messen(s, pnr);
 				var utm = new Coordinate(empfaenger.Laenge, empfaenger.Breite).ToUTM();
 				// the epochs run on a 5 mm circle around the position; the mean is rounded to mm
 				Assert.InRange(Math.Abs((double)schritt.Werte.Y - utm.Y), 0, 0.002);
@@ -46,6 +36,86 @@ namespace NorbeTiaLT.Tests.Karte
 				Assert.Equal(empfaenger.Laenge, (double)schritt.Werte.GNSS_X, 6);
 				Assert.Equal(empfaenger.Breite, (double)schritt.Werte.GNSS_Y, 6);
 				Assert.Equal(s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.GetAnzahlEpchenZumMessen()), schritt.Werte.GNSS_ANZEP);
+			});
+		}
+
+		/// <summary>
+		/// The live point stake-out of an old point chosen in the tool menu's "Liste Altpunkte / Absteckung": its "messen"
+		/// measures, and the point popup (it sits in the hidden measuring panel) is on the text screen over the stake-out;
+		/// "Punkt speichern" stores the measurement of that point.
+		/// </summary>
+		[Fact]
+		public void Absteckung_misst_den_abgesteckten_Punkt()
+		{
+			MitEmpfänger("RS3 Absteckung", (s, empfaenger) =>
+			{
+				s.Warte(async () =>
+				{
+					var pm = Projektmanager.Instanz;
+					var schritt = await pm.GetNächsterBerechnungsschrittAsync(Typdefinitionen_BS.Messung, "", "", "", "");
+					schritt.Werte.P1 = "500"; schritt.Werte.Y = 32393500m; schritt.Werte.X = 5707910m; schritt.Werte.Z = 100m;
+					await pm.UpsertBerechnungsschrittAsync(schritt, true);
+					// an old point: stored without a step of this calculation
+					await pm.AktivesProjekt.Berechnungsschritte.DeleteAsync(schritt);
+					return true;
+				});
+				Werkzeug(s, "Liste Altpunkte / Absteckung");
+				s.Bis("Tippbar] 500");
+				s.Tippe("tap {Tippbar] 500}");
+				s.Bis("[Knopf] Hintergrund");
+				Assert.Equal("Absteckung", s.AufUi(() => FormularKarte.Current.Title));
+
+				Messen(s, "500");
+			});
+		}
+
+		/// <summary>
+		/// "Linien und Flächen" from the tool menu: two points measured with its "messen" are stored and joined in the
+		/// sketch; "fertigstellen" opens the sketch's popup, which saves it, and the map draws it (`shot`).
+		/// </summary>
+		[Fact]
+		public void Linienerfassung_misst_zwei_Punkte_und_speichert_die_Skizze()
+		{
+			MitEmpfänger("RS3 Linie", (s, empfaenger) =>
+			{
+				Werkzeug(s, "Linien und Flächen");
+				s.Bis("fertigstellen");
+				string pnr1 = s.AufUi(() => GrafikBasisWerkzeugLinienErfassung.Current.NächsterBerechnungsschritt.Werte.P1);
+				var p1 = Messen(s, pnr1);
+				// about 11 m further north
+				empfaenger.Breite += 0.0001;
+				string pnr2 = s.AufUi(() => GrafikBasisWerkzeugLinienErfassung.Current.NächsterBerechnungsschritt.Werte.P1);
+				var p2 = Messen(s, pnr2);
+
+				s.Tippe("tap {fertigstellen}");
+				s.Bis("Linien-Eigenschaft");
+				s.Tippe("tap {Linie speichern}");
+				GrafikBasisLinienSkizze skizze = null;
+				Schirm.Bis(() => (skizze = s.AufUi(() => Projektmanager.Instanz.GrafikAnzeige.GrafikObjekte.OfType<GrafikBasisLinienSkizze>().FirstOrDefault(x => x.ID != 0))) != null);
+				var segment = Assert.Single(skizze.Segemente);
+				Assert.Equal((pnr1, pnr2), (segment.P1.PNR, segment.P2.PNR));
+
+				s.Tippe("shot");
+				string datei = s.Bildschirm().Split('\n').Select(z => z.Trim()).Where(z => z.StartsWith("> Bild gespeichert: ")).Last().Substring(20);
+				using var bild = SKBitmap.Decode(datei);
+				var a = KartenseiteTests.Pixel(s, p1.Werte.Y.Value, p1.Werte.X.Value);
+				var b = KartenseiteTests.Pixel(s, p2.Werte.Y.Value, p2.Werte.X.Value);
+				Assert.False(KartenseiteTests.Leer(bild.GetPixel((int)(a.X + b.X) / 2, (int)(a.Y + b.Y) / 2)));
+			});
+		}
+
+		/// <summary>A project opened from the start, the receiver and caster stand-ins connected the app's way: the map is on show.</summary>
+		static void MitEmpfänger(string name, Action<AndroidHost.Sitzung, Empfaenger> test)
+		{
+			var empfaenger = new Empfaenger { TaktMs = 300 };
+			var caster = new Caster();
+			int port = empfaenger.Start(0);
+			int casterPort = caster.Start(0);
+			using var s = Schirm.ProjektÖffnen("karte-messen-" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				s.Verbinden(port, casterPort, name);
+				test(s, empfaenger);
 			}
 			finally
 			{
@@ -53,6 +123,25 @@ namespace NorbeTiaLT.Tests.Karte
 				caster.Stop();
 				empfaenger.Stop();
 			}
+		}
+
+		/// <summary>The tool menu (the tape measure button after the measuring panel's "messen"): the tool chosen.</summary>
+		static void Werkzeug(AndroidHost.Sitzung s, string werkzeug)
+		{
+			s.Tippe("tap " + (s.Nr("[Knopf] messen") + 1));
+			s.Tippe("tap {[Knopf] " + werkzeug + "}");
+		}
+
+		/// <summary>"messen" of the tool on show, "Punkt speichern" in the point popup; the stored step of the point.</summary>
+		static Berechnungsschritt Messen(AndroidHost.Sitzung s, string pnr)
+		{
+			s.Tippe("tap {[Knopf] messen}");
+			s.Bis("Punkt speichern");
+			s.Tippe("tap {Punkt speichern}");
+			Berechnungsschritt schritt = null;
+			Schirm.Bis(() => (schritt = s.Warte(async () => (await Projektmanager.Instanz.AktivesProjekt.Berechnungsschritte.GetAllAsync())
+				.FirstOrDefault(x => x.Werte.P1 == pnr && x.Werte.GNSS_ANZEP != null))) != null);
+			return schritt;
 		}
 	}
 }

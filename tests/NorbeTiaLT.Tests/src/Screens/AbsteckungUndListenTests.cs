@@ -141,6 +141,8 @@ namespace NorbeTiaLT.Tests.Screens
 			Assert.DoesNotContain(s.Warte(() => Projektmanager.Instanz.AktivesProjekt.Berechnungsschritte.GetAll(Projektmanager.Instanz.AktiveBerechnung)), x => x.Werte.P1 == "2");
 			s.Tippe("tap {Tippbar] 10}");
 			Assert.Contains("PNR: 10", s.Bis("== Karte =="));
+			// its point popup closed (an open one stays over the map whichever tool is shown)
+			s.Tippe("tap {icon_close_hell}");
 
 			s.AufUi(() => { FormularKarte.Current.AltPunktlisteAnzeigen(); return true; });
 			s.Bis("== Absteckung ==");
