@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
-using GnssEmpfaenger;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTia.Treiber.NMEA;
 using NorbeTiaLT.KartenZeichnen;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Tests.Screens;
-using NtripCaster;
 using SkiaSharp;
 using Xunit;
 
@@ -24,7 +22,7 @@ namespace NorbeTiaLT.Tests.Karte
 		[Fact]
 		public void Messpanel_speichert_den_Punkt_mit_der_Position_des_Empfängers()
 		{
-			MitEmpfänger("RS3 Messtest", (s, empfaenger) =>
+			Schirm.MitEmpfänger("karte-messen-" + Guid.NewGuid().ToString("N"), "RS3 Messtest", (s, empfaenger) =>
 			{
 				string pnr = s.AufUi(() => FormularKarte.Current.NächsterBerechnungsschritt.Werte.P1);
 				var schritt = Messen(s, pnr);
@@ -47,7 +45,7 @@ namespace NorbeTiaLT.Tests.Karte
 		[Fact]
 		public void Absteckung_misst_den_abgesteckten_Punkt()
 		{
-			MitEmpfänger("RS3 Absteckung", (s, empfaenger) =>
+			Schirm.MitEmpfänger("karte-messen-" + Guid.NewGuid().ToString("N"), "RS3 Absteckung", (s, empfaenger) =>
 			{
 				s.Warte(async () =>
 				{
@@ -76,7 +74,7 @@ namespace NorbeTiaLT.Tests.Karte
 		[Fact]
 		public void Linienerfassung_misst_zwei_Punkte_und_speichert_die_Skizze()
 		{
-			MitEmpfänger("RS3 Linie", (s, empfaenger) =>
+			Schirm.MitEmpfänger("karte-messen-" + Guid.NewGuid().ToString("N"), "RS3 Linie", (s, empfaenger) =>
 			{
 				Werkzeug(s, "Linien und Flächen");
 				s.Bis("fertigstellen");
@@ -102,27 +100,6 @@ namespace NorbeTiaLT.Tests.Karte
 				var b = KartenseiteTests.Pixel(s, p2.Werte.Y.Value, p2.Werte.X.Value);
 				Assert.False(KartenseiteTests.Leer(bild.GetPixel((int)(a.X + b.X) / 2, (int)(a.Y + b.Y) / 2)));
 			});
-		}
-
-		/// <summary>A project opened from the start, the receiver and caster stand-ins connected the app's way: the map is on show.</summary>
-		static void MitEmpfänger(string name, Action<AndroidHost.Sitzung, Empfaenger> test)
-		{
-			var empfaenger = new Empfaenger { TaktMs = 300 };
-			var caster = new Caster();
-			int port = empfaenger.Start(0);
-			int casterPort = caster.Start(0);
-			using var s = Schirm.ProjektÖffnen("karte-messen-" + Guid.NewGuid().ToString("N"));
-			try
-			{
-				s.Verbinden(port, casterPort, name);
-				test(s, empfaenger);
-			}
-			finally
-			{
-				s.Warte(async () => { if (App.Instance.GNSSAntenne != null) await App.Instance.GNSSAntenne.AntenneTrennenAsync(); return true; });
-				caster.Stop();
-				empfaenger.Stop();
-			}
 		}
 
 		/// <summary>The tool menu (the tape measure button after the measuring panel's "messen"): the tool chosen.</summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using GnssEmpfaenger;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTiaLT.Einstellungen.Eingabehilfen;
 using NorbeTiaLT.Formular.Absteckung;
@@ -12,7 +11,6 @@ using NorbeTiaLT.KartenZeichnen;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Absteckung.Punkte;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Tests.Start;
-using NtripCaster;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -38,14 +36,8 @@ namespace NorbeTiaLT.Tests.Screens
 		[Fact]
 		public void Absteckung_zeigt_Ablage_und_Strecke_vom_Empfänger()
 		{
-			var empfaenger = new Empfaenger { TaktMs = 300 };
-			var caster = new Caster();
-			int port = empfaenger.Start(0);
-			int casterPort = caster.Start(0);
-			using var s = Schirm.ProjektÖffnen("scr-absteckung");
-			try
+			Schirm.MitEmpfänger("scr-absteckung", "Absteckung", (s, empfaenger) =>
 			{
-				s.Verbinden(port, casterPort, "Absteckung");
 				var (punkt, lage) = s.Warte(async () =>
 				{
 					var pm = Projektmanager.Instanz;
@@ -92,13 +84,7 @@ namespace NorbeTiaLT.Tests.Screens
 				Assert.Equal(Hoch, (double)abgesteckt.Werte.X, 0.01);
 				s.Bis("== Absteckung ==");
 				s.Tippe("back");
-			}
-			finally
-			{
-				s.Warte(async () => { if (App.Instance.GNSSAntenne != null) await App.Instance.GNSSAntenne.AntenneTrennenAsync(); return true; });
-				caster.Stop();
-				empfaenger.Stop();
-			}
+			});
 		}
 
 		/// <summary>

@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using GnssEmpfaenger;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTiaLT.Formular.Messen;
 using NorbeTiaLT.Klassen;
-using NtripCaster;
 using Xunit;
 
 namespace NorbeTiaLT.Tests.Screens
@@ -20,14 +18,8 @@ namespace NorbeTiaLT.Tests.Screens
 		[Fact]
 		public void Punkt_messen_bearbeiten_und_speichern()
 		{
-			var empfaenger = new Empfaenger { TaktMs = 300 };
-			var caster = new Caster();
-			int port = empfaenger.Start(0);
-			int casterPort = caster.Start(0);
-			using var s = Schirm.ProjektÖffnen("scr-messen");
-			try
+			Schirm.MitEmpfänger("scr-messen", "Messen", (s, empfaenger) =>
 			{
-				s.Verbinden(port, casterPort, "Messen");
 				s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Messung_automatisch_beenden_Epochen = 4);
 				Schirm.SymbolcodeAufBeidenReitern(s);
 
@@ -88,13 +80,7 @@ namespace NorbeTiaLT.Tests.Screens
 				var uhr = System.Diagnostics.Stopwatch.StartNew();
 				s.AufRuheWarten();
 				Assert.True(uhr.Elapsed.TotalSeconds < 10, "UI-Thread kommt nicht zur Ruhe");
-			}
-			finally
-			{
-				s.Warte(async () => { if (App.Instance.GNSSAntenne != null) await App.Instance.GNSSAntenne.AntenneTrennenAsync(); return true; });
-				caster.Stop();
-				empfaenger.Stop();
-			}
+			});
 		}
 
 		static double Höhenoffset(AndroidHost.Sitzung s) => s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Höhenoffset);

@@ -1,10 +1,8 @@
 using System.Linq;
-using GnssEmpfaenger;
 using NorbeTia.Datenbank.Projekt;
 using NorbeTiaLT.Formular.BerechnungsschritteMitteln;
 using NorbeTiaLT.KartenZeichnen;
 using NorbeTiaLT.Klassen;
-using NtripCaster;
 using Xunit;
 
 namespace NorbeTiaLT.Tests.Screens
@@ -21,14 +19,8 @@ namespace NorbeTiaLT.Tests.Screens
 		[Fact]
 		public void Drei_Messungen_eines_Punktes_eine_abgewählt_werden_gemittelt()
 		{
-			var empfaenger = new Empfaenger { TaktMs = 300 };
-			var caster = new Caster();
-			int port = empfaenger.Start(0);
-			int casterPort = caster.Start(0);
-			using var s = Schirm.ProjektÖffnen("scr-mitteln");
-			try
+			Schirm.MitEmpfänger("scr-mitteln", "Mitteln", (s, empfaenger) =>
 			{
-				s.Verbinden(port, casterPort, "Mitteln");
 				s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.GNSS.Messung_automatisch_beenden_Epochen = 4);
 
 				s.Tippe("tap {] messen}");
@@ -64,13 +56,7 @@ namespace NorbeTiaLT.Tests.Screens
 				Schirm.Bis(() => MessenTests.Gespeichert(s, "1").Item2?.X == x);
 				var (_, lage, _) = MessenTests.Gespeichert(s, "1");
 				Assert.Equal(y, lage.Y);
-			}
-			finally
-			{
-				s.Warte(async () => { if (App.Instance.GNSSAntenne != null) await App.Instance.GNSSAntenne.AntenneTrennenAsync(); return true; });
-				caster.Stop();
-				empfaenger.Stop();
-			}
+			});
 		}
 			/// <summary>
 		/// The height is the mean of the measurements that have one, whichever comes first (slip: a first measurement

@@ -4,9 +4,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AndroidHost;
+using GnssEmpfaenger;
 using NorbeTiaLT.Formular;
 using NorbeTiaLT.Klassen;
 using NorbeTiaLT.Tests.Start;
+using NtripCaster;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -119,6 +121,30 @@ namespace NorbeTiaLT.Tests.Screens
 			Task t = s.AufUi(() => FormularProjektauswahl.Current.ProjektLadenAsync(projekt));
 			s.Bis("Antenne verbinden");
 			return s;
+		}
+
+		/// <summary>
+		/// A project opened from the start, the receiver and caster stand-ins connected the app's way (the map is on
+		/// show) under the profile name; afterwards the antenna is disconnected and the stand-ins stopped.
+		/// </summary>
+		public static void MitEmpfänger(string projekt, string profil, Action<Sitzung, Empfaenger> test)
+		{
+			var empfaenger = new Empfaenger { TaktMs = 300 };
+			var caster = new Caster();
+			int port = empfaenger.Start(0);
+			int casterPort = caster.Start(0);
+			using var s = ProjektÖffnen(projekt);
+			try
+			{
+				s.Verbinden(port, casterPort, profil);
+				test(s, empfaenger);
+			}
+			finally
+			{
+				s.Warte(async () => { if (App.Instance.GNSSAntenne != null) await App.Instance.GNSSAntenne.AntenneTrennenAsync(); return true; });
+				caster.Stop();
+				empfaenger.Stop();
+			}
 		}
 	}
 }
