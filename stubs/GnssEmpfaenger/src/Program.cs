@@ -1,5 +1,6 @@
 // Stands in for a GNSS receiver (a Bluetooth/Wi-Fi rover): NMEA 0183 over TCP on 127.0.0.1, RTCM corrections in.
 // Start: dotnet run --project stubs/GnssEmpfaenger -- --port 9001 --breite 51.5123 --laenge 7.4652 --hoehe 95.3
+// A line BREITE LAENGE [HOEHE] on its console moves it (from the next epoch on, for every client).
 using System;
 using System.Globalization;
 using System.Threading;
@@ -33,10 +34,25 @@ namespace GnssEmpfaenger
             port = e.Start(port);
             Console.WriteLine($"GnssEmpfaenger auf 127.0.0.1:{port}, Position {e.Breite.ToString(CultureInfo.InvariantCulture)} {e.Laenge.ToString(CultureInfo.InvariantCulture)}, Fix {e.Fix}, Takt {e.TaktMs} ms");
             e.KorrekturEmpfangen += (s, a) => Console.WriteLine($"Korrekturdaten: {e.RtcmRahmen} RTCM3-Rahmen, {e.RtcmBytes} Bytes (Nachricht {a}), sonstige Bytes {e.SonstigeBytes}");
+            string zeile;
+            while ((zeile = Console.ReadLine()) != null)
+            {
+                var teile = zeile.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                double breite = 0, laenge = 0, hoehe = e.Hoehe;
+                if (teile.Length < 2 || teile.Length > 3 || !Zahl(teile[0], out breite) || !Zahl(teile[1], out laenge) || (teile.Length == 3 && !Zahl(teile[2], out hoehe)))
+                {
+                    Console.Error.WriteLine("Eingabe: BREITE LAENGE [HOEHE]");
+                    continue;
+                }
+                (e.Breite, e.Laenge, e.Hoehe) = (breite, laenge, hoehe);
+                Console.WriteLine($"Position {breite.ToString(CultureInfo.InvariantCulture)} {laenge.ToString(CultureInfo.InvariantCulture)} {hoehe.ToString(CultureInfo.InvariantCulture)}");
+            }
             new ManualResetEvent(false).WaitOne();
             return 0;
         }
 
         static double Zahl(string s) => double.Parse(s, CultureInfo.InvariantCulture);
+
+        static bool Zahl(string s, out double wert) => double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out wert);
     }
 }
