@@ -103,14 +103,14 @@ namespace NorbeTiaLT.Tests.Karte
 		}
 
 		/// <summary>The tool menu (the tape measure button after the measuring panel's "messen"): the tool chosen.</summary>
-		static void Werkzeug(AndroidHost.Sitzung s, string werkzeug)
+		internal static void Werkzeug(AndroidHost.Sitzung s, string werkzeug)
 		{
 			s.Tippe("tap " + (s.Nr("[Knopf] messen") + 1));
 			s.Tippe("tap {[Knopf] " + werkzeug + "}");
 		}
 
 		/// <summary>"messen" of the tool on show, "Punkt speichern" in the point popup; the stored step of the point.</summary>
-		static Berechnungsschritt Messen(AndroidHost.Sitzung s, string pnr)
+		internal static Berechnungsschritt Messen(AndroidHost.Sitzung s, string pnr)
 		{
 			s.Tippe("tap {[Knopf] messen}");
 			s.Bis("Punkt speichern");
