@@ -74,24 +74,10 @@ namespace NorbeTiaLT.KartenZeichnen
                 Children = { btnPosition, btnHintergrund, btnImu }
             };
 
-            var gridKarte = new Grid();
-            gridKarte.Children.Add(_grafik);
-            gridKarte.Children.Add(knöpfe);
-
-            var gridMain = new Grid
-            {
-                RowSpacing = 0,
-                RowDefinitions =
-                {
-                    new RowDefinition { Height = GridLength.Auto },
-                    new RowDefinition { Height = GridLength.Star },
-                    new RowDefinition { Height = GridLength.Auto },
-                }
-            };
-            gridMain.Children.Add(gridTop, 0, 0);
-            gridMain.Children.Add(gridKarte, 0, 1);
-            gridMain.Children.Add(gridBottom, 0, 2);
-            Content = gridMain;
+            // panels and map stacked: a grid would measure its auto rows with the page's height, which the line
+            // stake-out's panel (star rows in a horizontal stack) takes whole; the map takes the room left
+            var gridKarte = new Grid { VerticalOptions = LayoutOptions.FillAndExpand, Children = { _grafik, knöpfe } };
+            Content = new StackLayout { Spacing = 0, Children = { gridTop, gridKarte, gridBottom } };
         }
 
         protected override void OnAppearing()
@@ -110,8 +96,8 @@ namespace NorbeTiaLT.KartenZeichnen
                 {
                     try
                     {
-                        var schritt = Projektmanager.Instanz.AktuellerSchritt;
-                        // A step not yet stored (new project) becomes the next step itself.
+                        // A step not yet stored (the tools' next step of a map opened before, or a new project's) stays the next step.
+                        var schritt = NächsterBerechnungsschritt ?? Projektmanager.Instanz.AktuellerSchritt;
                         if (schritt != null && schritt.ID == 0 && schritt.Werte != null)
                             NächstenSchrittSetzen(schritt);
                         else

@@ -356,7 +356,9 @@ namespace Xamarin.Forms.Platform.Android
 				case View v when v.GetType().Name == "SKCanvasView":
 					return "[Grafik] " + v.GetType().Name;
 				case View v when v.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
-					return "[Tippbar] " + string.Join(" ", Nachfahren(v).OfType<Label>().Select(l => l.Text).Where(t => !string.IsNullOrWhiteSpace(t)));
+					// labels by their text, pictures by their source (as icon buttons)
+					return "[Tippbar] " + string.Join(" ", new Element[] { v }.Concat(Nachfahren(v))
+						.Select(x => x is Label l ? l.Text : ((x as Image)?.Source as FileImageSource)?.File).Where(t => !string.IsNullOrWhiteSpace(t)));
 				default:
 					return null;
 			}

@@ -142,7 +142,7 @@ namespace NorbeTiaLT.Tests.Host
 			Assert.Contains("== " + Konstanten.Texte.Lizenzschlüssel + " ==", sitzung.Bildschirm());
 
 			sitzung.Eingabe("tap " + AppStart.Nummer(sitzung.Bildschirm(), "[Menü] Flyout"));
-			sitzung.Eingabe("tap " + AppStart.Nummer(sitzung.Bildschirm(), "[Tippbar]"));
+			sitzung.Eingabe("tap " + AppStart.Nummer(sitzung.Bildschirm(), "[Tippbar] gm_lite_splash_logo"));
 			Assert.Contains("Elevationswinkel", sitzung.Bildschirm());
 			sitzung.Eingabe("back");
 			Assert.Contains("== " + Konstanten.Texte.Lizenzschlüssel + " ==", sitzung.Bildschirm());

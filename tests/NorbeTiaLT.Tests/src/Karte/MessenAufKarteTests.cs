@@ -76,30 +76,82 @@ namespace NorbeTiaLT.Tests.Karte
 		{
 			Schirm.MitEmpfänger("karte-messen-" + Guid.NewGuid().ToString("N"), "RS3 Linie", (s, empfaenger) =>
 			{
-				Werkzeug(s, "Linien und Flächen");
-				s.Bis("fertigstellen");
-				string pnr1 = s.AufUi(() => GrafikBasisWerkzeugLinienErfassung.Current.NächsterBerechnungsschritt.Werte.P1);
-				var p1 = Messen(s, pnr1);
-				// about 11 m further north
-				empfaenger.Breite += 0.0001;
-				string pnr2 = s.AufUi(() => GrafikBasisWerkzeugLinienErfassung.Current.NächsterBerechnungsschritt.Werte.P1);
-				var p2 = Messen(s, pnr2);
-
-				s.Tippe("tap {fertigstellen}");
-				s.Bis("Linien-Eigenschaft");
+				var (p1, p2) = LinieMessen(s, empfaenger);
 				s.Tippe("tap {Linie speichern}");
 				GrafikBasisLinienSkizze skizze = null;
 				Schirm.Bis(() => (skizze = s.AufUi(() => Projektmanager.Instanz.GrafikAnzeige.GrafikObjekte.OfType<GrafikBasisLinienSkizze>().FirstOrDefault(x => x.ID != 0))) != null);
 				var segment = Assert.Single(skizze.Segemente);
-				Assert.Equal((pnr1, pnr2), (segment.P1.PNR, segment.P2.PNR));
+				Assert.Equal((p1.Werte.P1, p2.Werte.P1), (segment.P1.PNR, segment.P2.PNR));
 
-				s.Tippe("shot");
-				string datei = s.Bildschirm().Split('\n').Select(z => z.Trim()).Where(z => z.StartsWith("> Bild gespeichert: ")).Last().Substring(20);
-				using var bild = SKBitmap.Decode(datei);
-				var a = KartenseiteTests.Pixel(s, p1.Werte.Y.Value, p1.Werte.X.Value);
-				var b = KartenseiteTests.Pixel(s, p2.Werte.Y.Value, p2.Werte.X.Value);
-				Assert.False(KartenseiteTests.Leer(bild.GetPixel((int)(a.X + b.X) / 2, (int)(a.Y + b.Y) / 2)));
+				using var bild = Bild(s);
+				Assert.False(KartenseiteTests.Leer(Mitte(s, bild, p1, p2)));
 			});
+		}
+
+		/// <summary>
+		/// The sketch popup's "abstecken": the line stake-out page ("Achs-Absteckung") shows the distances above the map,
+		/// and the map keeps its room and draws the line (`shot`).
+		/// </summary>
+		[Fact]
+		public void Linienabsteckung_zeigt_die_Karte_mit_der_Linie()
+		{
+			Schirm.MitEmpfänger("karte-messen-" + Guid.NewGuid().ToString("N"), "RS3 Achse", (s, empfaenger) =>
+			{
+				var (p1, p2) = LinieMessen(s, empfaenger);
+				s.Tippe("tap {abstecken}");
+				s.Bis("LOT");
+				Assert.Equal("Achs-Absteckung", s.AufUi(() => FormularKarte.Current.Title));
+
+				using var bild = Bild(s);
+				Assert.InRange(bild.Height, 200, 10000);
+				Assert.False(KartenseiteTests.Leer(Mitte(s, bild, p1, p2)));
+			});
+		}
+
+		/// <summary>
+		/// The map opened again from the antenna page ("Karte anzeigen und messen") after a point was stored offers the
+		/// same next point number, which nobody measured yet.
+		/// </summary>
+		[Fact]
+		public void Karte_erneut_geöffnet_bietet_dieselbe_Punktnummer()
+		{
+			Schirm.MitEmpfänger("karte-messen-" + Guid.NewGuid().ToString("N"), "RS3 Nummer", (s, empfaenger) =>
+			{
+				Messen(s, s.AufUi(() => FormularKarte.Current.NächsterBerechnungsschritt.Werte.P1));
+				string pnr = s.AufUi(() => FormularKarte.Current.NächsterBerechnungsschritt.Werte.P1);
+				s.Tippe("back");
+				s.Tippe("tap {Karte anzeigen und messen}");
+				s.Bis("[Knopf] messen");
+				Assert.Equal(pnr, s.AufUi(() => FormularKarte.Current.NächsterBerechnungsschritt.Werte.P1));
+			});
+		}
+
+		/// <summary>"Linien und Flächen": two points about 11 m apart measured, "fertigstellen" opens the sketch's popup.</summary>
+		static (Berechnungsschritt, Berechnungsschritt) LinieMessen(AndroidHost.Sitzung s, GnssEmpfaenger.Empfaenger empfaenger)
+		{
+			Werkzeug(s, "Linien und Flächen");
+			s.Bis("fertigstellen");
+			var p1 = Messen(s, s.AufUi(() => GrafikBasisWerkzeugLinienErfassung.Current.NächsterBerechnungsschritt.Werte.P1));
+			empfaenger.Breite += 0.0001;
+			var p2 = Messen(s, s.AufUi(() => GrafikBasisWerkzeugLinienErfassung.Current.NächsterBerechnungsschritt.Werte.P1));
+			s.Tippe("tap {fertigstellen}");
+			s.Bis("Linien-Eigenschaft");
+			return (p1, p2);
+		}
+
+		/// <summary>`shot`: the map's picture.</summary>
+		static SKBitmap Bild(AndroidHost.Sitzung s)
+		{
+			s.Tippe("shot");
+			return SKBitmap.Decode(s.Bildschirm().Split('\n').Select(z => z.Trim()).Where(z => z.StartsWith("> Bild gespeichert: ")).Last().Substring(20));
+		}
+
+		/// <summary>The picture's pixel halfway between two points.</summary>
+		static SKColor Mitte(AndroidHost.Sitzung s, SKBitmap bild, Berechnungsschritt p1, Berechnungsschritt p2)
+		{
+			var a = KartenseiteTests.Pixel(s, p1.Werte.Y.Value, p1.Werte.X.Value);
+			var b = KartenseiteTests.Pixel(s, p2.Werte.Y.Value, p2.Werte.X.Value);
+			return bild.GetPixel((int)(a.X + b.X) / 2, (int)(a.Y + b.Y) / 2);
 		}
 
 		/// <summary>The tool menu (the tape measure button after the measuring panel's "messen"): the tool chosen.</summary>
