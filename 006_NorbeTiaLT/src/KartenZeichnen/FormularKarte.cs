@@ -177,13 +177,14 @@ namespace NorbeTiaLT.KartenZeichnen
         }
 
         /// <summary>
-        /// Bindet den nächsten Schritt an jedes Werkzeug, das mit ihm misst (der Bogenschnitt bindet seine eigene Berechnung).
+        /// Bindet den nächsten Schritt an jedes Werkzeug, das mit ihm misst (der Bogenschnitt speichert sein Ziel in ihn; seine Eingaben binden seine eigene Berechnung).
         /// </summary>
         private static void NächstenSchrittSetzen(Berechnungsschritt schritt)
         {
             KartenWerkzeugNächsterBerechnungsschrittMessung.Current.BindingContext = schritt;
             GrafikBasisWerkzeugLinienErfassung.Current.BindingContext = schritt;
             GrafikBasisWerkzeugLiveLinienAbsteckung.Current.BindingContext = schritt;
+            Werkzeuge.Bogenschnitt.GrafikBasisWerkzeugBogenschnitt.Current.BindingContext = schritt;
         }
 
         public void Neuzeichnen()
