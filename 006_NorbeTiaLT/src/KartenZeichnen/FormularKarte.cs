@@ -5,6 +5,7 @@ using NorbeTiaLT.Formular;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Absteckung.Linien;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Absteckung.Punkte;
+using NorbeTiaLT.KartenZeichnen.Werkzeuge.Bogenschnitt;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung;
 using NorbeTiaLT.KartenZeichnen.Werkzeuge.PunktMessen;
 using NorbeTiaLT.KartenZeichnen.WMS;
@@ -96,8 +97,9 @@ namespace NorbeTiaLT.KartenZeichnen
                 {
                     try
                     {
-                        // A step not yet stored (the tools' next step of a map opened before, or a new project's) stays the next step.
-                        var schritt = NächsterBerechnungsschritt ?? Projektmanager.Instanz.AktuellerSchritt;
+                        // A step not yet stored (a new project's, else the tools' next step of a map opened before) stays the next step.
+                        var schritt = Projektmanager.Instanz.AktuellerSchritt;
+                        if (schritt?.ID != 0) schritt = NächsterBerechnungsschritt;
                         if (schritt != null && schritt.ID == 0 && schritt.Werte != null)
                             NächstenSchrittSetzen(schritt);
                         else
@@ -170,7 +172,7 @@ namespace NorbeTiaLT.KartenZeichnen
             KartenWerkzeugNächsterBerechnungsschrittMessung.Current.BindingContext = schritt;
             GrafikBasisWerkzeugLinienErfassung.Current.BindingContext = schritt;
             GrafikBasisWerkzeugLiveLinienAbsteckung.Current.BindingContext = schritt;
-            Werkzeuge.Bogenschnitt.GrafikBasisWerkzeugBogenschnitt.Current.BindingContext = schritt;
+            GrafikBasisWerkzeugBogenschnitt.Current.BindingContext = schritt;
         }
 
         public void Neuzeichnen()

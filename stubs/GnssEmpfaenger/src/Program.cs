@@ -3,6 +3,7 @@
 // A line BREITE LAENGE [HOEHE] on its console moves it (from the next epoch on, for every client).
 using System;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace GnssEmpfaenger
@@ -35,7 +36,7 @@ namespace GnssEmpfaenger
             Console.WriteLine($"GnssEmpfaenger auf 127.0.0.1:{port}, Position {e.Breite.ToString(CultureInfo.InvariantCulture)} {e.Laenge.ToString(CultureInfo.InvariantCulture)}, Fix {e.Fix}, Takt {e.TaktMs} ms");
             e.KorrekturEmpfangen += (s, a) => Console.WriteLine($"Korrekturdaten: {e.RtcmRahmen} RTCM3-Rahmen, {e.RtcmBytes} Bytes (Nachricht {a}), sonstige Bytes {e.SonstigeBytes}");
             string zeile;
-            while ((zeile = Console.ReadLine()) != null)
+            while (EingabeLesbar() && (zeile = Console.ReadLine()) != null)
             {
                 var teile = zeile.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 double breite = 0, laenge = 0, hoehe = e.Hoehe;
@@ -52,6 +53,12 @@ namespace GnssEmpfaenger
         }
 
         static double Zahl(string s) => double.Parse(s, CultureInfo.InvariantCulture);
+
+        /// <summary>Not in the background of a terminal, where reading it would stop the receiver.</summary>
+        static bool EingabeLesbar() => Console.IsInputRedirected || tcgetpgrp(0) == getpgrp();
+
+        [DllImport("libc")] static extern int tcgetpgrp(int fd);
+        [DllImport("libc")] static extern int getpgrp();
 
         static bool Zahl(string s, out double wert) => double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out wert);
     }
