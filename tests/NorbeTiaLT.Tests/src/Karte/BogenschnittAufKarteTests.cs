@@ -23,9 +23,7 @@ namespace NorbeTiaLT.Tests.Karte
 		{
 			Schirm.MitEmpfänger("karte-bogen-" + Guid.NewGuid().ToString("N"), "RS3 Bogen", (s, empfaenger) =>
 			{
-				string pnr = s.AufUi(() => FormularKarte.Current.NächsterBerechnungsschritt.Werte.P1);
-				MessenAufKarteTests.Werkzeug(s, "Bogenschnitt");
-				var (p1, p2) = ZweiPunkteMessen(s, empfaenger, "== Bogenschnitt ==");
+				var (pnr, p1, p2) = ZweiPunkteMessen(s, empfaenger, "Bogenschnitt");
 				s.Bis("82 Gon");
 				s.Tippe("tap {Punkt speichern}");
 				s.Bis("BEM: IM 5.000 5.000");
@@ -43,9 +41,7 @@ namespace NorbeTiaLT.Tests.Karte
 		{
 			Schirm.MitEmpfänger("karte-baum-" + Guid.NewGuid().ToString("N"), "RS3 Baum", (s, empfaenger) =>
 			{
-				string pnr = s.AufUi(() => FormularKarte.Current.NächsterBerechnungsschritt.Werte.P1);
-				MessenAufKarteTests.Werkzeug(s, "Bogenschnitt zur Baumerfassung");
-				var (p1, p2) = ZweiPunkteMessen(s, empfaenger, "== Bogenschnitt zur Baumerfassung ==");
+				var (pnr, p1, p2) = ZweiPunkteMessen(s, empfaenger, "Bogenschnitt zur Baumerfassung");
 				s.Tippe("tap " + (s.Nr("Ø Stamm") + 2));
 				s.Tippe("answer 0,1 Meter");
 				s.Bis("81 Gon");
@@ -56,9 +52,15 @@ namespace NorbeTiaLT.Tests.Karte
 			});
 		}
 
-		/// <summary>P1 measured and its distance 5 typed, the receiver moved 6 m north, P2 measured and distance 5; the two positions (UTM).</summary>
-		private static (Coordinate, Coordinate) ZweiPunkteMessen(AndroidHost.Sitzung s, Empfaenger empfaenger, string titel)
+		/// <summary>
+		/// The tool opened from the tool menu, P1 measured and its distance 5 typed, the receiver moved 6 m north, P2 measured
+		/// and distance 5; the point number the target gets and the two positions (UTM).
+		/// </summary>
+		private static (string, Coordinate, Coordinate) ZweiPunkteMessen(AndroidHost.Sitzung s, Empfaenger empfaenger, string werkzeug)
 		{
+			string pnr = s.AufUi(() => FormularKarte.Current.NächsterBerechnungsschritt.Werte.P1);
+			MessenAufKarteTests.Werkzeug(s, werkzeug);
+			string titel = "== " + werkzeug + " ==";
 			var p1 = new Coordinate(empfaenger.Laenge, empfaenger.Breite).ToUTM();
 			s.Tippe("tap {[Knopf] messen}");
 			s.Bis(titel, 40);
@@ -68,7 +70,7 @@ namespace NorbeTiaLT.Tests.Karte
 			s.Tippe("tap " + (s.Nr("Strecke 1") + 3));
 			s.Bis(titel, 40);
 			s.Tippe("text " + (s.Nr("Strecke 2") + 1) + " 5");
-			return (p1, p2);
+			return (pnr, p1, p2);
 		}
 
 		private static double Offset(AndroidHost.Sitzung s) => s.AufUi(() => Math.Abs(Projektmanager.Instanz.Einstellung.Globalparameter.LaserDistanzer.Offset));
