@@ -87,7 +87,7 @@ namespace IXRITRA.Funktionen.Boris.BW
         }
 
         /// <summary>
-        /// Returns an empty list when no data exists or on a WebException. Any other exception
+        /// Returns an empty list when no data exists (also on a 404). Any other failure
         /// gives null, which callers use to stop retrying.
         /// </summary>
         private async Task<List<BRWErgebnis>> GetBodenRichtwerteINTERN(int Jahr)
@@ -146,8 +146,13 @@ namespace IXRITRA.Funktionen.Boris.BW
                         else
                         {
                             logger.Error(ex, $"FEHLER: Ein HTTP-Fehler ist aufgetreten ({httpResponse.StatusCode} - {httpResponse.StatusDescription}) beim Zugriff auf '{url}'.");
-
+                            return null;
                         }
+                    }
+                    else
+                    {
+                        logger.Error(ex, ex.ToString());
+                        return null;
                     }
                 }
                 catch (Exception ex)
