@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using System.Globalization;
 
 using System.Threading.Tasks;
 
@@ -55,11 +56,11 @@ namespace IXRITRA.Funktionen.Destatis.VerbraucherpreisIndex
                     if (_rs.Length > 2)
                     {
                         decimal _decTemp = 0;
-                        // The value is parsed with the current culture, so "100,0" reads as 100.0
-                        // only under a culture with a decimal comma. Rows with fewer than 3 fields
+                        // The value is parsed with the German culture, so "100,0" reads as 100.0
+                        // regardless of the current culture. Rows with fewer than 3 fields
                         // or an unparsable value are skipped, and the year is parsed only for kept
                         // rows.
-                        if (decimal.TryParse(_rs[2], out _decTemp)) ret.Items.Add(new VerbraucherpreisItem() { Jahr = int.Parse(_rs[0]), Monat = GetMonat(_rs[1]), Value = _decTemp });
+                        if (decimal.TryParse(_rs[2], NumberStyles.Number, CultureInfo.GetCultureInfo("de-DE"), out _decTemp)) ret.Items.Add(new VerbraucherpreisItem() { Jahr = int.Parse(_rs[0]), Monat = GetMonat(_rs[1]), Value = _decTemp });
                     }
                     s = SR.ReadLine();
                 }
