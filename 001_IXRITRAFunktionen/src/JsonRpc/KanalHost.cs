@@ -67,65 +67,86 @@ namespace IXRITRA.Funktionen.JsonRpc
 
 
         /// <summary>
-        /// Runs until _serverCts is cancelled. The token is checked once per pass, after a client
-        /// was accepted or an error was logged, because AcceptTcpClient blocks until then.
+        /// Runs until the token source of its own start is cancelled. The token is checked once per
+        /// pass, after a client was accepted or an error was logged, because AcceptTcpClient blocks
+        /// until then.
         /// </summary>
         private async void _Start(X509Certificate2 sslCertifikat, IEnumerable<IKanal> lstKanäle)
         {
             this._logger.TraceStart();
 
-            this._TcpListener.Start();
+            CancellationTokenSource serverCts = _serverCts;
 
-            // get the actual port number
-            this.Port = int.Parse(this._TcpListener.LocalEndpoint.ToString().Split(':')[1]);
-            _logger.Debug("verwende Port: {0}", this.Port);
+            try
+            {
+                this._TcpListener.Start();
 
-            while (!_serverCts.IsCancellationRequested)
+                // get the actual port number
+                this.Port = int.Parse(this._TcpListener.LocalEndpoint.ToString().Split(':')[1]);
+                _logger.Debug("verwende Port: {0}", this.Port);
+            }
+            catch (Exception ex)
+            {
+                this._logger.Error(ex, "Start des TcpListener");
+                return;
+            }
+
+            while (!serverCts.IsCancellationRequested)
             {
                 try
                 {
                     this._logger.Information("Warte auf eingehende Verbidungen");
                     TcpClient c = _TcpListener.AcceptTcpClient();
                     this._logger.Information("Client verbunden");
-                    this._logger.Information("erstelle SSL Verschlüsselung");
-                    // No certificate validation callbacks are given. Client certificates are not
-                    // requested, only TLS 1.2 is accepted and revocation is not checked.
-                    SslStream sslStream = new SslStream(c.GetStream(), false, null, null, EncryptionPolicy.RequireEncryption);
-                    sslStream.AuthenticateAsServer(sslCertifikat, false, SslProtocols.Tls12, false);
-                    // All channels of this client share the one TLS session underneath.
-                    var mp = await MultiplexingStream.CreateAsync(sslStream);
-
-                    foreach (IKanal kanal in lstKanäle)
+                    _ = Task.Run(async () =>
                     {
-                        // Offers run on their own tasks, so the loop goes back to accepting at
-                        // once. Exceptions inside these tasks never reach the catch below.
-                        Task.Run(async () =>
+                        try
                         {
-                            _logger.Debug("OfferChannelAsync(" + kanal.KanalBezeichnung + ")");
-                            var channel = await mp.OfferChannelAsync(kanal.KanalBezeichnung);
-                            _logger.Debug("JsonRpc.Attach (" + kanal.KanalBezeichnung + ")");
-                            var rpc = new StreamJsonRpc.JsonRpc(JsonRpcFunktionen.BuildMessageHandler(this._messageFormatter, channel.AsStream()));
-                            rpc.AddLocalRpcTarget(kanal);
-                            rpc.StartListening();
-                            // Raised once per channel and client, after StartListening, so
-                            // handlers get an rpc that is already processing messages.
-                            this.ClientConnected?.Invoke(this, kanal.KanalBezeichnung, rpc);
-                        });
-                    }
+                            this._logger.Information("erstelle SSL Verschlüsselung");
+                            // No certificate validation callbacks are given. Client certificates are not
+                            // requested, only TLS 1.2 is accepted and revocation is not checked.
+                            SslStream sslStream = new SslStream(c.GetStream(), false, null, null, EncryptionPolicy.RequireEncryption);
+                            sslStream.AuthenticateAsServer(sslCertifikat, false, SslProtocols.Tls12, false);
+                            // All channels of this client share the one TLS session underneath.
+                            var mp = await MultiplexingStream.CreateAsync(sslStream);
+
+                            foreach (IKanal kanal in lstKanäle)
+                            {
+                                // Offers run on their own tasks, so the loop goes back to accepting at
+                                // once. Exceptions inside these tasks never reach the catch below.
+                                Task.Run(async () =>
+                                {
+                                    _logger.Debug("OfferChannelAsync(" + kanal.KanalBezeichnung + ")");
+                                    var channel = await mp.OfferChannelAsync(kanal.KanalBezeichnung);
+                                    _logger.Debug("JsonRpc.Attach (" + kanal.KanalBezeichnung + ")");
+                                    var rpc = new StreamJsonRpc.JsonRpc(JsonRpcFunktionen.BuildMessageHandler(this._messageFormatter, channel.AsStream()));
+                                    rpc.AddLocalRpcTarget(kanal);
+                                    rpc.StartListening();
+                                    // Raised once per channel and client, after StartListening, so
+                                    // handlers get an rpc that is already processing messages.
+                                    this.ClientConnected?.Invoke(this, kanal.KanalBezeichnung, rpc);
+                                });
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            // A failed handshake or stream setup affects only this client.
+                            this._logger.Error(ex, "Verbindungsaufbau");
+                        }
+                    });
 
                 }
                 catch (Exception ex)
                 {
 
-                    // A failed handshake or stream setup affects only this client. The loop goes
-                    // on to the next connection.
+                    // An error while accepting is logged. The loop goes on to the next connection.
                     Funktionen.Logger.Error("", ex);
                 }
 
             }
 
-            // Abort listening
-            _TcpListener.Stop();
+            // Abort listening, unless a later start already runs its own loop on this listener
+            if (serverCts == _serverCts) _TcpListener.Stop();
 
 
         }
