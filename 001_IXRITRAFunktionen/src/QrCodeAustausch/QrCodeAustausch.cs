@@ -138,7 +138,7 @@ namespace IXRITRA.Funktionen.QrCodeAustausch
 			// comparison ignores case.
 			if ((RequestDatenTyp.ToLower() != QrCodeDatenTyp.ToLower())) return eSaveUploadResult.FalscherDatentyp;
 
-			return (await UploadAsync(Data)) ? eSaveUploadResult.OK : eSaveUploadResult.Fehler;
+			return (await UploadAsync(Data)) ? eSaveUploadResult.Erfolgreich : eSaveUploadResult.UploadFehler;
 		}
 	}
 }
