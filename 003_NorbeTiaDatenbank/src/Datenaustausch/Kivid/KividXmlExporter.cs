@@ -52,9 +52,8 @@ namespace NorbeTia.Datenbank.Datenaustausch.Kivid
 
                             LageElement.X = System.Convert.ToDecimal(itmBerechnungsschritt.Werte.X);
                             LageElement.Y = System.Convert.ToDecimal(itmBerechnungsschritt.Werte.Y);
-                            // Convert.ToDecimal(null) gives 0, so a missing Z would be written as
-                            // 0 rather than left out.
-                            HoeheElement.Z = System.Convert.ToDecimal(itmBerechnungsschritt.Werte.Z);
+                            // A missing Z stays null and is written as an empty (nil) Z, not as 0.
+                            HoeheElement.Z = itmBerechnungsschritt.Werte.Z;
                             Datensatz.Name = itmBerechnungsschritt.Werte.P1;
                             Datensatz.Lagen.Add(LageElement);
                             Datensatz.Hoehen.Add(HoeheElement);
