@@ -113,6 +113,12 @@ namespace NorbeTia.Datenbank.Projekt
             }
             catch (Exception ex)
             {
+                if (cn != null)
+                {
+                    var fehlgeschlagen = cn;
+                    cn = null;
+                    await fehlgeschlagen.CloseAsync();
+                }
                 throw ex;
             }
         }
