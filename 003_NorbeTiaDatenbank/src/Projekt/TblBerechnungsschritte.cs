@@ -97,10 +97,10 @@ namespace NorbeTia.Datenbank.Projekt
             var t = await cn.Table<Berechnungsschritt>().Where(x => x.BERECHNUNG_ID == Berechnung.ID && x.GELOESCHT != "1").ToListAsync();
             foreach (Berechnungsschritt x in t)
                 x.Dirty = false;
-            // Point numbers are compared without regard to case; a step whose P1 is null would
-            // throw here.
-            PNR = PNR.ToUpper();
-            return t.Where(x => x.Werte != null && x.Werte.P1.ToUpper() == PNR).ToList();
+            // Point numbers are compared without regard to case; a step without P1 matches no
+            // point number, and a null point number matches no step.
+            PNR = PNR?.ToUpper();
+            return t.Where(x => x.Werte?.P1 != null && x.Werte.P1.ToUpper() == PNR).ToList();
         }
 
         public async Task InsertAsync(Berechnungsschritt itm)
