@@ -47,29 +47,29 @@ namespace NorbeTia.Datenbank.Projekt
 
         /// <summary>
         /// The extremes are taken from the row sorted first; on an empty table FirstOrDefaultAsync
-        /// returns null and reading X throws.
+        /// returns null and the result is 0.
         /// </summary>
         public async Task<decimal> MinX()
         {
-            return (await cn.Table<Lage>().OrderBy(x => x.X).FirstOrDefaultAsync()).X;
+            return (await cn.Table<Lage>().OrderBy(x => x.X).FirstOrDefaultAsync())?.X ?? 0m;
         }
 
         public async Task<decimal> MaxX()
         {
-            return (await cn.Table<Lage>().OrderByDescending(x => x.X).FirstOrDefaultAsync()).X;
+            return (await cn.Table<Lage>().OrderByDescending(x => x.X).FirstOrDefaultAsync())?.X ?? 0m;
         }
 
         /// <summary>
-        /// As with X, an empty table makes this throw instead of returning a value.
+        /// As with X, an empty table makes this return 0.
         /// </summary>
         public async Task<decimal> MinY()
         {
-            return (await cn.Table<Lage>().OrderBy(x => x.Y).FirstOrDefaultAsync()).Y;
+            return (await cn.Table<Lage>().OrderBy(x => x.Y).FirstOrDefaultAsync())?.Y ?? 0m;
         }
 
         public async Task<decimal> MaxY()
         {
-            return (await cn.Table<Lage>().OrderByDescending(x => x.Y).FirstOrDefaultAsync()).Y;
+            return (await cn.Table<Lage>().OrderByDescending(x => x.Y).FirstOrDefaultAsync())?.Y ?? 0m;
         }
 
         public async Task InsertAsync(Lage itm)
