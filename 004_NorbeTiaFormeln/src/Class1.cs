@@ -216,7 +216,7 @@ namespace NorbeTia.Formeln.Formeln
                     }
                     if (Typ == Typen.Bogenlänge)
                     {
-                        m_Ridelta = Math.Abs(Bogenlänge) / m_Radius;
+                        m_Ridelta = Math.Abs(Bogenlänge) * Rechenparameter.Qstr / m_Radius;
                         // The count is recomputed from the step angle and replaces the floor
                         // above. Convert.ToInt32 rounds to nearest, with halves going to even.
                         Zwischenpunktanzahl = Convert.ToInt32(num2 / m_Ridelta);
@@ -348,6 +348,7 @@ namespace NorbeTia.Formeln.Formeln
             {
                 Ortho ortho3 = new Ortho();
                 int num2 = AnzZ;
+                int num3 = object.ReferenceEquals(Eckpunkte[AnzZ].Punkt, Eckpunkte[0].Punkt) ? AnzZ : AnzZ + 1;
                 for (num = 0; num <= num2; num++)
                 {
                     // A radius in (0, 0.02) marks a corner whose radius comes from it and the next
@@ -356,13 +357,13 @@ namespace NorbeTia.Formeln.Formeln
                     {
                         ortho.Y = Eckpunkte[num].Punkt.Y;
                         ortho.X = Eckpunkte[num].Punkt.X;
-                        ortho2.Y = Eckpunkte[num + 1].Punkt.Y;
-                        ortho2.X = Eckpunkte[num + 1].Punkt.X;
-                        ortho3.Y = Eckpunkte[num + 2].Punkt.Y;
-                        ortho3.X = Eckpunkte[num + 2].Punkt.X;
+                        ortho2.Y = Eckpunkte[(num + 1) % num3].Punkt.Y;
+                        ortho2.X = Eckpunkte[(num + 1) % num3].Punkt.X;
+                        ortho3.Y = Eckpunkte[(num + 2) % num3].Punkt.Y;
+                        ortho3.X = Eckpunkte[(num + 2) % num3].Punkt.X;
                         double radiusAus3Punkten = RadiusAus3Punkten(ortho, ortho2, ortho3);
                         Eckpunkte[num].Radius = radiusAus3Punkten;
-                        Eckpunkte[num + 1].Radius = radiusAus3Punkten;
+                        Eckpunkte[(num + 1) % num3].Radius = radiusAus3Punkten;
                     }
                 }
             }
@@ -440,11 +441,11 @@ namespace NorbeTia.Formeln.Formeln
                     list.Add(Eckpunkte[num6]);
                 }
             }
-            // If the last corner carries a radius, its arc needs an end point, so the first corner
-            // is appended again.
-            if (list.Count >= 3 && list[checked(list.Count - 1)].Radius != 0.0)
+            // If the last corner carries a radius (or gets one from a three-point marker on the
+            // corner before it), its arc needs an end point, so the first corner is appended again.
+            if (list.Count >= 3 && (list[checked(list.Count - 1)].Radius != 0.0 || (list[checked(list.Count - 2)].Radius > 0.0 && list[checked(list.Count - 2)].Radius < 0.02)))
             {
-                list.Add(list[0]);
+                list.Add(new EckpunktFLFormeln { Punkt = list[0].Punkt, AM = list[0].AM, EM = list[0].EM, Objektart = list[0].Objektart });
             }
             // Eckpunkte is replaced: entries without a point are dropped and the closing copy may
             // be added.
