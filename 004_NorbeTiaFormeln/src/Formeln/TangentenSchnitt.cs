@@ -110,7 +110,7 @@ namespace NorbeTia.Formeln.Formeln
             Delta.Y += PKT_Schnitt.Y;
             Delta.X += PKT_Schnitt.X;
             // BM abstecken, Linke oder rechte Abbeugung entscheidet
-            if (PktAbstecken(BA, Schnitt.PA1, BE) > 0)                     // Rechte Abbeugung
+            if (PktAbstecken(PKT_Schnitt, Schnitt.PA1, BE) > 0)                     // Rechte Abbeugung
             {
                 polar.Richtung = Richtung1 + Helfer.PIHalbe;  // Richtung1 + Winkel90Grad 
             }
