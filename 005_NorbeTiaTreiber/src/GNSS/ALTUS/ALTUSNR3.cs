@@ -130,7 +130,9 @@ namespace NorbeTia.Treiber.GNSS.ALTUS
                     logger.Information("BatteryStatus");
                     logger.Debug("line: " + Line);
 
-                    Byte[] data = Encoding.ASCII.GetBytes(Line);
+                    // The socket decodes UTF-8, so a byte above 127 (such as 255) arrives as
+                    // U+FFFD; such a character counts as 255.
+                    Byte[] data = Line.Select(c => c > 0xFF ? (byte)255 : (byte)c).ToArray();
                     // Battery bytes are read at fixed offsets, so blocks of 31 bytes or fewer are
                     // skipped. A value of 255 counts as 0.
                     if (data.Length > 31)
