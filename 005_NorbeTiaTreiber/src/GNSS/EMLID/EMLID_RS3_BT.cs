@@ -16,8 +16,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID
 	public class EMLID_RS3_BT : BasisGNSS
 	{
 		/// <summary>
-		/// Only set by the constructor that takes parameters. After the parameterless constructor
-		/// every logging call throws NullReferenceException.
+		/// Set by both constructors.
 		/// </summary>
 		private ILogger logger;
 
@@ -103,7 +102,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID
 		/// <summary>
 		/// Parameterloser Konstruktor.
 		/// </summary>
-		public EMLID_RS3_BT() { }
+		public EMLID_RS3_BT() { logger = SerilogExtension.Logger.ForContext<EMLID_RS3_BT> (); }
 
 		/// <summary>
 		/// Konstruktor, bei dem die RTK-Verbindungsdaten kann haben werden.
