@@ -137,9 +137,11 @@ namespace NorbeTia.Treiber.GNSS.EMLID
                     lock (locker)
                     {
                         // Takes the first IPv4 address of the announcement; an announcement
-                        // without one throws here and ends the whole search through the outer
-                        // catch.
-                        ip = e.Announcement.Addresses.Where(x => x.AddressFamily == AddressFamily.InterNetwork).FirstOrDefault().ToString();
+                        // without one is skipped.
+                        var ipv4 = e.Announcement.Addresses.Where(x => x.AddressFamily == AddressFamily.InterNetwork).FirstOrDefault();
+                        if (ipv4 == null)
+                            return;
+                        ip = ipv4.ToString();
 
                         var antenne = new EmlidAntenne { Bezeichnung = e.Announcement.Hostname, IP = ip };
                         
