@@ -158,7 +158,7 @@ namespace NorbeTia.Treiber.GNSS
                                 double d = 0;
                                 // The value ends before the "*" checksum. For example, "87*5A"
                                 // gives 87.
-                                if (double.TryParse(s[5].Substring(0, s[5].IndexOf("*")), out d))
+                                if (double.TryParse(s[5].Split('*')[0], out d))
                                 {
                                     BatterieStatus = (int)Math.Round(d, 0);
                                     break;
@@ -171,7 +171,7 @@ namespace NorbeTia.Treiber.GNSS
                             if ((s.Length == 6) && (s[4] == "OK"))
                             {
                                 double d = 0;
-                                if (double.TryParse(s[5].Substring(0, s[5].IndexOf("*")), out d))
+                                if (double.TryParse(s[5].Split('*')[0], out d))
                                 {
                                     // CSQ values 0 to 31 are scaled by 3 to give 0 to 93 percent.
                                     // For example, 20 becomes 0.60, shown as "60 %". Values of 99
@@ -288,6 +288,7 @@ namespace NorbeTia.Treiber.GNSS
                 // The correction link is stopped while the socket is still open, because the stop
                 // command has to go over it.
                 await RTKTrennenAsync();
+                if (NTRIPClient != null) NTRIPClient.StopNTRIP();
                 AntenneVerbunden = false;
                 await Socket.CloseAsync();
                 return true;
