@@ -92,7 +92,7 @@ namespace NorbeTia.Treiber.NMEA
             GPRMC = new();
             GGA = new();
             GSA = new();
-            GPRMC = new();
+            GPGLL = new();
             PGRME = new();
             GSV = new();
             GNGST = new();
