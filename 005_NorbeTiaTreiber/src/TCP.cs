@@ -177,8 +177,14 @@ namespace NorbeTia.Treiber
                 {
                     var zeile = await Leser.ReadLineAsync();
 
-                    // ReadLineAsync returns null at end of stream; null and blank lines are
-                    // neither logged nor passed on.
+                    // ReadLineAsync returns null at end of stream (the receiver closed the
+                    // connection), which ends the loop.
+                    if (zeile == null)
+                    {
+                        break;
+                    }
+
+                    // Blank lines are neither logged nor passed on.
                     if (!string.IsNullOrWhiteSpace(zeile))
                     {
                         LOGData(zeile);
