@@ -120,8 +120,8 @@ namespace NorbeTia.Treiber.Zugangsprofile.ALT
         }
 
         /// <summary>
-        /// Copy that keeps the same ID and trims the address. RTKSignal is not among the assigned
-        /// properties, so the copy has the initializer value, RTCM_V3.
+        /// Copy that keeps the same ID and trims the address. RTKSignal is carried over from the
+        /// source profile.
         /// </summary>
         public RTKProfil_Alt Kopieren()
         {
@@ -134,6 +134,7 @@ namespace NorbeTia.Treiber.Zugangsprofile.ALT
                 Benutzername = Benutzername,
                 Kennwort = Kennwort,
                 Mountpoint = Mountpoint,
+                RTKSignal = RTKSignal,
             };
         }
 
@@ -152,6 +153,7 @@ namespace NorbeTia.Treiber.Zugangsprofile.ALT
                 IPAdresse = IPAdresse,
                 Mountpoint = Mountpoint,
                 Port = Port,
+                RTKSignal = RTKSignal,
             };
         }
 
