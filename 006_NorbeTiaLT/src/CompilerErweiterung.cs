@@ -287,11 +287,9 @@ namespace NorbeTiaLT
             // The summed signed angle from A through M to E sets the circle direction.
             double Winkel = Vector.AngleBetween(OA, OM) + Vector.AngleBetween(OM, OE);
 
-            Linienzug.QuadTo(BA, BE);
-            if (Winkel > 0)
-                Linienzug.AddCircle(BA.X, BA.Y, Radius, SKPathDirection.Clockwise);
-            else
-                Linienzug.AddCircle(BA.X, BA.Y, Radius, SKPathDirection.CounterClockwise);
+            float StartWinkel = (float)(Math.Atan2(BA.Y - radY, BA.X - radX) * 180 / Math.PI);
+            SKRect Kreis = new SKRect((float)(radX - Radius), (float)(radY - Radius), (float)(radX + Radius), (float)(radY + Radius));
+            Linienzug.ArcTo(Kreis, StartWinkel, (float)Winkel, false);
         }
 
         public static SKPoint GetGrafikKoordinate(this Punkt pkt)
