@@ -41,6 +41,8 @@ namespace NorbeTiaLT.Controls
 
         EpochenAbschluss EpochenAbschluss;
 
+        BasisGNSS abonnierteAntenne;
+
         /// <summary>
         /// When false, tapping the fix icon or the satellite count does nothing.
         /// </summary>
@@ -155,12 +157,15 @@ namespace NorbeTiaLT.Controls
 
                     CheckStatus();
                     Antenne.GPSHandler.OnEpochComplete += GPSHandler_OnGGA;
+                    abonnierteAntenne = Antenne;
                 }
 
             }
             else
             {
-                Antenne.GPSHandler.OnEpochComplete -= GPSHandler_OnGGA;
+                if (abonnierteAntenne != null)
+                    abonnierteAntenne.GPSHandler.OnEpochComplete -= GPSHandler_OnGGA;
+                abonnierteAntenne = null;
             }
             Log.TraceStop(nameof(OnBindingContextChanged));
         }
