@@ -106,6 +106,10 @@ namespace NorbeTiaLT.Formular.BerechnungsschritteMitteln
                 this.lbldYInfo.IsVisible = true;
                 this.lbldXInfo.IsVisible = true;
                 this.lbldZInfo.IsVisible = true;
+
+                this.lbldYInfo.RowSpan = 1;
+                this.lbldXInfo.RowSpan = 1;
+                this.lbldZInfo.RowSpan = 1;
             }
             else
             {
