@@ -1352,10 +1352,10 @@ namespace NorbeTiaLT.Formular
                             return;
                         }
 
-                        // The continuation runs on the current scheduler, so UI calls inside it
-                        // stay on the same context.
+                        // The continuation runs on the current synchronization context, so UI
+                        // calls inside it stay on the same context.
                         await Funktionen.QrCodeScannenAsync().ContinueWith(
-                            result =>
+                            async result =>
                             {
                                 string data = result.Result;
                                 if (!(string.IsNullOrEmpty(data)))
@@ -1386,9 +1386,10 @@ namespace NorbeTiaLT.Formular
                                                 Log.Information("Parameter ZIP; erfolgreich heruntergeladden und gespeichert");
                                             }
                                         });
+                                        await task;
                                     }
                                 }
-                            }, TaskScheduler.Current);
+                            }, TaskScheduler.FromCurrentSynchronizationContext()).Unwrap();
                     }
                     catch (Exception ex)
                     {
