@@ -378,7 +378,7 @@ namespace NorbeTiaLT.Formular
                         #endregion
 
                         // This subscription is the only source of updates for the page.
-                        // OnDisappearing removes it again.
+                        // OnDisappearing removes it and OnAppearing attaches it again.
                         App.Instance.GNSSAntenne.GPSHandler.OnEpochComplete += this.GPSHandler_OnEpochComplete;
 
                         //-- TEST --
@@ -542,6 +542,16 @@ namespace NorbeTiaLT.Formular
             Grid.SetColumnSpan(lblStrich , 2);
 
             return NewGrid;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (App.Instance.GNSSAntenne != null && this.lblUhzeit != null)
+            {
+                App.Instance.GNSSAntenne.GPSHandler.OnEpochComplete -= this.GPSHandler_OnEpochComplete;
+                App.Instance.GNSSAntenne.GPSHandler.OnEpochComplete += this.GPSHandler_OnEpochComplete;
+            }
         }
 
         /// <summary>
