@@ -290,8 +290,8 @@ namespace NorbeTiaLT.Formular
         private BasisGNSS Antenne => App.Instance.GNSSAntenne;
 
         /// <summary>
-        /// The button is disabled before the connect flow starts. It is enabled again once RunAsync
-        /// returns, which happens at the first await that does not complete synchronously.
+        /// The button is disabled before the connect flow starts. It is enabled again when the
+        /// connect flow has finished, whether it succeeded, failed or was cancelled.
         /// </summary>
         private void BtnAntenneVerbinden_Clicked(object sender, EventArgs e)
         {
@@ -403,8 +403,11 @@ namespace NorbeTiaLT.Formular
                     // user.
                     await DisplayAlert(Texte.AllgemeinFehler, ex.ToString(), Texte.AllgemeinOK);
                 }
+                finally
+                {
+                    btnAntenneVerbinden.IsEnabled = true;
+                }
             });
-            btnAntenneVerbinden.IsEnabled = true;
         }
 
         /// <summary>
