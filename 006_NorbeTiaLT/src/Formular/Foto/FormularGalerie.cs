@@ -68,7 +68,8 @@ namespace NorbeTiaLT.Formular.Foto
                 // previous shared file of the same name, because sharing needs a file path and not
                 // a byte array.
                 string TmpFotoPfad = Path.Combine(Pfade.TempPath, _bezeichnung + ".jpg");
-                // Throws when no page is shown, for example with an empty gallery.
+                // Nothing to share when no page is shown, for example with an empty gallery.
+                if (this.CurrentPage == null) return;
                 Blob b = (Blob)this.CurrentPage.BindingContext;
                 File.WriteAllBytes(TmpFotoPfad, b.Data);
                 JoinableTask task = Konstanten.JoinableTaskFactory.RunAsync(async () =>
@@ -84,6 +85,7 @@ namespace NorbeTiaLT.Formular.Foto
             {
                 JoinableTask task = Konstanten.JoinableTaskFactory.RunAsync(async () =>
                 {
+                    if (this.CurrentPage == null) return;
                     if (await DisplayAlert("", "Foto unwiderruflich löschen?", NorbeTiaLT.Einstellungen.Konstanten.JA, NorbeTiaLT.Einstellungen.Konstanten.NEIN))
                     {
                         Blob foto = (Blob)this.CurrentPage.BindingContext;
