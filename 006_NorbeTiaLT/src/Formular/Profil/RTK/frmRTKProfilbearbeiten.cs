@@ -175,6 +175,7 @@ namespace NorbeTiaLT.Formular.Profil.RTK
                                     {
                                         Log.Information("NTRIP mit Benutzername und Kennwort anfragen");
                                         var TestErgebnis = await ntrip.TestenAsync(p.Mountpoint);
+                                        frmp.Close();
 
                                         if (TestErgebnis)
                                         {
@@ -191,12 +192,14 @@ namespace NorbeTiaLT.Formular.Profil.RTK
                                     }
                                     else
                                     {
+                                        frmp.Close();
                                         await DisplayAlert(string.Empty, string.Format(Texte.RTKProfilBearbeitenAlertMounpointNichtGefunden, p.Mountpoint), Texte.AllgemeinOK);
                                         Log.Error("Mountpoint " + p.Mountpoint + " nicht gefunden");
                                     }
                                 }
                                 else
                                 {
+                                    frmp.Close();
                                     await DisplayAlert(string.Empty, Texte.RTKProfilBearbeitenAlertMounpointNichtAbfragbar, Texte.AllgemeinOK);
                                     Log.Error("Anmeldung fehlgeschlagen. Mountpoints konnten nicht abgefragt werden");
                                 }
@@ -205,12 +208,14 @@ namespace NorbeTiaLT.Formular.Profil.RTK
                             {
                                 Log.Error("Bitte überprüfen Sie Ihre Internetverbindung um den Test abshcließen zu können");
                                 Log.Debug("NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet, aber IXRITRA WebAPi PING gibt keine Antwort");
+                                frmp.Close();
                                 await DisplayAlert(string.Empty, Texte.RTKProfilBearbeitenAlertInternetPrüfen, Texte.AllgemeinOK);
                             }
                         }
                         else
                         {
                             Log.Information("Internet: Nein");
+                            frmp.Close();
                             await DisplayAlert(string.Empty, Texte.RTKProfilBearbeitenAlertKeinInternet, Texte.AllgemeinOK);
                         }
                     }
@@ -303,12 +308,14 @@ namespace NorbeTiaLT.Formular.Profil.RTK
                             {
                                 Log.Error("Bitte überprüfen Sie Ihre Internetverbindung um den Test abshcließen zu können");
                                 Log.Debug("NetworkAccess == Xamarin.Essentials.NetworkAccess.Internet, aber IXRITRA WebAPi PING gibt keine Antwort");
+                                frmp.Close();
                                 await DisplayAlert(string.Empty, Texte.RTKProfilBearbeitenAlertInternetPrüfen, Texte.AllgemeinOK);
                             }
                         }
                         else
                         {
                             Log.Information("Internet: Nein");
+                            frmp.Close();
                             await DisplayAlert(string.Empty, Texte.RTKProfilBearbeitenAlertKeinInternet, Texte.AllgemeinOK);
                         }
                     }
