@@ -201,8 +201,10 @@ namespace NorbeTiaLT.Formular.Profil
 							else
 							{
 								// A misconfigured receiver ends the test here, before the sky plot
-								// opens and without disconnecting the receiver.
+								// opens, and the receiver is disconnected.
+								frmp.Close();
 								await this.DisplayAlert("Konfigurieren Sie Ihre Antenne.",Antenne.KonfigurationsMeldung,"OK");
+								await Antenne.AntenneTrennenAsync();
 								return;
 							}
 
@@ -257,11 +259,12 @@ namespace NorbeTiaLT.Formular.Profil
 					}
 				}
 				// The profile is written on a worker thread so the database update does not block
-				// the UI; any exception is caught and saving continues silently.
+				// the UI; any exception is caught and logged.
 				await Task.Run(() => Klassen.Projektmanager.Instanz.Einstellung.Globalparameter.GNSSProfile.GNSSProfile.Update((GNSSProfil)base.BindingContext));
 			}
 			catch(Exception ex)
 			{
+				logger.Error(ex);
 				
 			}
 			logger.TraceStop(nameof(SpeichernAsync));
