@@ -118,8 +118,8 @@ namespace NorbeTiaLT.Formular.Punktlisten
 #pragma warning restore CS0618 // Typ oder Element ist veraltet
                     List<Berechnungsschritt> lstPunkte = await Projektmanager.Instanz.AktivesProjekt.Berechnungsschritte.GetAll(Projektmanager.Instanz.AktiveBerechnung);
                     // Sorted by zero-padded point number, so "2" comes before "10"; a step with
-                    // null Werte or P1 would throw here.
-                    foreach (Berechnungsschritt itm in lstPunkte.OrderBy(x => x.Werte.P1.PadLeft(15, '0')).ToList())
+                    // null Werte or P1 sorts first.
+                    foreach (Berechnungsschritt itm in lstPunkte.OrderBy(x => x.Werte?.P1?.PadLeft(15, '0')).ToList())
                     {
 #pragma warning disable CS0618 // Typ oder Element ist veraltet
                         lstPunktauswahl.Add(itm);
