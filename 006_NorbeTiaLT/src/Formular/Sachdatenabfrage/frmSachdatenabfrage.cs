@@ -333,7 +333,17 @@ namespace NorbeTiaLT.Formular.Sachdatenabfrage
                     Eingabehilfe_SY.Sachdatenfeld Feldinfo = (Eingabehilfe_SY.Sachdatenfeld)gs.BindingContext;
                     if (!String.IsNullOrWhiteSpace(Feldinfo.Value))
                     {
-                        double d = Convert.ToDouble(Feldinfo.Value);
+                        if (!double.TryParse(Feldinfo.Value, out double d))
+                        {
+                            try
+                            {
+                                gs.Focus();
+                            }
+                            catch (Exception)
+                            {
+                            }
+                            return;
+                        }
                         d = Math.Round(d, Feldinfo.Eigenschaften_Numerisch.NKStellen);
                         Feldinfo.Value = d.ToString();
                         // Clamping runs after rounding, so a value is compared in its rounded
