@@ -84,8 +84,9 @@ namespace NorbeTiaLT.Formular
                 }
                 finally
                 {
-                    // Closes the page only when ShowDialogAsync was not used to open it.
-                    if (AlsShowDialoggestartet == false)
+                    // Closes the page only when ShowDialogAsync was not used to open it and the save
+                    // was accepted.
+                    if (AlsShowDialoggestartet == false && DialogResult == true)
                     {
                         Close();
                     }
@@ -173,7 +174,7 @@ namespace NorbeTiaLT.Formular
                 bool BezeichnungEinfügenErforderlich = true;
 
                 // Only string, int and bool edit types are supported; any other shows an alert and
-                // leaves editor null, which is still added to the panel.
+                // leaves editor null, which is not added to the panel.
                 if (attr.EditType == typeof(string))
                 {
                     var entry = GetEditor();
@@ -226,7 +227,8 @@ namespace NorbeTiaLT.Formular
 
                 if (BezeichnungEinfügenErforderlich)
                     pnlMain.Children.Add(bezeichnung);
-                pnlMain.Children.Add(editor);
+                if (editor != null)
+                    pnlMain.Children.Add(editor);
 
                 if (!attr.IsReadOnly)
                     TabindexDatenfelder++;
