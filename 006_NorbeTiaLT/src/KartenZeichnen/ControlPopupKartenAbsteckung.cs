@@ -51,6 +51,7 @@ namespace NorbeTiaLT.KartenZeichnen {
         private GsNullable<string> _dbSY;
         private GsNullable<string> _dbP1;
         private GsNullable<string> _dbBemerkung;
+        private Berechnungsschritt _letzterSchritt;
 
         public ControlPopupKartenAbsteckung() : base(16, 16) {
             Margin = new Thickness(5);
@@ -346,14 +347,14 @@ namespace NorbeTiaLT.KartenZeichnen {
                     var vPunkt = (Berechnungsschritt)this.BindingContext;
                     var wResult = await formularSymbolcodeAuswahl.StartAsync();
 
-                    // When the setting asks for it, a new symbol code only blanks the remark on
-                    // the button. _dbBemerkung is not changed here, so saving keeps the old remark
-                    // unless the user edits it.
+                    // When the setting asks for it, a new symbol code also blanks the remark as a
+                    // pending edit, so saving stores an empty remark unless the user edits it.
                     if (wResult != vPunkt.Werte.SY || _dbSY.HasValue && _dbSY.Value != wResult) {
                         SetSymbolCodeText(wResult, " *");
                         _dbSY = wResult;
                         if (Projektmanager.Instanz.Einstellung.LokaleEinstellungen.BemerkungNachSyWechselLeeren) {
                             SetBemerkung("", " *");
+                            _dbBemerkung = "";
                         }
                     }
                     Popup.Show();
@@ -426,8 +427,8 @@ namespace NorbeTiaLT.KartenZeichnen {
         }
 
         /// <summary>
-        /// The content panel is given the same binding context. A Berechnungsschritt closes the
-        /// popup at this point. An existing point hides the photo, gallery, edit and rod-height
+        /// The content panel is given the same binding context. A Berechnungsschritt fills in its
+        /// fields, showing pending edits with the suffix. An existing point hides the photo, gallery, edit and rod-height
         /// buttons and fills in its read-only fields.
         /// </summary>
         protected override void OnBindingContextChanged() {
@@ -438,8 +439,24 @@ namespace NorbeTiaLT.KartenZeichnen {
 
             if (this.BindingContext != null) {
                 if (this.BindingContext.GetType() == typeof(Berechnungsschritt)) {
-                    this.Close();
+                    Berechnungsschritt bs = (Berechnungsschritt)this.BindingContext;
+                    if (!ReferenceEquals(bs, _letzterSchritt)) {
+                        _letzterSchritt = bs;
+                        _dbAntennenhöhe = default(GsNullable<decimal>);
+                        _dbSY = default(GsNullable<string>);
+                        _dbP1 = default(GsNullable<string>);
+                        _dbBemerkung = default(GsNullable<string>);
+                    }
+                    btnBearbeiten.IsVisible = true;
+                    btnFoto.IsVisible = true;
+                    btnGallerie.IsVisible = true;
+                    btnStab.IsVisible = true;
+                    SetP1(_dbP1.HasValue ? _dbP1.Value : bs.Werte.P1, _dbP1.HasValue ? " *" : "");
+                    SetSymbolCodeText((_dbSY.HasValue ? _dbSY.Value : bs.Werte.SY) ?? string.Empty, _dbSY.HasValue ? " *" : "");
+                    SetBemerkung(_dbBemerkung.HasValue ? _dbBemerkung.Value : bs.Werte.BEM, _dbBemerkung.HasValue ? " *" : "");
+                    SetAntennenhöhe(_dbAntennenhöhe.HasValue ? (decimal?)_dbAntennenhöhe.Value : bs.Werte.GNSS_AH, _dbAntennenhöhe.HasValue ? " *" : "");
                 } else if (this.BindingContext.GetType() == typeof(Punkt)) {
+                    _letzterSchritt = null;
                     Punkt pkt = (Punkt)this.BindingContext;
                     btnBearbeiten.IsVisible = false;
                     btnFoto.IsVisible = false;
