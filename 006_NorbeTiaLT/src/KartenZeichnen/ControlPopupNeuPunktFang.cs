@@ -167,7 +167,7 @@ namespace NorbeTiaLT.KartenZeichnen
                     // Wurde der Punkt jemals geändert
                     // Dann KEINEM Abspeichern - Der Temppunkt kann aus der Liste gelöscht werden
 
-                        PointEditorManager.Instanz.RemovePoint(DatenbankPunkt.ID);
+                        if (!istAltPunkt()) PointEditorManager.Instanz.RemovePoint(DatenbankPunkt.ID);
                         Popup.SetDialogResult(false);
 
                 }),
@@ -327,7 +327,7 @@ namespace NorbeTiaLT.KartenZeichnen
             if (EditPunkt != null && EditPunkt.Dirty)
             {
                 Log.Information("Punkt bearbeitet; Daher abspeichern");
-                BtnSpeichern_Clicked(sender, e);
+                await SpeichernUndSchließen();
             }
 
             await FormularKarte.Current.BerechnungsschrittAbsteckenAsync(GetBerechnungsschritt());
@@ -363,7 +363,7 @@ namespace NorbeTiaLT.KartenZeichnen
                     FormularKarte.Current.Neuzeichnen();
 
                     // After discarding, the map zooms to the last remaining graphic object. The
-                    // dialog result is set only when such an object exists.
+                    // dialog result is set after the zoom, or at once when no object remains.
                     var Grafik=Projektmanager.Instanz.GrafikAnzeige.GrafikObjekte.LastOrDefault();
                     if (Grafik!=null)
                     {
@@ -374,6 +374,8 @@ namespace NorbeTiaLT.KartenZeichnen
                         });
 
                     }
+                    else
+                        Popup.SetDialogResult(false);
                 }
 
             });
@@ -490,9 +492,14 @@ namespace NorbeTiaLT.KartenZeichnen
 
         private void BtnSpeichern_Clicked(object sender, EventArgs e)
         {
+            _ = SpeichernUndSchließen();
+        }
+
+        private JoinableTask SpeichernUndSchließen()
+        {
             Log.TraceStart(nameof(BtnSpeichern_Clicked));
 
-            _ = ConstGP.JoinableTaskFactory.RunAsync(async () =>
+            return ConstGP.JoinableTaskFactory.RunAsync(async () =>
             {
                 if (DatenbankPunkt != null)
                 {
@@ -771,6 +778,7 @@ namespace NorbeTiaLT.KartenZeichnen
                 
 
                     btnBearbeiten.IsVisible = true;
+                    btnSpeichern.IsVisible = true;
                     SetP1();
                     PositionBeschreiben();
                     SetBemerkung();
@@ -780,17 +788,18 @@ namespace NorbeTiaLT.KartenZeichnen
 
                     _ = ConstGP.JoinableTaskFactory.RunAsync(async () =>
                     {
-                        // ContinueWith uses TaskScheduler.Current, so the colour change runs on
-                        // whatever scheduler is current inside the joinable task.
+                        // ContinueWith uses TaskScheduler.Current, so the continuation runs on
+                        // whatever scheduler is current inside the joinable task. The colour change
+                        // is posted to the main thread.
                         await Projektmanager.Instanz.AktivesProjekt.Blobs.GetTableQuery(DatenbankPunkt).CountAsync().ContinueWith((iAnzahl) =>
                         {
                             if (iAnzahl.Result > 0)
                             {
-                                btnGallerie.BackgroundColor = ConstGP.Farben.AkzentFarbe;
+                                Device.BeginInvokeOnMainThread(() => btnGallerie.BackgroundColor = ConstGP.Farben.AkzentFarbe);
                             }
                             else
                             {
-                                btnGallerie.BackgroundColor = ConstGP.Farben.ControlHintergrundfarbe2;
+                                Device.BeginInvokeOnMainThread(() => btnGallerie.BackgroundColor = ConstGP.Farben.ControlHintergrundfarbe2);
                             }
                         }, TaskScheduler.Current);
                     });
@@ -803,6 +812,7 @@ namespace NorbeTiaLT.KartenZeichnen
                     btnBearbeiten.IsVisible = false;
                     btnGallerie.IsVisible = false;
                     btnAbstecken.IsVisible = false;
+                    btnSpeichern.IsVisible = false;
                     btnPnr.Text = $"PNR: {pkt.PNR}";
                     btnErneutMessen.Text = ConstGP.Texte.PunktAbstecken;
 
