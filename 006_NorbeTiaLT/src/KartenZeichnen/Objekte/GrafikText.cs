@@ -247,7 +247,7 @@ namespace NorbeTiaLT.KartenZeichnen.Objekte
                     string erg = GetGrafikeigenschaftswert(Zeicheneigenschaft_Modellarten);
                     // Each semicolon-separated part becomes one entry, e.g. "a;b" gives ["a","b"].
                     // The list is cached after the first read.
-                    _Modellarten = erg.Split(";").ToList();
+                    _Modellarten = erg == null ? new List<string>() : erg.Split(";").ToList();
                 }
                 return _Modellarten;
             }
