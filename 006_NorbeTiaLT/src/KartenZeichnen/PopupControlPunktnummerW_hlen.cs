@@ -59,9 +59,9 @@ namespace NorbeTiaLT.KartenZeichnen
                 HorizontalOptions = LayoutOptions.Center,
                 Command = new Command(() =>
                 {
-                    // SetCanceled makes the awaited task in ShowAsync throw TaskCanceledException,
-                    // which is turned into an Abbruch result there.
-                    TaskCompletionSource.SetCanceled();
+                    // TrySetCanceled makes the awaited task in ShowAsync throw TaskCanceledException,
+                    // which is turned into an Abbruch result there; taps after completion are ignored.
+                    TaskCompletionSource.TrySetCanceled();
                 })
             };
 
@@ -179,9 +179,9 @@ namespace NorbeTiaLT.KartenZeichnen
 
                 log.Debug("Punktnummer: {@Pnr}", ret);
 
-                // SetResult throws if the source is already completed, so a second tap after the
-                // result was set is not ignored.
-                TaskCompletionSource.SetResult(ret);
+                // TrySetResult does nothing if the source is already completed, so a second tap
+                // after the result was set is ignored.
+                TaskCompletionSource.TrySetResult(ret);
             }
         }
 
