@@ -62,9 +62,10 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.AntennenTest
             Pnr = new Punktnummer(FormularKarte.Current.NächsterBerechnungsschritt.Werte.P1, FormularKarte.Current.NächsterBerechnungsschritt.Werte.OA);
 
             Grid ge = new Grid() { VerticalOptions = LayoutOptions.FillAndExpand };
-            ge.Children.Add(ctrlPunktnummerWählen);
+            ge.Children.Add(ctrlPunktnummerWählen, 1, 0);
             ge.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(4, GridUnitType.Star) });
             ge.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(6, GridUnitType.Star) });
+            ge.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
             ge.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
             ge.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(2, GridUnitType.Star) });
             ge.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
@@ -72,13 +73,13 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.AntennenTest
             ge.Children.Add(new GsMobileLiteLabel("PNR"), 0, 0);
             ge.Children.Add(new GsMobileLiteLabel("Epochen"), 0, 1);
 
-            ge.Children.Add(txtAnzahlEpochen, 1, 0);
-            ge.Children.Add(txtLog, 0, 1);
+            ge.Children.Add(txtAnzahlEpochen, 1, 1);
+            ge.Children.Add(txtLog, 0, 2);
 
             txtLog.VerticalOptions = LayoutOptions.FillAndExpand;
             Grid.SetColumnSpan(txtLog, 2);
 
-            ge.Children.Add(btnStarten, 0, 2);
+            ge.Children.Add(btnStarten, 0, 3);
             Grid.SetColumnSpan(btnStarten, 2);
             btnStarten.Clicked += BtnStarten_Clicked;
 
@@ -106,11 +107,12 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.AntennenTest
             }
 
             // A fresh token source for every run; the previous one is not disposed here.
-            _cts = new CancellationTokenSource();
+            var cts = new CancellationTokenSource();
+            _cts = cts;
             _running = true;
 
-            // Fetched once per run. Every stored measurement gets a suffix on this number, so
-            // repeated cycles produce the same numbers again.
+            // Fetched once per run. Every stored measurement gets a suffix on this number, and
+            // each cycle continues the suffix count so the numbers stay distinct.
             string nächstePunktnummer = await Klassen.Projektmanager.Instanz.GetNächsteFreiePunktnummerAsync("");
 
             // The token only stops the start if it is already cancelled. Once the loop is running,
@@ -122,6 +124,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.AntennenTest
                     // Each cycle drops RTK, waits until the fix is lost, reconnects, and waits for
                     // a fix with KQ2D at most 0.05. It then settles for 30 s, measures twice and
                     // pauses 5 min. It repeats until cancelled or an exception occurs.
+                    int zyklus = 0;
                     while (true)
                     {
                         logger($"trenne RTK");
@@ -132,7 +135,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.AntennenTest
                         while (App.Instance.EpochenAbschluss.HasGPSFix == true)
                         {
                             logger($"warte auf GPS-Fix lost");
-                            await Task.Delay(1000, _cts.Token);
+                            await Task.Delay(1000, cts.Token);
                         }
 
                         logger($"verbinde RTK");
@@ -143,10 +146,10 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.AntennenTest
                         while ((App.Instance.EpochenAbschluss.HasGPSFix == false || App.Instance.EpochenAbschluss.Genauigkeiten.KQ2D > 0.05))
                         {
                             logger($"warte auf GPS-Fix && KQ2D < 0.05");
-                            await Task.Delay(1000, _cts.Token);
+                            await Task.Delay(1000, cts.Token);
                         }
 
-                        await Task.Delay(30 * 1000, _cts.Token);
+                        await Task.Delay(30 * 1000, cts.Token);
                         for (int i = 0; i < 2; i++)
                         {
                             logger($"Starte Messung");
@@ -162,7 +165,7 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.AntennenTest
                             if (Messergebnis != null)
                             {
                                 // For example, a free number "1000" yields "1000.0" and "1000.1".
-                                string tmpnächstePunktnummer = nächstePunktnummer + "." + i.ToString();
+                                string tmpnächstePunktnummer = nächstePunktnummer + "." + (zyklus * 2 + i).ToString();
                                 Berechnungsschritt Schritt = await Projektmanager.Instanz.GetNächsterBerechnungsschrittAsync(NorbeTia.Datenbank.Projekt.Typdefinitionen_BS.Messung, "","","", tmpnächstePunktnummer);
 
                                 Schritt.Werte = await Klassen.Funktionen.FülleBerechnungsschrittAsync(Schritt.Werte, Messergebnis);
@@ -175,11 +178,12 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.AntennenTest
                             if (i < 1) logger($"warte 60 Sekunden für den nächsten Messpunkt");
                             // The pause is also waited after the second measurement, before the
                             // 5-minute wait.
-                            await Task.Delay(30 * 1000, _cts.Token); // 30 Sekunden Pause mit Möglichkeit zum Abbruch
+                            await Task.Delay(30 * 1000, cts.Token); // 30 Sekunden Pause mit Möglichkeit zum Abbruch
                         }
                         
+                        zyklus++;
                         logger($"warte 5 Minunten für den nächsten Messvorgang");
-                        await Task.Delay(TimeSpan.FromMinutes(5), _cts.Token); // 5 Minuten Pause mit Möglichkeit zum Abbruch
+                        await Task.Delay(TimeSpan.FromMinutes(5), cts.Token); // 5 Minuten Pause mit Möglichkeit zum Abbruch
                     }
                 }
                 catch (OperationCanceledException)
@@ -195,9 +199,9 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.AntennenTest
                 {
                     // Reset here as well, so an error or cancellation lets the next click start a
                     // new run.
-                    _running = false;
+                    if (_cts == cts) _running = false;
                 }
-            }, _cts.Token);
+            }, cts.Token);
 
             log.TraceStop(nameof(BtnStarten_Clicked));
         }
