@@ -407,9 +407,10 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Baumerfassung
                 // The six characters removed are the " Meter" suffix added to each entry above, so
                 // "0.5 Meter" (length 9) becomes "0.5". The text was built with ToString under the
                 // current culture, and Parse reads it back under the same culture.
-                double d = double.Parse(erg.Remove(erg.Length - 6, 6));
+                double d = 0;
 
-                _aktuelleBogenschnittBerechnung.ObjektDurchmesser = d;
+                if (double.TryParse(erg.Remove(erg.Length - 6, 6), out d))
+                    _aktuelleBogenschnittBerechnung.ObjektDurchmesser = d;
             }
         }
 
