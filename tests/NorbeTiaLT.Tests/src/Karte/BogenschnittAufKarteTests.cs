@@ -73,7 +73,7 @@ namespace NorbeTiaLT.Tests.Karte
 			return (pnr, p1, p2);
 		}
 
-		private static double Offset(AndroidHost.Sitzung s) => s.AufUi(() => Math.Abs(Projektmanager.Instanz.Einstellung.Globalparameter.LaserDistanzer.Offset));
+		private static double Offset(AndroidHost.Sitzung s) => s.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.LaserDistanzer.Offset);
 
 		/// <summary>The cut of the circles of radius r around P1 and P2 right of P1→P2 (Y east, X north).</summary>
 		private static (double Y, double X) Schnittpunkt(Coordinate p1, Coordinate p2, double r)

@@ -21,7 +21,7 @@ namespace NorbeTiaLT.Tests.Karte
 	{
 		/// <summary>
 		/// Arc intersection: two points 10 m apart, a distance from each; the target lies on both circles whose
-		/// radii are distance + object Ø/2 + |laser offset|, at the mean height of the two points.
+		/// radii are distance + object Ø/2 + laser offset (signed), at the mean height of the two points.
 		/// </summary>
 		[Fact]
 		public void Bogenschnitt_berechnet_das_Ziel_aus_zwei_Strecken()
@@ -41,7 +41,7 @@ namespace NorbeTiaLT.Tests.Karte
 				return r;
 			});
 
-			double radius = 7 + 0.1 + Math.Abs(Projektmanager.Instanz.Einstellung.Globalparameter.LaserDistanzer.Offset);
+			double radius = 7 + 0.1 + Projektmanager.Instanz.Einstellung.Globalparameter.LaserDistanzer.Offset;
 			var ziel = b.Ergebnis.ZielPunkt;
 			Assert.False(b.Ergebnis.WarnungFehler, b.Ergebnis.Meldung);
 			Assert.Equal(radius, Math.Sqrt(Math.Pow(ziel.X - 5710000, 2) + Math.Pow(ziel.Y - 32500000, 2)), 3);
@@ -280,7 +280,7 @@ namespace NorbeTiaLT.Tests.Karte
 				return r;
 			});
 
-			double radius = 6.9 + 0.2 + Math.Abs(Projektmanager.Instanz.Einstellung.Globalparameter.LaserDistanzer.Offset);
+			double radius = 6.9 + 0.2 + Projektmanager.Instanz.Einstellung.Globalparameter.LaserDistanzer.Offset;
 			var ziel = b.Ergebnis.ZielPunkt;
 			Assert.False(b.Ergebnis.WarnungFehler, b.Ergebnis.Meldung);
 			Assert.Equal(radius, Math.Sqrt(Math.Pow(ziel.X - 5710000, 2) + Math.Pow(ziel.Y - 32500000, 2)), 3);

@@ -240,12 +240,12 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Bogenschnitt
             try
             {
                 _log.TraceStart();
-                // Both radii are enlarged by the same amount: half the object diameter plus the
-                // absolute rangefinder offset. For example, a 0.30 diameter and a -0.05 offset add
-                // 0.15 + 0.05 = 0.20 to each measured distance. A negative offset therefore
-                // lengthens the radii just like a positive one.
+                // Both radii are changed by the same amount: half the object diameter plus the
+                // signed rangefinder offset. For example, a 0.30 diameter and a -0.05 offset add
+                // 0.15 - 0.05 = 0.10 to each measured distance. A negative offset therefore
+                // shortens the radii, while a positive one lengthens them.
                 double dOffset = ObjektDurchmesser / 2.0;
-                dOffset += Math.Abs(Projektmanager.Instanz.Einstellung.Globalparameter.LaserDistanzer.Offset);
+                dOffset += Projektmanager.Instanz.Einstellung.Globalparameter.LaserDistanzer.Offset;
                 Formeln.KreisBogenschnitt kb = new Formeln.KreisBogenschnitt();
                 kb.MP1 = Punkt1.GetOrtho();
                 kb.R1 = Strecke1 + dOffset;
