@@ -497,10 +497,9 @@ namespace NorbeTiaLT.Klassen
                                     System.IO.Directory.Move(Daten_alt, System.IO.Path.Combine(App_DataPath, "Daten"));
                                 }
 
+                                // The old folder is deleted only when the app data path has access.
+                                System.IO.Directory.Delete(Datenverzeichnis_alt, true);
                             }
-                            // The old folder is deleted even when the app data path had no access
-                            // and nothing was moved, so its content is lost.
-                            System.IO.Directory.Delete(Datenverzeichnis_alt, true);
                         }
                     }
                     catch (Exception ex)
