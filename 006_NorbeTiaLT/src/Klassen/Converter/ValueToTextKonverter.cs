@@ -12,9 +12,7 @@ namespace NorbeTiaLT.Klassen.Converter
     {
 
         /// <summary>
-        /// Remembers the prefix from the last Convert call, so ConvertBack depends on Convert
-        /// having run first, and one instance shared by bindings with different parameters will
-        /// strip the wrong prefix.
+        /// Holds the prefix built from the parameter of the current Convert or ConvertBack call.
         /// </summary>
         private string Präfix = null;
 
@@ -39,7 +37,11 @@ namespace NorbeTiaLT.Klassen.Converter
         {
             var text = value.ToString(); ;
 
-            // Throws if ConvertBack runs before any Convert, because Präfix is still null then.
+            // The prefix is built from this call's parameter, as in Convert.
+            if (parameter != null && !string.IsNullOrWhiteSpace(parameter.ToString()))
+                Präfix = parameter.ToString() + Environment.NewLine;
+            else
+                Präfix = string.Empty;
             if (Präfix.Length > 0 && text.StartsWith(Präfix))
             {
                 text = text.Substring(Präfix.Length);
