@@ -31,7 +31,7 @@ namespace ExportRenderer
 				Control.SetSelectAllOnFocus (true);
 			}
 
-			if (Element.Keyboard == Keyboard.Numeric && Control != null)
+			if (Element != null && Element.Keyboard == Keyboard.Numeric && Control != null)
 			{
 				bool isSamsungKeyboard = usingSamsungKeyboard ();
 				if (isSamsungKeyboard)
