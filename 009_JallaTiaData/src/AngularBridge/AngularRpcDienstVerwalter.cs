@@ -49,7 +49,7 @@ namespace JallaTia.Data.AngularBridge
                     try
                     {
                         // Die delegierte Ausführung vollzieht der spezifische Dienst!
-                        object ergebnis = await dienst.MethodeAusfuehrenAsync(methodenName, (JsonElement)anfrage.Params);
+                        object ergebnis = await dienst.MethodeAusfuehrenAsync(methodenName, anfrage.Params is JsonElement parameter ? parameter : default);
                         await AntwortSenden(anfrage.Id, ergebnis);
                     }
                     catch (Exception ex)
