@@ -99,6 +99,9 @@ namespace JallaTia.Data.Datenrücktransport.SignalrClient {
                 if (_signalr != null && _signalr.State == HubConnectionState.Connected)
                     return true;
 
+                if (_signalr != null)
+                    await _signalr.DisposeAsync();
+
                 string tK = Konstanten.AppKey;
 
                 _signalr = new HubConnectionBuilder()
