@@ -61,7 +61,7 @@ namespace IXRITRA.XF.Controls
 
     public class ItemClickEventArgs
     {
-        object ClickedItem { get; }
+        public object ClickedItem { get; }
 
         public ItemClickEventArgs(object itm)
         {
