@@ -50,8 +50,8 @@ namespace IXRITRA.XF.Controls
         public ContentPage ParentPage { get; set; }
 
         /// <summary>
-        /// Hosts the popup inside the page's layout panel, reusing a GsPopup already placed there
-        /// instead of adding a second one.
+        /// Hosts the popup inside the page's layout panel, reusing this popup if it is already placed
+        /// there instead of adding it a second time.
         /// </summary>
         void Show(ContentPage page)
         {
@@ -75,8 +75,8 @@ namespace IXRITRA.XF.Controls
                 _layoutParent = (Layout<View>)(page.Content);
             }
             else throw new NotSupportedException("Es werden nur Panels (Stacklayout etc) unterstützt");
-            // If another GsPopup already sits in the panel, that one is shown, not this instance.
-            var s1 = _layoutParent.Children.Where(X => X != null && X.GetType() == typeof(GsPopup)).Select(x => (GsPopup)x).FirstOrDefault();
+            // This instance is added to the panel only if it is not already there; other popups are left alone.
+            var s1 = _layoutParent.Children.Where(X => X != null && X == this).Select(x => (GsPopup)x).FirstOrDefault();
             if (s1 == null)
             { 
                 s1 = this;
@@ -121,8 +121,7 @@ namespace IXRITRA.XF.Controls
 
                 TaskCompletionSource = null;
 
-                // The popup is only detached if it was added here; a reused existing popup stays
-                // in the panel.
+                // The popup is detached after the dialog, also when it was already in the panel.
                 if (_layoutParent.Children.Contains(this))
                 {
                     _layoutParent.Children.Remove(this);
