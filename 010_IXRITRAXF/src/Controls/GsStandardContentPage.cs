@@ -81,8 +81,12 @@ namespace IXRITRA.XF.Controls
                 // Without a current shell nothing is shown and the result is false.
                 if (Shell.Current != null)
                 {
-                    if (_DialogResultTaskCompletionSource == null)
+                    if (_DialogResultTaskCompletionSource == null || _DialogResultTaskCompletionSource.Task.IsCompleted)
+                    {
+                        _DialogResult = null;
+                        PopOnresult = true;
                         _DialogResultTaskCompletionSource = new TaskCompletionSource<bool>();
+                    }
                     if (EigeneRoute == null)
                     {
                         var loc = Shell.Current.CurrentState.Location;
