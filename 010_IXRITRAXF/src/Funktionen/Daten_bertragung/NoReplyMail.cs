@@ -79,11 +79,12 @@ namespace IXRITRA.XF.Funktionen.Datenübertragung
 				}
 
 				IXRITRA.Funktionen.WebApi.MailClient.MailClient.eMailResponseStatus ret = await IXRITRA.Funktionen.WebApi.MailClient.MailClient.SendMailAsync(message);
-				// A MailNotSent result with no recorded exception returns normally, so the caller
-				// sees success.
-				if (ret == IXRITRA.Funktionen.WebApi.MailClient.MailClient.eMailResponseStatus.MailNotSent)
+				// Any result other than MailSent throws, using the recorded exception when there is one.
+				if (ret != IXRITRA.Funktionen.WebApi.MailClient.MailClient.eMailResponseStatus.MailSent)
 					if (IXRITRA.Funktionen.WebApi.MailClient.MailClient.exceptions.Any())
 						throw IXRITRA.Funktionen.WebApi.MailClient.MailClient.exceptions.LastOrDefault();
+					else
+						throw new Exception("Die E-Mail wurde nicht gesendet.");
 			}
 			catch (Exception ex)
 			{
