@@ -161,6 +161,9 @@ namespace NorbeTiaLT.Droid
 					string buffer = null;
 
 					var newData = await Leser.ReadLineAsync();
+					// null: end of stream, the receiver closed the connection.
+					if (newData == null)
+						break;
 					buffer = newData;
 
 					// Blank and whitespace-only lines are neither logged nor raised.
