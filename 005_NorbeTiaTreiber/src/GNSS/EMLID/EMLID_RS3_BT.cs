@@ -167,6 +167,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID
 			logger.Information ("AntenneTrennenAsync");
 			if(Socket != null && AntenneVerbunden == true)
 			{
+				await RTKTrennenAsync ();
 				// Cleared before closing, the same as in the RS2 driver.
 				AntenneVerbunden = false;
 				await Socket.CloseAsync ();

@@ -169,6 +169,7 @@ namespace NorbeTia.Treiber.GNSS.EMLID
             {
                 if (AntenneVerbunden == true)
                 {
+                    await RTKTrennenAsync();
                     AntenneVerbunden = false;
 
                     await Socket.CloseAsync();
