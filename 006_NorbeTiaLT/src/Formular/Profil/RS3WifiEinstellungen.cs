@@ -46,6 +46,7 @@ namespace NorbeTiaLT.Formular.Profil
                         // tell whether the phone joined the wrong network rather than the
                         // antenna's.
                         var ssid = WIFI.SSID;
+                        frmp.Close();
                         await Funktionen.DisplayAlertAsync($"Sie sind mit dem WLAN {ssid} verbunden. Es konnte keine Verbindung mit Ihrer GNSS-Antenne hergestellt werden.", "OK", null);
                     }
                 }
