@@ -33,7 +33,7 @@ namespace JallaTia.Data.AngularBridge
                 ParameterInfo pInfo = zielParameter[i];
 
                 // Suche den Wert im JSON-Objekt anhand des Parameter-Namens
-                if (parameter.TryGetProperty(pInfo.Name, out JsonElement jsonWert))
+                if (parameter.ValueKind != JsonValueKind.Undefined && parameter.TryGetProperty(pInfo.Name, out JsonElement jsonWert))
                 {
                     // Wandle das JSON-Element automatisch in den erforderlichen C#-Typ um
                     aufrufParameter[i] = JsonSerializer.Deserialize(jsonWert.GetRawText(), pInfo.ParameterType);
