@@ -72,6 +72,34 @@ namespace NorbeTiaLT.Tests.Datenbank
         }
 
         [Fact]
+        public async Task Datei_ohne_Datenbank_laesst_das_Projekt_geschlossen_und_neuer_Versuch_oeffnet()
+        {
+            await using var t = new TestProjekt();
+            File.WriteAllText(t.Projekt.Pfad, new string('x', 4096));
+            await Assert.ThrowsAnyAsync<Exception>(() => t.Projekt.OpenAsync());
+            Assert.False(t.Projekt.IsOpen);
+
+            File.WriteAllBytes(t.Projekt.Pfad, new byte[0]);
+            await t.Projekt.OpenAsync();
+            Assert.True(t.Projekt.IsOpen);
+            Assert.NotNull(t.Projekt.Berechnungen);
+            await t.BerechnungAsync();
+            Assert.Single(await t.Projekt.Berechnungen.GetAllAsync());
+        }
+
+        [Fact]
+        public async Task Suche_nach_Punktnummer_uebergeht_Schritte_ohne_P1()
+        {
+            await using var t = await TestProjekt.OffenAsync();
+            var b = await t.BerechnungAsync();
+            var s1 = await t.SchrittAsync(b, "1", 1m, 2m, 3m);
+            await t.SchrittAsync(b, null, 4m, 5m, 6m);
+
+            Assert.Equal(s1.ID, Assert.Single(await t.Projekt.Berechnungsschritte.GetAllByPNR(b, "1")).ID);
+            Assert.Empty(await t.Projekt.Berechnungsschritte.GetAllByPNR(b, null));
+        }
+
+        [Fact]
         public async Task Werte_melden_Aenderungen_mit_Feldnamen_und_Abbruch_stellt_Werte_wieder_her()
         {
             var s = new Berechnungsschritt();

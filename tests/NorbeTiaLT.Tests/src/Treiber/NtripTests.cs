@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using GnssEmpfaenger;
 using NorbeTia.Treiber;
+using NorbeTia.Treiber.GNSS;
 using NorbeTia.Treiber.GNSS.EMLID;
 using NorbeTia.Treiber.NTRIP;
 using NorbeTia.Treiber.Zugangsprofile;
@@ -44,6 +45,34 @@ namespace NorbeTiaLT.Tests.Treiber
                 await antenne.AntenneTrennenAsync();
                 caster.Stop();
                 empfaenger.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task SouthG1_Trennen_beendet_den_NTRIP_Client()
+        {
+            var caster = new Caster { TaktMs = 50 };
+            var rtk = new RTKProfil { IPAdresse = "127.0.0.1", Port = caster.Start(0), Mountpoint = caster.Mountpoint, Benutzername = caster.Benutzer, Kennwort = caster.Kennwort };
+            var socket = new TestSocket();
+            var antenne = new SouthG1(socket, APNProfil.Localhost, rtk);
+            try
+            {
+                Assert.True(await antenne.AntenneVerbindenAsync(new CancellationTokenSource()));
+                Assert.True(await Warten.BisAsync(() => { lock (socket.Bytes) return socket.Bytes.Count > 0; }));
+
+                Assert.True(await antenne.AntenneTrennenAsync());
+                await Task.Delay(300);
+                int vorher;
+                lock (socket.Bytes) vorher = socket.Bytes.Count;
+                await Task.Delay(500);
+
+                lock (socket.Bytes) Assert.Equal(vorher, socket.Bytes.Count);
+                Assert.False(antenne.KorrekturDatenVerbunden);
+            }
+            finally
+            {
+                antenne.NTRIPClient?.StopNTRIP();
+                caster.Stop();
             }
         }
 

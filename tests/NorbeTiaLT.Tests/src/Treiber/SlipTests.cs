@@ -73,6 +73,16 @@ namespace NorbeTiaLT.Tests.Treiber
         }
 
         [Fact]
+        public void SouthG1_liest_Batterie_auch_ohne_Pruefsumme()
+        {
+            var socket = new TestSocket();
+            var antenne = new SouthG1(socket, APNProfil.Localhost, new RTKProfil());
+            socket.Senden("@SIC,,OK,DEVICE.POWER_FREE,OK,87");
+
+            Assert.Equal(87, antenne.BatterieStatus);
+        }
+
+        [Fact]
         public async Task Leica_Batterieabfrage_laeuft_nach_dem_Verbinden()
         {
             // The receiver answers each $PLEIQ/$PLEIS command with $PLEIR and the position query with a POS line.
