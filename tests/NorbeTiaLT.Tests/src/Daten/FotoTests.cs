@@ -68,5 +68,30 @@ namespace NorbeTiaLT.Tests.Daten
 			sitzung.Eingabe("answer 1");
 			Assert.Single(sitzung.Ausführen(() => Projektmanager.Instanz.AktivesProjekt.Blobs.Get(schritt)));
 		}
+
+		/// <summary>The camera cancelled at once leaves the gallery empty ("Foto - 0 / 0"); "senden" has nothing to share and keeps it open.</summary>
+		[Fact]
+		public void Leere_Galerie_sendet_nichts()
+		{
+			using var sitzung = AppStart.Starten();
+			string name = "foto" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			sitzung.Ausführen(async () =>
+			{
+				Projekt p = await Projektmanager.Instanz.ErstelleNeuesProjektAsync(name);
+				await Projektmanager.Instanz.SetAktivesProjektAsync(p);
+				var s = new Berechnungsschritt { BERECHNUNG_ID = Projektmanager.Instanz.AktiveBerechnung.ID, TYP = Typdefinitionen_BS.Messung };
+				s.Werte.P1 = "4712";
+				await p.Berechnungsschritte.InsertAsync(s);
+				await Shell.Current.Navigation.PushAsync(new FormularGalerie(s), false);
+				return true;
+			});
+			sitzung.Eingabe("answer");
+			Assert.Contains("== Foto - 0 / 0 ==", sitzung.Bildschirm());
+
+			sitzung.Eingabe("tap " + AppStart.Nummer(sitzung.Bildschirm(), "senden"));
+			string schirm = sitzung.Bildschirm();
+			Assert.DoesNotContain("Ausnahme", schirm);
+			Assert.Contains("== Foto - 0 / 0 ==", schirm);
+		}
 	}
 }

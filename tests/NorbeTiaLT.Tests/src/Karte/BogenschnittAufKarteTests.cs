@@ -52,6 +52,22 @@ namespace NorbeTiaLT.Tests.Karte
 			});
 		}
 
+		/// <summary>"Bogenschnitt zur Baumerfassung": the trunk Ø chooser cancelled (`back`) leaves the form open.</summary>
+		[Fact]
+		public void Baumerfassung_Stammdurchmesser_abgebrochen()
+		{
+			Schirm.MitEmpfänger("karte-baum-" + Guid.NewGuid().ToString("N"), "RS3 Baum Abbruch", (s, empfaenger) =>
+			{
+				MessenAufKarteTests.Werkzeug(s, "Bogenschnitt zur Baumerfassung");
+				s.Bis("Ø Stamm");
+				s.Tippe("tap " + (s.Nr("Ø Stamm") + 2));
+				s.Tippe("back");
+				string schirm = s.Bildschirm();
+				Assert.DoesNotContain("Ausnahme", schirm);
+				Assert.Contains("== Bogenschnitt zur Baumerfassung ==", schirm);
+			});
+		}
+
 		/// <summary>
 		/// The tool opened from the tool menu, P1 measured and its distance 5 typed, the receiver moved 6 m north, P2 measured
 		/// and distance 5; the point number the target gets and the two positions (UTM).

@@ -38,6 +38,23 @@ namespace NorbeTiaLT.Tests.Karte
 		}
 
 		/// <summary>
+		/// In an empty project "Punkt verwerfen" in the point popup of a point just measured closes the popup (no graphic
+		/// object left to zoom to) and stores no step.
+		/// </summary>
+		[Fact]
+		public void Punkt_verwerfen_schließt_das_Popup()
+		{
+			Schirm.MitEmpfänger("karte-messen-" + Guid.NewGuid().ToString("N"), "RS3 Verwerfen", (s, empfaenger) =>
+			{
+				s.Tippe("tap {[Knopf] messen}");
+				s.Bis("Punkt verwerfen");
+				s.Tippe("tap {Punkt verwerfen}");
+				Schirm.Bis(() => !s.Text().Contains("Punkt verwerfen"));
+				Assert.DoesNotContain(s.Warte(async () => await Projektmanager.Instanz.AktivesProjekt.Berechnungsschritte.GetAllAsync()), x => x.Werte.GNSS_ANZEP != null);
+			});
+		}
+
+		/// <summary>
 		/// The live point stake-out of an old point chosen in the tool menu's "Liste Altpunkte / Absteckung": its "messen"
 		/// measures, and the point popup (it sits in the hidden measuring panel) is on the text screen over the stake-out;
 		/// "Punkt speichern" stores the measurement of that point.
