@@ -3,7 +3,7 @@
 namespace NorbeTiaLT.Droid
 {
 	// Ids of the resources in Resources/ that the code uses (layouts, views, style, drawable); the ids in
-	// Resource.Designer.cs and Resource.2.Designer.cs keep their values.
+	// Resource.Designer.cs and Resource.Xml.Designer.cs keep their values.
 	public partial class Resource
 	{
 		public partial class Drawable
