@@ -12,7 +12,7 @@ using Xunit;
 
 namespace NorbeTiaLT.Tests.Funktionen
 {
-	// Slips of 001 (inventory §4): the SQLite JSON collection, the SQLite file lookup, the geocoder's country.
+	// Faults mended in 001: the SQLite JSON collection, the SQLite file lookup, the geocoder's country.
 	public class SqliteUndGeokodiererTests : IDisposable
 	{
 		public class Eintrag

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace NorbeTiaLT.Tests.Screens
 {
-	// The slips of issue 11, each through the page as the user meets it.
+	// Faults mended in the pages, each tested through the page as the user meets it.
 	[Collection("Xamarin.Forms headless")]
 	public class SlipTests
 	{
