@@ -30,7 +30,7 @@ namespace NorbeTiaLT.Formular.BerechnungsschritteMitteln
 
             var lst = new ListView { ItemTemplate = new DataTemplate(typeof(ctrlMittelungsSchrittAuswahl)), HasUnevenRows = true, BackgroundColor = Farben.ControlHintergrundfarbe };
 
-            var grid = new Grid { Margin = new Thickness(10), ColumnSpacing = 10 };
+            var grid = new Grid { Margin = new Thickness(Größen.Spacing), ColumnSpacing = Größen.Spacing };
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
             grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             int zeile = 0;
@@ -50,7 +50,7 @@ namespace NorbeTiaLT.Formular.BerechnungsschritteMitteln
             Zeile("dS (alt)", nameof(BerechnungsschrittMittelung.DS));
             Zeile("dZ (alt)", nameof(BerechnungsschrittMittelung.DZ));
 
-            var btnSpeichern = new Button { Text = Texte.PunktPunktSpeichern, Margin = new Thickness(10) };
+            var btnSpeichern = new Button { Text = Texte.PunktPunktSpeichern, Margin = new Thickness(Größen.Spacing) };
             btnSpeichern.Clicked += async (s, e) =>
             {
                 Speichern = true;
