@@ -12,7 +12,7 @@ namespace NorbeTiaLT.Klassen
 
         public static void ClearGelesenStatus()
         {
-            Preferences.Set(GelesenSchlüssel, (string)null);
+            Preferences.Set(GelesenSchlüssel, null);
         }
     }
 }
