@@ -3,7 +3,7 @@ using NorbeTia.Formeln;
 using NorbeTia.Formeln.Formeln;
 using Xunit;
 
-namespace NorbeTiaLT.Tests
+namespace NorbeTiaLT.Tests.Formeln
 {
     // 004 NorbeTiaFormeln. Coordinates: Y east, X north, directions in radians from X towards Y
     // (gon via Helfer). Qstr stays 1 (its default); no test changes it.
