@@ -16,9 +16,9 @@ using Xunit;
 
 namespace NorbeTiaLT.Tests.Treiber
 {
-    // One test per mended slip of the drivers (NTRIP buffer and mean rounding: see NtripTests, MessungTests).
+    // One test per mended fault of the drivers (NTRIP buffer and mean rounding: see NtripTests, MessungTests).
     [Collection("Treiber")]
-    public class SlipTests
+    public class TreiberFehlerTests
     {
         [Fact]
         public void RS3_BT_Strom_der_mit_GNETC_beginnt_liefert_Epochen()

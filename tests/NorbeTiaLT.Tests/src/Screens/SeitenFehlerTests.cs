@@ -19,7 +19,7 @@ namespace NorbeTiaLT.Tests.Screens
 {
 	// Faults mended in the pages, each tested through the page as the user meets it.
 	[Collection("Xamarin.Forms headless")]
-	public class SlipTests
+	public class SeitenFehlerTests
 	{
 		static object Feld(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
