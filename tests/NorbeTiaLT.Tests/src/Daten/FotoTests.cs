@@ -32,17 +32,7 @@ namespace NorbeTiaLT.Tests.Daten
 		public void Galerie_des_Schritts_nimmt_auf_teilt_und_loescht()
 		{
 			using var sitzung = AppStart.Starten();
-			string name = "foto" + Guid.NewGuid().ToString("N").Substring(0, 6);
-			Berechnungsschritt schritt = sitzung.Ausführen(async () =>
-			{
-				Projekt p = await Projektmanager.Instanz.ErstelleNeuesProjektAsync(name);
-				await Projektmanager.Instanz.SetAktivesProjektAsync(p);
-				var s = new Berechnungsschritt { BERECHNUNG_ID = Projektmanager.Instanz.AktiveBerechnung.ID, TYP = Typdefinitionen_BS.Messung };
-				s.Werte.P1 = "4711";
-				await p.Berechnungsschritte.InsertAsync(s);
-				await Shell.Current.Navigation.PushAsync(new FormularGalerie(s), false);
-				return s;
-			});
+			Berechnungsschritt schritt = GalerieÖffnen(sitzung, "4711");
 			// an empty gallery starts the camera at once
 			Assert.Contains("Foto aufnehmen", sitzung.Bildschirm());
 			sitzung.Eingabe("answer " + Bild(SKColors.Orange));
@@ -69,22 +59,28 @@ namespace NorbeTiaLT.Tests.Daten
 			Assert.Single(sitzung.Ausführen(() => Projektmanager.Instanz.AktivesProjekt.Blobs.Get(schritt)));
 		}
 
+		/// <summary>A new project with one measured step PNR, its photo gallery opened.</summary>
+		private static Berechnungsschritt GalerieÖffnen(AndroidHost.Sitzung sitzung, string pnr)
+		{
+			string name = "foto" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			return sitzung.Ausführen(async () =>
+			{
+				Projekt p = await Projektmanager.Instanz.ErstelleNeuesProjektAsync(name);
+				await Projektmanager.Instanz.SetAktivesProjektAsync(p);
+				var s = new Berechnungsschritt { BERECHNUNG_ID = Projektmanager.Instanz.AktiveBerechnung.ID, TYP = Typdefinitionen_BS.Messung };
+				s.Werte.P1 = pnr;
+				await p.Berechnungsschritte.InsertAsync(s);
+				await Shell.Current.Navigation.PushAsync(new FormularGalerie(s), false);
+				return s;
+			});
+		}
+
 		/// <summary>The camera cancelled at once leaves the gallery empty ("Foto - 0 / 0"); "senden" has nothing to share and keeps it open.</summary>
 		[Fact]
 		public void Leere_Galerie_sendet_nichts()
 		{
 			using var sitzung = AppStart.Starten();
-			string name = "foto" + Guid.NewGuid().ToString("N").Substring(0, 6);
-			sitzung.Ausführen(async () =>
-			{
-				Projekt p = await Projektmanager.Instanz.ErstelleNeuesProjektAsync(name);
-				await Projektmanager.Instanz.SetAktivesProjektAsync(p);
-				var s = new Berechnungsschritt { BERECHNUNG_ID = Projektmanager.Instanz.AktiveBerechnung.ID, TYP = Typdefinitionen_BS.Messung };
-				s.Werte.P1 = "4712";
-				await p.Berechnungsschritte.InsertAsync(s);
-				await Shell.Current.Navigation.PushAsync(new FormularGalerie(s), false);
-				return true;
-			});
+			GalerieÖffnen(sitzung, "4712");
 			sitzung.Eingabe("answer");
 			Assert.Contains("== Foto - 0 / 0 ==", sitzung.Bildschirm());
 
