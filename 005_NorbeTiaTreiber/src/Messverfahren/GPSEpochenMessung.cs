@@ -255,9 +255,9 @@ namespace NorbeTia.Treiber.Messverfahren
                 await Task.Run(() =>
                 {
                     Antenne.GPSHandler.OnEpochComplete += GPSHandler_OnEpochComplete;
-                    // Also ends when an event-handler check has aborted the measurement, otherwise
-                    // this loop would wait forever.
-                    while (lstGGA.Count < Einstellung.AnzahlEpochen && !LetztesMessergebnis.IstAbgebrochen)
+                    // Also ends when an event-handler check has aborted the measurement or Stopp has
+                    // ended it (no more fixes arrive then), otherwise this loop would wait forever.
+                    while (lstGGA.Count < Einstellung.AnzahlEpochen && !LetztesMessergebnis.IstAbgebrochen && _IsRunning)
                     {
                         Thread.Sleep(100);
                         if (NachmessungAbbrechen)

@@ -43,5 +43,32 @@ namespace NorbeTiaLT.Tests.Treiber
                 empfaenger.Stop();
             }
         }
+
+        [Fact]
+        public async Task Stopp_beendet_auch_die_laufende_Nachmessung()
+        {
+            var empfaenger = new Empfaenger { TaktMs = 100, Breite = 51.5123457, Laenge = 9.0 };
+            int port = empfaenger.Start(0);
+            var antenne = new BTNMEA(new TCP("127.0.0.1:" + port, null));
+            var messung = new GPSEpochenMessung(antenne);
+            messung.Einstellung.AnzahlEpochen = 4;
+            // a limit far below the 5 mm circle: the re-measurement keeps dropping fixes and waits for new ones
+            messung.Einstellung.NachmessungsDurchläufe = 100;
+            messung.Einstellung.NachmessungGrenzwert = 0.0001;
+            try
+            {
+                Assert.True(await antenne.AntenneVerbindenAsync(new CancellationTokenSource()));
+                var lauf = messung.StartenAsync();
+                Assert.True(SpinWait.SpinUntil(() => messung.Nachmessung, 10000));
+                messung.Stopp();
+                Assert.Same(lauf, await Task.WhenAny(lauf, Task.Delay(10000)));
+                Assert.True(SpinWait.SpinUntil(() => !messung.Nachmessung, 5000));
+            }
+            finally
+            {
+                await antenne.AntenneTrennenAsync();
+                empfaenger.Stop();
+            }
+        }
     }
 }
