@@ -312,6 +312,7 @@ namespace NorbeTiaLT
                                             Log.Information("g8.EinstellungenNachladenUndImportierenAsync");
                                             await g8.EinstellungenNachladenUndImportierenAsync();
                                             await g8.CloseAsync();
+                                            RpcErfolgreich = true;
                                         }
                                     }
                                     else
@@ -320,7 +321,6 @@ namespace NorbeTiaLT
                                         Log.Information("Verbindung konnte nicht hergestellt werden.");
                                     }
                                 }
-                                RpcErfolgreich = true;
                             }
                             catch (Exception ex)
                             {

@@ -132,6 +132,12 @@ namespace NorbeTiaLT.Tests.Daten
 				string xml = System.Text.Encoding.UTF8.GetString(await pelnomex.DownloadAsync());
 				Assert.Contains("<string>P1=101</string>", xml);
 
+				// with the desktop program's RPC address, which does not answer: the web exchange takes it
+				using var rpc = new IXRITRA.Funktionen.QrCodeAustausch.QrCodeAustausch<byte[]>("GMLTP");
+				bild = QrBild(sitzung, rpc.GetQrCodeData("RPC=127.0.0.1:1"));
+				Assert.Null(Exportieren(sitzung, p, 2, 0));
+				Assert.Contains("<string>P1=101</string>", System.Text.Encoding.UTF8.GetString(await rpc.DownloadAsync()));
+
 				// PC program: the chosen file with its name under "GMLTDA"
 				using var pc = new IXRITRA.Funktionen.QrCodeAustausch.QrCodeAustausch<Tuple<string, byte[]>>("GMLTDA");
 				bild = QrBild(sitzung, pc.GetQrCodeData());
