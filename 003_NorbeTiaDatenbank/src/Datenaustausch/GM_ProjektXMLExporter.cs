@@ -172,14 +172,14 @@ namespace NorbeTia.Datenbank.Datenaustausch
                         }
                     }
                     Stapel.GM_Berechnungen.Add(lstBerechnung);
-
-                    // The shared lstFotos instance is added once, after the first calculation
-                    // while photos exist.
-                    if (lstFotos.Berechnungsschritte.Any() && !Stapel.GM_Berechnungen.Contains(lstFotos))
-                    {
-                        Stapel.GM_Berechnungen.Add(lstFotos);
-                    }
                 }
+            }
+
+            // The shared lstFotos instance is added once, after the calculations, while photos
+            // exist; so project photos are kept in a project without calculations too.
+            if (lstFotos.Berechnungsschritte.Any() && !Stapel.GM_Berechnungen.Contains(lstFotos))
+            {
+                Stapel.GM_Berechnungen.Add(lstFotos);
             }
 
             XmlSerializer ser = new XmlSerializer(ret.GetType());

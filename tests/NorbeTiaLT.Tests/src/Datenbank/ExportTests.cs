@@ -130,6 +130,16 @@ namespace NorbeTiaLT.Tests.Datenbank
         }
 
         [Fact]
+        public async Task GM_XML_schreibt_Projektfotos_auch_ohne_Berechnung()
+        {
+            await using var t = await TestProjekt.OffenAsync("Leer");
+            await t.Projekt.Blobs.InsertAsync(new Blob { BerechnungsschrittID = -1, TYP = Blob.eType.Foto, Datum = new DateTime(2024, 1, 2, 3, 4, 5), Data = new byte[] { 1 } });
+            string ziel = Path.Combine(t.Ordner, "gm.xml");
+            await new GM_ProjektXMLExporter(t.Projekt, null).ExportAsync(ziel, "489");
+            Assert.Contains("FOTO=P-Leer_20240102_030405.jpg", File.ReadAllText(ziel));
+        }
+
+        [Fact]
         public async Task Kivid_XML_wird_geschrieben()
         {
             await using var t = await KleinesProjektAsync();
