@@ -68,10 +68,10 @@ namespace NorbeTia.Datenbank.Datenaustausch.NorbeTia1
                             }
                         }
 
-                        // The first row with fewer than 4 fields ends the whole import.
+                        // A row with fewer than 4 fields, such as a heading, is skipped.
                         if (ParseList.Count < 4)
                         {
-                            break;
+                            continue;
                         }
 
                         // Line rows use fixed columns: east in characters 0-11 and north in 13-23.

@@ -35,6 +35,7 @@ namespace NorbeTiaLT.Tests.Datenbank
         {
             string text =
                 "P100         |32512345,678|5600000,123|101,500\r\n" +
+                "Vermessung Musterstrasse 12, Blatt 2\r\n" + // a heading row is skipped, the rows after it are read
                 "L1           |32512345.678 5600000.123|32512355.500 5600010.000|0\r\n" +
                 "P101         |32512355,500|5600010,000|102,250\r\n";
             var imp = new PktNorbetia1Import("auftrag.txt", B(text));
