@@ -318,5 +318,16 @@ namespace NorbeTiaLT.Tests.Karte
 			Assert.InRange(oben - (bild.Height - 1 - unten), -2, 2);
 			Assert.InRange(links - (bild.Width - 1 - rechts), -2, 2);
 		}
+
+		/// <summary>A symbol's style as usually written, with spaces after the semicolons and a unit on the width.</summary>
+		[Fact]
+		public void Symbolstil_mit_Leerzeichen_und_Einheit_wird_gelesen()
+		{
+			var stil = NorbeTiaLT.KartenZeichnen.Objekte.SVG.CSS.Parse("fill:none; stroke:none; stroke-width: 2px");
+			Assert.True(stil.TryGetValue("stroke", out string strich));
+			Assert.Equal("none", strich);
+			Assert.True(stil.TryGetValue("stroke-width", out string breite));
+			Assert.Equal("2", breite);
+		}
 	}
 }

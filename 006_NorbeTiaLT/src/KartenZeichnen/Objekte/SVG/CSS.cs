@@ -69,14 +69,14 @@ namespace NorbeTiaLT.KartenZeichnen.Objekte.SVG {
             }
 
             // Only parts with exactly one colon are kept, so a value containing a colon is
-            // dropped. Keys and values are not trimmed ("fill: red" stores " red"), and a later
-            // duplicate key overwrites an earlier one.
+            // dropped. Keys are trimmed ("a; fill: red" stores "fill"), values are not (" red"),
+            // and a later duplicate key overwrites an earlier one.
             foreach (var v in value.Split(';'))
             {
                 var val = v.Split(':');
                 if (val.Length == 2)
-                    if (!result.Styles.TryAdd(val[0], val[1]))
-                        result.Styles[val[0]] = val[1];
+                    if (!result.Styles.TryAdd(val[0].Trim(), val[1]))
+                        result.Styles[val[0].Trim()] = val[1];
             }
             return result;
         }
