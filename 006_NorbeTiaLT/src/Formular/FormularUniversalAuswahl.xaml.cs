@@ -77,17 +77,17 @@ namespace NorbeTiaLT.Formular
                 _gridControl.Children.Add(i);
             }
 
-            // All button options share a single Auto row; each button goes into the last row, so
-            // with several buttons they overlap in the same cell.
+            // Each button option gets an Auto row of its own, so several buttons stand one below
+            // the other.
             if (Option != null && Option.Where(x => x.AlsButton == true).Any())
             {
-                _gridControl.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
                 foreach
                     (UniversalOptionItem o in
                     from o in Option
                     where o.AlsButton == true
                     select o)
                 {
+                    _gridControl.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Auto) });
                     GsMobileButton Button = new GsMobileButton(Klassen.Konstanten.Farben.Orange, NamedSize.Medium);
                     Button.Text = o.Bezeichnung;
                     if (o.IconImageSource is not null)

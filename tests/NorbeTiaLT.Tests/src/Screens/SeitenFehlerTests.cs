@@ -44,6 +44,16 @@ namespace NorbeTiaLT.Tests.Screens
 		}
 
 		[Fact]
+		public void Universalliste_stellt_mehrere_Knoepfe_untereinander()
+		{
+			using var s = AppStart.Starten();
+			var optionen = new[] { new UniversalOptionItem("Eins") { AlsButton = true }, new UniversalOptionItem("Zwei") { AlsButton = true } };
+			var zeilen = s.AufUi(() => ((Grid)Feld(new FormularUniversalAuswahl("Liste", "", optionen, null, new ObservableCollection<UniversalAuswahlItem>()), "_gridControl"))
+				.Children.OfType<NorbeTiaLT.Controls.GsMobileButton>().Select(Grid.GetRow).ToList());
+			Assert.Equal(2, zeilen.Distinct().Count());
+		}
+
+		[Fact]
 		public void Neuer_Punkt_in_leerer_Berechnung()
 		{
 			using var s = Schirm.ProjektÖffnen("scr-leer");
