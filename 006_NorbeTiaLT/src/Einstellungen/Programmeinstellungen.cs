@@ -447,8 +447,10 @@ public class Programmeinstellungen
                 log.Information("Schließe vorhandene Datebank");
                 string Pfad = CnKonfig.DatabasePath;
 
-                // The database is closed first so its file can be overwritten.
+                // The database is closed first so its file can be overwritten, and cleared, so
+                // that LadenAsync opens the new file.
                 CnKonfig.Close();
+                CnKonfig = null;
                 log.Debug($"Schreibe Byte[{b.Length}] {Pfad.Length}");
                 File.WriteAllBytes(Pfad, b);
                 log.Information("Lade Konfigurations-Verzeichnis erneut " + Path.GetDirectoryName(Pfad));
