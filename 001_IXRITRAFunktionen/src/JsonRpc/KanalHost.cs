@@ -174,11 +174,16 @@ namespace IXRITRA.Funktionen.JsonRpc
 
 
         /// <summary>
-        /// Only requests cancellation. Before the first start it does nothing.
+        /// Requests cancellation and stops the listener, so a waiting AcceptTcpClient ends and the
+        /// port is closed. Before the first start it does nothing.
         /// </summary>
         public void Stop()
         {
-            if (this._serverCts != null) this._serverCts.Cancel();
+            if (this._serverCts != null)
+            {
+                this._serverCts.Cancel();
+                this._TcpListener.Stop();
+            }
         }
     }
 }
