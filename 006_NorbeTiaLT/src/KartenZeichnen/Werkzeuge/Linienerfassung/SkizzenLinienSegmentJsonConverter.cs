@@ -14,10 +14,9 @@ namespace NorbeTiaLT.KartenZeichnen.Werkzeuge.Linienerfassung
         {
             SkizzenLinienSegment erg = new SkizzenLinienSegment();
 
-            // Reads until the reader's data is exhausted rather than stopping at this object's
-            // EndObject, so it relies on each segment being read from its own buffer; inside a
-            // larger document it would consume following tokens.
-            while (reader.Read())
+            // Reads up to this object's EndObject, so a segment inside a larger document leaves
+            // the following tokens to the serializer.
+            while (reader.Read() && reader.TokenType != JsonTokenType.EndObject)
             {
                 switch (reader.TokenType)
                 {
