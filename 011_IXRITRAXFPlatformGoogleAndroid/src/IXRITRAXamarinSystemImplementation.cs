@@ -289,7 +289,9 @@ namespace IXRITRA.XF.Platform.GoogleAndroid
 
 		public HttpClientHandler GetIgnoreSSLClientHandler()
 		{
-			return new IgnoreSSLClientHandler();
+			// The server certificate is checked as usual; a handler that accepts every certificate
+			// would expose the user token to anyone in between.
+			return new HttpClientHandler();
 		}
 
 		public void BluetoothSystemEinstellungen()
