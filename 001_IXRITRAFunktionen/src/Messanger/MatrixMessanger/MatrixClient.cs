@@ -18,7 +18,8 @@ namespace IXRITRA.Funktionen.Messanger.MatrixMessanger
 	public class MatrixClient
 	{
 
-		static string tokenIxritraBot = "MATRIX_ACCESS_TOKEN";
+		// The bot's access token comes from the setting MATRIX_ACCESS_TOKEN and is not kept in the source.
+		static string tokenIxritraBot = Environment.GetEnvironmentVariable("MATRIX_ACCESS_TOKEN");
 		static string raumIdNorbeTiaLT = "!RAUM_ID_1:matrix.org";
 		static string raumIdGTG = "!RAUM_ID_2:matrix.org";
 		static string raumIdGEOWERT = "!RAUM_ID_3:matrix.org";
