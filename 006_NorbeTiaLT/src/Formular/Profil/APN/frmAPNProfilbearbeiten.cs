@@ -75,9 +75,9 @@ namespace NorbeTiaLT.Formular.Profil.APN
         }
 
         /// <summary>
-        /// Every comma typed into the password field is replaced by a dot. Writing Text raises
-        /// TextChanged again, but the second pass finds no comma and leaves the text as it is. A
-        /// null Text would throw here.
+        /// Replaces every comma by a dot. No field is attached to it: the password keeps its commas.
+        /// Writing Text raises TextChanged again, but the second pass finds no comma and leaves
+        /// the text as it is. A null Text would throw here.
         /// </summary>
         private void Txt_IP_TextChanged(object sender, TextChangedEventArgs e) => ((GsEntryBox)sender).Text = ((GsEntryBox)sender).Text.Replace(",", ".");
     }
