@@ -668,7 +668,8 @@ namespace IXRITRA.Funktionen.Datenbank.SQLite
 
         private static string ParseConstantExpression(ConstantExpression expression)
         {
-            return expression.Type == typeof(string) ? $"'{expression.Value?.ToString()?.Replace("'", "''")}'" : expression.Value!.ToString()!;
+            // Numbers are written as SQL reads them, with a dot, whatever the device's culture.
+            return expression.Type == typeof(string) ? $"'{expression.Value?.ToString()?.Replace("'", "''")}'" : Convert.ToString(expression.Value, System.Globalization.CultureInfo.InvariantCulture)!;
         }
     }
 }

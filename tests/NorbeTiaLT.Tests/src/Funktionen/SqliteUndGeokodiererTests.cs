@@ -19,6 +19,7 @@ namespace NorbeTiaLT.Tests.Funktionen
 		{
 			public long Id { get; set; }
 			public string Name { get; set; }
+			public double Wert { get; set; }
 		}
 
 		private readonly string datei = Path.Combine(Path.GetTempPath(), "nt-nosqlite-" + Guid.NewGuid().ToString("N") + ".db");
@@ -52,9 +53,16 @@ namespace NorbeTiaLT.Tests.Funktionen
 		public void Find_mit_lokaler_Variable_vergleicht_den_Wert()
 		{
 			var c = db.Cn.GetCollection<Eintrag>("Eintraege");
-			c.InsertBulk(new[] { new Eintrag { Name = "A" }, new Eintrag { Name = "B" } }.ToList());
+			c.InsertBulk(new[] { new Eintrag { Name = "A", Wert = 1.25 }, new Eintrag { Name = "B", Wert = 2.5 } }.ToList());
 			string name = "B";
 			Assert.Equal("B", Assert.Single(c.Find(x => x.Name == name)).Name);
+
+			// a number on a German device
+			double grenze = 1.5;
+			var kultur = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try { Assert.Equal("B", Assert.Single(c.Find(x => x.Wert > grenze)).Name); }
+			finally { System.Globalization.CultureInfo.CurrentCulture = kultur; }
 		}
 
 		[Fact]
