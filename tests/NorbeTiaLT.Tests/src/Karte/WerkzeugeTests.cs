@@ -329,5 +329,16 @@ namespace NorbeTiaLT.Tests.Karte
 			Assert.True(stil.TryGetValue("stroke-width", out string breite));
 			Assert.Equal("2", breite);
 		}
+
+		/// <summary>Sketch segments read one after the other from one document, as a list.</summary>
+		[Fact]
+		public void Skizzensegmente_einer_Liste_werden_je_fuer_sich_gelesen()
+		{
+			var opt = new System.Text.Json.JsonSerializerOptions();
+			opt.Converters.Add(new SkizzenLinienSegmentJsonConverter());
+			var segmente = System.Text.Json.JsonSerializer.Deserialize<System.Collections.Generic.List<SkizzenLinienSegment>>("[{\"P1ID\":1,\"P2ID\":2},{\"P1ID\":3}]", opt);
+			Assert.Equal(new[] { 1, 3 }, segmente.Select(s => s.P1.ID));
+			Assert.Null(segmente[1].P2);
+		}
 	}
 }
