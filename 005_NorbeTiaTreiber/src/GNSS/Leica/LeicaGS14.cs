@@ -233,25 +233,30 @@ public class LeicaGS14 : BasisGNSS
         });
         this.Socket.TextEmpfangen += Socket_WaitForReturnHandler;
 
-        await Task.Run(async () =>
+        try
         {
-            log.Information("WriteLineAsync");
-            await this.Socket.WriteLineAsync(cmd);
-            DateTime dt = DateTime.Now;
-            log.Information("Warte auf Antwort");
-            // Checks every 50 ms. The wait is measured from after the write completes, not from
-            // the call.
-            while (Rückgabe == false && DateTime.Now.Subtract(dt).TotalSeconds < TimeOut)
+            await Task.Run(async () =>
             {
-                log.Debug("Warte auf Antwort");
-                await Task.Delay(50);
-            }
-        });
-
-        // Socket_Autoreceive must be reattached here on every path after subscribing, otherwise
-        // position lines stop reaching the app.
-        this.Socket.TextEmpfangen -= Socket_WaitForReturnHandler;
-        this.Socket.TextEmpfangen += Socket_Autoreceive;
+                log.Information("WriteLineAsync");
+                await this.Socket.WriteLineAsync(cmd);
+                DateTime dt = DateTime.Now;
+                log.Information("Warte auf Antwort");
+                // Checks every 50 ms. The wait is measured from after the write completes, not from
+                // the call.
+                while (Rückgabe == false && DateTime.Now.Subtract(dt).TotalSeconds < TimeOut)
+                {
+                    log.Debug("Warte auf Antwort");
+                    await Task.Delay(50);
+                }
+            });
+        }
+        finally
+        {
+            // Socket_Autoreceive must be reattached here on every path after subscribing, also
+            // when the write throws, otherwise position lines stop reaching the app.
+            this.Socket.TextEmpfangen -= Socket_WaitForReturnHandler;
+            this.Socket.TextEmpfangen += Socket_Autoreceive;
+        }
 
         // After a match, this pause leaves time for the reply forwarded to CheckNMEAAsync to be
         // processed, for example the DCT reply that sets Modembezeichnung, before the next command

@@ -96,6 +96,15 @@ namespace NorbeTiaLT.Tests.Treiber
             Assert.True(timer.Enabled);
             Assert.Contains(socket.Zeilen, z => z.StartsWith("$PLEIQ,BAT"));
             timer.Stop();
+
+            // a command whose write throws (the connection dropped) leaves the receiver's lines still reaching the app
+            socket.Antwort = z => throw new System.IO.IOException("getrennt");
+            await Assert.ThrowsAsync<System.IO.IOException>(() => antenne.RTKTrennenAsync());
+            int epochen = 0;
+            antenne.GPSHandler.OnEpochComplete += (s, e) => epochen++;
+            foreach (var z in new Empfaenger { Streuung = 0 }.Epoche(DateTime.UtcNow, 0).Append("$GNGSA"))
+                socket.Senden(z);
+            Assert.True(await Warten.BisAsync(() => epochen > 0, 5));
         }
 
         [Fact]
