@@ -340,7 +340,7 @@ public class LeicaGS14 : BasisGNSS
         if (APNProfil.APN != "localhost")
         {
             await WriteLineAsyncWaitForReturnAsync("$PLEIS,RTK,2,0,3");
-            if (this.Treiber == eGNSSTreiber.LeicaGS18)
+            if (this.Treiber == eGNSSTreiber.LeicaGS18 || this.Treiber == eGNSSTreiber.LeicaGS18_Tilt)
                 await WriteLineAsyncWaitForReturnAsync("$PLEIS,DPM,112," + Modembezeichnung + ",3");
             else
                 await WriteLineAsyncWaitForReturnAsync("$PLEIS,DPM,102," + Modembezeichnung + ",3");
