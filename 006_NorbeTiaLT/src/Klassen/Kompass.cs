@@ -55,12 +55,13 @@ public class Kompass : gsBindableBase, IDisposable
     {
         this._log.TraceStart();
 
-        // The last known location can be null; declination then stays at its previous value, 0 on
-        // first start.
-        Xamarin.Essentials.Location geolocation = await Geolocation.GetLastKnownLocationAsync();
-
         try
         {
+            // The last known location can be null; declination then stays at its previous value, 0
+            // on first start. Without location permission or service the call throws, and the
+            // compass still starts below.
+            Xamarin.Essentials.Location geolocation = await Geolocation.GetLastKnownLocationAsync();
+
             if (geolocation != null)
             {
                 this._log.Information("berechne Deklination");
