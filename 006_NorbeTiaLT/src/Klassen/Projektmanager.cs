@@ -265,7 +265,9 @@ namespace NorbeTiaLT.Klassen
                 Log.TraceStart();
 
                 // The field is set before opening, so the project counts as active even if opening
-                // throws. All errors here are logged and swallowed.
+                // throws. All errors here are logged and swallowed. A step of another project is
+                // not kept.
+                if (_AktivesProjekt != prj) Instanz.AktuellerSchritt = null;
                 _AktivesProjekt = prj;
                 await prj.OpenAsync();
 
@@ -293,8 +295,8 @@ namespace NorbeTiaLT.Klassen
                     await ErstenBerechnungsschrittErstellenAsync();
                 }
 
-                // The current step is kept when one already exists. This includes a step left over
-                // from a previously active project.
+                // The current step is kept when one already exists, that is when the same project
+                // is opened again or its first step was just created.
                 if (Instanz.AktuellerSchritt == null)
                     Instanz.AktuellerSchritt = (await Instanz.AktivesProjekt.Berechnungsschritte.GetAll(Instanz.AktiveBerechnung)).LastOrDefault();
 

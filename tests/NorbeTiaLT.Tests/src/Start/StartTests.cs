@@ -166,13 +166,17 @@ namespace NorbeTiaLT.Tests.Start
 			Assert.Equal(typeof(FormularVerbindungZurAntenne), OberstePage(sitzung));
 			sitzung.Ausführen(async () => { await Shell.Current.Navigation.PopToRootAsync(); return true; });
 
-			// open through the tapped item's actions
+			// open through the tapped item's actions, after another project with its current step was open
+			var fremd = NorbeTiaLT.Tests.Karte.KartenseiteTests.ProjektMitPunkt(sitzung, "9001", 32500000m, 5710000m);
+			sitzung.AufUi(() => Projektmanager.Instanz.AktuellerSchritt = fremd);
 			Task öffnen = sitzung.AufUi(() => formular.ProjektAktionAsync(projekt));
 			WartenAuf(sitzung, Konstanten.Texte.Öffnen);
 			Assert.Null(sitzung.Eingabe("answer " + Konstanten.Texte.Öffnen));
 			await öffnen;
 			Assert.Same(projekt, Projektmanager.Instanz.AktivesProjekt);
 			Assert.NotNull(Projektmanager.Instanz.AktiveBerechnung);
+			Assert.NotNull(Projektmanager.Instanz.AktuellerSchritt);
+			Assert.NotSame(fremd, Projektmanager.Instanz.AktuellerSchritt);
 			Assert.Equal(typeof(FormularVerbindungZurAntenne), OberstePage(sitzung));
 			sitzung.Ausführen(async () => { await Shell.Current.Navigation.PopToRootAsync(); return true; });
 
