@@ -95,14 +95,13 @@ namespace NorbeTia.Formeln.Formeln
                 {
                     // Spezialwerte herstellen für Vertikalgleiche   !!! SPEZIALFALL !!!
                     Ortho l = PA.get_Delta(PE);
-                    // Both branches overwrite l.X and RST, so the values set here never reach the
-                    // result.
+                    // Only the sign of l.Y reaches the result: it keeps the direction from PA to PE.
                     if (l.X == 0d)
                         l.X = 1e-10;
                     RST = l.Y / l.X;           // Gerade
-                    // A vertical line is modelled as slope 1e6 with a horizontal normal (RStr =
+                    // A vertical line is modelled as slope +-1e6 with a horizontal normal (RStr =
                     // 0), avoiding a division by zero.
-                    RST = 1e6;
+                    RST = Math.Sign(l.Y) * 1e6;
                     RStr = 0;                  // Gerade durch PE, PA, und PMsenkrecht
                 }
                 else

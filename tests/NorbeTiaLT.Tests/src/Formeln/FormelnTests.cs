@@ -71,6 +71,14 @@ namespace NorbeTiaLT.Tests.Formeln
             Assert.Equal(8.4, k.PS2.Y, 6);
             Assert.Equal(6.2, k.PS2.X, 6);
             Assert.Equal(Math.PI / 2, k.Tau, 6);
+
+            // a line running west (PE.X = PA.X): 3 to its right is north, through PM(Y -4, X 3)
+            k = new KreisGeradenschnitt { PA = new Ortho(0, 0, 0), PE = new Ortho(-10, 0, 0), PM = new Ortho(-4, 3, 0), Radius = 5, Par = 3 };
+            k.Init();
+            Assert.Equal(1, k.PS1.Y, 4);
+            Assert.Equal(3, k.PS1.X, 4);
+            Assert.Equal(-9, k.PS2.Y, 4);
+            Assert.Equal(3, k.PS2.X, 4);
         }
 
         [Fact]
