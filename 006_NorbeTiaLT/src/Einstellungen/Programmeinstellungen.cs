@@ -488,9 +488,9 @@ public class Programmeinstellungen
         log.TraceStart(nameof(ImportNorbeTia2TabletParameterAsync));
         using (MemoryStream ms = new MemoryStream(b))
         {
-            // Entry names are decoded as ASCII, so the names looked up below, such as
-            // "Meßstapel.xml", must match after that decoding.
-            using (ZipArchive zip = new ZipArchive(ms, ZipArchiveMode.Read, false, System.Text.Encoding.ASCII))
+            // Entry names without the UTF-8 flag are decoded as UTF-8 too, so that names such as
+            // "Meßstapel.xml" below are found.
+            using (ZipArchive zip = new ZipArchive(ms, ZipArchiveMode.Read, false, System.Text.Encoding.UTF8))
             {
                 log.Information("Suche SY.XML Datei");
                 ZipArchiveEntry DateiABMXML = zip.GetEntry("Eingabehilfen/ABM.xml");

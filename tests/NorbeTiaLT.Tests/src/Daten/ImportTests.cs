@@ -102,8 +102,17 @@ namespace NorbeTiaLT.Tests.Daten
 				w.Write("<?xml version=\"1.0\" encoding=\"utf-8\"?><ArrayOfEingabehilfe_SY>" +
 					"<Eingabehilfe_SY><SY>4100</SY><Bezeichnung>Mast</Bezeichnung></Eingabehilfe_SY>" +
 					"<Eingabehilfe_SY><SY>4200</SY><Bezeichnung>Schacht</Bezeichnung></Eingabehilfe_SY></ArrayOfEingabehilfe_SY>");
+			using (var z = new ZipArchive(ms, ZipArchiveMode.Update, true))
+			using (var w = new StreamWriter(z.CreateEntry("Eingabehilfen/Meßstapel.xml").Open()))
+				w.Write("<?xml version=\"1.0\" encoding=\"utf-8\"?><ArrayOfEingabehilfe_Meßstapel>" +
+					"<Eingabehilfe_Meßstapel><Bezeichnung>Lattenstapel</Bezeichnung></Eingabehilfe_Meßstapel></ArrayOfEingabehilfe_Meßstapel>");
+			// the names' UTF-8 flag (bit 11 of the local and central headers) cleared, as other zip programs write them
+			byte[] zip = ms.ToArray();
+			for (int i = 0; i + 10 < zip.Length; i++)
+				if (zip[i] == 'P' && zip[i + 1] == 'K' && (zip[i + 2] == 1 && zip[i + 3] == 2 || zip[i + 2] == 3 && zip[i + 3] == 4))
+					zip[i + (zip[i + 2] == 1 ? 9 : 7)] &= 0xF7;
 			// MainActivity hands the file name over without its extension
-			Task t = Importieren(sitzung, "parameter", ".zip", ms.ToArray(), "application/zip");
+			Task t = Importieren(sitzung, "parameter", ".zip", zip, "application/zip");
 			sitzung.AufRuheWarten();
 			Assert.Contains(Konstanten.Texte.EinstellungenSYImportieren, sitzung.Bildschirm());
 			sitzung.Eingabe("answer " + Konstanten.Texte.AllgemeinJa);
@@ -113,6 +122,7 @@ namespace NorbeTiaLT.Tests.Daten
 			var sy = sitzung.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.Eingabehilfen.SY.FindAll().Select(x => x.SY).ToList());
 			Assert.Contains("4100", sy);
 			Assert.Contains("4200", sy);
+			Assert.Contains("Lattenstapel", sitzung.AufUi(() => Projektmanager.Instanz.Einstellung.Globalparameter.Eingabehilfen.Messtapel.FindAll().Select(x => x.Bezeichnung).ToList()));
 		}
 	}
 }
