@@ -408,7 +408,9 @@ namespace NorbeTia.Treiber.Messverfahren
         {
             logger.TraceStart();
             // Created anew per run so a cancellation from an earlier run does not stop this one.
+            // The result is new too, so a cancel in the countdown does not mark the earlier run's.
             CancellationToken = new();
+            _LetztesMessergebnis = new();
             logger.Debug("Messungsverzögerung {0}", Einstellung.Messungsverzögerung);
 
             if (Einstellung.Messungsverzögerung > 0)

@@ -48,6 +48,14 @@ namespace NorbeTiaLT.Tests.Treiber
             Assert.Equal(51.5123457, ergebnis.GemesseneKoordinate.GeografischeKoordinate.Y, 7);
             Assert.Equal(9.0, ergebnis.GemesseneKoordinate.GeografischeKoordinate.X, 7);
             Assert.True(ergebnis.GrenzwertMaxDistanz < 0.006);
+
+            // a second run cancelled during its countdown leaves the first run's result as it was
+            messung.Einstellung.Messungsverzögerung = 2;
+            var zweiter = messung.StartenAsync();
+            messung.Abbruch("abgebrochen");
+            Assert.Null(await zweiter);
+            Assert.True(ergebnis.IstGültig);
+            Assert.False(ergebnis.IstAbgebrochen);
         });
 
         [Fact]
