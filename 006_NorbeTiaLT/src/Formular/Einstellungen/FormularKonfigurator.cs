@@ -77,7 +77,8 @@ namespace NorbeTiaLT.Formular.Einstellungen
             else
             {
                 // AllwaysNew skips the question; otherwise the dialog's accept button starts a new
-                // session and the cancel button continues the old one.
+                // session and the cancel button continues the old one. A session closed before any
+                // upload has no loop to wait for and continues with its scan.
                 bool kk = AllwaysNew || await Parent.DisplayAlert(
                     Klassen.Konstanten.Texte.KonfiguratorSitzngGefundenTitel,
                     Klassen.Konstanten.Texte.KonfiguratorSitzngGefundenNachricht,
@@ -90,7 +91,7 @@ namespace NorbeTiaLT.Formular.Einstellungen
                     Current.AbortAsync();
                     Current = new FormularKonfigurator();
                 }
-                else
+                else if (Current._idleLoop != null)
                 {
                     Current.WaitForDownloadAsync();
                 }
@@ -308,8 +309,8 @@ namespace NorbeTiaLT.Formular.Einstellungen
                     await Task.Delay(1000);
                 }
                 // A failed ping moves to Offline; otherwise, if not cancelled, the file is there
-                // and gets downloaded.
-                if (!await _qrCodeWebExchange.PingAsync()) await OfflineAsync();
+                // and gets downloaded. A cancelled loop starts neither.
+                if (!_idleBreak.IsCancellationRequested && !await _qrCodeWebExchange.PingAsync()) await OfflineAsync();
                 else
                 {
                     if (_idleBreak.IsCancellationRequested) return;
