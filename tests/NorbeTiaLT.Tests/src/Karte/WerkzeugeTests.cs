@@ -296,15 +296,9 @@ namespace NorbeTiaLT.Tests.Karte
 		public void Symbolbild_ist_quadratisch_und_zentriert()
 		{
 			using var sitzung = AppStart.Starten();
-			// a symbol twice as wide as high, from a settings file store as the app keeps its symbols
-			using var db = new LiteDB.LiteDatabase(new System.IO.MemoryStream());
-			var ablage = new IXRITRA.Funktionen.Kompatibilitaet.Datenbank.LiteDb.FileStorage.GsFileStorage(db.FileStorage);
-			var datei = ablage.UploadAsync("/Symbole/9999_breit.svg", System.Text.Encoding.UTF8.GetBytes(
-				"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"40\" height=\"20\" viewBox=\"0 0 40 20\"><rect x=\"0\" y=\"0\" width=\"40\" height=\"20\" fill=\"#ff0000\"/></svg>")).GetAwaiter().GetResult();
-			var symbol = sitzung.Ausführen(() => GrafikSymbol.StartLoadAsync(datei));
-			var quelle = (Xamarin.Forms.StreamImageSource)sitzung.AufUi(() => symbol.getAsImageSource(48));
-			using var strom = quelle.Stream(CancellationToken.None).GetAwaiter().GetResult();
-			using var bild = SkiaSharp.SKBitmap.Decode(strom);
+			// a symbol twice as wide as high
+			using var bild = Symbolbild(sitzung,
+				"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"40\" height=\"20\" viewBox=\"0 0 40 20\"><rect x=\"0\" y=\"0\" width=\"40\" height=\"20\" fill=\"#ff0000\"/></svg>");
 
 			Assert.Equal(bild.Width, bild.Height);
 			int oben = bild.Height, unten = -1, links = bild.Width, rechts = -1;
@@ -317,6 +311,38 @@ namespace NorbeTiaLT.Tests.Karte
 			Assert.True(unten >= 0);
 			Assert.InRange(oben - (bild.Height - 1 - unten), -2, 2);
 			Assert.InRange(links - (bild.Width - 1 - rechts), -2, 2);
+		}
+
+		/// <summary>The symbol from a settings file store, as the app keeps its symbols, rendered as a 48 px icon.</summary>
+		static SkiaSharp.SKBitmap Symbolbild(AndroidHost.Sitzung sitzung, string svg)
+		{
+			using var db = new LiteDB.LiteDatabase(new System.IO.MemoryStream());
+			var ablage = new IXRITRA.Funktionen.Kompatibilitaet.Datenbank.LiteDb.FileStorage.GsFileStorage(db.FileStorage);
+			var datei = ablage.UploadAsync("/Symbole/9999.svg", System.Text.Encoding.UTF8.GetBytes(svg)).GetAwaiter().GetResult();
+			var symbol = sitzung.Ausführen(() => GrafikSymbol.StartLoadAsync(datei));
+			var quelle = (Xamarin.Forms.StreamImageSource)sitzung.AufUi(() => symbol.getAsImageSource(48));
+			using var strom = quelle.Stream(CancellationToken.None).GetAwaiter().GetResult();
+			return SkiaSharp.SKBitmap.Decode(strom);
+		}
+
+		/// <summary>
+		/// Invisible parts are dropped, but an element of a class keeps it after another element of that class had its
+		/// own style, and a group without fill keeps its children that have their own.
+		/// </summary>
+		[Fact]
+		public void Symbol_behaelt_Klassenstil_und_Gruppe_mit_eigenem_Fuellen()
+		{
+			using var sitzung = AppStart.Starten();
+			using var bild = Symbolbild(sitzung,
+				"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"30\" height=\"30\" viewBox=\"0 0 30 30\"><style>.a{fill:#ff0000}</style>" +
+				"<rect class=\"a\" style=\"fill:none;stroke:none\" x=\"0\" y=\"0\" width=\"30\" height=\"10\"/>" +
+				"<rect class=\"a\" x=\"0\" y=\"10\" width=\"30\" height=\"10\"/>" +
+				"<g style=\"fill:none;stroke:none\"><rect style=\"fill:#00ff00\" x=\"0\" y=\"20\" width=\"30\" height=\"10\"/></g></svg>");
+			// each band a third of the picture
+			int n = bild.Width * bild.Height;
+			int Zählen(Func<SkiaSharp.SKColor, bool> farbe) => Enumerable.Range(0, n).Count(i => farbe(bild.GetPixel(i % bild.Width, i / bild.Width)));
+			Assert.InRange(Zählen(c => c.Red > 200 && c.Green < 50), n / 4, n / 2);
+			Assert.InRange(Zählen(c => c.Green > 200 && c.Red < 50), n / 4, n / 2);
 		}
 
 		/// <summary>A symbol's style as usually written, with spaces after the semicolons and a unit on the width.</summary>

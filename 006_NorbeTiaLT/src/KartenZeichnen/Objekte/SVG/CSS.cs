@@ -170,10 +170,10 @@ namespace NorbeTiaLT.KartenZeichnen.Objekte.SVG {
         /// <param name="Style"></param>
         public CSS Merge(CSS Style)
         {
-            // The result shares the same dictionary as this instance, so merging also changes this
-            // instance's styles. Type and Name keep their defaults.
+            // The result gets a copy of this instance's styles, so this instance stays unchanged.
+            // Type and Name keep their defaults.
             var CSS = new CSS();
-            CSS.Styles = Styles;
+            CSS.Styles = new SortedDictionary<string, string>(Styles);
             //Overwrite existing styles
             foreach(var style in Style.Styles)
                 if (!CSS.Styles.TryAdd(style.Key, style.Value))
