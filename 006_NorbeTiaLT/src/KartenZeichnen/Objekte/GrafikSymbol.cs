@@ -184,8 +184,9 @@ namespace NorbeTiaLT.KartenZeichnen.Objekte
 
                                 // An element is removed when it is fully transparent, or when both
                                 // its fill and its stroke are invisible. Removing the element also
-                                // drops all of its children.
-                                if (opacityZero || ((fillNone || fillOpacityZero) && (strokeNone || strokeOpacityZero || strokeWidthZero)))
+                                // drops all of its children, so a group whose children may set
+                                // their own fill or stroke is removed only when transparent.
+                                if (opacityZero || (!element.HasElements && (fillNone || fillOpacityZero) && (strokeNone || strokeOpacityZero || strokeWidthZero)))
                                     toremove.Add(element);
                             }
                             catch (Exception)
