@@ -111,7 +111,8 @@ namespace NorbeTiaLT.KartenZeichnen.WMS
 
                     using (var memoryStream = new MemoryStream(tileBuffer))
                     {
-                        var img = SKImage.FromEncodedData(SKData.Create(memoryStream));
+                        using var data = SKData.Create(memoryStream);
+                        using var img = SKImage.FromEncodedData(data);
                         canvas.DrawImage(img, new SKPoint(x, y));
                     }
                 }
