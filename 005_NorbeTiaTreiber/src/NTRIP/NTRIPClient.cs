@@ -482,10 +482,6 @@ namespace NorbeTia.Treiber.NTRIP
                                         }
                                     }
                                 }
-                                // The next receive is started only after this chunk has been
-                                // handled, because every receive shares _rtcmDataBuffer. If the
-                                // chunk throws, no new receive starts and the stream stops.
-                                WaitForData(rtcmSocket, OnDataReceived);
                             }
                             catch (Exception exp)
                             {
@@ -498,6 +494,10 @@ namespace NorbeTia.Treiber.NTRIP
                                     log.Error(exp, "Error #1: ");
                                 }
                             }
+                            // The next receive is started only after this chunk has been handled,
+                            // because every receive shares _rtcmDataBuffer. It is started also
+                            // when the chunk threw, so the stream goes on.
+                            WaitForData(rtcmSocket, OnDataReceived);
 
                             // A zero-byte receive or a disconnected socket skips this return.
                             // Nothing is re-armed then, so the connection stays idle until

@@ -53,7 +53,8 @@ namespace NorbeTiaLT.Tests.Treiber
         {
             var caster = new Caster { TaktMs = 50 };
             var rtk = new RTKProfil { IPAdresse = "127.0.0.1", Port = caster.Start(0), Mountpoint = caster.Mountpoint, Benutzername = caster.Benutzer, Kennwort = caster.Kennwort };
-            var socket = new TestSocket();
+            // the first correction chunk's write to the receiver fails; the stream goes on with the next ones
+            var socket = new TestSocket { Schreibfehler = 1 };
             var antenne = new SouthG1(socket, APNProfil.Localhost, rtk);
             try
             {

@@ -21,6 +21,8 @@ namespace NorbeTiaLT.Tests.Treiber
         public readonly List<byte[]> Bytes = new List<byte[]>();
         public readonly List<string> Zeilen = new List<string>();
         public Func<string, IEnumerable<string>> Antwort = z => Array.Empty<string>();
+        /// <summary>How many of the next byte writes fail, as on a dropped connection.</summary>
+        public int Schreibfehler;
 
         public string Name => "Test";
         public string Alias => "Test";
@@ -43,6 +45,7 @@ namespace NorbeTiaLT.Tests.Treiber
 
         public Task Write(byte[] Data)
         {
+            if (Schreibfehler > 0 && Schreibfehler-- > 0) throw new IOException("getrennt");
             lock (Bytes) Bytes.Add(Data);
             return Task.CompletedTask;
         }
