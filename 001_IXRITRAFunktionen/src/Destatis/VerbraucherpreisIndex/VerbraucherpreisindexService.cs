@@ -135,11 +135,12 @@ namespace IXRITRA.Funktionen.Destatis.VerbraucherpreisIndex
         public decimal GetPreissteigerung(DateTime von, DateTime bis)
         {
 
-            // Returns the relative increase, e.g. 100 to 105 gives 0.05. A missing "von" month
-            // gives 0 and the division throws. A missing "bis" month uses the newest item.
+            // Returns the relative increase, e.g. 100 to 105 gives 0.05. A missing month uses the
+            // newest item.
             decimal dValVon = GetValue(von);
             decimal dValBis = GetValue(bis);
 
+            if (dValVon == 0) dValVon = Items.Last().Value;
             if (dValBis == 0) dValBis = Items.Last().Value;
 
             decimal dRet = dValBis / dValVon;
