@@ -639,7 +639,8 @@ namespace IXRITRA.Funktionen.Datenbank.SQLite
             var left = ParseExpression(expression.Left, jsonColumn);
             var right = ParseExpression(expression.Right, jsonColumn);
 
-            return $"({left} {sqlOperator} {right})";
+            // "= NULL" is never true in SQL; a comparison with null is written "IS NULL".
+            return $"({left} {(right == "NULL" && sqlOperator == "=" ? "IS" : sqlOperator)} {right})";
         }
 
         private static string ParseMemberAccess(MemberExpression expression, string jsonColumn)
@@ -668,7 +669,10 @@ namespace IXRITRA.Funktionen.Datenbank.SQLite
 
         private static string ParseConstantExpression(ConstantExpression expression)
         {
-            // Numbers are written as SQL reads them, with a dot, whatever the device's culture.
+            // Numbers are written as SQL reads them, with a dot, whatever the device's culture; null
+            // as NULL, and a date as the text that the JSON column holds.
+            if (expression.Value == null) return "NULL";
+            if (expression.Value is DateTime) return $"'{JsonSerializer.Serialize(expression.Value).Trim('"')}'";
             return expression.Type == typeof(string) ? $"'{expression.Value?.ToString()?.Replace("'", "''")}'" : Convert.ToString(expression.Value, System.Globalization.CultureInfo.InvariantCulture)!;
         }
     }

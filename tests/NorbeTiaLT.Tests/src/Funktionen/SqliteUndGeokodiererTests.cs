@@ -20,6 +20,7 @@ namespace NorbeTiaLT.Tests.Funktionen
 			public long Id { get; set; }
 			public string Name { get; set; }
 			public double Wert { get; set; }
+			public DateTime Datum { get; set; }
 		}
 
 		private readonly string datei = Path.Combine(Path.GetTempPath(), "nt-nosqlite-" + Guid.NewGuid().ToString("N") + ".db");
@@ -63,6 +64,14 @@ namespace NorbeTiaLT.Tests.Funktionen
 			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 			try { Assert.Equal("B", Assert.Single(c.Find(x => x.Wert > grenze)).Name); }
 			finally { System.Globalization.CultureInfo.CurrentCulture = kultur; }
+
+			// null, a date, and a number compared through its index column
+			c.Insert(new Eintrag { Wert = 10, Datum = new DateTime(2026, 12, 17, 9, 30, 0) });
+			Assert.Equal(10, Assert.Single(c.Find(x => x.Name == null)).Wert);
+			DateTime stichtag = new DateTime(2026, 1, 1);
+			Assert.Equal(10, Assert.Single(c.Find(x => x.Datum > stichtag)).Wert);
+			c.EnsureIndex(x => x.Wert);
+			Assert.Equal(10, Assert.Single(c.Find(x => x.Wert > 5)).Wert);
 		}
 
 		[Fact]
