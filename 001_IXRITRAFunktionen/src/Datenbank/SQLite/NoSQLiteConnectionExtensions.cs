@@ -224,7 +224,7 @@ namespace IXRITRA.Funktionen.Datenbank.SQLite
                     if (listIndexColumns().Contains(Spaltenname)) { vorhanden = true; }
                     if (!vorhanden)
                     {
-                        cmd.CommandText = $"ALTER TABLE {tabellenName} ADD COLUMN {Spaltenname} TEXT GENERATED ALWAYS AS (json_extract({NoSQLiteConnectionExtensions.jsonColumn}, '{jsonPath}')) VIRTUAL";
+                        cmd.CommandText = $"ALTER TABLE {tabellenName} ADD COLUMN {Spaltenname} GENERATED ALWAYS AS (json_extract({NoSQLiteConnectionExtensions.jsonColumn}, '{jsonPath}')) VIRTUAL";
                         cmd.ExecuteNonQuery();
                     }
 
