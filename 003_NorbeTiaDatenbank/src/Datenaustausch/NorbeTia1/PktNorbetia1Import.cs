@@ -58,14 +58,11 @@ namespace NorbeTia.Datenbank.Datenaustausch.NorbeTia1
 
                         List<string> ParseList = new List<string>();
 
-                        // Splitting on each of '|', ':' and '|' splits on either character, and
-                        // empty fields are dropped, so their positions shift.
-                        foreach (var parseItem in Line1.Split("|:|".ToCharArray(), StringSplitOptions.RemoveEmptyEntries))
+                        // Splitting on each of '|', ':' and '|' splits on either character. Empty
+                        // fields, such as an empty remark, are kept so the fields keep their positions.
+                        foreach (var parseItem in Line1.Split("|:|".ToCharArray()))
                         {
-                            if (!string.IsNullOrEmpty(parseItem))
-                            {
-                                ParseList.Add(parseItem);
-                            }
+                            ParseList.Add(parseItem);
                         }
 
                         // A row with fewer than 4 fields, such as a heading, is skipped.

@@ -37,14 +37,16 @@ namespace NorbeTiaLT.Tests.Datenbank
                 "P100         |32512345,678|5600000,123|101,500\r\n" +
                 "Vermessung Musterstrasse 12, Blatt 2\r\n" + // a heading row is skipped, the rows after it are read
                 "L1           |32512345.678 5600000.123|32512355.500 5600010.000|0\r\n" +
-                "P101         |32512355,500|5600010,000|102,250\r\n";
+                "P101         |32512355,500|5600010,000|102,250\r\n" +
+                "|32512365,500|5600020,000|103,000\r\n"; // a point without remark keeps its columns
             var imp = new PktNorbetia1Import("auftrag.txt", B(text));
             Assert.True(await imp.IstGültigeImportDateiAsync());
             var p = await imp.ImportAsync();
             Assert.Equal("auftrag", p.GetProjektBezeichnung());
             var pkte = Punkte(p);
-            Assert.Equal(2, pkte.Length);
+            Assert.Equal(3, pkte.Length);
             Assert.Equal(("P101         ", 32512355.5, 5600010.0, 102.25), pkte[1]);
+            Assert.Equal((null, 32512365.5, 5600020.0, 103.0), pkte[2]);
             Assert.Single(p.Objects.LineStrings);
             var seg = p.Objects.Segments.Single(s => s.Id == p.Objects.LineStrings[0].SegmentList[0].ID);
             Assert.Equal(5600010.0, p.Objects.Vertices.Single(v => v.Id == seg.EndVertexId).North);
