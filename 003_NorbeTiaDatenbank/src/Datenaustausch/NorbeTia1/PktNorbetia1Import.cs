@@ -24,7 +24,7 @@ namespace NorbeTia.Datenbank.Datenaustausch.NorbeTia1
         /// Points use German decimal commas, while line coordinates use '.'.
         /// </summary>
         private System.Globalization.CultureInfo kultur = System.Globalization.CultureInfo.CreateSpecificCulture("de-DE");
-        private System.Globalization.CultureInfo kultur2 = System.Globalization.CultureInfo.CreateSpecificCulture("en-EN");
+        private System.Globalization.CultureInfo kultur2 = System.Globalization.CultureInfo.CreateSpecificCulture("en-US");
 
         public PktNorbetia1Import(string Projektname, byte[] b)
         {
