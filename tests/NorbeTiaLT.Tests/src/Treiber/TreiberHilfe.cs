@@ -45,7 +45,11 @@ namespace NorbeTiaLT.Tests.Treiber
 
         public Task Write(byte[] Data)
         {
-            if (Schreibfehler > 0 && Schreibfehler-- > 0) throw new IOException("getrennt");
+            if (Schreibfehler > 0)
+            {
+                Schreibfehler--;
+                throw new IOException("getrennt");
+            }
             lock (Bytes) Bytes.Add(Data);
             return Task.CompletedTask;
         }
